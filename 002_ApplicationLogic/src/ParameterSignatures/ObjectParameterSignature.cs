@@ -1,0 +1,147 @@
+using System;
+
+using ApplicationLogic.Assignments;
+using ApplicationLogic.DataObjects;
+using ApplicationLogic.DataTypes;
+using ApplicationLogic.DataTypes.Validation;
+using NordaRa.Attributes;
+
+namespace ApplicationLogic.ParameterSignatures
+{
+    /// <summary>
+    /// Object parameter for use in document parameter signatures.
+    /// </summary>
+    [Serializable]
+    public class ObjectParameterSignature : BaseParameterSignature
+    {
+        /// <summary>
+        /// Should only be called by deserialization.
+        /// </summary>
+        protected ObjectParameterSignature() : base() { }
+
+        /// <summary>
+        /// Create a <see cref="ObjectParameterSignature"/> with a given name and Id.
+        /// </summary>
+        /// <param name="name">The name of the parameter.</param>
+        /// <param name="id">The Id of the parameter.</param>
+        public ObjectParameterSignature(string name, long id) : base(name, id)
+        {
+            // Object parameters start out reference-only, so AcceptsValue refuses direct values
+            // until MustBeReferenced is cleared.
+            MustBeReferenced = true;
+        }
+
+        /// <summary>
+        /// Overriden to return the type of the data object that this parameter accepts.
+        /// </summary>
+        [ExcludeFromSignature]
+        public override Type DataObjectType => typeof(ObjectDataObject);
+
+        /// <summary>
+        /// Overriden to return the image key (in Application.App.Images) that this parameter will get in icon lists.
+        /// </summary>
+        [ExcludeFromSignature]
+        public override string ImageKey { get { return "item"; } }
+
+        /// <summary>
+        /// Check if this signature has valid Assignments.
+        /// </summary>
+        /// <returns>true if and only if this signature has valid Assignments.</returns>
+        public override ValidationStatus ValidateAssignments()
+        {
+            // An unassigned parameter is checked before the count or the contents, so an optional
+            // one yields NotAssignedButOptional instead of an error.
+            if (IsAssigned == false)
+            {
+                if (IsOptional == true)
+                {
+                    return new ValidationStatus(ValidationStatus.ValidationCode.NotAssignedButOptional,
+                        string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ParamCheck_AssignmentMissingButOptional,
+                            this.DisplayName));
+                }
+                else
+                {
+                    return new ValidationStatus(ValidationStatus.ValidationCode.NotAssigned,
+                        string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ParamCheck_AssignmentMissing,
+                            this.DisplayName));
+                }
+            }
+
+            // More assignments than MaxAssignments fail the whole signature before any single
+            // assignment is inspected.
+            if (Assignments.Count > MaxAssignments)
+            {
+                return new ValidationStatus(ValidationStatus.ValidationCode.TooManyAssignments,
+                    string.Format(Application.LanguageHandler.AllText.Messages.Errors.T3_ParamCheck_TooManyAssignments,
+                        this.DisplayName, MaxAssignments, this.Assignments.Count));
+            }
+
+            foreach (BaseAssignment asgn in Assignments)
+            {
+                ValidationStatus asgnStatus = asgn.IsValid();
+                // An assignment that reports NotAssignedButOptional still counts when it carries
+                // an ObjectDataObject; that data object then decides the outcome.
+                if (asgnStatus.Code == ValidationStatus.ValidationCode.NotAssignedButOptional)
+                {
+                    ObjectDataObject objDo = asgn.AssignedValue as ObjectDataObject;
+                    if (objDo != null)
+                    {
+                        ValidationStatus dataObjectStatus = objDo.IsValid();
+                        if (dataObjectStatus.Code == ValidationStatus.ValidationCode.Valid)
+                        {
+                            continue;
+                        }
+
+                        // A present but invalid data object stops validation and its own status is
+                        // returned.
+                        return dataObjectStatus;
+                    }
+
+                    // Optional assignments without an ObjectDataObject are skipped and do not fail
+                    // validation.
+                    continue;
+                }
+                else
+                if (asgnStatus.Code != ValidationStatus.ValidationCode.Valid)
+                {
+                    // The first failing assignment ends the loop, so later ones are never
+                    // reported.
+                    return asgnStatus;
+                }
+            }
+
+            return new ValidationStatus(ValidationStatus.ValidationCode.Valid, "");
+        }
+
+        /// <summary>
+        /// Check if this ParameterSignature is able to accept given value and its system type.
+        /// </summary>
+        /// <param name="value">The accept candidate value.</param>
+        /// <param name="colType">The .net type of __value__</param>
+        /// <returns>True if and only if <paramref name="value"/> is allowed to be assigned to this <see cref="BaseParameterSignature"/>.</returns>
+        public override bool AcceptsValue(object value, Type colType)
+        {
+            // If this parameter is a TableReference or a provider of a valuelist, then it cannot be assigned values directly, just reference assignments.
+            if (MustBeReferenced == true)
+            {
+                // A reference-only parameter never takes a direct value, whatever value or colType
+                // holds.
+                return false;
+            }
+
+            // The value and its type are never examined; once both flags allow it, any value is
+            // accepted.
+            if (UseContextValue == false)
+            {
+                return false;
+            }
+
+            return true;
+        }
+
+        public override BaseDataObject AssignValue(object value, string tableName, string columnName, Type colType, PropertyReference reference, Project project)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using Database._01_Interfaces_And_Base;
+using Database._02_4Levels;
+using Database._02_4Levels._04_Lowest;
+using Database._02_4Levels._01_Analysis;
+namespace ApplicationLogic.ResourcePools.Entries
+{
+    public class AnalysisResourceFile : BaseResourceFile
+    {
+
+        public AnalysisResourceFile(string file, BaseResourceFolder folder) : base(file, folder)
+        {
+        }
+
+        
+        /// <summary>
+        /// Every analysis file gets the "tree" image key; unlike documents, the key never depends
+        /// on the file's extension.
+        /// </summary>
+        public override string GetImageKey()
+        {
+
+            return "tree";
+
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace CBClient
+{
+    public class OAXMasterHandler : BaseMasterHandler
+    {
+        protected override string LicenseGroupName
+        {
+            get
+            {
+                return "dorvitec_openanalyzerx";
+            }
+        }
+    }
+}

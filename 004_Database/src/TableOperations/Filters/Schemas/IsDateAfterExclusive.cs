@@ -1,0 +1,22 @@
+using System;
+using Database.Columns;
+
+namespace Database.TableOperations.Filters.Schemas
+{
+	public class IsDateAfterExclusive : BaseDateFilter
+	{
+		public IsDateAfterExclusive(string columnName, DateTime compareValue) : base(columnName, compareValue)
+		{
+		}
+
+		public override bool AcceptValue(object? value)
+		{
+			// A missing date counts as after the compare value, so rows with null pass.
+			if (value == DBNull.Value || value == null)
+			{
+				return true;
+			}
+			return ((DateTime)value) > CompareValue;
+		}
+	}
+}

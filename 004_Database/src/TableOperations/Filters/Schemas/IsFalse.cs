@@ -1,0 +1,21 @@
+using System;
+
+namespace Database.TableOperations.Filters.Schemas
+{
+	public sealed class IsFalse : BaseBoolFilter
+	{
+		public IsFalse(string columnName) : base(columnName)
+		{
+		}
+
+		public override bool AcceptValue(object? value)
+		{
+			// Null and DBNull never match. Any other non-bool value fails the cast.
+			if (value == DBNull.Value || value == null)
+			{
+				return false;
+			}
+			return !(bool)value;
+		}
+	}
+}

@@ -1,0 +1,97 @@
+using System;
+using Database.Columns;
+
+namespace Database.TableOperations.Grouping.Schemas
+{
+	/// <summary>
+	/// Sample variance, using the divisor n - 1. Long inputs are converted to decimal, and other
+	/// types are ignored.
+	/// </summary>
+	public class SampleVarianceNumber : BaseAggregate
+	{
+		protected decimal Sum = 0;
+
+		public override Type ResultColumnType
+		{
+			get
+			{
+				return typeof(DecimalColumnHandler);
+			}
+		}
+
+		public override string ResultNamePrefix
+		{
+			get
+			{
+				return "VAR_";
+			}
+		}
+
+		protected List<decimal> Values = new List<decimal>();
+
+		public SampleVarianceNumber(string colName) : base(colName)
+		{
+		}
+
+		/// <summary>
+		/// Add a new value to the aggregate
+		/// </summary>
+		/// <param name="value">The value to be added to the aggregate</param>
+		public override void AddValue(object? value)
+		{
+			if (value is long l)
+			{
+				value = (decimal)l;
+			}
+			if (value is decimal d)
+			{
+				Values.Add(d);
+				Sum += d;
+			}
+		}
+
+		/// <summary>
+		/// Clone the Aggregate
+		/// </summary>
+		/// <returns>A clone of the Aggregate</returns>
+		public override BaseAggregate Clone()
+		{
+			return new SampleVarianceNumber(this.ColName);
+		}
+
+		/// <summary>
+		/// Get the result.
+		/// </summary>
+		/// <returns>The Aggregate result</returns>
+		public override object? GetResultValue()
+		{
+			if (Values.Count == 0)
+			{
+				return null;
+			}
+
+			// A single value gives 0 (a boxed int), which avoids division by zero.
+			if (Values.Count == 1)
+			{
+				return 0;
+			}
+
+			// For example, 2, 4 and 6 give mean 4 and squared deviations summing to 8. The result
+			// is 8 / (3 - 1) = 4.
+			decimal avg = Sum / Values.Count;
+
+			long n = Values.Count - 1;
+
+			decimal partialSum = 0;
+
+			for (int i = 0; i < Values.Count; i++)
+			{
+				decimal val = Values[i];
+				partialSum += (val - avg) * (val - avg);
+			}
+
+			// The result stays in decimal throughout, with no double conversion.
+			return partialSum / n;
+		}
+	}
+}

@@ -1,0 +1,25 @@
+namespace Database.TableOperations
+{
+    /// <summary>
+    /// ToTable in derived types runs PreProcess, Process and PostProcess, then builds the new
+    /// table.
+    /// </summary>
+    public abstract class TableOperation
+    {
+        public TableHandler Table { get; protected set; }
+
+        protected string[] SelectedColumns;
+
+        protected TableOperation(TableHandler table, string[] selectedColumns)
+        {
+            Table = table;
+            SelectedColumns = selectedColumns;
+        }
+
+        public abstract TableHandler ToTable(string newTableName);
+
+        protected abstract void PreProcess();
+        protected abstract void Process();
+        protected abstract void PostProcess();
+    }
+}

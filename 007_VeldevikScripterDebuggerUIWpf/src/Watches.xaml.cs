@@ -1,0 +1,6 @@
+namespace Veldevik.Scripter.Debugger.UI.Wpf {
+    
+    
+    public partial class Watches {
+    }
+}

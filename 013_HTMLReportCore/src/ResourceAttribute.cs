@@ -1,0 +1,39 @@
+using System.IO;
+using System.Xml.Linq;
+
+namespace HTMLReport_Core
+{
+    /// <summary>
+    /// External Resources, like Images, should be represented by this type of attribute.
+    /// </summary>
+    public class ResourceAttribute : BaseHtmlAttribute
+    {
+        /// <summary>
+        /// Original path of the resource; the attribute value holds only "./" plus its file name.
+        /// </summary>
+        protected string File;
+
+        /// <param name="psName">The Name of the Attribute</param>
+        /// <param name="psFile">The Path to the Resource</param>
+        public ResourceAttribute(string psName, string psFile) 
+            : base(psName, $"./{Path.GetFileName(psFile)}") => File = psFile; // call the base class, with the value representing the relative path from website to file
+                                                                              
+        /// <summary>
+        /// For internal use, as this copies the Resource into the website to use. !Is overriden from BaseHTMLAttribute
+        /// </summary>
+        internal override XAttribute BuildAttribute(string psPath)
+        {
+            // The output folder may not exist yet when the first resource is built, so it is
+            // created before copying.
+            if (!Directory.Exists(psPath))
+                Directory.CreateDirectory(psPath);
+            // A missing source file is skipped silently, and an existing target with the same name
+            // is never overwritten, so two resources sharing a file name both point at whichever
+            // copy landed first.
+            if (System.IO.File.Exists(File))
+                if (!System.IO.File.Exists(Path.Combine(psPath, Path.GetFileName(File))))
+                    System.IO.File.Copy(File, Path.Combine(psPath, Path.GetFileName(File)));
+            return base.BuildAttribute(psPath);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+
+namespace lanvaRix.Data
+{
+    public enum SeriesDataType
+    {
+        String,
+        Int,
+        Long,
+        Decimal,
+        Float,
+        DateTime,
+        Bool
+    }
+
+    /// <summary>
+    /// Lets one container hold columns of different element types.
+    /// </summary>
+    public interface IDataSeries
+    {
+        string Name { get; }
+        SeriesDataType DataType { get; }
+        int Count { get; }
+
+        // Nicht-generische Sicht auf die Werte
+        IReadOnlyList<object> ValuesAsObjects { get; }
+
+        /// <summary>
+        /// DataSeries returns "" for an out-of-range index.
+        /// </summary>
+        string GetValueString(int index); 
+        void Add(object value);
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace IO.Writer
+{
+    /// <summary>
+    /// Stores each long as 8 bytes in BitConverter order.
+    /// </summary>
+    public class LongWriter : BaseWriter<long>
+    {
+        public LongWriter(string fileName, int bufferSize = 1000) : base(fileName, 8, bufferSize)
+        {
+        }
+        public override void Write(long value)
+        {
+            ValueCount++;
+            Span<byte> temp = stackalloc byte[ByteSize];
+            BitConverter.TryWriteBytes(temp, value);
+            // Flushes one slot early, so at most BufferSize - 1 values are buffered at a time.
+            if (BufferPosition + ByteSize >= BufferSizeInByte)
+                Flush();
+            for (int i = 0; i < temp.Length; i++)
+            {
+                Buffer[BufferPosition + i] = temp[i];
+            }
+            BufferPosition += ByteSize;
+        }
+    }
+}
