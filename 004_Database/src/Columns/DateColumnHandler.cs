@@ -1,7 +1,7 @@
 using Database.Exceptions;
-using Database.IO;
-using Database.IO.Reader;
-using Database.IO.Writer;
+using IO;
+using IO.Reader;
+using IO.Writer;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,6 +1,6 @@
 using Database.Exceptions;
-using Database.IO.Reader;
-using Database.IO.Writer;
+using IO.Reader;
+using IO.Writer;
 using Database.Sets;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Database.Columns.SubElements;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;

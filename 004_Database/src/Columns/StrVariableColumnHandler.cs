@@ -1,9 +1,8 @@
 using System;
 using System.Xml.Linq;
-using Database.IO.Reader;
-using Database.IO.Writer;
+using IO.Reader;
+using IO.Writer;
 using Database.Columns;
-using Database.Columns.SubElements;
 using Database.Sets;
 using System.Linq;
 

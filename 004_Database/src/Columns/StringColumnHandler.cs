@@ -1,4 +1,3 @@
-using Database.Columns.SubElements;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,4 @@
-using Database.IO.Writer;
+using IO.Writer;
 using Database.Sets;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-using Database.IO.Writer;
-using Database.IO.Reader;
+using IO.Writer;
+using IO.Reader;
 
 namespace Database.Sets
 {

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Database.IO;
-using Database.IO.Reader;
-using Database.IO.Writer;
+using IO;
+using IO.Reader;
+using IO.Writer;
 using Database.TableUtility;
 
 namespace Database.Sets

@@ -1,6 +1,6 @@
-using Database.IO;
-using Database.IO.Writer;
-using Database.IO.Reader;
+using IO;
+using IO.Writer;
+using IO.Reader;
 using System.IO;
 
 namespace Database.Sets

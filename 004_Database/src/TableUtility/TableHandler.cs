@@ -3,7 +3,6 @@ using System.Data;
 using System.Globalization;
 using Database.Columns;
 using Database.Exceptions;
-using Database.Statements;
 
 namespace Database.TableUtility
 {

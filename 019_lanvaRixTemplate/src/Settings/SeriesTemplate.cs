@@ -121,7 +121,7 @@ public class SeriesTemplate
     [Category("Darstellung")]
     [DisplayName("Marker-Form")]
     [Description("Form der Datenpunkt-Marker (gilt nur für Scatter-Line- und Point-Serien)")]
-    public SeriesMarkerKind MarkerKind { get; set; } = SeriesMarkerKind.Round;
+    public SeriesMarkerKind MarkerKind { get; set; } = SeriesMarkerKind.Circle;
 
     /// <summary>Markergröße in Pixel. Gilt nur für Scatter- und Point-Serien.</summary>
     [Category("Darstellung")]

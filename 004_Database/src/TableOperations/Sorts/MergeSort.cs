@@ -46,6 +46,30 @@ namespace Database.TableOperations.Sorts
             return a.SequenceCompareTo(b);
         }
 
+        /// <summary>
+        /// Row comparison in the sort order of each column (DBNull first, ties by row index); the
+        /// merge itself compares byte keys.
+        /// </summary>
+        protected override int Compare((object[] row, int index) a, (object[] row, int index) b)
+        {
+            bool[] order = GetSortOrder();
+            for (int i = 0; i < a.row.Length; i++)
+            {
+                object x = a.row[i], y = b.row[i];
+                if (x is DBNull || y is DBNull)
+                {
+                    if (x is DBNull && y is DBNull) continue;
+                    return x is DBNull ? -1 : 1;
+                }
+                int result = x is string s1 && y is string s2
+                    ? string.Compare(s1, s2, Table.Database.Culture, Table.Database.TextCompareOptions)
+                    : ((IComparable)x).CompareTo(y);
+                if (result != 0)
+                    return order[i] ? result : -result;
+            }
+            return a.index.CompareTo(b.index);
+        }
+
         protected override void Sort()
         {
             DateTime _startTime = DateTime.Now;
