@@ -438,7 +438,7 @@ public sealed class DatabaseHandler
 			// dropped.
 			if (_IndexQueue.Count >= 10 && _IndexQueue.Dequeue().TryGetTarget(out var target) && target.IsLoaded)
 			{
-				target.Write();
+				target.Write(true);
 			}
 			_IndexQueue.Enqueue(new WeakReference<IndexSet>(indexSet));
 		}
@@ -591,7 +591,7 @@ public sealed class DatabaseHandler
 			}
 			throw;
 		}
-		TableHandler tableHandler = TableHandler.Load(text6, this, restore: true, text3, id);
+		TableHandler tableHandler = TableHandler.Load(text6, this, restoredFromBackup: true, text3, id);
 		// The restored table is not added to Tables here.
 		tableHandler.Save();
 		return tableHandler;
@@ -629,7 +629,7 @@ public sealed class DatabaseHandler
 			{
 				allColumn.FinishReading();
 				// Writing is finished as not cancelled, and any file path it returns is deleted.
-				string path = allColumn.FinishWriting(cancelled: false);
+				string path = allColumn.FinishWriting(false);
 				if (!string.IsNullOrEmpty(path) && File.Exists(path))
 				{
 					File.Delete(path);

@@ -470,7 +470,7 @@ namespace Database
             }
             catch (Exception ex)
             {
-                throw new DBException("An Error occured while trying to load a preview of Table '" + this.Name + "'", ex);
+                throw new DBException("An Error occured while trying to load a preview of Table '" + this.Name + "'", 100, ex);
             }
             finally
             {
@@ -514,7 +514,7 @@ namespace Database
             }
             catch (Exception ex)
             {
-                throw new DBException($"An Error occured while trying to load a preview ({fromIndex} - {toIndex}) of Table '" + this.Name + "'", ex);
+                throw new DBException($"An Error occured while trying to load a preview ({fromIndex} - {toIndex}) of Table '" + this.Name + "'", 100, ex);
             }
             finally
             {

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+#if WINDOWS
 using System.Windows.Media;
+#endif
 
 
 
@@ -64,8 +66,10 @@ namespace AccountingTree3
             string lsType = "";
             string lsFont = "";
             string lsTextSize = "";
+#if WINDOWS
             Color laColorText = System.Windows.Media.Colors.Black;
             Color laColorBack = System.Windows.Media.Colors.White;
+#endif
             string lwTooltip = "";
             Item lcSource = poRootItemSource;
 
@@ -128,6 +132,7 @@ namespace AccountingTree3
 
 
 
+#if WINDOWS
                         laColorText = System.Windows.Media.Colors.Black;
                         if (lsParts.Length > 6)
                         {
@@ -151,6 +156,7 @@ namespace AccountingTree3
                                 laColorBack = (Color)ColorConverter.ConvertFromString(lsParts[7].Trim());
                             }
                         }
+#endif
                         // background color (Color)
 
 
@@ -188,8 +194,10 @@ namespace AccountingTree3
                         // conversion and stops the load.
                         if (lsTextSize != "") { lnItem.NodeTextSize = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(lsTextSize); }
 
+#if WINDOWS
                         lnItem.NodeForeColor = laColorText;
                         lnItem.NodeBackColor = laColorBack;
+#endif
                         // The calculation is added before the format is set, and both happen
                         // before the final Calculate.
                         lnItem.AddCalculation(poRootItem, lcSource, poAggregationPlanRootNode, psBilanzkten, poBilanzMode);
@@ -208,7 +216,7 @@ namespace AccountingTree3
 
 
         /// <summary>
-        /// True when neither this node nor any descendant has a calculation item mapped to its
+        /// True when a path from this node down to a leaf meets no calculation item mapped to its
         /// namespace. A node with a mapping returns false at once and its children are not
         /// inspected. A leaf without a mapping returns true.
         /// </summary>
@@ -223,6 +231,8 @@ namespace AccountingTree3
             }
             else
             {
+                // An unmapped inner node is open only when one of its children is open.
+                lsResult = poCurrentNode.Nodes.Count == 0;
                 foreach (Node loAggr in poCurrentNode.Nodes)
                 {
                     if (recHasOpenPaths(loAggr, poCalculationRoot))
@@ -236,8 +246,8 @@ namespace AccountingTree3
         }
 
         /// <summary>
-        /// Counts the direct children that have no mapping anywhere below them. It returns 0 when
-        /// the node itself is mapped or some descendant is mapped, because recHasOpenPaths is then
+        /// Counts the direct children that have an open path below them. It returns 0 when the
+        /// node itself is mapped or every path below it is mapped, because recHasOpenPaths is then
         /// false for this node.
         /// </summary>
         private static long CountOpenPaths(Node poCurrentNode, Item poCalculationRoot)
@@ -367,8 +377,10 @@ namespace AccountingTree3
             string lsType = "";
             string lsFont = "";
             string lsTextSize = "";
+#if WINDOWS
             Color laColorText = System.Windows.Media.Colors.Black;
             Color laColorBack = System.Windows.Media.Colors.White;
+#endif
             string lwTooltip = "";
 
             using (var loFileReader = new System.IO.StreamReader(psFilename, System.Text.Encoding.UTF8, true))
@@ -424,6 +436,7 @@ namespace AccountingTree3
 
 
 
+#if WINDOWS
                         laColorText = System.Windows.Media.Colors.Black;
                         if (lsParts.Length > 5)
                         {
@@ -444,6 +457,7 @@ namespace AccountingTree3
                                 laColorBack = (Color)ColorConverter.ConvertFromString(lsParts[6].Trim());
                             }
                         }
+#endif
                         // background color (Color)
 
 
@@ -479,8 +493,10 @@ namespace AccountingTree3
 
                         if (lsTextSize != "") { lnItem.NodeTextSize = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(lsTextSize); }
 
+#if WINDOWS
                         lnItem.NodeForeColor = laColorText;
                         lnItem.NodeBackColor = laColorBack;
+#endif
                         lnItem.NodeMouseHoverText = lwTooltip;
                     }
 

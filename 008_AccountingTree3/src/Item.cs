@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+#if WINDOWS
 using System.Windows.Media;
+#endif
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 
@@ -73,6 +75,7 @@ namespace AccountingTree3
 
         private Dictionary<string, ComplexExpressionEvaluator> loComplexExpressionEvaluator;
         
+#if WINDOWS
         public Color NodeForeColor;
         public Color NodeBackColor;
         public Color NodeSelectedForeColor;
@@ -88,6 +91,7 @@ namespace AccountingTree3
         {
             get { return new SolidColorBrush(NodeSelectedForeColor); }
         }
+#endif
 
         public string NamespaceDisplay
         {
@@ -154,9 +158,11 @@ namespace AccountingTree3
             NodeTextStyle = "";
             NodeTextSize = 9;
             loComplexExpressionEvaluator = new Dictionary<string, ComplexExpressionEvaluator>();
+#if WINDOWS
             NodeForeColor = Colors.Black;
             NodeBackColor = Colors.Transparent;
             NodeSelectedForeColor = Colors.White;
+#endif
             Expanded = false;
             Expression = "";
             CalculatedNodes = new List<Node>();

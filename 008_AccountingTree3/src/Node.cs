@@ -5,7 +5,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
+#if WINDOWS
 using System.Windows.Media;
+#endif
 
 namespace AccountingTree3
 {
@@ -24,8 +26,10 @@ namespace AccountingTree3
         private string _CalculationFormat;
         private string _NodeTextStyle;
         private int _NodeTextSize;
+#if WINDOWS
         public Color NodeForeColor;
         public Color NodeBackColor;
+#endif
         private string _NodeMouseHoverText;
 
         private object _Tag;
@@ -111,6 +115,7 @@ namespace AccountingTree3
                 _NodeTextSize = value;
             }
         }
+#if WINDOWS
         public SolidColorBrush NodeForeground
         {
             get
@@ -125,6 +130,7 @@ namespace AccountingTree3
                 return new SolidColorBrush(NodeBackColor);
             }
         }
+#endif
         public string NodeMouseHoverText
         {
             get
@@ -661,8 +667,10 @@ namespace AccountingTree3
             this.CalculationFormat = "#.##0,00";
             this.NodeTextStyle = "";
             this.NodeTextSize = 9;
+#if WINDOWS
             this.NodeForeColor = Colors.Black;
             this.NodeBackColor = Colors.Transparent;
+#endif
             this.NodeMouseHoverText = "";
             this.Tag = null;
             this.CreatedOnImport = false;
@@ -684,8 +692,10 @@ namespace AccountingTree3
             this.CalculationFormat = "#.##0,00";
             this.NodeTextStyle = "";
             this.NodeTextSize = 9;
+#if WINDOWS
             this.NodeForeColor = Colors.Black;
             this.NodeBackColor = Colors.Transparent;
+#endif
             this.NodeMouseHoverText = "";
             this.Tag = null;
             this.CreatedOnImport = false;

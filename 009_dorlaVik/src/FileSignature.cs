@@ -35,6 +35,20 @@ public class FileSignature
         }
     }
 
+    /// <summary>
+    /// Joins base path and relative name with the separators of the running system, whether the
+    /// licence writes "\\" or "/".
+    /// </summary>
+    private string GetFullPath(string psBasePath)
+    {
+        return System.IO.Path.Join(ToLocalSeparators(psBasePath), ToLocalSeparators(RelativeFilename));
+    }
+
+    private static string ToLocalSeparators(string psPath)
+    {
+        return psPath?.Replace('\\', System.IO.Path.DirectorySeparatorChar).Replace('/', System.IO.Path.DirectorySeparatorChar);
+    }
+
     public FileSignature (string psFilename) {
         RelativeFilename = psFilename;
     }
@@ -51,9 +65,7 @@ public class FileSignature
                 // keine Signatur vorhanden -> FALSE
                 return false;
             }
-            // Plain concatenation: psBasePath must end with a separator, e.g. "C:\\app\\" +
-            // "bin\\x.dll".
-            var fileBytes = FileHandler.LoadFileByte(psBasePath + RelativeFilename);
+            var fileBytes = FileHandler.LoadFileByte(GetFullPath(psBasePath));
             bRet = poOwnerKey.VerifySignature(fileBytes, Signature);
         } catch (Exception ex) {
             ProjectData.SetProjectError(ex);
@@ -75,7 +87,7 @@ public class FileSignature
                 return false;
             }
 
-            var fileBytes = FileHandler.LoadFileByte(psBasePath + RelativeFilename);
+            var fileBytes = FileHandler.LoadFileByte(GetFullPath(psBasePath));
 
             var verifyHandler = new VerifyHandler();
             bRet = verifyHandler.VerifySignature(fileBytes, Signature, psPublicKey);

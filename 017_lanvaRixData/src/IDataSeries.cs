@@ -10,7 +10,16 @@ namespace lanvaRix.Data
         Decimal,
         Float,
         DateTime,
-        Bool
+        Bool,
+
+        // Categories for the series a chart template requires (ChartEngine.GetRequiredSeries)
+        Any,
+        NumberInteger,
+        NumberFloatingPoint,
+        DateAndTime,
+        DateOnly,
+        TimeOnly,
+        TimeSpan
     }
 
     /// <summary>

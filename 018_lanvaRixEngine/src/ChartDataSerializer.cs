@@ -112,14 +112,14 @@ internal static class ChartDataSerializer
 				IDataSeries built = dataType switch
 				{
 					SeriesDataType.String => ParseSeries(name, vals, e => e.GetString()),
-					SeriesDataType.Int32 => ParseSeries(name, vals, e => e.GetInt32()),
-					SeriesDataType.Int64 => ParseSeries(name, vals, e => e.GetInt64()),
+					SeriesDataType.Int => ParseSeries(name, vals, e => e.GetInt32()),
+					SeriesDataType.Long => ParseSeries(name, vals, e => e.GetInt64()),
 					SeriesDataType.Decimal => ParseSeries(name, vals, e => e.GetDecimal()),
 					SeriesDataType.Float => ParseSeries(name, vals, e => e.GetSingle()),
 					SeriesDataType.DateTime => ParseSeries(name, vals,
 						e => DateTime.Parse(e.GetString()!, CultureInfo.InvariantCulture,
 							DateTimeStyles.RoundtripKind)),
-					SeriesDataType.Boolean => ParseSeries(name, vals, e => e.GetBoolean()),
+					SeriesDataType.Bool => ParseSeries(name, vals, e => e.GetBoolean()),
 					_ => ParseSeries(name, vals, e => e.GetString()),
 				};
 

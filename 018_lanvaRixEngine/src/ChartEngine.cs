@@ -128,7 +128,7 @@ namespace lanvaRix.Engine
             var template = new Template.AxisChartTemplate
             {
                 Name = name,
-                ChartType = Template.ChartTemplateType.Bar100,
+                ChartType = Template.ChartTemplateType.FullStackedAxis,
                 DefaultSeriesType = Template.Settings.SeriesChartType.FullStackedBar
             };
             ApplyDefaultPalette(template);
@@ -144,7 +144,7 @@ namespace lanvaRix.Engine
             var template = new Template.AxisChartTemplate
             {
                 Name = name,
-                ChartType = Template.ChartTemplateType.HorizontalBar,
+                ChartType = Template.ChartTemplateType.HorizontalAxis,
                 DefaultSeriesType = Template.Settings.SeriesChartType.Bar
             };
             ApplyDefaultPalette(template);
@@ -160,7 +160,7 @@ namespace lanvaRix.Engine
             var template = new Template.AxisChartTemplate
             {
                 Name = name,
-                ChartType = Template.ChartTemplateType.HorizontalBar100,
+                ChartType = Template.ChartTemplateType.HorizontalFullStackedAxis,
                 DefaultSeriesType = Template.Settings.SeriesChartType.FullStackedBar
             };
             ApplyDefaultPalette(template);
@@ -173,12 +173,12 @@ namespace lanvaRix.Engine
         /// </summary>
         public Template.AxisChartTemplate CreateFullStackedLineTemplate(string name = "Dia: Linie 100 %")
         {
-            // Uses ChartType Bar100 together with a full-stacked line series type, so ChartType
+            // Uses ChartType FullStackedAxis together with a full-stacked line series type, so ChartType
             // alone does not tell bar from line here.
             var template = new Template.AxisChartTemplate
             {
                 Name = name,
-                ChartType = Template.ChartTemplateType.Bar100,
+                ChartType = Template.ChartTemplateType.FullStackedAxis,
                 DefaultSeriesType = Template.Settings.SeriesChartType.FullStackedLine
             };
             ApplyDefaultPalette(template);
@@ -191,11 +191,11 @@ namespace lanvaRix.Engine
         /// </summary>
         public Template.AxisChartTemplate CreateFullStackedAreaTemplate(string name = "Dia: Fläche 100 %")
         {
-            // Same as the line variant: ChartType Bar100 with a full-stacked area series type.
+            // Same as the line variant: ChartType FullStackedAxis with a full-stacked area series type.
             var template = new Template.AxisChartTemplate
             {
                 Name = name,
-                ChartType = Template.ChartTemplateType.Bar100,
+                ChartType = Template.ChartTemplateType.FullStackedAxis,
                 DefaultSeriesType = Template.Settings.SeriesChartType.FullStackedArea
             };
             ApplyDefaultPalette(template);
@@ -259,6 +259,7 @@ namespace lanvaRix.Engine
         /// </summary>
         public Data.DataSeries<T> CreateSeries<T>(string name, System.Collections.Generic.IEnumerable<T> values) => new(name, values);
 
+#if WINDOWS
         /// <summary>
         /// Ein Diagramm anhand eines Templates, Daten-Paketes und eines Renderers rendern
         /// </summary>
@@ -562,6 +563,7 @@ namespace lanvaRix.Engine
 
             renderer.ExportToPng(exportControl, filePath, width, height);
         }
+#endif
 
         // ================================================================
         // Größenauflösung
@@ -612,6 +614,7 @@ namespace lanvaRix.Engine
         // ContainerFile I/O
         // ================================================================
 
+#if WINDOWS
         /// <summary>
         /// Erstellt eine neue ChartContainerFile aus einem Template, einem Datenpaket und einem Renderer.
         /// </summary>
@@ -629,6 +632,7 @@ namespace lanvaRix.Engine
             // load time for name-based rendering to work.
             return ChartContainerFile.Create(template, data, renderer.DisplayName);
         }
+#endif
 
         /// <summary>
         /// Erstellt eine neue ChartContainerFile aus einem Template, einem Datenpaket und einem Renderernamen.
@@ -646,12 +650,14 @@ namespace lanvaRix.Engine
             return ChartContainerFile.Create(template, data, rendererName);
         }
 
+#if WINDOWS
         /// <summary>Speichert ein Template + Daten + Renderer-Name als Chart Container File.</summary>
         public void SaveContainerFile(string filePath,
                                       Template.ChartTemplate template,
                                       Data.ChartDataContainer data,
                                       IChartRenderer renderer) =>
             CreateContainerFile(template, data, renderer).Save(filePath);
+#endif
 
         /// <summary>Speichert ein Template + Daten + Renderer-Name als Chart Container File.</summary>
         public void SaveContainerFile(string filePath,
@@ -660,12 +666,14 @@ namespace lanvaRix.Engine
                                       string rendererName) =>
             CreateContainerFile(template, data, rendererName).Save(filePath);
 
+#if WINDOWS
         /// <summary>Serialisiert Template + Daten + Renderer-Name in einen übergebenen Stream.</summary>
         public void SaveContainerFile(System.IO.Stream stream,
                                       Template.ChartTemplate template,
                                       Data.ChartDataContainer data,
                                       IChartRenderer renderer) =>
             CreateContainerFile(template, data, renderer).Save(stream);
+#endif
 
         /// <summary>Serialisiert Template + Daten + Renderer-Name in einen übergebenen Stream.</summary>
         public void SaveContainerFile(System.IO.Stream stream,
@@ -1195,6 +1203,7 @@ namespace lanvaRix.Engine
             catch { return false; }
         }
 
+#if WINDOWS
         // ================================================================
         // Serialize Diagram and Data from the Chart Control
         // ================================================================
@@ -1226,6 +1235,7 @@ namespace lanvaRix.Engine
         /// </summary>
         public void SaveContainerFile(System.IO.Stream stream, System.Windows.FrameworkElement chartControl, IChartRenderer renderer)
             => CreateContainerFile(chartControl, renderer).Save(stream);
+#endif
 
         // ================================================================
         // Serie-Anforderungen

@@ -47,9 +47,9 @@ public static class ChartValidator {
             if (string.IsNullOrWhiteSpace(ann.Text))
                 result.Add($"{label}: Text darf nicht leer sein.");
 
-            // Only Coordinates mode carries X and Y, so other position modes skip these range
+            // Only Custom mode carries X and Y, so other position modes skip these range
             // checks.
-            if (ann.Position.Mode == AnnotationPositionMode.Coordinates) {
+            if (ann.Position.Mode == AnnotationPositionMode.Custom) {
                 AnnotationPosition pos = ann.Position;
                 // Relative positions must lie in 0–1 inclusive on each axis; absolute positions
                 // only need to be non-negative, with no upper bound checked here.
@@ -86,14 +86,14 @@ public static class ChartValidator {
 
         // A chart is checked either as 100% or as absolute, never both, so each series is judged
         // by exactly one of the two FullStacked rules.
-        if (template.ChartType is ChartTemplateType.StackedFullArea or ChartTemplateType.StackedFullBar)
+        if (template.ChartType is ChartTemplateType.FullStackedAxis or ChartTemplateType.HorizontalFullStackedAxis)
             ValidateFullStackedChart(template, effective, result);
         else
             ValidateAbsoluteChart(template, effective, result);
 
-        // StackedFullBar passes both this and the 100% check, so a series there must be
+        // HorizontalFullStackedAxis passes both this and the 100% check, so a series there must be
         // FullStackedBar to satisfy both rule sets.
-        if (template.ChartType is ChartTemplateType.Bar or ChartTemplateType.StackedFullBar)
+        if (template.ChartType is ChartTemplateType.HorizontalAxis or ChartTemplateType.HorizontalFullStackedAxis)
             ValidateHorizontalBarChart(template, effective, result);
     }
 
@@ -111,7 +111,7 @@ public static class ChartValidator {
 
         // The 100% charts have a fixed Y range, so any explicit Y bound is rejected even when Min
         // is below Max.
-        if (template.ChartType is ChartTemplateType.StackedFullArea or ChartTemplateType.StackedFullBar) {
+        if (template.ChartType is ChartTemplateType.FullStackedAxis or ChartTemplateType.HorizontalFullStackedAxis) {
             if (yAxis.Min.HasValue || yAxis.Max.HasValue)
                 result.Add("Y-Achse: Min/Max kann bei 100%-Diagrammen nicht verwendet werden – der Y-Bereich ist fest 0–100 %.");
         }
@@ -178,7 +178,7 @@ public static class ChartValidator {
         if (setup.PointCount is < 3 or > 1000)
             result.Add($"{context} Anzahl Datenpunkte ({setup.PointCount}) muss zwischen 3 und 1000 liegen.");
 
-        if (setup.SeriesType == PreviewXSeriesType.Numeric) {
+        if (setup.SeriesType == PreviewXSeriesType.Numerisch) {
             if (setup.NumericMin.HasValue && setup.NumericMax.HasValue && setup.NumericMin.Value >= setup.NumericMax.Value)
                 result.Add($"{context} X-Minimum ({setup.NumericMin.Value:G}) muss kleiner als X-Maximum ({setup.NumericMax.Value:G}) sein.");
         }
@@ -196,9 +196,9 @@ public static class ChartValidator {
     // -------------------------------------------------------------------------
 
     private static void ValidateRadialChart(RadialChartTemplate template, ChartValidationResult result) {
-        // Only Pie, Radar and Funnel are limited to a single series; other radial types accept
+        // Only Pie and Funnel are limited to a single series; other radial types accept
         // several.
-        if (template.ChartType is ChartTemplateType.Pie or ChartTemplateType.Radar or ChartTemplateType.Funnel) {
+        if (template.ChartType is ChartTemplateType.Pie or ChartTemplateType.Funnel) {
             if (template.Series.Count > 1)
                 result.Add($"{template.ChartType}-Diagramme dürfen nur eine Serie enthalten (vorhanden: {template.Series.Count}).");
         }
@@ -233,7 +233,7 @@ public static class ChartValidator {
 
     private static bool IsFullStacked(SeriesChartType type) =>
         type is SeriesChartType.FullStackedBar or SeriesChartType.FullStackedSplineArea
-            or SeriesChartType.FullStackedStackedBar or SeriesChartType.FullStackedStackedSplineArea
+            or SeriesChartType.FullStackedLine or SeriesChartType.FullStackedArea
             or SeriesChartType.FullStackedStepArea;
 
     private static bool IsRegularStacked(SeriesChartType type) =>

@@ -72,7 +72,8 @@ public static class CsvDataImporter
                 columnNames = Enumerable.Range(1, row.Length).Select(j => $"Spalte {j}").ToArray();
             }
 
-            rows.Add(row);
+            // The reader hands back a shared row buffer, so each preview row is copied.
+            rows.Add((string[])row.Clone());
         }
 
         // Empty file: the result is zero names and zero rows, never null.
@@ -264,8 +265,8 @@ public static class CsvDataImporter
     /// </summary>
     private static IDataSeries CreateSeries(string name, SeriesDataType type) => type switch
     {
-        SeriesDataType.Date => new DataSeries<DateTime>(name),
-        SeriesDataType.Int => new DataSeries<long>(name),
+        SeriesDataType.DateTime => new DataSeries<DateTime>(name),
+        SeriesDataType.Int or SeriesDataType.Long => new DataSeries<long>(name),
         SeriesDataType.Decimal => new DataSeries<decimal>(name),
         _ => new DataSeries<string>(name),
     };
@@ -281,7 +282,7 @@ public static class CsvDataImporter
     {
         switch (type)
         {
-            case SeriesDataType.Date:
+            case SeriesDataType.DateTime:
                 // An unparseable or blank cell becomes DateTime.MinValue (default) rather than
                 // being skipped, so row alignment across series is preserved.
                 DateTime parsedDate = string.IsNullOrWhiteSpace(raw)
@@ -294,6 +295,7 @@ public static class CsvDataImporter
                 break;
 
             case SeriesDataType.Int:
+            case SeriesDataType.Long:
                 // Int and Decimal cells that are blank or fail to parse become 0, which cannot be
                 // told apart from a real zero.
                 long intValue = !string.IsNullOrWhiteSpace(raw)

@@ -35,10 +35,9 @@ public interface IChartRenderer
     void Render(FrameworkElement chartControl, string templateJson, string dataJson,
         bool strictDataMatching = false)
     {
-        // A JSON literal null deserializes to null and is reported as ArgumentException. Malformed
-        // JSON instead raises JsonException from the serializer.
-        var template = JsonSerializer.Deserialize<ChartTemplate>(templateJson)
-            ?? throw new ArgumentException("Invalid template JSON.", nameof(templateJson));
+        // Reads the engine's wrapped template format as well as plain template JSON. A JSON literal
+        // null is reported as InvalidDataException, malformed JSON as JsonException.
+        var template = ChartTemplateSerializer.Deserialize(templateJson);
         var data = ChartDataSerializer.Deserialize(dataJson);
         Render(chartControl, template, data, strictDataMatching);
     }
@@ -53,8 +52,7 @@ public interface IChartRenderer
     {
         // Both streams are read from their current position and are left open, so disposing them
         // is up to the caller.
-        var template = JsonSerializer.Deserialize<ChartTemplate>(templateStream)
-            ?? throw new ArgumentException("Invalid template stream.", nameof(templateStream));
+        var template = ChartTemplateSerializer.Deserialize(templateStream);
         var data = ChartDataSerializer.Deserialize(dataStream);
         Render(chartControl, template, data, strictDataMatching);
     }

@@ -84,12 +84,12 @@ namespace lanvaRix.Engine
         /// </summary>
         private static string OaxTypeName(SeriesDataType type) => type switch
         {
-            SeriesDataType.Int32 => "Int32",
-            SeriesDataType.Int64 => "Int64",
+            SeriesDataType.Int => "Int32",
+            SeriesDataType.Long => "Int64",
             SeriesDataType.Decimal => "Decimal",
             SeriesDataType.Float => "Float",
             SeriesDataType.DateTime => "DateTime",
-            SeriesDataType.Boolean => "Boolean",
+            SeriesDataType.Bool => "Boolean",
             _ => "String",
         };
 
@@ -103,10 +103,10 @@ namespace lanvaRix.Engine
                     // importer reads with RoundtripKind.
                     writer.WriteStringValue(((DateTime)value).ToString("O", System.Globalization.CultureInfo.InvariantCulture));
                     break;
-                case SeriesDataType.Int64:
+                case SeriesDataType.Long:
                     writer.WriteNumberValue((long)value);
                     break;
-                case SeriesDataType.Int32:
+                case SeriesDataType.Int:
                     writer.WriteNumberValue((int)value);
                     break;
                 case SeriesDataType.Decimal:
@@ -115,7 +115,7 @@ namespace lanvaRix.Engine
                 case SeriesDataType.Float:
                     writer.WriteNumberValue((float)value);
                     break;
-                case SeriesDataType.Boolean:
+                case SeriesDataType.Bool:
                     writer.WriteBooleanValue((bool)value);
                     break;
                 default:

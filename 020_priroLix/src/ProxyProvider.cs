@@ -113,11 +113,11 @@ namespace priroLix
         public bool ProxyExists(Uri testUri, out string resultMessage, string targetName = "", bool detectTLS = true)
         {
             // Per-call state is cleared first, so nothing is left over from a previous detection.
-            // NeedsAuthentication is not cleared here.
             AuthSchema = "";
             AuthSchemata = null;
             SupportsSSO = false;
             IsAuthenticated = false;
+            NeedsAuthentication = false;
             resultMessage = "";
             if (!string.IsNullOrWhiteSpace(targetName))
             {

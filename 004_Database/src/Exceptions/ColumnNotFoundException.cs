@@ -10,7 +10,7 @@ namespace Database.Exceptions
         public string ColumnName;
         public string TableName;
 
-        public ColumnNotFoundException(string columnName, string tableName, int priority, Exception innerException = null) :
+        public ColumnNotFoundException(string columnName, string tableName, int priority = 100, Exception innerException = null) :
             base($"Column with name '{columnName}' does not exist in Table '{tableName}'", priority, innerException)
         {
             ColumnName = columnName;

@@ -10,7 +10,7 @@ namespace Database.Exceptions
         /// <summary>
         /// TableName is stored but does not appear in the message.
         /// </summary>
-        public DuplicateColumnException(string columnName, string tableName, int priority, Exception innerException = null) :
+        public DuplicateColumnException(string columnName, string tableName, int priority = 100, Exception innerException = null) :
             base($"Column {columnName} already exists", priority, innerException)
         {
             ColumnName = columnName;

@@ -113,7 +113,7 @@ namespace Database.Sets
                     Writer.Close();
                     Writer = null;
                 }
-                Reader = new IntReader(_DataSet.GetDataLocation(Database), 1000);
+                Reader = new IntReader(_DataSet.GetDataLocation(Database), 1000, true);
             }
             return Reader.ReadAt(index);
         }
@@ -236,7 +236,7 @@ namespace Database.Sets
             Writer?.Close();
 
             List<int> index = new List<int>();
-            using (IntReader r = new IntReader(_DataSet.GetDataLocation(Database), 1000))
+            using (IntReader r = new IntReader(_DataSet.GetDataLocation(Database), 1000, true))
             {
                 for (int i = 0; i < r.Count(); i++)
                 {

@@ -134,6 +134,24 @@ namespace Database.TableUtility
             return ret;
         }
 
+        /// <summary>
+        /// Same sort key as above, filled into sortKey in place (GetSortBytesLenght() bytes).
+        /// </summary>
+        internal void GetBytesAt(int index, bool[] ascendingPerColumn, ref Span<byte> sortKey, HashSet<int> longTextDict)
+        {
+            int start = 0;
+            for (int i = 0; i < Columns.Count; i++)
+            {
+                Columns[i].GetBytesAt(index, ascendingPerColumn[i], start, sortKey, longTextDict);
+                start += Columns[i].GetSortBytesLenght();
+            }
+
+            Span<byte> indexBytes = sortKey.Slice(start, 4);
+            BitConverter.TryWriteBytes(indexBytes, index);
+            if (BitConverter.IsLittleEndian)
+            { indexBytes.Reverse(); }
+        }
+
         internal int GetSortBytesLenght()
         {
             int byteLen = 0;
@@ -344,12 +362,12 @@ namespace Database.TableUtility
             // one for each entry in order.
             BaseColumnHandler?[] cols = new BaseColumnHandler[colNames.Length];
 
-            List<string> newNames = ColumnHelper.FindNames(colNames);
+            List<string> newNames = ColumnHelper.FindNames(colNames, []);
 
             // create columns
             for (int i = 0; i < cols.Length; i++)
             {
-                cols[i] = BaseColumnHandler.CreateColumnHandler(database, newNames[i], types[i]);
+                cols[i] = BaseColumnHandler.CreateColumnHandler(database, newNames[i], types[i], isOriginal: true);
                 // When given, dataFormats must be at least as long as colNames.
                 if (dataFormats != null) { cols[i].DataFormat = dataFormats[i]; }
             }
@@ -364,12 +382,12 @@ namespace Database.TableUtility
         {
             BaseColumnHandler?[] cols = new BaseColumnHandler[colNames.Length];
 
-            List<string> newNames = ColumnHelper.FindNames(colNames);
+            List<string> newNames = ColumnHelper.FindNames(colNames, []);
 
             // create columns
             for (int i = 0; i < cols.Length; i++)
             {
-                cols[i] = BaseColumnHandler.CreateColumnHandler(database, newNames[i], type);
+                cols[i] = BaseColumnHandler.CreateColumnHandler(database, newNames[i], type, isOriginal: true);
             }
 
             return new ColumnConnector(cols);

@@ -97,10 +97,10 @@ internal static class CsvWriter
         {
             SeriesDataType.DateTime => ((DateTime)value).ToString(DateTimeFormat, CultureInfo.InvariantCulture),
             SeriesDataType.Long     => ((long)value).ToString(CultureInfo.InvariantCulture),
-            SeriesDataType.Integer  => ((int)value).ToString(CultureInfo.InvariantCulture),
+            SeriesDataType.Int  => ((int)value).ToString(CultureInfo.InvariantCulture),
             SeriesDataType.Decimal  => ((decimal)value).ToString(culture),
             SeriesDataType.Float    => ((float)value).ToString(culture),
-            SeriesDataType.Boolean  => ((bool)value).ToString(CultureInfo.InvariantCulture),
+            SeriesDataType.Bool  => ((bool)value).ToString(CultureInfo.InvariantCulture),
             _                       => (value.ToString() ?? "")
         };
 }

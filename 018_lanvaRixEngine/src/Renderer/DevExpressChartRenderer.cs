@@ -11,9 +11,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using DevExpress.Xpf.Charts;
 using lanvaRix.Data;
-using lanvaRix.Engine.MinMaxLod;
 using lanvaRix.Template;
-using lanvaRix.Template.Readers;
 using lanvaRix.Template.Settings;
 
 namespace lanvaRix.Engine.Renderer;
@@ -218,13 +216,13 @@ public class DevExpressChartRenderer : IChartRenderer
 
     private static Diagram BuildDiagram(ChartTemplate template)
     {
-        if (template.ChartType is ChartTemplateType.Bar or ChartTemplateType.BarStacked
-            or ChartTemplateType.BarHorizontal or ChartTemplateType.BarHorizontalStacked)
+        if (template.ChartType is ChartTemplateType.Axis or ChartTemplateType.FullStackedAxis
+            or ChartTemplateType.HorizontalAxis or ChartTemplateType.HorizontalFullStackedAxis)
         {
             var diagram = new XYDiagram2D
             {
                 DefaultPane = new Pane(),
-                Rotated = template.ChartType is ChartTemplateType.BarHorizontal or ChartTemplateType.BarHorizontalStacked,
+                Rotated = template.ChartType is ChartTemplateType.HorizontalAxis or ChartTemplateType.HorizontalFullStackedAxis,
             };
             if (template is IHasAxes hasAxes)
             {
@@ -389,41 +387,41 @@ public class DevExpressChartRenderer : IChartRenderer
 
         switch (template.Legend.Position)
         {
-            case LegendPosition.Top:
+            case LegendPosition.TopOutside:
                 legend.HorizontalPosition = HorizontalPosition.Center;
                 legend.VerticalPosition = VerticalPosition.TopOutside;
                 legend.Orientation = System.Windows.Controls.Orientation.Horizontal;
                 break;
-            case LegendPosition.Bottom:
+            case LegendPosition.BottomOutside:
                 legend.HorizontalPosition = HorizontalPosition.Center;
                 legend.VerticalPosition = VerticalPosition.BottomOutside;
                 legend.Orientation = System.Windows.Controls.Orientation.Horizontal;
                 break;
-            case LegendPosition.Left:
+            case LegendPosition.LeftOutside:
                 legend.HorizontalPosition = HorizontalPosition.LeftOutside;
                 legend.VerticalPosition = VerticalPosition.Center;
                 legend.Orientation = System.Windows.Controls.Orientation.Vertical;
                 break;
-            case LegendPosition.Right:
+            case LegendPosition.RightOutside:
                 legend.HorizontalPosition = HorizontalPosition.RightOutside;
                 legend.VerticalPosition = VerticalPosition.Center;
                 legend.Orientation = System.Windows.Controls.Orientation.Vertical;
                 break;
-            case LegendPosition.ChartTopLeft:
+            case LegendPosition.LeftTop:
                 legend.HorizontalPosition = HorizontalPosition.Left;
                 legend.VerticalPosition = VerticalPosition.Top;
                 // Inside positions keep the default orientation. Only the four outside positions
                 // set one.
                 break;
-            case LegendPosition.ChartBottomLeft:
+            case LegendPosition.LeftBottom:
                 legend.HorizontalPosition = HorizontalPosition.Left;
                 legend.VerticalPosition = VerticalPosition.Bottom;
                 break;
-            case LegendPosition.ChartBottomRight:
+            case LegendPosition.RightBottom:
                 legend.HorizontalPosition = HorizontalPosition.Right;
                 legend.VerticalPosition = VerticalPosition.Bottom;
                 break;
-            case LegendPosition.ChartTopRight:
+            case LegendPosition.RightTop:
             default:
                 legend.HorizontalPosition = HorizontalPosition.Right;
                 legend.VerticalPosition = VerticalPosition.Top;
@@ -492,8 +490,8 @@ public class DevExpressChartRenderer : IChartRenderer
         ScaleType argScaleType = argSeries?.DataType switch
         {
             null => ScaleType.Numerical,
-            SeriesDataType.Double  => ScaleType.Numerical,
-            SeriesDataType.Integer => ScaleType.Numerical,
+            SeriesDataType.Float  => ScaleType.Numerical,
+            SeriesDataType.Int => ScaleType.Numerical,
             SeriesDataType.Long    => ScaleType.Numerical,
             SeriesDataType.Decimal => ScaleType.Numerical,
             SeriesDataType.DateTime => ScaleType.DateTime,
@@ -554,7 +552,7 @@ public class DevExpressChartRenderer : IChartRenderer
 
             // The series type falls back to the template's DefaultSeriesType, and then to Bar,
             // which radial templates always get.
-            var seriesType = st.ChartType != SeriesChartType.Default
+            var seriesType = st.ChartType != SeriesChartType.UseChartDefault
                 ? st.ChartType
                 : ((template as AxisChartTemplate)?.DefaultSeriesType ?? SeriesChartType.Bar);
             var dxSeries = CreateDxSeries(seriesType, template.ChartType);
@@ -573,7 +571,7 @@ public class DevExpressChartRenderer : IChartRenderer
                 // Radial charts keep DX's own overlap handling and show argument, value and
                 // percentage. XY charts hide labels that overlap.
                 bool allowOverlap = template.ChartType is ChartTemplateType.Pie or ChartTemplateType.Funnel
-                                                       or ChartTemplateType.DonutPie or ChartTemplateType.NestedDonut;
+                                                       or ChartTemplateType.Donut or ChartTemplateType.NestedDonut;
                 dxSeries.Label = new SeriesLabel
                 {
                     TextPattern = allowOverlap
@@ -599,7 +597,7 @@ public class DevExpressChartRenderer : IChartRenderer
             }
 
             // Pin marker: own settings (model + size) instead of the DX default.
-            if (seriesType is SeriesChartType.LineScatter or SeriesChartType.Point)
+            if (seriesType is SeriesChartType.ScatterLine or SeriesChartType.Point)
             {
                 if (dxSeries is DevExpress.Xpf.Charts.ISupportMarker2D markerSupport)
                 {
@@ -686,7 +684,7 @@ public class DevExpressChartRenderer : IChartRenderer
 
     /// <summary>
     /// Marker model for a pin marker. Returns null for unknown /
-    /// NoMarker → the default model is kept.
+    /// Default → the default model is kept.
     /// </summary>
     private static Marker2DModel? CreateMarkerModel(SeriesMarkerKind kind) => kind switch
     {
@@ -694,7 +692,7 @@ public class DevExpressChartRenderer : IChartRenderer
         SeriesMarkerKind.Square => new SquareMarker2DModel(),
         SeriesMarkerKind.Diamond => new DiamondMarker2DModel(),
         SeriesMarkerKind.Triangle => new TriangleMarker2DModel(),
-        SeriesMarkerKind.TriangleDown => new InvertedTriangleMarker2DModel(),
+        SeriesMarkerKind.InvertedTriangle => new InvertedTriangleMarker2DModel(),
         SeriesMarkerKind.Star => new StarMarker2DModel(),
         SeriesMarkerKind.Cross => new CrossMarker2DModel(),
         SeriesMarkerKind.Plus => new PlusMarker2DModel(),
@@ -713,14 +711,14 @@ public class DevExpressChartRenderer : IChartRenderer
         SquareMarker2DModel => SeriesMarkerKind.Square,
         DiamondMarker2DModel => SeriesMarkerKind.Diamond,
         TriangleMarker2DModel => SeriesMarkerKind.Triangle,
-        InvertedTriangleMarker2DModel => SeriesMarkerKind.TriangleDown,
+        InvertedTriangleMarker2DModel => SeriesMarkerKind.InvertedTriangle,
         StarMarker2DModel => SeriesMarkerKind.Star,
         CrossMarker2DModel => SeriesMarkerKind.Cross,
         PlusMarker2DModel => SeriesMarkerKind.Plus,
         RingMarker2DModel => SeriesMarkerKind.Ring,
         PentagonMarker2DModel => SeriesMarkerKind.Pentagon,
         PolygonMarker2DModel => SeriesMarkerKind.Polygon,
-        _ => SeriesMarkerKind.NoMarker,
+        _ => SeriesMarkerKind.Default,
     };
 
     private static Series? CreateDxSeries(SeriesChartType type, ChartTemplateType containerType) =>
@@ -736,7 +734,7 @@ public class DevExpressChartRenderer : IChartRenderer
                 LegendTextPattern = "{A}: {V:F2}",
                 Model = new SimplePie2DModel(),
             },
-            ChartTemplateType.DonutPie => new PieSeries2D
+            ChartTemplateType.Donut => new PieSeries2D
             {
                 LegendTextPattern = "{A}: {V:F2}",
                 Model = new SimplePie2DModel(),
@@ -756,36 +754,36 @@ public class DevExpressChartRenderer : IChartRenderer
                 {
                     Model = new BorderlessGradientBar2DModel()
                 },
-                SeriesChartType.BarStacked => new BarSideBySideStackedSeries2D
+                SeriesChartType.StackedBar => new BarSideBySideStackedSeries2D
                 {
                     Model = new BorderlessGradientBar2DModel()
                 },
-                SeriesChartType.BarFullStacked => new BarSideBySideFullStackedSeries2D
+                SeriesChartType.FullStackedBar => new BarSideBySideFullStackedSeries2D
                 {
                     Model = new BorderlessGradientBar2DModel()
                 },
-                SeriesChartType.WaterfallBar => new WaterfallSeries2D(),
+                SeriesChartType.Waterfall => new WaterfallSeries2D(),
                 SeriesChartType.Line => new LineSeries2D
                 {
                     ShowIsolatedPoints = true,
                 },
-                SeriesChartType.LineSpline => new SplineSeries2D(),
-                SeriesChartType.LineStep => new LineStepSeries2D(),
-                SeriesChartType.LineScatter => new LineScatterSeries2D
+                SeriesChartType.Spline => new SplineSeries2D(),
+                SeriesChartType.StepLine => new LineStepSeries2D(),
+                SeriesChartType.ScatterLine => new LineScatterSeries2D
                 {
                     MarkerVisible = true
                 },
-                SeriesChartType.LineStacked => new LineStackedSeries2D(),
-                SeriesChartType.LineFullStacked => new LineFullStackedSeries2D(),
+                SeriesChartType.StackedLine => new LineStackedSeries2D(),
+                SeriesChartType.FullStackedLine => new LineFullStackedSeries2D(),
                 SeriesChartType.Area => new AreaSeries2D(),
-                SeriesChartType.AreaSpline => new SplineAreaSeries2D(),
-                SeriesChartType.AreaStep => new AreaStepSeries2D(),
-                SeriesChartType.AreaStacked => new AreaStackedSeries2D(),
-                SeriesChartType.AreaSplineStacked => new SplineAreaStackedSeries2D(),
-                SeriesChartType.AreaStepStacked => new AreaStepStackedSeries2D(),
-                SeriesChartType.AreaFullStacked => new AreaFullStackedSeries2D(),
-                SeriesChartType.AreaSplineFullStacked => new SplineAreaFullStackedSeries2D(),
-                SeriesChartType.AreaStepFullStacked => new AreaStepFullStackedSeries2D(),
+                SeriesChartType.SplineArea => new SplineAreaSeries2D(),
+                SeriesChartType.StepArea => new AreaStepSeries2D(),
+                SeriesChartType.StackedArea => new AreaStackedSeries2D(),
+                SeriesChartType.StackedSplineArea => new SplineAreaStackedSeries2D(),
+                SeriesChartType.StackedStepArea => new AreaStepStackedSeries2D(),
+                SeriesChartType.FullStackedArea => new AreaFullStackedSeries2D(),
+                SeriesChartType.FullStackedSplineArea => new SplineAreaFullStackedSeries2D(),
+                SeriesChartType.FullStackedStepArea => new AreaStepFullStackedSeries2D(),
                 SeriesChartType.Point => new PointSeries2D(),
                 // SimpleDiagram2D charts (Pie / Funnel / Donut / NestedDonut)
                 // dispatch on containerType above and never reach here.
@@ -917,11 +915,11 @@ public class DevExpressChartRenderer : IChartRenderer
             if (posMargin != default)
                 dxAnnotation.Margin = posMargin;
 
-            if (ann.Position.Mode == AnnotationPositionMode.Absolute && ann.Position.Relative)
+            if (ann.Position.Mode == AnnotationPositionMode.Custom && ann.Position.Relative)
             {
                 // A null pane on non-XY diagrams leaves the target null, and the handler then
                 // falls back to the chart size.
-                FrameworkElement? target = ann.Position.Anchor == AnnotationAnchor.Pane ? pane : diagram;
+                FrameworkElement? target = ann.Position.Anchor == AnnotationAnchor.PlotPanel ? pane : diagram;
                 (relativeDeferred ??= []).Add((dxAnnotation, ann.Position, target));
             }
         }
@@ -971,9 +969,9 @@ public class DevExpressChartRenderer : IChartRenderer
     {
         // Only the Pane anchor uses the pane. On a SimpleDiagram2D the pane is null, so such
         // annotations have no dock target.
-        IDockTarget? dockTarget = pos.Anchor == AnnotationAnchor.Pane ? pane : diagram as IDockTarget;
+        IDockTarget? dockTarget = pos.Anchor == AnnotationAnchor.PlotPanel ? pane : diagram as IDockTarget;
 
-        if (pos.Mode == AnnotationPositionMode.Absolute)
+        if (pos.Mode == AnnotationPositionMode.Custom)
         {
             if (!pos.Relative)
                 // Pure pixel offset from the pane/diagram origin.
@@ -999,21 +997,21 @@ public class DevExpressChartRenderer : IChartRenderer
 
         var (horizontal, vertical) = pos.Preset switch
         {
-            AnnotationPresetPosition.TopLeft =>
+            AnnotationPresetPosition.LeftTop =>
                 (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Top),
-            AnnotationPresetPosition.BottomLeft =>
+            AnnotationPresetPosition.LeftBottom =>
                 (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Bottom),
-            AnnotationPresetPosition.CenterLeft =>
+            AnnotationPresetPosition.Left =>
                 (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Center),
-            AnnotationPresetPosition.CenterRight =>
+            AnnotationPresetPosition.Right =>
                 (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Center),
-            AnnotationPresetPosition.TopCenter =>
+            AnnotationPresetPosition.Top =>
                 (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Top),
-            AnnotationPresetPosition.BottomCenter =>
+            AnnotationPresetPosition.Bottom =>
                 (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Bottom),
-            AnnotationPresetPosition.TopRight =>
+            AnnotationPresetPosition.RightTop =>
                 (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Top),
-            AnnotationPresetPosition.BottomRight =>
+            AnnotationPresetPosition.RightBottom =>
                 (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Bottom),
             AnnotationPresetPosition.Center =>
                 (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Center),
@@ -1078,8 +1076,8 @@ public class DevExpressChartRenderer : IChartRenderer
             // Only full-stacked series count as stacked here. Plain stacked bar, line and area
             // series are detected as non-stacked.
             return xy.Rotated
-                ? (anyStacked ? ChartTemplateType.BarHorizontalStacked : ChartTemplateType.BarHorizontal)
-                : (anyStacked ? ChartTemplateType.BarStacked : ChartTemplateType.Bar);
+                ? (anyStacked ? ChartTemplateType.HorizontalFullStackedAxis : ChartTemplateType.HorizontalAxis)
+                : (anyStacked ? ChartTemplateType.FullStackedAxis : ChartTemplateType.Axis);
         }
 
         if (chart.Diagram is SimpleDiagram2D)
@@ -1092,22 +1090,22 @@ public class DevExpressChartRenderer : IChartRenderer
             {
                 NestedDonutSeries2D => ChartTemplateType.NestedDonut,
                 PieSeries2D p when p.HoleRadiusPercent == 0 => ChartTemplateType.Pie,
-                PieSeries2D => ChartTemplateType.DonutPie,
+                PieSeries2D => ChartTemplateType.Donut,
                 FunnelSeries2D => ChartTemplateType.Funnel,
                 _ => ChartTemplateType.Pie,
             };
         }
 
-        return ChartTemplateType.Bar;
+        return ChartTemplateType.Axis;
     }
 
     private static ChartTemplate BuildExtractedTemplate(ChartControl chart, ChartTemplateType type)
     {
         bool isAxisChart =
-            type == ChartTemplateType.Bar ||
-            type == ChartTemplateType.BarStacked ||
-            type == ChartTemplateType.BarHorizontal ||
-            type == ChartTemplateType.BarHorizontalStacked;
+            type == ChartTemplateType.Axis ||
+            type == ChartTemplateType.FullStackedAxis ||
+            type == ChartTemplateType.HorizontalAxis ||
+            type == ChartTemplateType.HorizontalFullStackedAxis;
 
         var xySecondaryIds = new Dictionary<SecondaryAxisY2D, string>();
 
@@ -1186,10 +1184,10 @@ public class DevExpressChartRenderer : IChartRenderer
                 ShowInLegend = dxSeries.ShowInLegend,
                 ShowPointLabels = dxSeries.LabelsVisibility && dxSeries.Label?.TextPattern == "{A}",
                 ShowDataPointValues = dxSeries.LabelsVisibility && dxSeries.Label?.TextPattern == "{V}",
-                ChartType = isAxisChart ? ReverseSeriesType(dxSeries) : SeriesChartType.Default,
+                ChartType = isAxisChart ? ReverseSeriesType(dxSeries) : SeriesChartType.UseChartDefault,
                 MarkerKind = dxSeries is DevExpress.Xpf.Charts.ISupportMarker2D ms2
                     ? ReverseMarkerKind(ms2.MarkerModel)
-                    : SeriesMarkerKind.NoMarker,
+                    : SeriesMarkerKind.Default,
                 MarkerSize = dxSeries is DevExpress.Xpf.Charts.ISupportMarker2D ms ? ms.MarkerSize : 10,
                 LineWidth = dxSeries is LineSeries2D ls && ls.LineStyle is { Thickness: int lt } ? lt : 2,
             };
@@ -1399,24 +1397,24 @@ public class DevExpressChartRenderer : IChartRenderer
         // Exact type comparison, not "is". Derived series classes would otherwise match their base
         // first, for example a full-stacked type under its stacked base.
         if (type == typeof(BarSideBySideSeries2D))             return SeriesChartType.Bar;
-        if (type == typeof(BarSideBySideStackedSeries2D))      return SeriesChartType.BarStacked;
-        if (type == typeof(BarSideBySideFullStackedSeries2D))  return SeriesChartType.BarFullStacked;
-        if (type == typeof(WaterfallSeries2D))                 return SeriesChartType.WaterfallBar;
+        if (type == typeof(BarSideBySideStackedSeries2D))      return SeriesChartType.StackedBar;
+        if (type == typeof(BarSideBySideFullStackedSeries2D))  return SeriesChartType.FullStackedBar;
+        if (type == typeof(WaterfallSeries2D))                 return SeriesChartType.Waterfall;
         if (type == typeof(LineSeries2D))                      return SeriesChartType.Line;
-        if (type == typeof(SplineSeries2D))                    return SeriesChartType.LineSpline;
-        if (type == typeof(LineStepSeries2D))                  return SeriesChartType.LineStep;
-        if (type == typeof(LineScatterSeries2D))               return SeriesChartType.LineScatter;
-        if (type == typeof(LineStackedSeries2D))               return SeriesChartType.LineStacked;
-        if (type == typeof(LineFullStackedSeries2D))           return SeriesChartType.LineFullStacked;
+        if (type == typeof(SplineSeries2D))                    return SeriesChartType.Spline;
+        if (type == typeof(LineStepSeries2D))                  return SeriesChartType.StepLine;
+        if (type == typeof(LineScatterSeries2D))               return SeriesChartType.ScatterLine;
+        if (type == typeof(LineStackedSeries2D))               return SeriesChartType.StackedLine;
+        if (type == typeof(LineFullStackedSeries2D))           return SeriesChartType.FullStackedLine;
         if (type == typeof(AreaSeries2D))                      return SeriesChartType.Area;
-        if (type == typeof(SplineAreaSeries2D))                return SeriesChartType.AreaSpline;
-        if (type == typeof(AreaStepSeries2D))                  return SeriesChartType.AreaStep;
-        if (type == typeof(AreaStackedSeries2D))               return SeriesChartType.AreaStacked;
-        if (type == typeof(SplineAreaStackedSeries2D))         return SeriesChartType.AreaSplineStacked;
-        if (type == typeof(AreaStepStackedSeries2D))           return SeriesChartType.AreaStepStacked;
-        if (type == typeof(AreaFullStackedSeries2D))           return SeriesChartType.AreaFullStacked;
-        if (type == typeof(SplineAreaFullStackedSeries2D))     return SeriesChartType.AreaSplineFullStacked;
-        if (type == typeof(AreaStepFullStackedSeries2D))       return SeriesChartType.AreaStepFullStacked;
+        if (type == typeof(SplineAreaSeries2D))                return SeriesChartType.SplineArea;
+        if (type == typeof(AreaStepSeries2D))                  return SeriesChartType.StepArea;
+        if (type == typeof(AreaStackedSeries2D))               return SeriesChartType.StackedArea;
+        if (type == typeof(SplineAreaStackedSeries2D))         return SeriesChartType.StackedSplineArea;
+        if (type == typeof(AreaStepStackedSeries2D))           return SeriesChartType.StackedStepArea;
+        if (type == typeof(AreaFullStackedSeries2D))           return SeriesChartType.FullStackedArea;
+        if (type == typeof(SplineAreaFullStackedSeries2D))     return SeriesChartType.FullStackedSplineArea;
+        if (type == typeof(AreaStepFullStackedSeries2D))       return SeriesChartType.FullStackedStepArea;
         if (type == typeof(PointSeries2D))                     return SeriesChartType.Point;
         return SeriesChartType.Bar;
     }
@@ -1531,17 +1529,17 @@ public class DevExpressChartRenderer : IChartRenderer
 
         if (legend.Title?.Content is string t) s.Title = t;
 
-        // Unmatched combinations fall back to ChartTopRight, as the render default does.
+        // Unmatched combinations fall back to RightTop, as the render default does.
         s.Position = (legend.HorizontalPosition, legend.VerticalPosition) switch
         {
-            (HorizontalPosition.Center, VerticalPosition.TopOutside) => LegendPosition.Top,
-            (HorizontalPosition.Center, VerticalPosition.BottomOutside) => LegendPosition.Bottom,
-            (HorizontalPosition.LeftOutside, VerticalPosition.Center) => LegendPosition.Left,
-            (HorizontalPosition.RightOutside, VerticalPosition.Center) => LegendPosition.Right,
-            (HorizontalPosition.Left, VerticalPosition.Top) => LegendPosition.ChartTopLeft,
-            (HorizontalPosition.Left, VerticalPosition.Bottom) => LegendPosition.ChartBottomLeft,
-            (HorizontalPosition.Right, VerticalPosition.Bottom) => LegendPosition.ChartBottomRight,
-            _ => LegendPosition.ChartTopRight,
+            (HorizontalPosition.Center, VerticalPosition.TopOutside) => LegendPosition.TopOutside,
+            (HorizontalPosition.Center, VerticalPosition.BottomOutside) => LegendPosition.BottomOutside,
+            (HorizontalPosition.LeftOutside, VerticalPosition.Center) => LegendPosition.LeftOutside,
+            (HorizontalPosition.RightOutside, VerticalPosition.Center) => LegendPosition.RightOutside,
+            (HorizontalPosition.Left, VerticalPosition.Top) => LegendPosition.LeftTop,
+            (HorizontalPosition.Left, VerticalPosition.Bottom) => LegendPosition.LeftBottom,
+            (HorizontalPosition.Right, VerticalPosition.Bottom) => LegendPosition.RightBottom,
+            _ => LegendPosition.RightTop,
         };
 
         return s;
@@ -1582,8 +1580,8 @@ public class DevExpressChartRenderer : IChartRenderer
         {
             // A null or diagram dock target is read back as the Diagram anchor.
             var anchor = fp.DockTarget is Pane
-                ? AnnotationAnchor.Pane
-                : AnnotationAnchor.Diagram;
+                ? AnnotationAnchor.PlotPanel
+                : AnnotationAnchor.ChartCanvas;
 
             // Pixel mode: HorizontalAlignment=Left and VerticalAlignment=Top
             // are the defaults set during BuildAnnotationPosition. Detection: if
@@ -1599,7 +1597,7 @@ public class DevExpressChartRenderer : IChartRenderer
             {
                 exported.Position = new AnnotationPosition
                 {
-                    Mode = AnnotationPositionMode.Absolute,
+                    Mode = AnnotationPositionMode.Custom,
                     Anchor = anchor,
                     X = ann.Margin.Left,
                     Y = ann.Margin.Top,
@@ -1610,15 +1608,15 @@ public class DevExpressChartRenderer : IChartRenderer
             {
                 var preset = (fp.HorizontalAlignment, fp.VerticalAlignment) switch
                 {
-                    (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Top) => AnnotationPresetPosition.TopLeft,
-                    (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.BottomLeft,
-                    (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Center) => AnnotationPresetPosition.CenterLeft,
-                    (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Center) => AnnotationPresetPosition.CenterRight,
-                    (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.BottomRight,
-                    (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Top) => AnnotationPresetPosition.TopCenter,
-                    (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.BottomCenter,
+                    (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Top) => AnnotationPresetPosition.LeftTop,
+                    (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.LeftBottom,
+                    (AnnotationHorizontalAlignment.Left, AnnotationVerticalAlignment.Center) => AnnotationPresetPosition.Left,
+                    (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Center) => AnnotationPresetPosition.Right,
+                    (AnnotationHorizontalAlignment.Right, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.RightBottom,
+                    (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Top) => AnnotationPresetPosition.Top,
+                    (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Bottom) => AnnotationPresetPosition.Bottom,
                     (AnnotationHorizontalAlignment.Center, AnnotationVerticalAlignment.Center) => AnnotationPresetPosition.Center,
-                    _ => AnnotationPresetPosition.TopRight,
+                    _ => AnnotationPresetPosition.RightTop,
                 };
                 exported.Position = new AnnotationPosition
                 {

@@ -35,7 +35,7 @@ namespace IO.Reader
             int i = (IndexSetReader.ReadNext());
             if (i == -1)
                 return null;
-            return this.ReadAt(i);
+            return base.ReadAt(i);
         }
 
         /// <summary>

@@ -305,6 +305,69 @@ public partial class LanguageHandler
                 public string T_MaintenanceDialogProxyCheckSuccessProxy = "Verbindungstest erfolgreich.\r\n\r\nDer Updateserver wurde über den konfigurierten Proxy erreicht.";
                 public string T_MaintenanceDialogProxyCheckSuccessDirect = "Verbindungstest erfolgreich.\r\n\r\nDer Updateserver wurde direkt erreicht (es ist kein Proxy aktiv).";
 
+
+                // MCP, Schlagworte, Signatur, Bestandsliste, Hervorhebung, Schnappschuss
+                public string T1_ColumnFormatNotApplicable = "@Das Format '{0}' kann auf diese Spalte nicht angewendet werden.";
+                public string T1_KeywordsCopiedClipboard = "@{0} Schlagworte wurden in die Zwischenablage kopiert.";
+                public string T_KeywordsClipboardEmpty = "@Die Zwischenablage enthält keine Schlagworte.";
+                public string T_SignatureCopiedClipboard = "@Die Signatur wurde in die Zwischenablage kopiert.";
+                public string T3_CustomerLegacyListCreated = "@Die Bestandsliste für '{0}' mit {1} Einträgen wurde erstellt:\r\n{2}";
+                public string T_CustomerLegacyListInputMissing = "@Bitte Herstellerschlüssel, Kunde und Zieldatei angeben.";
+                public string T_StatusInfoMcpListenerStopped = "@Der MCP-Server wurde wegen eines Fehlers beendet.";
+                public string T_StatusInfoMcpSelectActivated = "@Diese Instanz wurde für den KI-Client ausgewählt.";
+                public string T_StatusInfoMcpSelectExpired = "@Die Auswahlanfrage des KI-Clients ist abgelaufen.";
+                public string T_StatusInfoMcpSelectFailed = "@Die Instanz konnte nicht ausgewählt werden.";
+                public string T_StatusInfoMcpSelectTooLate = "@Die Auswahlanfrage war bereits abgelaufen.";
+                public string T2_StatusInfoMcpToolOk = "@MCP: Werkzeug '{0}' ausgeführt (Datenklasse {1}).";
+                public string T2_StatusInfoMcpToolDenied = "@MCP: Werkzeug '{0}' abgelehnt (Datenklasse {1}).";
+                public string T2_StatusInfoMcpToolFailed = "@MCP: Werkzeug '{0}' fehlgeschlagen (Datenklasse {1}).";
+                public string T_McpPinPrompt = "@Bitte die 5-stellige PIN eingeben, die der openAnalyzerX in der Statusleiste anzeigt.";
+                public string T_McpSubnodesIncluded = "@mit Unterknoten";
+                public string T_McpSubnodesExcluded = "@ohne Unterknoten";
+                public string T_McpMovePositionBefore = "@vor";
+                public string T_McpMovePositionAfter = "@nach";
+                public string T_McpMovePositionInside = "@in";
+                public string T_McpColumnMappingModeSelection = "@Spaltenauswahl";
+                public string T_McpColumnMappingModeSort = "@Sortierung";
+                public string T_McpColumnMappingModeAggregation = "@Aggregation";
+                public string T_McpShowNodePrompt = "@Der KI-Client möchte den Knoten '{0}' anzeigen. Zulassen?";
+                public string T_McpShowNodeSubtreePrompt = "@Der KI-Client möchte den Knoten '{0}' mit allen Unterknoten anzeigen. Zulassen?";
+                public string T_McpRenameNodePrompt = "@Der KI-Client möchte einen Knoten in '{0}' umbenennen. Zulassen?";
+                public string T_McpMoveNodePrompt = "@Der KI-Client möchte den Knoten {0} {1} '{2}' verschieben. Vorhandene Ergebnisse werden verworfen. Zulassen?";
+                public string T_McpMoveNodePromptNoResults = "@Der KI-Client möchte den Knoten {0} {1} '{2}' verschieben. Zulassen?";
+                public string T_McpCopyNodePrompt = "@Der KI-Client möchte den Knoten {0} {1} '{2}' kopieren. Zulassen?";
+                public string T_McpReadAppSourcePrompt = "@Der KI-Client möchte den Quellcode von '{0}' lesen ({1} Skripte, {2} Zeichen). Zulassen?";
+                public string T_McpMarkCustomAppPrompt = "@Der KI-Client möchte '{0}' ({1} Knoten) als geprüft markieren. Zulassen?";
+                public string T_McpInsertBranchPrompt = "@Der KI-Client möchte einen Zweig mit {0} Knoten in '{1}' einfügen. Zulassen?";
+                public string T_McpInsertNodePrompt = "@Der KI-Client möchte den Baustein '{0}' in '{1}' einfügen. Zulassen?";
+                public string T_McpSetParametersPrompt = "@Der KI-Client möchte {1} Parameter von '{0}' setzen; die Ergebnisse von {2} Knoten werden verworfen. {3}";
+                public string T_McpSetParametersPromptNoResults = "@Der KI-Client möchte {1} Parameter von '{0}' setzen. {3}";
+                public string T_McpSetFilterPrompt = "@Der KI-Client möchte den Filter von '{0}' setzen ({1} Bedingungen, {2} Zeilen); die Ergebnisse von {3} Knoten werden verworfen. {4}";
+                public string T_McpSetFilterPromptNoResults = "@Der KI-Client möchte den Filter von '{0}' setzen ({1} Bedingungen, {2} Zeilen). {4}";
+                public string T_McpSetFilterReplacePrompt = "@Der KI-Client möchte den Filter von '{0}' ersetzen ({1} Bedingungen, {2} Zeilen); die Ergebnisse von {3} Knoten werden verworfen. {4}";
+                public string T_McpSetFilterReplacePromptNoResults = "@Der KI-Client möchte den Filter von '{0}' ersetzen ({1} Bedingungen, {2} Zeilen). {4}";
+                public string T1_McpSetFilterRowsDropped = "@{0} Filterzeilen werden entfernt.";
+                public string T_McpSetImportMappingPrompt = "@Der KI-Client möchte die Import-Zuordnung von '{0}' ändern ({1} von {2} Spalten geändert, {3} entfernt); die Ergebnisse von {4} Knoten werden verworfen. {5}";
+                public string T_McpSetImportMappingPromptNoResults = "@Der KI-Client möchte die Import-Zuordnung von '{0}' ändern ({1} von {2} Spalten geändert, {3} entfernt). {5}";
+                public string T_McpSetImportMappingSchema = "@Das Tabellenschema ändert sich.";
+                public string T_McpSetColumnMappingModePrompt = "@Der KI-Client möchte die {0} von '{1}' ändern (+{2}/-{3} Spalten); die Ergebnisse von {4} Knoten werden verworfen. {5}";
+                public string T_McpSetColumnMappingModePromptNoResults = "@Der KI-Client möchte die {0} von '{1}' ändern (+{2}/-{3} Spalten). {5}";
+                public string T_McpSetColumnMappingReplacePrompt = "@Der KI-Client möchte die {0} von '{1}' ersetzen (+{2}/-{3} Spalten); die Ergebnisse von {4} Knoten werden verworfen. {5}";
+                public string T_McpSetColumnMappingReplacePromptNoResults = "@Der KI-Client möchte die {0} von '{1}' ersetzen (+{2}/-{3} Spalten). {5}";
+                public string T1_McpSetColumnMappingValuesChanged = "@{0} Zuordnungswerte werden geändert.";
+                public string T1_McpSetColumnMappingReordered = "@Die Reihenfolge der Spalten wird geändert.";
+                public string T1_McpSetColumnMappingStep = "@Betrifft den Baustein '{0}'.";
+                public string T_McpReadStatisticsPrompt = "@Der KI-Client möchte die Statistik von '{1}' in '{0}' lesen ({2} Spalten). {3}";
+                public string T_McpReadStatisticsPromptCompute = "@Der KI-Client möchte die Statistik von '{1}' in '{0}' lesen ({2} Spalten); {3} Spalten werden über {4} Zeilen berechnet. {5}";
+                public string T1_McpReadStatisticsColumns = "@Spalten: {0}";
+                public string T_McpExecuteWithDependencies = "@ einschließlich abhängiger Knoten";
+                public string T_McpExecuteNodePrompt = "@Der KI-Client möchte den Knoten '{0}'{2} ausführen. Die Ergebnisse von {1} Knoten werden verworfen. Zulassen?";
+                public string T_McpExecuteNodePromptNoResults = "@Der KI-Client möchte den Knoten '{0}'{2} ausführen. Zulassen?";
+                public string T_McpExecuteBranchPrompt = "@Der KI-Client möchte den Zweig '{0}' ({1} Knoten){2} ausführen. Vorhandene Ergebnisse werden verworfen. Zulassen?";
+                public string T_McpExecuteBranchPromptPlain = "@Der KI-Client möchte den Zweig '{0}' ({1} Knoten){2} ausführen. Zulassen?";
+                public string T_McpExecuteBranchPromptKeep = "@Der KI-Client möchte den Zweig '{0}' ({1} Knoten, {2} bereits ausgeführte werden übersprungen){3} ausführen. Zulassen?";
+                public string T2_McpRunThroughPackageClosed = "@Der KI-Client hat das Paket nach Schritt {0} von {1} beendet.";
+                public string T_McpRunThroughPackageUsedUp = "@Das freigegebene Paket ist aufgebraucht.";
             }
         }
     }

@@ -384,6 +384,11 @@ namespace NordaRa.Handlers
                     public string T_ExportResultSaveInvalidZipTarget = "@Der gewählte Dateipfad darf keine ZIP-Datei sein, wenn die Option 'Nach Export komprimieren' nicht aktiviert ist.";
                     public string T_ExportResultSaveError = "@Das Ergebnis konnte nicht exportiert werden.";
                     public string T_ExportResultBatchModeNoResults = "@Es sind keine Ergebnisse zum Exportieren vorhanden.";
+
+                    public string T1_AppUpdateFailEarlierKey = "@Baustein kann nicht aktualisiert werden: Das geladene Baustein-Template ist mit einem früheren Schlüssel signiert als der Baustein '{0}'.";
+                    public string T_KeywordsCopyFail = "@Die Schlagworte konnten nicht kopiert werden.";
+                    public string T_KeywordsImportFail = "@Die Schlagworte konnten nicht eingefügt werden.";
+                    public string T_SignatureCopyFail = "@Die Signatur konnte nicht kopiert werden.";
                 }
             }
         }

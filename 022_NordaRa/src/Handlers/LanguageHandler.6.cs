@@ -294,6 +294,63 @@ namespace NordaRa.Handlers
 				public string T_ResetWidth = "@Die Spalten-Breite auf die ursprünglichen Werte zurücksetzen.";
 
 				public string T_ResetProxyCredentials = "@Proxy-Benutzername und -Passwort zurücksetzen.";
+
+				// MCP, Schlagworte, Signatur, Bestandsliste, Hervorhebung, Schnappschuss
+				public string T_HighlightRunningNode = "@Dieser Knoten wird gerade ausgeführt";
+				public string T_HighlightRunningBranch = "@Dieser Zweig wird gerade ausgeführt";
+				public string T_SnapshotCaptureEmptyProject = "@Für ein leeres Projekt kann kein Schnappschuss erstellt werden.";
+				public string T_CustomerLegacyListCopy = "@Liste in die Zwischenablage kopieren";
+				public string T_CustomerLegacyListNoMasterKey = "@Kein Herstellerschlüssel geladen";
+				public string T4_CustomerLegacyListMasterKeyLoaded = "@Herstellerschlüssel: {0}\r\nGUID: {1}\r\nFirma: {2}\r\nErstellt: {3}";
+				public string T_McpInstanceId = "@Kennung dieser openAnalyzerX-Instanz für den KI-Client";
+				public string T_McpInstanceIdCopy = "@Instanz-Kennung in die Zwischenablage kopieren";
+				public string T_McpPin = "@PIN, die der KI-Client zur Kopplung angeben muss";
+				public string T_McpPinLocked = "@Die PIN ist gesperrt.";
+				public string T_McpPinPromptField = "@5-stellige PIN aus der Statusleiste des openAnalyzerX";
+				public string T_McpActivityNone = "@Keine MCP-Aktivität";
+				public string T_McpActivityTraffic = "@MCP-Aktivität: {0} Aufrufe/s, {1}/s";
+				public string T_McpFeatureNotEnabled = "@Diese Funktion ist für den MCP-Server nicht freigeschaltet.";
+				public string T_McpOpenLogHint = "@Details im MCP-Protokoll.";
+				public string T_McpStatusFaulted = "@Der MCP-Server ist gestört.";
+				public string T_McpStatusRegistered = "@Beim Dienst '{0}' registriert als {1}";
+				public string T_McpStatusServiceWaiting = "@Warte auf den MCP-Dienst";
+				public string T_McpStatusDirectOnly = "@Nur direkte Verbindung (ohne Dienst)";
+				public string T_McpStatusSessions = "@Sitzungen: {0} von {1}";
+				public string T_McpStatusSessionsViaService = "@davon über den Dienst: {0}";
+				public string T_McpStatusNoSessions = "@Keine Sitzungen";
+				public string T_McpSelectBadge = "@Auswahlanfrage von {0} ({1})";
+				public string T_McpModelHostingLocal = "@Modell läuft lokal";
+				public string T_McpModelHostingCloud = "@Modell läuft in der Cloud";
+				public string T_McpModelHostingUnknown = "@Modell-Hosting unbekannt";
+				public string T_McpReleaseProjectStructure = "@Projektstruktur für den KI-Client freigeben";
+				public string T_McpReleaseIsOn = "@Freigabe: ein";
+				public string T_McpReleaseIsOff = "@Freigabe: aus";
+				public string T_McpReleaseLevelsNeedRelease = "@Erst nach Freigabe der Projektstruktur wählbar.";
+				public string T_McpReleaseLevelParameterValues = "@Parameterwerte der Bausteine";
+				public string T_McpReleaseLevelColumnNames = "@Spaltennamen der Ergebnisse";
+				public string T_McpReleaseLevelNodeNames = "@Namen der Knoten";
+				public string T_McpReleaseLevelAppTexts = "@Texte der Bausteine (Namen, Beschreibungen)";
+				public string T_McpReleaseLevelNodeComments = "@Kommentare der Knoten";
+				public string T_McpReleaseLevelResourcePool = "@Inhalte des Ressourcen-Pools";
+				public string T_McpReleaseLevelStatisticValues = "@Statistikwerte der Ergebnisse";
+				public string T_McpReleaseLevelExecution = "@Ausführen von Knoten";
+				public string T_McpHighlightRunThrough = "@KI-Client: Durchlauf-Modus";
+				public string T_McpHighlightRenameNode = "@KI-Client: Knoten umbenennen";
+				public string T_McpHighlightMoveNodeFrom = "@KI-Client: Knoten wird verschoben (Quelle)";
+				public string T_McpHighlightMoveNodeTo = "@KI-Client: Ziel der Verschiebung";
+				public string T_McpHighlightCopyNodeFrom = "@KI-Client: Knoten wird kopiert (Quelle)";
+				public string T_McpHighlightCopyNodeTo = "@KI-Client: Ziel der Kopie";
+				public string T_McpHighlightInsert = "@KI-Client: Baustein einfügen";
+				public string T_McpHighlightInsertBranch = "@KI-Client: Zweig einfügen";
+				public string T_McpHighlightExecute = "@KI-Client: Knoten ausführen";
+				public string T_McpHighlightExecuteBranch = "@KI-Client: Zweig ausführen";
+				public string T_McpHighlightSetParameters = "@KI-Client: Parameter setzen";
+				public string T_McpHighlightSetFilter = "@KI-Client: Filter setzen";
+				public string T_McpHighlightSetImportMapping = "@KI-Client: Import-Zuordnung ändern";
+				public string T_McpHighlightSetColumnMapping = "@KI-Client: {0} ändern";
+				public string T_McpHighlightReadStatistics = "@KI-Client: Statistik lesen";
+				public string T_McpHighlightReadAppSource = "@KI-Client: Quellcode lesen";
+				public string T_McpHighlightMarkCustomApp = "@KI-Client: als geprüft markieren";
 			}
 			/***************************************************************************************************************/
 			public class C_Descriptions

@@ -315,6 +315,9 @@ namespace NordaRa.Handlers
                 public string T_TransformationScriptCodeSnippetDialog = "@Hilfe anzeigen";
                 public string T_PasswordInputDialog = "@Passwort eingeben";
                 public string T_ParameterCustomizationDialog = "@Parameter anpassen";
+
+                // MCP, Schlagworte, Signatur, Bestandsliste, Hervorhebung, Schnappschuss
+                public string T_CustomerLegacyListDialog = "@Bestandsliste für Kunden";
             }
             /// <summary>
             /// Has no fields, so path lookup, search and substitution have nothing to visit in it.
@@ -438,6 +441,11 @@ namespace NordaRa.Handlers
                     public string T_PDFImportLoadTableTemplate = "@Durch das Laden eines Tabellen-Templates werden der aktuell markierte Tabellenbereich, sowie alle Spalten- und Zeilen-Trenner verworfen.\r\n\r\nFortfahren?";
                     public string T_ResetProxyCredentials = "@Proxy-Benutzername und -Passwort zurücksetzen?\r\n\r\nHierdurch werden die gespeicherten Proxy-Anmeldeinformationen gelöscht.";
                     public string T_SaveProxyCredentialsWithoutTest = "@Die Zugangsdaten wurden geändert, aber nicht geprüft.\r\n\r\nMöchten Sie die geänderten Zugangsdaten trotzdem speichern?";
+
+                    // MCP, Schlagworte, Signatur, Bestandsliste, Hervorhebung, Schnappschuss
+                    public string T1_KeywordsClear = "@Sollen alle {0} Schlagworte gelöscht werden?";
+                    public string T2_KeywordsImportAdd = "@{0} Schlagworte aus der Zwischenablage hinzufügen?\r\n\r\n{1}";
+                    public string T3_KeywordsImportReplace = "@Die {1} vorhandenen Schlagworte durch {0} Schlagworte aus der Zwischenablage ersetzen?\r\n\r\n{2}";
                 }
 
             }

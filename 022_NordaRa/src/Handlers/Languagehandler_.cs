@@ -1224,6 +1224,59 @@ namespace NordaRa.Handlers
                 public string T_Customize_ = "@anpassen...";
                 public string T_ColumnHidden = "@[ausgeblendet]";
                 public string T_ExceptionResultButtonMoreInfo = "@Weitere Infos...";
+
+                // MCP, Schlagworte, Signatur, Bestandsliste, Hervorhebung, Schnappschuss
+                public string T_KeywordsClear = "@Schlagworte löschen";
+                public string T_KeywordsCopyClipboard = "@Schlagworte kopieren";
+                public string T_KeywordsImportClipboard = "@Schlagworte aus Zwischenablage einfügen";
+                public string T_SignatureCopyClipboard = "@Signatur kopieren";
+                public string T_CustomerLegacyListMasterKey = "@Herstellerschlüssel";
+                public string T_CustomerLegacyListCustomer = "@Kunde";
+                public string T_CustomerLegacyListTarget = "@Zieldatei";
+                public string T1_CustomerLegacyListCountReviewed = "@Geprüft: {0}";
+                public string T1_CustomerLegacyListCountNotReviewed = "@Nicht geprüft: {0}";
+                public string T1_CustomerLegacyListReviewed = "@Geprüfte Bausteine ({0})";
+                public string T1_CustomerLegacyListNotReviewed = "@Nicht geprüfte Bausteine ({0})";
+                public string T_McpInstanceId = "@Instanz";
+                public string T_McpPin = "@PIN";
+                public string T_McpPinLocked = "@gesperrt";
+                public string T_McpSelectBadge = "@Auswahl ({0} s)";
+                public string T_McpReleaseProjectStructure = "@Projektstruktur freigeben";
+                public string T_McpReleaseLevelsAdjust = "@Freigabestufen anpassen";
+                public string T_McpReleaseLevelNotEnabled = "@nicht freigeschaltet";
+                public string T_McpReleaseLevelParameterValues = "@Parameterwerte";
+                public string T_McpReleaseLevelColumnNames = "@Spaltennamen";
+                public string T_McpReleaseLevelNodeNames = "@Knotennamen";
+                public string T_McpReleaseLevelAppTexts = "@Bausteintexte";
+                public string T_McpReleaseLevelNodeComments = "@Knotenkommentare";
+                public string T_McpReleaseLevelResourcePool = "@Ressourcen-Pool";
+                public string T_McpReleaseLevelStatisticValues = "@Statistikwerte";
+                public string T_McpReleaseLevelExecution = "@Ausführung";
+                public string T_McpAssignmentReference = "@Referenz";
+                public string T_McpAssignmentRemoved = "@entfernt";
+                public string T_McpAssignmentMultiple = "@{0} Werte";
+                public string T_McpAssignmentMore = "@und {0} weitere";
+                public string T2_McpAssignmentEdited = "@+{0}/-{1}";
+                public string T_McpRunThroughDialogTitle = "@Durchlauf-Modus";
+                public string T2_McpRunThroughFor = "@Für {0} (gekoppelt um {1})";
+                public string T_McpRunThroughListHeader = "@Ohne Rückfrage erlaubt:";
+                public string T_McpRunThroughRowInsert = "@Bausteine einfügen";
+                public string T_McpRunThroughRowParameters = "@Parameter setzen";
+                public string T_McpRunThroughRowMappings = "@Zuordnungen ändern";
+                public string T_McpRunThroughRowRename = "@Knoten umbenennen";
+                public string T_McpRunThroughRowShow = "@Knoten anzeigen";
+                public string T_McpRunThroughRowExecute = "@Knoten ausführen";
+                public string T_McpRunThroughRowStatistics = "@Statistik lesen (Rückfrage je nach Freigabe)";
+                public string T1_McpRunThroughLevelOff = "@ (nicht freigegeben: {0})";
+                public string T1_McpRunThroughRenameGroupsOnly = "@ (nur Gruppen; {0} nicht freigegeben)";
+                public string T_McpRunThroughFeatureNotEnabled = "@ (nicht freigeschaltet)";
+                public string T_McpRunThroughPackage = "@Paketgröße (Schritte):";
+                public string T_McpRunThroughPackageHint = "@Nach dieser Anzahl Schritte endet der Modus.";
+                public string T_McpRunThroughSnapshot = "@Vorher einen Schnappschuss des Projekts erstellen";
+                public string T_McpRunThroughSnapshotReplaces = "@Der vorhandene Schnappschuss wird ersetzt.";
+                public string T_McpRunThroughAgentic = "@Im Durchlauf-Modus arbeitet der KI-Client die freigegebenen Schritte ohne einzelne Rückfrage ab.";
+                public string T_McpRunThroughWaysOut = "@Der Modus endet mit dem Paket, über die Statusleiste oder beim Schließen des Projekts.";
+                public string T_McpRunThroughSwitchOn = "@Einschalten";
             }
         }
 

@@ -67,6 +67,12 @@ namespace NordaRa.Settings
         public string RuntimeCultureInfoNamesWhiteList = "de-DE;de-AT;de-CH;en-US;en-GB;it-IT;it-CH;fr-FR"; // Decimalseparator is relevant for number conversion!
         public string ResourcePoolExtensionWhiteList = "hfpf;txt;csv;xlsx;xls;xlsm;doc;docx;pdf;zip;pptx;ppt;html;htm;shtml;shtm;xml;chm;rtf;odt;ods;odp;odg"; // hfpf: own application file, all in lower case
 
+        // MCP-Server
+        public string McpInstanceDir = @"%AppData%\hfp\openAnalyzerX\Mcp\Instances";
+        public string AppDocsDir = @".\repository\docs\apps";
+        public string ConceptDocsDir = @".\repository\docs\concepts";
+        public McpSettings Mcp = new McpSettings();
+
         #region Create resolved paths
 
         public string ResolvedProgramTemplateDir => ExpandAndReplace(ProgramTemplateDir);
@@ -87,6 +93,9 @@ namespace NordaRa.Settings
         public string ResolvedVendorLicenseDir => ExpandAndReplace(VendorLicenseDir);
         public string ResolvedTemplateLicenseDir => ExpandAndReplace(TemplateLicenseDir);
         public string ResolvedUserDir => ExpandAndReplace(UserDir);
+        public string ResolvedMcpInstanceDir => ExpandAndReplace(McpInstanceDir);
+        public string ResolvedAppDocsDir => ExpandAndReplace(AppDocsDir);
+        public string ResolvedConceptDocsDir => ExpandAndReplace(ConceptDocsDir);
 
         [XmlIgnore]
         private Version MainAppVersion;
@@ -123,7 +132,7 @@ namespace NordaRa.Settings
             return input;
         }
 
-        private static string ExpandEnvVarsXPlat(string input)
+        internal static string ExpandEnvVarsXPlat(string input)
         {
             if (string.IsNullOrWhiteSpace(input))
                 return input;

@@ -19,13 +19,8 @@ namespace DevExpress.Xpf.Charts
         public double LogarithmicBase { get; set; } = 10;
         public Range WholeRange { get; set; }
 
-        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<AxisLabel, AxisLabelResolveOverlappingOptions> _resolveOptions = new();
-
-        public static void SetResolveOverlappingOptions(AxisLabel element, AxisLabelResolveOverlappingOptions value)
-            => _resolveOptions.AddOrUpdate(element, value);
-
-        public static AxisLabelResolveOverlappingOptions GetResolveOverlappingOptions(AxisLabel element)
-            => _resolveOptions.TryGetValue(element, out var value) ? value : null;
+        /// <summary>Attached setting of the real control; the stand-in keeps nothing.</summary>
+        public static void SetResolveOverlappingOptions(AxisLabel element, AxisLabelResolveOverlappingOptions value) { }
     }
 
     public class AxisX2D : Axis2D

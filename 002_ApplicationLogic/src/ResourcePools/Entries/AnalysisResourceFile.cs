@@ -1,7 +1,3 @@
-using Database._01_Interfaces_And_Base;
-using Database._02_4Levels;
-using Database._02_4Levels._04_Lowest;
-using Database._02_4Levels._01_Analysis;
 namespace ApplicationLogic.ResourcePools.Entries
 {
     public class AnalysisResourceFile : BaseResourceFile

@@ -1,6 +1,3 @@
-using Database._01_Interfaces_And_Base;
-using Database._02_4Levels._02_Document;
-using Database._02_4Levels._04_Lowest;
 using System;
 namespace ApplicationLogic.ResourcePools.Entries
 {

@@ -1,6 +1,3 @@
-using Database._01_Interfaces_And_Base;
-using Database._02_4Levels._03_Parameter;
-using Database._02_4Levels._04_Lowest;
 namespace ApplicationLogic.ResourcePools.Entries
 {
     public class ParameterResourceFile : BaseResourceFile

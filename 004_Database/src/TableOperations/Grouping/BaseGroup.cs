@@ -16,7 +16,7 @@ namespace Database.TableOperations.Grouping
         protected List<Columns.BaseColumnHandler> OutColumns;
         protected int                 OutCount;
 
-        public BaseGroup(TableHandler table) : base(table)
+        public BaseGroup(TableHandler table) : base(table, null)
         {
         }
     }

@@ -73,8 +73,8 @@ namespace Database.TableOperations.Joins
 
             // Temporary tables hold each side's matched rows in join order. They are dropped after
             // their columns are combined.
-            TableHandler? t1 = Table.ApplyPositionSet("tmp1_" + Guid.NewGuid().ToString(), PositionSets.Item1);
-            TableHandler? t2 = SecondTable.ApplyPositionSet("tmp2_" + Guid.NewGuid().ToString(), PositionSets.Item2);
+            TableHandler? t1 = Table.ApplyPositionSet("tmp1_" + Guid.NewGuid().ToString(), PositionSets.Item1, false);
+            TableHandler? t2 = SecondTable.ApplyPositionSet("tmp2_" + Guid.NewGuid().ToString(), PositionSets.Item2, false);
 
             ColumnConnector cons1 = t1.GetColumnConnector();
             ColumnConnector cons2 = t2.GetColumnConnector();

@@ -196,7 +196,8 @@ namespace Database.TableOperations.Sorts
             SortKeyLength = colCon.GetSortBytesLenght();
             // Rows per chunk, chosen so that one chunk per processor fits in the memory limit. For
             // example, 1 GiB / 64-byte keys / 8 cores = 2,097,152 rows.
-            _ChunkSize = (int)(Table.Database.MergeSortMaxMemoryInBytes / SortKeyLength / Environment.ProcessorCount);
+            if (_ChunkSize <= 0)
+                _ChunkSize = (int)(Table.Database.MergeSortMaxMemoryInBytes / SortKeyLength / Environment.ProcessorCount);
             // Number of chunks. A value of 1 means the whole table is sorted in memory inside
             // Sort.
             int maxIter = (int)Math.Ceiling(((double)Table.RowCount / (double)_ChunkSize));
@@ -338,8 +339,9 @@ namespace Database.TableOperations.Sorts
                             var rb = r_file_stream.GetNext();
 
                             // The loop runs while both inputs still have a key waiting after the
-                            // ones currently held. The two held keys are written after the loop,
-                            // and then whatever is left of either file.
+                            // ones currently held. Then the keys of the input that is not used up
+                            // that sort before the other held key are written, then the two held
+                            // keys, and then whatever is left of either file.
                             while (l_file_stream.HasNext() && r_file_stream.HasNext())
                             {
                                 if (lb.SequenceCompareTo(rb) <= 0)
@@ -352,6 +354,17 @@ namespace Database.TableOperations.Sorts
                                     o_file_stream.Write(rb);
                                     rb = r_file_stream.GetNext();
                                 }
+                            }
+
+                            while (r_file_stream.HasNext() && lb.SequenceCompareTo(rb) > 0)
+                            {
+                                o_file_stream.Write(rb);
+                                rb = r_file_stream.GetNext();
+                            }
+                            while (l_file_stream.HasNext() && lb.SequenceCompareTo(rb) <= 0)
+                            {
+                                o_file_stream.Write(lb);
+                                lb = l_file_stream.GetNext();
                             }
 
                             if (lb.SequenceCompareTo(rb) <= 0)
@@ -421,6 +434,21 @@ namespace Database.TableOperations.Sorts
                         // Cancelling stops adding positions, but PositionSet.Finish still runs on
                         // the partial set.
                         act = Table.Database.CancelCallback(cnt, cnt, Table.RowCount, _statTime);
+                        cnt++;
+                    }
+
+                    // The input that is not used up gives first its keys that sort before the
+                    // other held key.
+                    while (!act && r_file_stream.HasNext() && lb.SequenceCompareTo(rb) > 0)
+                    {
+                        PositionSet.AddIndex(GetIndexFromSortKey(rb));
+                        rb = r_file_stream.GetNext();
+                        cnt++;
+                    }
+                    while (!act && l_file_stream.HasNext() && lb.SequenceCompareTo(rb) <= 0)
+                    {
+                        PositionSet.AddIndex(GetIndexFromSortKey(lb));
+                        lb = l_file_stream.GetNext();
                         cnt++;
                     }
 
@@ -497,6 +525,21 @@ namespace Database.TableOperations.Sorts
 
                         if (!act)
                         {
+                            // The input that is not used up gives first its keys that sort before
+                            // the other held key.
+                            while (!act && r_file_stream.HasNext() && lb.SequenceCompareTo(rb) > 0)
+                            {
+                                act = mff.Insert(GetIndexFromSortKey(rb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                rb = r_file_stream.GetNext();
+                                cnt++;
+                            }
+                            while (!act && l_file_stream.HasNext() && lb.SequenceCompareTo(rb) <= 0)
+                            {
+                                act = mff.Insert(GetIndexFromSortKey(lb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                lb = l_file_stream.GetNext();
+                                cnt++;
+                            }
+
                             if (lb.SequenceCompareTo(rb) <= 0)
                             {
                                 mff.Insert(GetIndexFromSortKey(lb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);

@@ -72,7 +72,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf.Evaluation.CodeCompletion
         private static ImageSource[] LoadImageList()
         {
             List<ImageSource> images = new List<ImageSource>();
-            Assembly resourceAssembly = typeof(CodeCompletionPopup).Assembly;
+            Assembly resourceAssembly = typeof(CodeCompletionImages).Assembly;
             foreach (string name in Enum.GetNames(typeof(SymbolKind)))
             {
                 // A kind named X needs an embedded resource "...CodeComletionSymbols.X.png".
@@ -86,7 +86,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf.Evaluation.CodeCompletion
         private static ObservableCollection<ImageSource> LoadAlphaImages()
         {
             var images = new ObservableCollection<ImageSource>();
-            Assembly resourceAssembly = typeof(CodeCompletionPopup).Assembly;
+            Assembly resourceAssembly = typeof(CodeCompletionImages).Assembly;
             Func<string, AlphaImageList> load = (suffix) =>
             {
                 IList<System.Drawing.Image?> nativeImages = new List<System.Drawing.Image?>();

@@ -13,7 +13,7 @@ using System.Windows.Media;
 using static NordaRa.Handlers.LanguageHandler.C_AllText;
 using static NordaRa.Handlers.LanguageHandler.C_AllText.C_AllMessages;
 using static NordaRa.Handlers.LanguageHandler.C_AllText.C_AllLabels;
-using static NordaRa.Handlers.LanguageHandler.C_AllText.C_AllToolTips;
+using static NordaRa.Handlers.LanguageHandler.C_AllText.C_ToolTips;
 
 namespace Framework.GUI.Dialogs
 {

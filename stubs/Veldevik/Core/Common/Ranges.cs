@@ -1,0 +1,62 @@
+// Stand-in for the Veldevik editor core (Veldevik.Common): text ranges in (column, line) points.
+using System.Collections.Generic;
+using System.Drawing;
+
+namespace Veldevik.Common
+{
+    /// <summary>A text range from StartPoint to EndPoint; X is the column, Y the line (both zero-based).</summary>
+    public interface IRange
+    {
+        Point StartPoint { get; set; }
+
+        Point EndPoint { get; set; }
+    }
+
+    public class Range : IRange
+    {
+        public Range()
+        {
+        }
+
+        public Range(Point startPoint, Point endPoint)
+        {
+            StartPoint = startPoint;
+            EndPoint = endPoint;
+        }
+
+        public Point StartPoint { get; set; }
+
+        public Point EndPoint { get; set; }
+
+        public override string ToString() => $"({StartPoint.X},{StartPoint.Y})-({EndPoint.X},{EndPoint.Y})";
+    }
+
+    public interface IRangeList : IList<IRange>
+    {
+    }
+
+    public class RangeList : List<IRange>, IRangeList
+    {
+    }
+
+    public interface IFileRange : IRange
+    {
+        string FileName { get; set; }
+
+        string Text { get; set; }
+    }
+
+    public class FileRange : Range, IFileRange
+    {
+        public FileRange(Point startPoint, Point endPoint, string fileName, string text)
+            : base(startPoint, endPoint)
+        {
+            FileName = fileName;
+            Text = text;
+        }
+
+        public string FileName { get; set; }
+
+        public string Text { get; set; }
+    }
+}

@@ -1,0 +1,188 @@
+// Stand-in for the Veldevik core WPF helpers (Veldevik.Common.Wpf; editor core, not in this commit): called members
+// only. Small helpers do the plain thing their names say; nothing here runs on Linux.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+
+namespace Veldevik.Common.Wpf
+{
+    public class RelayCommand : ICommand
+    {
+        private readonly Action execute;
+
+        public RelayCommand(Action execute)
+        {
+            this.execute = execute;
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
+
+        public bool CanExecute(object parameter) => true;
+
+        public void Execute(object parameter) => execute();
+    }
+
+    public static class MessageBoxWpfHandler
+    {
+        public static MessageBoxResult Show(string message, string caption = "") => MessageBox.Show(message, caption);
+
+        public static MessageBoxResult Show(Window owner, string message, string caption, MessageBoxButton button, MessageBoxImage icon) =>
+            owner != null ? MessageBox.Show(owner, message, caption, button, icon) : MessageBox.Show(message, caption, button, icon);
+    }
+
+    public static class WindowHelper
+    {
+        public static void HideMinimizeAndMaximizeButtons(Window window)
+        {
+        }
+
+        public static void RemoveIcon(Window window)
+        {
+        }
+    }
+
+    public static class DisplayScaling
+    {
+        public static double DpiScale => 1.0;
+    }
+
+    public static class DeviceTransformUtility
+    {
+        public static Point TransformToDevice(Point point, Visual visual)
+        {
+            var source = PresentationSource.FromVisual(visual);
+            return source?.CompositionTarget != null ? source.CompositionTarget.TransformToDevice.Transform(point) : point;
+        }
+    }
+
+    public static class SystemMenuDropAlignmentFixer
+    {
+        public static void Fix()
+        {
+        }
+    }
+
+    public static class TreeViewUtility
+    {
+        public static TreeViewItem GetItemAtMouseCursor(TreeView treeView) =>
+            ItemsControlUtility.GetItemAtPoint<TreeViewItem>(treeView, Mouse.GetPosition(treeView));
+    }
+
+    public static class ItemsControlUtility
+    {
+        public static T GetItemAtPoint<T>(ItemsControl control, Point point) where T : DependencyObject
+        {
+            DependencyObject element = control.InputHitTest(point) as DependencyObject;
+            while (element != null && element is not T)
+                element = VisualTreeHelper.GetParent(element);
+            return element as T;
+        }
+    }
+
+    public static class ImageUtility
+    {
+        public static BitmapImage LoadBitmap(Stream stream)
+        {
+            if (stream == null)
+                return null;
+            var image = new BitmapImage();
+            image.BeginInit();
+            image.CacheOption = BitmapCacheOption.OnLoad;
+            image.StreamSource = stream;
+            image.EndInit();
+            return image;
+        }
+
+        public static ImageSource FromSystemDrawingImage(System.Drawing.Image image)
+        {
+            if (image == null)
+                return null;
+            var stream = new MemoryStream();
+            image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+            stream.Position = 0;
+            return LoadBitmap(stream);
+        }
+    }
+
+    public static class ScaledImageLoader
+    {
+        public static ImageSource GetImage(Type type, string resourcePrefix, string imageName) =>
+            ImageUtility.LoadBitmap(type.Assembly.GetManifestResourceStream(resourcePrefix + imageName + ".png"));
+    }
+
+    public static class ColorHelper
+    {
+        public static Color FromRgb(int rgb) => Color.FromRgb((byte)((rgb >> 16) & 0xFF), (byte)((rgb >> 8) & 0xFF), (byte)(rgb & 0xFF));
+    }
+
+    public static class RectExtensions
+    {
+        public static Rect InflatedWithPadding(this Rect rect, Thickness padding) =>
+            new Rect(rect.X - padding.Left, rect.Y - padding.Top, rect.Width + padding.Left + padding.Right, rect.Height + padding.Top + padding.Bottom);
+
+        public static Rect WithLocation(this Rect rect, Point location) => new Rect(location, rect.Size);
+    }
+}
+
+namespace Veldevik.Common
+{
+    public static class Check
+    {
+        public static Exception GetEnumValueNotSupportedException(object value) =>
+            new NotSupportedException($"Enum value '{value}' is not supported.");
+    }
+
+    public class AlphaImageList
+    {
+        public AlphaImageList(IList<System.Drawing.Image> images)
+        {
+            Images = images;
+        }
+
+        public IList<System.Drawing.Image> Images { get; }
+    }
+
+    public class DisplayScaledAlphaImages
+    {
+        public DisplayScaledAlphaImages(Func<AlphaImageList> loadNormal, Func<AlphaImageList> loadHighDpi)
+        {
+            Images = loadNormal();
+        }
+
+        public AlphaImageList Images { get; }
+    }
+
+    public class DisplayScaledImage
+    {
+        public DisplayScaledImage(Func<System.Drawing.Image> loadNormal, Func<System.Drawing.Image> loadHighDpi)
+        {
+            Image = loadNormal();
+        }
+
+        public System.Drawing.Image Image { get; }
+    }
+}
+
+namespace Veldevik.Scripter.UI.Wpf
+{
+    internal class Zz__Placeholder
+    {
+    }
+}
+
+namespace Veldevik.UI
+{
+    internal class Zz__Placeholder
+    {
+    }
+}
