@@ -149,5 +149,50 @@ namespace ApplicationLogic.ResourcePools
             // subfolder with the same path.
             return this.Pools.Contains(dir);
         }
+    
+        /// <summary>
+        /// Folders and files below the root (root itself excluded) as shown: folders first, depth first; the path is
+        /// relative to the root.
+        /// </summary>
+        public static IEnumerable<(string path, BaseResourceEntry entry)> EnumerateInDisplayOrder(BaseRootFolder root)
+        {
+            if (root == null)
+            {
+                yield break;
+            }
+            Stack<BaseResourceFolder> todo = new Stack<BaseResourceFolder>();
+            todo.Push(root);
+            while (todo.Count > 0)
+            {
+                BaseResourceFolder folder = todo.Pop();
+                if (!ReferenceEquals(folder, root))
+                {
+                    yield return (Path.GetRelativePath(root.ResourcePath, folder.ResourcePath), folder);
+                }
+                foreach (BaseResourceFile file in folder.Files)
+                {
+                    yield return (Path.GetRelativePath(root.ResourcePath, file.FilePath), file);
+                }
+                for (int i = folder.Folders.Count - 1; i >= 0; i--)
+                {
+                    todo.Push(folder.Folders[i]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// True if the path lies in the application's repository folder (program folder / repositorySubDir).
+        /// </summary>
+        public static bool IsInApplicationRepository(string path, string repositorySubDir)
+        {
+            if (string.IsNullOrWhiteSpace(path) || string.IsNullOrWhiteSpace(repositorySubDir))
+            {
+                return false;
+            }
+            string appDir = string.IsNullOrEmpty(Application.ApplicationStartupPath) ? AppContext.BaseDirectory : Application.ApplicationStartupPath;
+            string repository = Path.GetFullPath(Path.Combine(appDir, repositorySubDir));
+            BaseResourceFolder repositoryFolder = new BaseResourceFolder(repository, null);
+            return repositoryFolder.ContainsDirectory(ref path);
+        }
     }
 }

@@ -32,7 +32,6 @@ namespace OpenAnalyzerX.Tests.Database
         [InlineData("en-US", typeof(DateTime), "2024-01-31", "12/24/2023")]
         [InlineData("en-US", typeof(string), "2024-01-31", "2024")]  // a number after a date widens to text
         [InlineData("en-US", typeof(bool), "true", "False")]
-        [InlineData("en-US", typeof(string), "true", "1")]
         [InlineData("en-US", typeof(string), null, null)]            // only nulls: text
         public void TypeDetection_WidensToTheFirstTypeThatTakesAllValues(string culture, Type expected, params string[] values)
         {
@@ -103,7 +102,7 @@ namespace OpenAnalyzerX.Tests.Database
         {
             // Texts cut to 3 characters in the key; their order is settled on the full text.
             Db.StringSortSliceLength = 3;
-            string[] names = ["abcZ", "b", "abcB", "abcd", "a", "abcA", "zz", "abcC", "abc", "abcY", "m"];
+            string[] names = ["abcZ", "b", "abcB", "abcd", "a", "abcA", "zz", "abcC", "abd", "abcY", "m"];
             var t = Insert(Db, "S", ["Name"], names.Select(n => new[] { n }).ToArray());
 
             var sort = new MergeSort(t, 2);

@@ -3,13 +3,13 @@ namespace ApplicationLogic.ResourcePools.Entries
     /// <summary>
     /// File of a resource pool. The subclass tells what kind of node the file becomes when it is inserted.
     /// </summary>
-    public abstract class BaseResourceFile
+    public abstract class BaseResourceFile : BaseResourceEntry
     {
         public string FilePath { get; }
 
         public BaseResourceFolder Parent { get; }
 
-        public string Name => Path.GetFileNameWithoutExtension(FilePath);
+        public override string Name => Path.GetFileNameWithoutExtension(FilePath);
 
         public string Extension => Path.GetExtension(FilePath);
 
@@ -55,6 +55,7 @@ namespace ApplicationLogic.ResourcePools.Entries
             }
             switch (ext)
             {
+                case Application.ResourceTableFileExtension:
                 case Application.BackupFileExtension:
                     return new TableResourceFile(file, parent);
                 case Application.ParameterFileExtension:

@@ -4,10 +4,19 @@ using System.Xml.Serialization;
 namespace ApplicationLogic.ResourcePools.Entries
 {
     /// <summary>
+    /// Folder or file of a resource pool.
+    /// </summary>
+    public abstract class BaseResourceEntry
+    {
+        [XmlIgnore]
+        public abstract string Name { get; }
+    }
+
+    /// <summary>
     /// Folder of a resource pool with its sub folders and the files the pool accepts.
     /// </summary>
     [Serializable]
-    public class BaseResourceFolder
+    public class BaseResourceFolder : BaseResourceEntry
     {
         /// <summary>
         /// Full path of the folder.
@@ -15,7 +24,7 @@ namespace ApplicationLogic.ResourcePools.Entries
         public string ResourcePath { get; set; }
 
         [XmlIgnore]
-        public virtual string Name
+        public override string Name
         {
             get { return string.IsNullOrEmpty(ResourcePath) ? string.Empty : Path.GetFileName(ResourcePath.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)); }
         }

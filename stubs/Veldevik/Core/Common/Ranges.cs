@@ -37,6 +37,13 @@ namespace Veldevik.Common
 
     public class RangeList : List<IRange>, IRangeList
     {
+        /// <summary>Copies the ranges into <paramref name="ranges"/>.</summary>
+        public int GetRanges(IList<IRange> ranges)
+        {
+            foreach (var range in this)
+                ranges.Add(range);
+            return Count;
+        }
     }
 
     public interface IFileRange : IRange

@@ -114,12 +114,20 @@ namespace Veldevik.Syntax
         StructureGuideLines = 0x20000,
         PostProcessing = 0x40000,
         ExtendedCodeCompletion = 0x80000,
+        AugmentedOutlineMode = 0x100000,
+        CaseCorrection = 0x200000,
     }
 
     /// <summary>The options only Visual Basic parsers read, as <see cref="SyntaxOptions"/> values.</summary>
     public static class VbSyntaxOptions
     {
         public const SyntaxOptions ExtendedCodeCompletion = SyntaxOptions.ExtendedCodeCompletion;
+    }
+
+    /// <summary>Parser options as <see cref="SyntaxOptions"/> values.</summary>
+    public static class SyntaxParserOptions
+    {
+        public const SyntaxOptions CaseCorrection = SyntaxOptions.CaseCorrection;
     }
 
     /// <summary>Colour data of one character of a line: Data is the lexer style + 1, 0 for none.</summary>

@@ -1,0 +1,114 @@
+using System.Xml.Serialization;
+using dorlaVik;
+using NordaRa.Customizing;
+using NordaRa.GeneralTypes;
+using NordaRa.Handlers;
+using Xunit;
+
+namespace OpenAnalyzerX.Tests.Licensing;
+
+/// <summary>
+/// The program licence checks that reject without any key: no key is made and nothing is signed;
+/// the signatures used here are random bytes.
+/// </summary>
+public class LicenseRejectionTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("oax-lic-").FullName;
+    private readonly LanguageHandler _texts = new LanguageHandler();
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    private static string RandomSignature() => Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(512));
+
+    private static LicenseFile NewLicense(params LicenseBinding[] bindings)
+    {
+        LicenseFile lic = LicenseFile.CreateNew();
+        lic.LicenseKeys.Add(new LicenseKeyString("License.Scope", "hfp openAnalyzerX"));
+        lic.LicenseKeys.Add(new LicenseKeyDateTime("License.ExpiryDate", new DateTime(1900, 1, 1)));
+        lic.LicenseBindings.AddRange(bindings);
+        return lic;
+    }
+
+    private string Write(LicenseFile lic, string name = "app.oaalx")
+    {
+        string path = Path.Combine(_dir, name);
+        using (var writer = new StreamWriter(path))
+            new XmlSerializer(typeof(LicenseFile)).Serialize(writer, lic);
+        return path;
+    }
+
+    [Fact]
+    public void MissingLicenseFileIsRejected()
+    {
+        string path = Path.Combine(_dir, "none.oaalx");
+        var ex = Assert.Throws<AppFrameException>(() => new ApplicationLicenseHandler(path, _texts));
+        Assert.Equal(string.Format(_texts.AllText.Messages.Errors.T1_LicenseFileNotFound, path), ex.Message);
+    }
+
+    [Fact]
+    public void LicenseWhoseSignatureDoesNotVerifyIsRejected()
+    {
+        LicenseFile lic = NewLicense();
+        lic.Signature = RandomSignature();
+        string path = Write(lic);
+
+        // The file reads back as a licence, but its signature fails against the vendor key in the code.
+        Assert.False(LicenseFile.Load(path).VerifySignature(DLLCustomPart.PublicVendorKey));
+
+        var ex = Assert.Throws<AppFrameException>(() => new ApplicationLicenseHandler(path, _texts));
+        Assert.Equal(string.Format(_texts.AllText.Messages.Errors.T1_LicenseInvalidFile, path), ex.InnerException.Message);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void UnsignedOrBrokenLicenseIsRejected(bool wellFormed)
+    {
+        string path;
+        if (wellFormed)
+        {
+            path = Write(NewLicense(), "unsigned.oaalx");
+        }
+        else
+        {
+            path = Path.Combine(_dir, "broken.oaalx");
+            File.WriteAllText(path, "<LicenseFile><Signature>abc</Signature>");
+        }
+        var ex = Assert.Throws<AppFrameException>(() => new ApplicationLicenseHandler(path, _texts));
+        Assert.Equal(path, ex.Hint);
+        Assert.NotNull(ex.InnerException);
+    }
+
+    [Fact]
+    public void ChangedSignedFileFailsAndMissingFileThrows()
+    {
+        // The licence lists program files with their signature; a file whose bytes do not match
+        // fails. The listed name uses Windows separators and is found on this system too.
+        Directory.CreateDirectory(Path.Combine(_dir, "bin"));
+        File.WriteAllText(Path.Combine(_dir, "bin", "part.dll"), "changed content");
+        LicenseFile lic = NewLicense();
+        var signature = new FileSignature(@"bin\part.dll") { Signature = RandomSignature() };
+        lic.FileSignatures.Add(signature);
+
+        Assert.False(lic.VerifyFileSignatures(_dir + @"\", DLLCustomPart.PublicVendorKey));
+
+        lic.FileSignatures.Add(new FileSignature(@"bin\missing.dll") { Signature = RandomSignature() });
+        lic.FileSignatures.Remove(signature);
+        var ex = Assert.Throws<Exception>(() => lic.VerifyFileSignatures(_dir + @"\", DLLCustomPart.PublicVendorKey));
+        Assert.Contains("missing.dll", ex.Message);
+    }
+
+    [Fact]
+    public void BindingsRejectOtherMachineAndAcceptCurrentUser()
+    {
+        LicenseFile other = NewLicense(new LicenseBindingString("MachineName", "NOT-THIS-MACHINE,OTHER"));
+        Assert.False(other.CheckBindings());
+        Assert.Equal(new[] { "CheckMachineName" }, other.BindingCheckErrors);
+
+        LicenseFile mine = NewLicense(
+            new LicenseBindingString("WindowsUserName", "someone," + Environment.UserName.ToLowerInvariant()),
+            new LicenseBindingString("MachineName", Environment.MachineName.ToLowerInvariant()));
+        Assert.True(mine.CheckBindings());
+        Assert.Empty(mine.BindingCheckErrors);
+    }
+}

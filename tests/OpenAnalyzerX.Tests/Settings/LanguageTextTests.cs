@@ -1,0 +1,70 @@
+using System.Text.RegularExpressions;
+using System.Xml.Serialization;
+using NordaRa.Common;
+using NordaRa.Handlers;
+using Xunit;
+
+namespace OpenAnalyzerX.Tests.Settings;
+
+public class LanguageTextTests
+{
+    [Fact]
+    public void DefaultsWithoutLanguageFile()
+    {
+        var texts = new LanguageHandler();
+
+        // Every default is German with the "@" that marks an untranslated text.
+        Assert.Equal("@Herstellerschlüssel", texts.AllText.Labels.T_CustomerLegacyListMasterKey);
+        Assert.Equal(texts.AllText.Messages.Questions.T1_KeywordsClear, texts.GetValueByString("Messages.Questions.T1_KeywordsClear"));
+        Assert.Equal("NoKey:Messages.Nothing.T_X", texts.GetValueByString("Messages.Nothing.T_X"));
+        Assert.Equal("de", texts.DefaultLanguage);
+    }
+
+    [Fact]
+    public void LanguageFileReplacesItsTextsAndKeepsDefaultsForTheRest()
+    {
+        string file = Path.Combine(Directory.CreateTempSubdirectory("oax-lang-").FullName, "EN.xml");
+        File.WriteAllText(file,
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<LanguageHandler><AllText><Labels>" +
+            "<T_KeywordsClear>Clear keywords</T_KeywordsClear><T_McpPin>PIN {_AT_} host</T_McpPin>" +
+            "</Labels></AllText></LanguageHandler>");
+
+        LanguageHandler texts;
+        using (var reader = new StreamReader(file))
+            texts = (LanguageHandler)new XmlSerializer(typeof(LanguageHandler)).Deserialize(reader);
+        texts.LoadedLanguage = " EN ";
+        texts.DoSubstitutionsAllEntriesRecursive();
+
+        Assert.Equal("en", texts.LoadedLanguage);
+        Assert.Equal("Clear keywords", texts.GetValueByString("Labels.T_KeywordsClear"));
+        Assert.Equal("PIN @ host", texts.AllText.Labels.T_McpPin);
+        Assert.Equal(new LanguageHandler().AllText.ToolTips.T_McpPin, texts.AllText.ToolTips.T_McpPin);
+
+        // The search for untranslated texts lists the defaults, not the texts the file gave.
+        var untranslated = new SortedSet<string>();
+        texts.RegexSearchAllEntries(new Regex("^@"), ref untranslated);
+        Assert.Contains("LanguageHandler.AllText.Labels.T_KeywordsCopyClipboard", untranslated);
+        Assert.DoesNotContain("LanguageHandler.AllText.Labels.T_KeywordsClear", untranslated);
+        Assert.DoesNotContain("LanguageHandler.AllText.Labels.T_McpPin", untranslated);
+    }
+
+    [Fact]
+    public void FormatTextsTakeTheirArguments()
+    {
+        // A T<n>_ text takes n arguments; the texts read by the program are all formattable.
+        var texts = new LanguageHandler();
+        var all = new SortedSet<string>();
+        texts.RegexSearchAllEntries(new Regex("."), ref all);
+        foreach (string path in all)
+        {
+            string key = path.Substring(path.LastIndexOf('.') + 1);
+            var m = Regex.Match(key, @"^T(\d)_");
+            if (!m.Success)
+                continue;
+            int n = int.Parse(m.Groups[1].Value);
+            var value = (string)texts.GetValueByString(path.Substring("LanguageHandler.AllText.".Length));
+            string formatted = string.Format(value, Enumerable.Range(0, n).Select(i => (object)("<" + i + ">")).ToArray());
+            Assert.True(n == 0 || formatted.Contains("<" + (n - 1) + ">") || !value.Contains("{"), path);
+        }
+    }
+}
