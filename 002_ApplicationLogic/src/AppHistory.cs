@@ -5,7 +5,7 @@ using System;
 using System.Xml.Serialization;
 using Logging = NordaRa.Logging;
 using NordaRa.GeneralTypes;
-using Application = NordaRa.Application;
+using Application = ApplicationLogic.Application;
 
 namespace ApplicationLogic
 {

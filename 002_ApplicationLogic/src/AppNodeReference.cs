@@ -68,12 +68,11 @@ namespace ApplicationLogic
         }
 
         //==========================================| Operations
-        public static bool operator ==(AppNodeReference a, AppNodeReference b) { return a.NodeID == b.NodeID; }
+        public static bool operator ==(AppNodeReference a, AppNodeReference b) { if (ReferenceEquals(a, b)) return true; if (a is null || b is null) return false; return a.NodeID == b.NodeID; }
         /// <summary>
-        /// Both operators dereference their operands, so comparing a null reference throws rather
-        /// than returning false.
+        /// A null operand equals only null.
         /// </summary>
-        public static bool operator !=(AppNodeReference a, AppNodeReference b) { return a.NodeID != b.NodeID; }
+        public static bool operator !=(AppNodeReference a, AppNodeReference b) { return !(a == b); }
 
         /// <summary>
         /// Throws when NodeID is null; equal references share NodeID, keeping hashes consistent

@@ -307,6 +307,8 @@ namespace ApplicationLogic
             {
                 ApplicationStartupPath = applicationDir;
                 SystemConfigPath = systemConfigPath;
+                // The licence handler (NordaRa) reads the startup folder from its own handler.
+                Handler.ApplicationStartupDir = applicationDir;
                 ApplicationLogger.Info($"{nameof(ApplicationStartupPath)}: " + ApplicationStartupPath);
             }
             else
@@ -314,6 +316,9 @@ namespace ApplicationLogic
                 throw new Exception($"{nameof(InitApplication)}(): Directory '{applicationDir}' could not be found.");
             }
 			
+            // Code pages such as windows-1252 that the readers and writers name.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+
             SystemSettings = sysSet;
             UserSettings = usrSet;
             LanguageHandler = langHandler;

@@ -8,7 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Logging = NordaRa.Logging;
-using Application = NordaRa.Application;
+using Application = ApplicationLogic.Application;
 
 namespace ApplicationLogic
 {

@@ -49,6 +49,7 @@ public abstract class ItemReference : AppNodeReference
     public static bool operator ==(ItemReference a, ItemReference b)
     {
 
+        if (ReferenceEquals(a, b)) return true; if (a is null || b is null) return false;
         // Only NodeID and ItemID are compared, not the concrete reference type.
         if (a.NodeID != b.NodeID) return false;
         if (a.ItemID != b.ItemID) return false;

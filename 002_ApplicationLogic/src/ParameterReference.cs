@@ -5,7 +5,6 @@ using ApplicationLogic.Assignments;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataTypes.Validation;
 using ApplicationLogic.ParameterSignatures;
-using Application.LanguageHandler;
 using ApplicationLogic.Tree;
 using System.Diagnostics.CodeAnalysis;
 using ApplicationLogic.DataObjects.Results;
@@ -119,7 +118,7 @@ public class ParameterReference : ItemReference
     {
         // Looks up the node directly by NodeID; the node's App is then used without a null check.
         AppNodeHandler refNode = project.GetAppNode(this.NodeID);
-        if (refNode == null) return new ValidationStatus(ValidationStatus.ValidationCode.ReferenceInvalid, String.Format(AllText.Messages.Errors.T1_ParamCheck_TargetElementMissing, NodeID));
+        if (refNode == null) return new ValidationStatus(ValidationStatus.ValidationCode.ReferenceInvalid, String.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ParamCheck_TargetElementMissing, NodeID));
 
         BaseParameterSignature paa = refNode.App.GetParameterSignature(this.ItemID);
         if (paa != null)
@@ -127,15 +126,16 @@ public class ParameterReference : ItemReference
             // The signature's own validation code is kept. Its message gets a first line naming
             // the parameter's DisplayName.
             ValidationStatus paaValStat = paa.ValidateAssignments();
-            return new ValidationStatus(paaValStat.Code, $"{String.Format(AllText.Messages.Errors.T1_ParameterReferenceInvalid, paa.DisplayName)}\n{paaValStat.Message}");
+            return new ValidationStatus(paaValStat.Code, $"{String.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ParameterReferenceInvalid, paa.DisplayName)}\n{paaValStat.Message}");
         }
 
         // Reached only when the node exists but has no signature for ItemID.
-        return new ValidationStatus(ValidationStatus.ValidationCode.ReferenceInvalid, String.Format(AllText.Messages.Errors.T1_ParameterReferenceInvalid, ItemID));
+        return new ValidationStatus(ValidationStatus.ValidationCode.ReferenceInvalid, String.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ParameterReferenceInvalid, ItemID));
     }
 
     public static bool operator ==(ParameterReference a, ParameterReference b)
     {
+        if (ReferenceEquals(a, b)) return true; if (a is null || b is null) return false;
         if (a.NodeID != b.NodeID) return false;
         if (a.ItemID != b.ItemID) return false;
         return true;

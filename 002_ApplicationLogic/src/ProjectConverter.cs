@@ -1,4 +1,3 @@
-using Application.LanguageHandler;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.Tasks;
 using NLog;
@@ -119,7 +118,7 @@ internal class ProjectConverter
     static (string newVersion, string serializedProject) ConvertTo1_1(string serializedProject, BaseNonCancelableTask task)
     {
         _Logger.Info("Convert Project to Version 1.1");
-        task.RaiseUpdateEvent(string.Format(AllText.Messages.Informations.T2_ConvertProject, "1.0", "1.1"), true);
+        task.RaiseUpdateEvent(string.Format(Application.LanguageHandler.AllText.Messages.Informations.T2_ConvertProject, "1.0", "1.1"), true);
 
         StringBuilder prStAsBuilder = new StringBuilder(serializedProject);
         // Braces are doubled so the whole text can later serve as a string.Format template whose
@@ -267,7 +266,7 @@ internal class ProjectConverter
     static (string newVersion, string serializedProject) ConvertTo1_2(string serializedProject, BaseNonCancelableTask task)
     {
         _Logger.Info("Convert Project to Version 1.2");
-        task.RaiseUpdateEvent(string.Format(AllText.Messages.Informations.T2_ConvertProject, "1.1", "1.2"), true);
+        task.RaiseUpdateEvent(string.Format(Application.LanguageHandler.AllText.Messages.Informations.T2_ConvertProject, "1.1", "1.2"), true);
         DateTime st = DateTime.Now;
 
         XDocument xdocProject = XDocument.Parse(serializedProject);

@@ -3,7 +3,6 @@ using ApplicationLogic.Apps;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.DataTypes.Validation;
-using Application.LanguageHandler;
 using ApplicationLogic.Tree;
 
 namespace ApplicationLogic;
@@ -64,12 +63,12 @@ public class PropertyReference : ItemReference
         BaseApp app = this.GetReferencedApp(project);
         // The checks run in order. A missing app gives ReferenceInvalid and a missing property
         // gives ReferencedObjectMissing. Otherwise the property's own IsValid result is returned.
-        if (app == null) return new ValidationStatus(ValidationStatus.ValidationCode.ReferenceInvalid, String.Format(AllText.Messages.Errors.T1_ParamCheck_TargetElementMissing, NodeID));
+        if (app == null) return new ValidationStatus(ValidationStatus.ValidationCode.ReferenceInvalid, String.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ParamCheck_TargetElementMissing, NodeID));
 
         BaseDataObject result = app.GetProperty(this.ItemID);
         if (result != null) return result.IsValid();
 
-        return new ValidationStatus(ValidationStatus.ValidationCode.ReferencedObjectMissing, String.Format(AllText.Messages.Errors.T2_ParamCheck_AssignedProperyMissing, NodeID, ItemID));
+        return new ValidationStatus(ValidationStatus.ValidationCode.ReferencedObjectMissing, String.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_ParamCheck_AssignedProperyMissing, NodeID, ItemID));
     }
 
     public BaseResult GetCorrespondingResult(Project project)
@@ -93,6 +92,7 @@ public class PropertyReference : ItemReference
     public static bool operator ==(PropertyReference a, PropertyReference b)
     {
 
+        if (ReferenceEquals(a, b)) return true; if (a is null || b is null) return false;
         if (a.NodeID != b.NodeID) return false;
         if (a.ItemID != b.ItemID) return false;
         return true;

@@ -15,6 +15,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
     using Microsoft.CodeAnalysis.FindSymbols;
     using Veldevik.Syntax.CodeCompletion;
     using Veldevik.Common;
+    using Range = Veldevik.Common.Range;
     using Veldevik.Syntax.Parsers.Roslyn.CodeCompletion;
 
     /// <summary>

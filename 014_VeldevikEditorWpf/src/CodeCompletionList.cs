@@ -1,3 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using Veldevik.Common;
+using Veldevik.Syntax.CodeCompletion;
+using Veldevik.Scripter.Debugger.UI.Wpf;
 using System.Collections.Immutable;
 using System.ComponentModel;
 using System.Diagnostics;

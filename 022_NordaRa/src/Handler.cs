@@ -106,7 +106,7 @@ namespace NordaRa
         ReadOnly(false), 
         DefaultValue(""),
         DisplayName("Start-Verzeichnis")]
-        public static string ApplicationStartupDir => _ApplicationStartupPath;
+        public static string ApplicationStartupDir { get => _ApplicationStartupPath; set => _ApplicationStartupPath = value; }
 
         [GeneralTypes.MLCategory("Pfade"), 
         ReadOnly(false), 

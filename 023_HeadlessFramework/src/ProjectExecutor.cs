@@ -1,7 +1,7 @@
 using System;
 using ApplicationLogic;
 using ApplicationLogic.Tasks;
-using ApplicationLogic.Tasks.TaskEventArgs;
+using static ApplicationLogic.Tasks.TaskEventArgs;
 using ApplicationLogic.Tree;
 using ApplicationLogic.Helper;
 
@@ -65,6 +65,8 @@ namespace HeadlessFramework
         private void Task_TaskFailedEvent(object sender, TaskFailedEventArgs e)
         {
             _taskError = true;
+            // The branch task raises only Failed on an exception, so the run ends here too.
+            _isFinished = true;
             // Passes false so the exception text keeps its whitespace.
             WriteConsoleLine(e.Exception.ToString(), false);
         }

@@ -1,4 +1,3 @@
-using ApplicationLogic.Application;
 using System;
 
 namespace ApplicationLogic.DataObjects

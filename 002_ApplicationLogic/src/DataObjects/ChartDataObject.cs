@@ -2,7 +2,6 @@ using ApplicationLogic.DataObjects.ChartData;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.DataTypes.Validation;
 using NordaRa.GeneralTypes;
-using NordaRa.Helper;
 
 namespace ApplicationLogic.DataObjects
 {

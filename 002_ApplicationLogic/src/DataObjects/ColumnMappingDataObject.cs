@@ -1,11 +1,7 @@
-using ApplicationLogic.Constants;
 using ApplicationLogic.DataObjects.ColumnMappingSettings;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.DataTypes.Validation;
 using ApplicationLogic.ParameterSignatures;
-using ApplicationLogic.RemoteControlCommands.ServerAnswers;
-using BasicInterfaces;
-using ConversionHelper;
 using System.Data.Common;
 using Sort = ApplicationLogic.DataTypes.DataObjects.ColumnMappingSettings.Sort;
 

@@ -1,6 +1,5 @@
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.DataTypes.Validation;
-using BasicInterfaces;
 
 namespace ApplicationLogic.DataObjects
 {
@@ -39,6 +38,11 @@ namespace ApplicationLogic.DataObjects
             // use.
             Value = functionName;
         }
+
+        /// <summary>
+        /// relative image resource path
+        /// </summary>
+        public override string ImageKey => "document_text";
 
         public override string GetValueDisplayString()
         {

@@ -88,7 +88,7 @@ namespace ApplicationLogic.DataObjects
         /// unused, as this object does not contain project object references
         /// </summary>
         /// <param name="project"></param>
-        public override void RebuildAfterLoad(Application.Project project)
+        public override void RebuildAfterLoad(Project project)
         {
         }
 

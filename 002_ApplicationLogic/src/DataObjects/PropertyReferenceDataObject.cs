@@ -18,7 +18,7 @@ namespace ApplicationLogic.DataObjects
         /// There it will also be rebuilt using the built-in method.
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
-        public ApplicationLogic.Application.Project Project { get; set; } = null;
+        public Project Project { get; set; } = null;
         /// <summary>
         /// serialized
         /// </summary>

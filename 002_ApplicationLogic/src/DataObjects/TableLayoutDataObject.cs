@@ -1,5 +1,3 @@
-using ApplicationLogic.ActionHandler;
-using ApplicationLogic.Application;
 using ApplicationLogic.DatabaseWrapper.Columns;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.DataTypes;

@@ -1,11 +1,9 @@
-using ApplicationLogic.Application;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.DataTypes.Validation;
 using System;
 
 namespace ApplicationLogic.DataObjects
 {
-    using LanguageHandler = ApplicationLogic.Application.LanguageHandler;
 
     /// <summary>
     /// For serialization of references to a table in a (mostly relational) database
@@ -63,19 +61,19 @@ namespace ApplicationLogic.DataObjects
         {
             if (this.Value == null)
             {
-                return new ValidationStatus(ValidationStatus.ValidationCode.DataObjectInvalid, LanguageHandler.AllText.Messages.Errors.T_DataObjectValueNotSet);
+                return new ValidationStatus(ValidationStatus.ValidationCode.DataObjectInvalid, Application.LanguageHandler.AllText.Messages.Errors.T_DataObjectValueNotSet);
             }
             else
             {
                 if (this.Value.GetType() != typeof(string))
                 {
-                    return new ValidationStatus(ValidationStatus.ValidationCode.DataObjectInvalid, LanguageHandler.AllText.Messages.Errors.T_DataObjectValueWrongType);
+                    return new ValidationStatus(ValidationStatus.ValidationCode.DataObjectInvalid, Application.LanguageHandler.AllText.Messages.Errors.T_DataObjectValueWrongType);
                 }
                 else
                 {
                     if(this.Value.ToString().Trim().Length == 0)
                     {
-                         return new ValidationStatus(ValidationStatus.ValidationCode.DataObjectInvalid, string.Format(LanguageHandler.AllText.Messages.Errors.T1_DataObjectInvalidValue, this.Value));
+                         return new ValidationStatus(ValidationStatus.ValidationCode.DataObjectInvalid, string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_DataObjectInvalidValue, this.Value));
                     }
                 }
             }

@@ -1,4 +1,3 @@
-using ApplicationLogic.Application;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.DataTypes;
 using ApplicationLogic.DataTypes.Validation;

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using static Database.IO.ConvertingRoutines;
 
 namespace ApplicationLogic.DatabaseWrapper {
     /// <summary>

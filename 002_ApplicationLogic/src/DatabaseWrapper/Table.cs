@@ -4,8 +4,6 @@ using ApplicationLogic.DatabaseWrapper.TableUtility;
 using ApplicationLogic.Exceptions;
 using Database.Columns;
 using Database.Exceptions;
-using Database.Sets;
-using Database.TableData;
 using DatabaseWrapper.TableUtility;
 using System;
 using System.Collections.Concurrent;

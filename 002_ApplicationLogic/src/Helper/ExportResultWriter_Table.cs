@@ -1,6 +1,5 @@
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
-using ApplicationLogic.DataObjects.Results.Properties;
 using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.IOWrapper.Writer;
 using ApplicationLogic.Tasks;

@@ -1,4 +1,5 @@
 using System.Globalization;
+using ApplicationLogic.DatabaseWrapper.TableUtility;
 using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;

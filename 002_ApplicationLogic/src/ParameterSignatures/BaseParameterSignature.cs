@@ -3,7 +3,6 @@ using ApplicationLogic.Assignments;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataTypes.DataObjects.ColumnMappingSettings.Sort;
 using ApplicationLogic.DataTypes.Validation;
-using ApplicationLogic.Resources;
 using ApplicationLogic.Tree;
 
 using NordaRa.Attributes;

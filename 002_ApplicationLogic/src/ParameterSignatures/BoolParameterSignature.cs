@@ -1,5 +1,4 @@
 using ApplicationLogic.DataObjects;
-using ApplicationLogic.LocalizedResource;
 using System.Globalization;
 using NordaRa.Attributes;
 using static ApplicationLogic.DataObjects.ColumnMappingSettings.ColumnMappingSettings;

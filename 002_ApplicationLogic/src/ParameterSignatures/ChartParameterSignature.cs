@@ -1,10 +1,7 @@
-using ApplicationLogic.Application;
 using ApplicationLogic.Assignments;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataTypes.Validation;
-using ApplicationLogic.LocalizedResource;
 using NordaRa.Attributes;
-using static ApplicationLogic.Assignments.StringAssignment;
 
 namespace ApplicationLogic.ParameterSignatures
 {

@@ -1,4 +1,3 @@
-using ApplicationLogic.Application;
 using ApplicationLogic.Assignments;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.ColumnMappingSettings;
@@ -6,10 +5,8 @@ using ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates;
 using ApplicationLogic.DataObjects.ColumnMappingSettings.Filters;
 using ApplicationLogic.DataTypes.Validation;
 using ApplicationLogic.DatabaseWrapper.Columns;
-using ApplicationLogic.LocalizedResource;
 using NordaRa.Attributes;
 using static ApplicationLogic.DataObjects.ColumnMappingSettings.ColumnMappingSettings;
-using static ApplicationLogic.Exceptions.SqlQueryException;
 using static ApplicationLogic.ParameterSignatures.ColumnMappingParameterSignature;
 
 namespace ApplicationLogic.ParameterSignatures

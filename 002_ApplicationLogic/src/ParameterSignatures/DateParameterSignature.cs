@@ -1,4 +1,3 @@
-using Filter.Client.NLoggerClass;
 using Microsoft.VisualBasic;
 using NLog;
 using NordaRa.Attributes;

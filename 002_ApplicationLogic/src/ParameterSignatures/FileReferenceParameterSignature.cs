@@ -1,4 +1,3 @@
-using Filter.Client.NLoggerClass;
 using ICSharpCode.SharpZipLib.Tar;
 using NLog;
 using NordaRa.Attributes;

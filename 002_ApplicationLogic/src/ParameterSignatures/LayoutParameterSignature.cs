@@ -1,4 +1,3 @@
-using Filter.Client.NLoggerClass;
 using NLog;
 using NordaRa.Attributes;
 using System;

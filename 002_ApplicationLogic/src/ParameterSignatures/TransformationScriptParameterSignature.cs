@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ApplicationLogic.ParameterSignatures;
-using Application;
 using ApplicationLogic.DataObjects;
 using NordaRa.Attributes;
 using ApplicationLogic.DataTypes.Validation;

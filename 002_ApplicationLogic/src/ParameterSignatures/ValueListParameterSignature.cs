@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using NordaRa;
 using NordaRa.Attributes;
 using ApplicationLogic.DataTypes.Validation;
-using ADOBase.Exceptions;
 using ApplicationLogic.DataObjects;
 
 namespace ApplicationLogic.ParameterSignatures

@@ -1,4 +1,3 @@
-using Application;
 using System.Runtime.Loader;
 using System.Reflection;
 using System.Xml.Serialization;

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Text.Json;
-using Application.LanguageHandler;
 using ApplicationLogic.Apps;
 using ApplicationLogic.Tree;
 

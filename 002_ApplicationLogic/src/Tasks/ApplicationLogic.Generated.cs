@@ -32,11 +32,11 @@ namespace ApplicationLogic.Tasks {
         private System.Collections.Generic.Dictionary<string, System.Tuple<string, int>> imageKeyAndSizeDict = new System.Collections.Generic.Dictionary<string, System.Tuple<string, int>>();
         public System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<AppTestResult>> TestResultDict { get; set; } = new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<AppTestResult>>();
         private System.DateTime _start = System.DateTime.Now;
-        public TestBranchTask(ApplicationLogic.Tree.ExecutableNodeHandler nodeHandler, System.Tuple<string, int> iconRoot, System.Tuple<string, int> iconGroup) : base(nodeHandler) {
+        public TestBranchTask(ApplicationLogic.Tree.ExecutableNodeHandler nodeHandler, System.Tuple<string, int> imageKeyAndSizeTool, System.Tuple<string, int> imageKeyAndSizeRootFolder) : base(nodeHandler) {
             // TryAdd keeps the first value per key. These two keys are the only image keys that
             // CreateNewStep can resolve.
-            imageKeyAndSizeDict.TryAdd("method", iconRoot);
-            imageKeyAndSizeDict.TryAdd("folder", iconGroup);
+            imageKeyAndSizeDict.TryAdd("method", imageKeyAndSizeTool);
+            imageKeyAndSizeDict.TryAdd("folder", imageKeyAndSizeRootFolder);
         }
         public override void CancelTask() {
             NordaRa.Logging.TraceEnterMethods();

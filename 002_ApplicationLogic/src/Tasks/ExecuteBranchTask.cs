@@ -92,7 +92,7 @@ namespace ApplicationLogic.Tasks
           // execution culture and has a name.
           if ((_runtimeCulture != null) && !_runtimeCulture.Equals(adjustedCulture)
               && !string.IsNullOrWhiteSpace(_runtimeCulture.Name)) {
-            _displayedCulture = string.Format(Language.AllText.Messages.Informations.T1_HeadlessModeAppNodeProjectCulture, _runtimeCulture);
+            _displayedCulture = string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_HeadlessModeAppNodeProjectCulture, _runtimeCulture);
           }
         }
       }
@@ -100,7 +100,7 @@ namespace ApplicationLogic.Tasks
         _displayedCulture = string.Empty;
       }
       RaiseUpdateEvent(new TaskEventArgs.TaskUpdateEventArgs(this,
-          string.Format(Language.AllText.Messages.Informations.T1_Executing, nodeHandler.DisplayName) + _displayedCulture,
+          string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_Executing, nodeHandler.DisplayName) + _displayedCulture,
           true));
       if (nodeHandler is AppNodeHandler appHandler) {
         bool _executeApp = true;
@@ -130,7 +130,7 @@ namespace ApplicationLogic.Tasks
               Thread.CurrentThread.CurrentCulture = adjustedCulture;
             }
             appHandler.App.ExecutionStatus = BaseApp.Status.Failed;
-            appHandler.App.CreateResult(Language.AllText.Labels.T_Error, new ExceptionDataObject(exc), null);
+            appHandler.App.CreateResult(Application.LanguageHandler.AllText.Labels.T_Error, new ExceptionDataObject(exc), null);
             appHandler.UpdateProperty("StatusImage");
             // Returning here also skips this node's children.
             return;

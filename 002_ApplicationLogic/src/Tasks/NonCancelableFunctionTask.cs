@@ -42,7 +42,7 @@ namespace ApplicationLogic.Tasks
       try {
         NordaRa.Logging.TraceEnterMethods();
         RaiseUpdateEvent(new TaskEventArgs.TaskUpdateEventArgs(this,
-            string.Format(Language.AllText.Messages.Informations.T1_Executing, Language.AllText.Labels.T_FunctionCall), true));
+            string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_Executing, Application.LanguageHandler.AllText.Labels.T_FunctionCall), true));
         Result = Func.Invoke();
         NordaRa.Logging.TraceLeaveMethods();
       }

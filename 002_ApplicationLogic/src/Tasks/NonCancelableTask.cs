@@ -24,8 +24,8 @@ namespace ApplicationLogic.Tasks
       try {
         NordaRa.Logging.TraceEnterMethods();
         RaiseUpdateEvent(new TaskEventArgs.TaskUpdateEventArgs(
-            this, string.Format(Language.AllText.Messages.Informations.T1_Executing,
-                  Language.AllText.Labels.T_Function), 
+            this, string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_Executing,
+                  Application.LanguageHandler.AllText.Labels.T_Function), 
                   true));
         Action.Invoke();
         NordaRa.Logging.TraceLeaveMethods();

@@ -132,7 +132,7 @@ namespace ApplicationLogic.Tasks
       }
       int counterApps = 0;
       foreach (var app in _searchApps) {
-        RaiseUpdateEvent(new TaskEventArgs.TaskUpdateEventArgs(this, string.Format(Language.AllText.Messages.Informations.T1_Testing, app.Name), true));
+        RaiseUpdateEvent(new TaskEventArgs.TaskUpdateEventArgs(this, string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_Testing, app.Name), true));
         // An app whose search throws is silently skipped so the others are still searched.
         try {
           SortedDictionary<string, SortedDictionary<int, string>> searchResults = new();

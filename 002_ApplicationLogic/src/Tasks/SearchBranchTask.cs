@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using Application.LanguageHandler;
 using ApplicationLogic.Apps;
 using ApplicationLogic.Tree;
 
@@ -76,26 +75,26 @@ namespace ApplicationLogic.Tasks
 
     public SearchBranchTask(
         ExecutableNodeHandler nodeHandler,
-        Tuple<string, int> iconRoot,
-        Tuple<string, int> iconGroup,
-        Regex rxSearch) : base(nodeHandler)
+        Tuple<string, int> imageKeyAndSizeTool,
+        Tuple<string, int> imageKeyAndSizeRootFolder,
+        Regex regex) : base(nodeHandler)
     {
-      imageKeyAndSizeDict.TryAdd("method", iconRoot);
-      imageKeyAndSizeDict.TryAdd("folder", iconGroup);
-      _rx = rxSearch;
+      imageKeyAndSizeDict.TryAdd("method", imageKeyAndSizeTool);
+      imageKeyAndSizeDict.TryAdd("folder", imageKeyAndSizeRootFolder);
+      _rx = regex;
     }
 
     public SearchBranchTask(
         ExecutableNodeHandler nodeHandler,
-        Tuple<string, int> iconRoot,
-        Tuple<string, int> iconGroup,
+        Tuple<string, int> imageKeyAndSizeTool,
+        Tuple<string, int> imageKeyAndSizeRootFolder,
         string pattern,
-        bool isCaseSensitive) : base(nodeHandler)
+        bool applyCaseSensitivity) : base(nodeHandler)
     {
-      imageKeyAndSizeDict.TryAdd("method", iconRoot);
-      imageKeyAndSizeDict.TryAdd("folder", iconGroup);
+      imageKeyAndSizeDict.TryAdd("method", imageKeyAndSizeTool);
+      imageKeyAndSizeDict.TryAdd("folder", imageKeyAndSizeRootFolder);
       _pattern = pattern;
-      _isCaseSensitive = isCaseSensitive;
+      _isCaseSensitive = applyCaseSensitivity;
     }
 
     /// <summary>
@@ -125,7 +124,7 @@ namespace ApplicationLogic.Tasks
 
     private void SearchBranch(ExecutableNodeHandler nodeHandler, CancellationToken token)
     {
-      RaiseUpdateEvent(new TaskEventArgs.TaskUpdateEventArgs(this, string.Format(Language.AllText.Messages.Informations.T1_Testing, nodeHandler.DisplayName), true));
+      RaiseUpdateEvent(new TaskEventArgs.TaskUpdateEventArgs(this, string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_Testing, nodeHandler.DisplayName), true));
       // Only app nodes are searched; other nodes just pass the search on to their children.
       if (nodeHandler is AppNodeHandler appHandler) {
         try {

@@ -1,7 +1,7 @@
 using ApplicationLogic.Apps;
 using ApplicationLogic.Tree;
 using NordaRa;
-using ApplicationLogic.Tasks.TaskEventArgs;
+using static ApplicationLogic.Tasks.TaskEventArgs;
 using System;
 using System.Reflection;
 using System.Threading;
@@ -234,6 +234,13 @@ namespace ApplicationLogic.Tasks
                 // Now Node Handler can be executed with CultureInfo settings of Wrapping
                 // To reset it afterwards
                 NodeHandler.Execute(this);
+                // A run that did not fail leaves the app NotExecuted; as in the branch task, it
+                // counts as executed then (aborted when cancelled).
+                if (NodeHandler is AppNodeHandler executedNode && !executedNode.App.IsFrozen && executedNode.App.ExecutionStatus == BaseApp.Status.NotExecuted)
+                {
+                    executedNode.App.ExecutionStatus = token.IsCancellationRequested ? BaseApp.Status.Aborted : BaseApp.Status.Executed;
+                    executedNode.UpdateAll();
+                }
                 
                 // Restore thread culture after AppNode execution
                 if (cultureAppNode != null && executeCulture != null)

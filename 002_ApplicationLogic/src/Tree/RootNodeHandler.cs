@@ -10,7 +10,7 @@ namespace ApplicationLogic.Tree
     {
         override public string DisplayName
         {
-            get { return NordaRa.Application.LanguageHandler.AllText.Labels.T_Project; }
+            get { return Application.LanguageHandler.AllText.Labels.T_Project; }
             set { }
         }
         /// <summary>

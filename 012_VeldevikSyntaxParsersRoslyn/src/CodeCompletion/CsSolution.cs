@@ -93,7 +93,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 projectName,
                 LanguageNames.CSharp,
                 projectPath,
-                filePath: null,
+                outputFilePath: null,
                 GetCompilationOptions(id),
                 GetParserOptions(id),
                 documents: null,
@@ -327,7 +327,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             // every solution in the process, and failed Features loads are not retried.
             if (compositionHost != null)
                 return compositionHost;
-            var refAssemblies = MefHostServices.DefaultAssemblies;
+            IEnumerable<Assembly> refAssemblies = MefHostServices.DefaultAssemblies;
 
             try
             {

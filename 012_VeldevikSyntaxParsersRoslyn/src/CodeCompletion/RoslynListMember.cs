@@ -646,7 +646,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 case WellKnownTags.Module:
                     return RequireAccessibilityMemberCategoryInfo(MemberImageIndex.Module, "Modules", StringConsts.CategoryModules);
                 case WellKnownTags.Operator:
-                    return NoRequireAccessibilityMemberCategoryInfo(MemberImageIndex.Opeartor, "Operators", StringConsts.CategoryOperators);
+                    return NoRequireAccessibilityMemberCategoryInfo(MemberImageIndex.Operator, "Operators", StringConsts.CategoryOperators);
                 case WellKnownTags.Parameter:
                     return NoRequireAccessibilityMemberCategoryInfo(MemberImageIndex.Parameter, "Parameters", StringConsts.CategoryParameters);
                 case WellKnownTags.Local:

@@ -13,6 +13,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Veldevik.Syntax.CodeCompletion;
 using Veldevik.Syntax.Lexer;
+using Range = Veldevik.Common.Range;
 
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CodeActions;
@@ -2388,6 +2389,16 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         }
 
         /// @exclude
+        /// <summary>
+        /// Called when a completion list closes: an accepted item with insertion text of its own
+        /// inserts that text.
+        /// </summary>
+        protected virtual void OnClosePopup(object sender, ClosingEventArgs e)
+        {
+            if (e.Accepted && e.Provider?.SelectedItem is RoslynListMember member && !string.IsNullOrEmpty(member.InsertText))
+                e.UseTextAndInsertText = true;
+        }
+
         private CompletionTrigger GetCompletionTrigger(char triggerChar)
         {
             // A typed character gives an insertion trigger; no character means an explicit invoke.

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using Veldevik.Common;
+using Range = Veldevik.Common.Range;
 using Veldevik.Syntax;
 using Veldevik.Syntax.CodeCompletion;
 

@@ -324,7 +324,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             if (!string.IsNullOrWhiteSpace(version))
             {
                 LanguageVersion realVersion = default;
-                if (LanguageVersionFacts.TryParse(version, out realVersion))
+                if (LanguageVersionFacts.TryParse(version, ref realVersion))
                 {
                     options = options.WithLanguageVersion(realVersion);
                 }

@@ -4,6 +4,8 @@ using Xunit;
 
 namespace OpenAnalyzerX.Tests.AccountingTree;
 
+using Accounting = AccountingTree3.Accounting;
+
 public class AccountingTreeTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("acctree_").FullName;

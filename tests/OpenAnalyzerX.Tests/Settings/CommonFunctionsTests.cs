@@ -6,8 +6,12 @@ using Xunit;
 
 namespace OpenAnalyzerX.Tests.Settings;
 
-public class CommonFunctionsTests
+public class CommonFunctionsTests : IDisposable
 {
+    private readonly CultureInfo _culture = CultureInfo.CurrentCulture;
+
+    public void Dispose() => CultureInfo.CurrentCulture = _culture;
+
     [Theory]
     [InlineData(0L, "0 B")]
     [InlineData(1023L, "1023 B")]

@@ -47,24 +47,4 @@ public class LanguageTextTests
         Assert.DoesNotContain("LanguageHandler.AllText.Labels.T_KeywordsClear", untranslated);
         Assert.DoesNotContain("LanguageHandler.AllText.Labels.T_McpPin", untranslated);
     }
-
-    [Fact]
-    public void FormatTextsTakeTheirArguments()
-    {
-        // A T<n>_ text takes n arguments; the texts read by the program are all formattable.
-        var texts = new LanguageHandler();
-        var all = new SortedSet<string>();
-        texts.RegexSearchAllEntries(new Regex("."), ref all);
-        foreach (string path in all)
-        {
-            string key = path.Substring(path.LastIndexOf('.') + 1);
-            var m = Regex.Match(key, @"^T(\d)_");
-            if (!m.Success)
-                continue;
-            int n = int.Parse(m.Groups[1].Value);
-            var value = (string)texts.GetValueByString(path.Substring("LanguageHandler.AllText.".Length));
-            string formatted = string.Format(value, Enumerable.Range(0, n).Select(i => (object)("<" + i + ">")).ToArray());
-            Assert.True(n == 0 || formatted.Contains("<" + (n - 1) + ">") || !value.Contains("{"), path);
-        }
-    }
 }

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 using ApplicationLogic.DatabaseWrapper;
-using Application.ErrorHandler;
-using Application.LanguageHandler;
-using ApplicationLogic.DataObjects.PropertyDataObject;
 using ApplicationLogic.DataObjects.ChartData.DataPoints;
 using System.Threading;
 

@@ -1,4 +1,3 @@
-using Application;
 using ApplicationLogic.Exceptions;
 
 namespace ApplicationLogic.DataObjects.ChartData;

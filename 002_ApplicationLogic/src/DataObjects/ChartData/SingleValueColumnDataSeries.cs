@@ -1,4 +1,3 @@
-using Application;
 using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.DatabaseWrapper.Columns;
 using ApplicationLogic.DatabaseWrapper.TableUtility;

@@ -7,7 +7,6 @@ using ApplicationLogic.DataTypes.DataObjects.ColumnMappingSettings.Sort;
 using ApplicationLogic.DataTypes.Validation;
 using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.DatabaseWrapper.Columns;
-using ApplicationLogic.DataAccess;
 
 
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings

@@ -1,8 +1,5 @@
 using System.Xml.Serialization;
-using HtmlReport.Constants;
 using ApplicationLogic.DataObjects.ColumnMappingSettings;
-using Application;
-using ApplicationLogic.DataTypes.FunctionConfig.Function;
 using Object = System.Object;
 
 namespace ApplicationLogic.DataObjects.Results
@@ -74,6 +71,15 @@ namespace ApplicationLogic.DataObjects.Results
 			Project = project;
 		}
 		
+		/// <summary>
+		/// After loading: the result gets its project back, and so does its data object.
+		/// </summary>
+		public void RebuildAfterLoad(Project project)
+		{
+			Project = project;
+			DataObject?.RebuildAfterLoad(project);
+		}
+
 		/// <summary>
 		/// First valid reference wins; later calls cannot replace it, and a null or null-reference
 		/// argument is ignored.

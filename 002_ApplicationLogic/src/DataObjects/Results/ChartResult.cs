@@ -1,4 +1,3 @@
-using ChartLayouts;
 
 namespace ApplicationLogic.DataObjects.Results
 {

@@ -1,4 +1,3 @@
-using HtmlReport.Constants;
 
 namespace ApplicationLogic.DataObjects.Results
 {

@@ -1,4 +1,3 @@
-using Application.ReferenceFile;
 
 namespace ApplicationLogic.DataObjects.Results
 {

@@ -2,7 +2,6 @@ using System.Xml.Serialization;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.Helper;
 using ApplicationLogic.Assignments;
- using ApplicationLogic.DataTypes.Progress;
  using DocumentFormat.OpenXml.Office2010.CustomUI;
 
 namespace ApplicationLogic.DataObjects.Results

@@ -1,4 +1,3 @@
-using Application;
 using Database.Columns;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Application;
 
 namespace ApplicationLogic.DatabaseWrapper.Columns
 {

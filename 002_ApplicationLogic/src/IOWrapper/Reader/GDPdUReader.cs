@@ -8,7 +8,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
-using AllText = Application.LanguageHandler.AllText;
 
 namespace ApplicationLogic.IOWrapper.Reader {
 	public class GDPdUReader {
@@ -237,7 +236,7 @@ namespace ApplicationLogic.IOWrapper.Reader {
 
 		private GDPdUTableInfo GetTableInfo(string tableName) {
 			if (_TableInfos == null || _TableInfos.Count == 0) {
-				throw new OAException(AllText.Messages.Errors.T_GDPDUReaderNoTableInfosAvailable, 100, null);
+				throw new OAException(Application.LanguageHandler.AllText.Messages.Errors.T_GDPDUReaderNoTableInfosAvailable, 100, null);
 			}
 
 			foreach (GDPdUTableInfo info in _TableInfos) {
@@ -247,7 +246,7 @@ namespace ApplicationLogic.IOWrapper.Reader {
 					return info;
 				}
 			}
-			throw new OAException(string.Format(AllText.Messages.Errors.T1_GDPDUReaderTableNotExists, tableName), 100, null);
+			throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_GDPDUReaderTableNotExists, tableName), 100, null);
 		}
 
 		public DataTable GetTableSchema(string tableName) {
@@ -325,7 +324,7 @@ namespace ApplicationLogic.IOWrapper.Reader {
 			// Any table file name that resolves outside the index directory, for example through
 			// "..", is reported as a missing table rather than opened.
 			if (!fullPath.StartsWith(baseDir, StringComparison.Ordinal)) {
-				throw new OAException(string.Format(AllText.Messages.Errors.T1_GDPDUReaderTableNotExists, tableName), 100, null);
+				throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_GDPDUReaderTableNotExists, tableName), 100, null);
 			}
 			return fullPath;
 		}
@@ -360,7 +359,7 @@ namespace ApplicationLogic.IOWrapper.Reader {
 			// Exactly one index.xml must exist; none or more than one is treated as an unreadable
 			// export.
 			if (indices.Count != 1) {
-				throw new OAException(string.Format(AllText.Messages.Errors.T1_GDPDUReaderNoIndexFileFound, _GDPdUDir), 100, null);
+				throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_GDPDUReaderNoIndexFileFound, _GDPdUDir), 100, null);
 			}
 
 			var gdpduidx = indices.First();

@@ -1,7 +1,6 @@
 using System;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.Helper;
-using ApplicationLogic.Model;
 using ApplicationLogic.Tasks;
 using ApplicationLogic.Apps.DataProviders;
 using System.IO;

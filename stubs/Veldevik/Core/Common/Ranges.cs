@@ -24,6 +24,11 @@ namespace Veldevik.Common
             EndPoint = endPoint;
         }
 
+        public Range(int startX, int startY, int endX, int endY)
+            : this(new Point(startX, startY), new Point(endX, endY))
+        {
+        }
+
         public Point StartPoint { get; set; }
 
         public Point EndPoint { get; set; }

@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using ApplicationLogic.Assignments;
-using ApplicationLogic.DataAccess;
 using ApplicationLogic.DataTypes.Validation;
 
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters

@@ -1,5 +1,4 @@
 using ApplicationLogic.Assignments;
-using Application;
 using System;
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
 {

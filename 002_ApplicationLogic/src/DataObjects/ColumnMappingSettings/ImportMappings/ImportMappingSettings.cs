@@ -1,5 +1,6 @@
 using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.DatabaseWrapper.Columns;
+using static Database.DatabaseDataModel;
 
 namespace ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings
 {

@@ -9,7 +9,6 @@ using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.DataTypes.DataObjects.ColumnMappingSettings.Sort;
-using ApplicationLogic.DataTypes.DataObjects.ColumnMappingSettings.Format;
 
 namespace ApplicationLogic.DataTypes.DataObjects.Layouts
 {

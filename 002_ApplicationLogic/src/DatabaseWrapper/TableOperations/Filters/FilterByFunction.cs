@@ -7,7 +7,6 @@ using Database.Sets;
 using Database.TableOperations.Filters;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.ColumnMappingSettings.Filters;
-using ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings;
 using ApplicationLogic.DataTypes.DataObjects;
 using Database.Columns;
 using FilterCriteria = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria;

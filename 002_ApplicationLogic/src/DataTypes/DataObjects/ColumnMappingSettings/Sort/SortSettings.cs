@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using ApplicationLogic.Helper;
 using ApplicationLogic.DataObjects;
-using ApplicationLogic.Misc;
 
 namespace ApplicationLogic.DataTypes.DataObjects.ColumnMappingSettings.Sort
 {
