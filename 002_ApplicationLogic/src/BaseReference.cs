@@ -1,7 +1,5 @@
-using ApplicationLogic.ConfigurationFiles;
 using ApplicationLogic.DataTypes;
 using ApplicationLogic.DataTypes.Validation;
-using ApplicationLogic.Facets;
 using Database;
 using Database.Columns;
 using System;

@@ -1,12 +1,5 @@
 using System.Xml.Serialization;
 using ApplicationLogic.Apps;
-using ApplicationLogic.Apps.AppBuilder;
-using ApplicationLogic.Apps.AppBuilder.Parameter;
-using ApplicationLogic.Apps.Standard;
-using ApplicationLogic.Apps.StreamUtilization;
-using ApplicationLogic.Apps.Transformation;
-using ApplicationLogic.Apps.Transformation.Aggregation;
-using ApplicationLogic.BBLogic;
 using ApplicationLogic.Tree;
 
 

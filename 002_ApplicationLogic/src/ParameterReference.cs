@@ -1,6 +1,4 @@
 using ApplicationLogic.Apps;
-using ApplicationLogic.Apps.AppBuilder.Parameter;
-using ApplicationLogic.Apps.Standard;
 using ApplicationLogic.Assignments;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataTypes.Validation;

@@ -1,4 +1,3 @@
-using NordaRa.Project;
 
 namespace ApplicationLogic;
 

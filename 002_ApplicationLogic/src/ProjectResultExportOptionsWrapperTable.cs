@@ -1,6 +1,5 @@
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.Helper;
-using NordaRa.AppObjects;
 using System.ComponentModel;
 using System.Xml.Serialization;
 

@@ -7,8 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Veldevik.Common;
 using Veldevik.Common.Wpf;
-using Veldevik.Drawing;
-using Veldevik.Editor.Wpf.License;
 using Veldevik.Syntax;
 using Veldevik.Syntax.CodeCompletion;
 using WpfColor = System.Windows.Media.Color;
@@ -17,15 +15,12 @@ using SysPoint = System.Drawing.Point;
 using Size = System.Windows.Size;
 using System.Windows.Automation.Peers;
 using System.Windows.Threading;
-using static Veldevik.Editor.Wpf.CodeCompletion.CodeCompletionBox;
-using Veldevik.Editor.Wpf.CodeCompletion;
+using static Veldevik.Editor.Wpf.CodeCompletionBox;
 using System.Linq;
 using System.Windows.Media.TextFormatting;
 using System.Windows.Controls.Primitives;
-using Veldevik.Common.Wpf.Printing;
 using System.Xml.Linq;
 using SDColor = System.Drawing.Color;
-using Veldevik.Editor.Wpf.Document;
 
 namespace Veldevik.Editor.Wpf
 {

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Veldevik.Common;
 using Veldevik.Syntax;
+using Veldevik.Syntax.CodeCompletion;
 using Point = System.Drawing.Point;
 
 namespace Veldevik.Editor.Wpf

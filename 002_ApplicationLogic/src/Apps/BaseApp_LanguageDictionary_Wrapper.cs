@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using Database;
-using Database.AdoInformations;
-using HttpStuff;
 using Microsoft.Win32;
-using NordaRa.AccessControl;
 using NordaRa.GeneralTypes;
-using NordaRa.InfrastructureSystems;
 
 namespace ApplicationLogic.Apps
 {

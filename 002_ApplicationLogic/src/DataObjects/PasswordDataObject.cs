@@ -99,7 +99,7 @@ namespace ApplicationLogic.DataObjects
         /// <param name="project"></param>
         /// <param name="functionName"></param>
         /// <returns></returns>
-        public override Results.BaseResult ToResult(string resultID, Application.Project project, string functionName)
+        public override Results.BaseResult ToResult(string resultID, Project project, string functionName)
         {
             return new Results.PasswordResult(resultID, this, project, functionName);
         }

@@ -199,5 +199,21 @@ namespace ApplicationLogic.ParameterSignatures
                 }
             }
         }
+    
+        /// <summary>
+        /// This interface function is not implemented for this ParameterSignature (numbers have no exact format).
+        /// </summary>
+        public void AssignFromStringParseExact(string value, Project project, CultureInfo cult, string formatString)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// This interface function is not implemented for this ParameterSignature (numbers have no exact format).
+        /// </summary>
+        public void AssignFromStringListParseExact(string listValue, string listDelimiter, Project project, CultureInfo cult, string formatString)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

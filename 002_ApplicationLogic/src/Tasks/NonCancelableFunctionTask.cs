@@ -1,4 +1,3 @@
-using Database.Model;
 
 namespace ApplicationLogic.Tasks
 {

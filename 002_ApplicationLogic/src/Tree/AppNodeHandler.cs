@@ -5,18 +5,15 @@ using System.Text.RegularExpressions;
 using Database;
 using NordaRa;
 using NordaRa.Common;
-using NordaRa.IO;
 using ApplicationLogic.Apps;
 using ApplicationLogic.DatabaseWrapper.Columns;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.DataTypes.DataObjects.Layouts;
-using ApplicationLogic.DataTypes.DataObjects.NameValuePair;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.Helper;
 using ApplicationLogic.Tasks;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using NordaRa.Controls.TabDisplay;
 using System.Security.Cryptography;
 using ApplicationLogic.DataObjects;
 

@@ -6,10 +6,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
 using System.Text.RegularExpressions;
-using NordaRa.General;
 using NordaRa.Common;
-using NordaRa.Global;
-using NordaRa.Localization;
 
 namespace ApplicationLogic.Tree
 {

@@ -10,7 +10,6 @@ using System.Xml.Serialization;
 
 using NordaRa.Common;
 
-using NordaRa.Localization;
 
 namespace ApplicationLogic.Tree
 {

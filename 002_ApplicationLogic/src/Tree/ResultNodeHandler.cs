@@ -1,5 +1,4 @@
 using ApplicationLogic.DataObjects.Results;
-using NordaRa.Database;
 using System;
 using System.Xml.Serialization;
 

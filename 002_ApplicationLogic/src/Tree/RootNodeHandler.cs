@@ -1,6 +1,5 @@
 using ApplicationLogic.Tasks;
 using NordaRa.Common;
-using NordaRa.Database;
 using System;
 
 namespace ApplicationLogic.Tree

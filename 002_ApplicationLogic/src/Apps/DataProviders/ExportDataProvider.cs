@@ -1,9 +1,6 @@
 using System;
 using ApplicationLogic.Tasks;
 using ApplicationLogic.Tree;
-using ApplicationLogic.Expressions.Conversion;
-using ApplicationLogic.Expressions;
-using ApplicationLogic.Database;
 
 
 namespace ApplicationLogic.Apps.DataProviders

@@ -1,5 +1,4 @@
 using ApplicationLogic.Apps;
-using ApplicationLogic.Extensions;
 using ApplicationLogic.Scripting.Compiling;
 using ApplicationLogic.Scripting.CodeSnippets.VB;
 using NordaRa.Attributes;
@@ -7,7 +6,6 @@ using NordaRa.Common;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using ApplicationLogic.Scripting.CalculationEngine;
 using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.Tasks;
 using ApplicationLogic.Scripting.CodeSnippets.CSharp;

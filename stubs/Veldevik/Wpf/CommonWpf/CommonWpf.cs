@@ -51,11 +51,6 @@ namespace Veldevik.Common.Wpf
         }
     }
 
-    public static class DisplayScaling
-    {
-        public static double DpiScale => 1.0;
-    }
-
     public static class DeviceTransformUtility
     {
         public static Point TransformToDevice(Point point, Visual visual)
@@ -136,6 +131,11 @@ namespace Veldevik.Common.Wpf
 
 namespace Veldevik.Common
 {
+    public static class DisplayScaling
+    {
+        public static double DpiScale => 1.0;
+    }
+
     public static class Check
     {
         public static Exception GetEnumValueNotSupportedException(object value) =>

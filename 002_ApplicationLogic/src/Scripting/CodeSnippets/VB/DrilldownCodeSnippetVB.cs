@@ -1,4 +1,3 @@
-using ApplicationLogic.Scripting.CalculationEngine;
 using ApplicationLogic.Scripting.ScriptTemplates;
 
 namespace ApplicationLogic.Scripting.CodeSnippets.VB
