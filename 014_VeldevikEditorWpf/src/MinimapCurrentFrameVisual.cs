@@ -92,7 +92,7 @@ namespace Veldevik.Editor.Wpf
 
                     var hwInfo = new HitTestInfo();
                     this.textEditorView.Editor.GetHitTest(p.X, p.Y, hwInfo);
-                    return (hwInfo.HitTest & HitTest.Minimap) != 0;
+                    return (hwInfo.HitTest & Veldevik.Editor.Wpf.HitTest.Minimap) != 0;
                 }
             }
 

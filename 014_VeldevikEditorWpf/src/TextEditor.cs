@@ -6,6 +6,7 @@ using System.Windows.Media;
 using Veldevik.Common;
 using Veldevik.Syntax;
 using Veldevik.Syntax.CodeCompletion;
+using Veldevik.Scripter.Debugger.UI.Wpf;
 using Point = System.Drawing.Point;
 
 namespace Veldevik.Editor.Wpf

@@ -45,26 +45,26 @@ public class ChartLayoutDataObject : LayoutDataObject
         ShowLegend = true;
         PreviewLimit = 1000;
 
-        // Only these chart types and counts are present; Column accepts 1, 2 or 4 values per
+        // Only these chart types and counts are present; the absolute XY diagram accepts 1, 2 or 4 values per
         // series.
         DefaultSeriesTypes = new()
         {
             {
-                SeriesAndChartTypeMapper.ChartTypes.Pie,
+                SeriesAndChartTypeMapper.ChartTypes.NoAxisSingleSeriesDiagram2D,
                 new()
                 {
                     { 1, SeriesAndChartTypeMapper.SeriesTypes.Pie },
                 }
             },
             {
-                SeriesAndChartTypeMapper.ChartTypes.NestedDonut,
+                SeriesAndChartTypeMapper.ChartTypes.NoAxisMultiSeriesDiagram2D,
                 new()
                 {
                     { 1, SeriesAndChartTypeMapper.SeriesTypes.NestedDonut },
                 }
             },
             {
-                SeriesAndChartTypeMapper.ChartTypes.Column,
+                SeriesAndChartTypeMapper.ChartTypes.XYDiagramAbsolute2D,
                 new()
                 {
                     { 1, SeriesAndChartTypeMapper.SeriesTypes.SideBySideBar },
@@ -73,7 +73,7 @@ public class ChartLayoutDataObject : LayoutDataObject
                 }
             },
             {
-                SeriesAndChartTypeMapper.ChartTypes.FullStackedBar,
+                SeriesAndChartTypeMapper.ChartTypes.XYDiagramRelative2D,
                 new()
                 {
                     { 1, SeriesAndChartTypeMapper.SeriesTypes.FullStackedBar },

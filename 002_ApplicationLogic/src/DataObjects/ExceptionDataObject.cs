@@ -48,7 +48,7 @@ public class ExceptionDataObject : BaseDataObject
     /// </summary>
     public override ValidationStatus IsValid()
     {
-        if (Value is not Exception)
+        if (Value is not System.Exception)
         {
             return new ValidationStatus(ValidationStatus.ValidationCode.DataObjectTypeMissmatch, ApplicationLogic.Application.LanguageHandler.AllText.Messages.Errors.T_DataObjectValueWrongType);
         }

@@ -710,7 +710,7 @@ namespace ApplicationLogic.DataObjects
         /// <returns></returns>
         public override string GetValueDisplayString()
         {
-            return string.Format(LanguageHandler.AllText.Labels.T1_TableLayoutDetails, this.ColumnLayouts.Count);
+            return string.Format(Application.LanguageHandler.AllText.Labels.T1_TableLayoutDetails, this.ColumnLayouts.Count);
         }
         
         /// <summary>

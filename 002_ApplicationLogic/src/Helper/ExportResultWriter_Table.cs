@@ -95,7 +95,7 @@ namespace ApplicationLogic.Helper
                     // Runs of whitespace in the result name are folded to single spaces so the
                     // status message stays on one line.
                     task?.RaiseUpdateEvent(
-                        string.Format(LanguageHandler.AllText.Messages.Informations.T1_SavingTable,
+                        string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_SavingTable,
                         Regex.Replace(resWrp.Name, @"\s+", " ").Trim()), true);
 
                     renderedWrittenFile = WriteTableFile_OATable(tblRes, appHandler, localTarget, project, out dimensionRows, out dimensionCols);
@@ -105,7 +105,7 @@ namespace ApplicationLogic.Helper
                 case ProjectResultExportSetupTableType.CSV:
 
                     task?.RaiseUpdateEvent(
-                        string.Format(LanguageHandler.AllText.Messages.Informations.T1_SavingTable,
+                        string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_SavingTable,
                         Regex.Replace(resWrp.Name, @"\s+", " ").Trim()), true);
 
                     renderedWrittenFile = WriteTableFile_Text(tblRes, project, localTarget, task, out dimensionRows, out dimensionCols);
@@ -115,7 +115,7 @@ namespace ApplicationLogic.Helper
                 case ProjectResultExportSetupTableType.JSON:
 
                     task?.RaiseUpdateEvent(
-                        string.Format(LanguageHandler.AllText.Messages.Informations.T1_SavingTable,
+                        string.Format(Application.LanguageHandler.AllText.Messages.Informations.T1_SavingTable,
                         Regex.Replace(resWrp.Name, @"\s+", " ").Trim()), true);
 
                     renderedWrittenFile = WriteTableFile_JSON(tblRes, project, localTarget, task, out dimensionRows, out dimensionCols);

@@ -40,19 +40,19 @@ namespace ApplicationLogic.Helper
             var htm = new HTMLReport_Core.Html();
 
             htm.Head.AddElement(new HTMLReport_Core.Stylesheet("./repository/templates/reports/OAstylesCritReport.css"));
-            htm.Body.AddTitle("Northwind openAnalyzerX - " + LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportHtmlBodyTitle, 1).AddAttribute(new HTMLReport_Core.StyleAttribute("padding: 100px"));
+            htm.Body.AddTitle("Northwind openAnalyzerX - " + Application.LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportHtmlBodyTitle, 1).AddAttribute(new HTMLReport_Core.StyleAttribute("padding: 100px"));
 
             // add core info
-            var projTile = new HTMLReport_Core.Tile(LanguageHandler.AllText.Labels.T_Project);
+            var projTile = new HTMLReport_Core.Tile(Application.LanguageHandler.AllText.Labels.T_Project);
             var projTable = new HTMLReport_Core.Table("Project");
             projTable.AdjustColWidth("20%", "80%");
             projTile.AddElement(projTable);
             htm.Body.AddElement(projTile);
 
-            projTable.AddRow(LanguageHandler.AllText.Properties.DisplayName.T_Name, project.ProjectName)
-                            .AddRow(LanguageHandler.AllText.Properties.DisplayName.T_VersionNr, Project.ProjectVersion)
-                            .AddRow(LanguageHandler.AllText.Properties.DisplayName.T_Path, project.ProjectSaveFilePath)
-                            .AddRow(LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportTimeStamp, DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"));
+            projTable.AddRow(Application.LanguageHandler.AllText.Properties.DisplayName.T_Name, project.ProjectName)
+                            .AddRow(Application.LanguageHandler.AllText.Properties.DisplayName.T_VersionNr, Project.ProjectVersion)
+                            .AddRow(Application.LanguageHandler.AllText.Properties.DisplayName.T_Path, project.ProjectSaveFilePath)
+                            .AddRow(Application.LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportTimeStamp, DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss"));
 
             int fCounter = 1;
             // Every node listed here also needs entries in NodePathDict and NodeAppInfoDict, or
@@ -122,17 +122,17 @@ namespace ApplicationLogic.Helper
 
             var T_NodeInfoTable = new HTMLReport_Core.Table("NodeInfoTable");
             T_NodeInfoTable.AdjustColWidth("20%", "80%")
-                            .AddRow(LanguageHandler.AllText.Properties.DisplayName.T_Path, string.Join(" -> ", dataCont.NodePathDict[nodeID]))
-                            .AddRow(LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportAppId, dataCont.NodeAppInfoDict[nodeID].Item1)
-                            .AddRow(LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportAppVersion, dataCont.NodeAppInfoDict[nodeID].Item2);
+                            .AddRow(Application.LanguageHandler.AllText.Properties.DisplayName.T_Path, string.Join(" -> ", dataCont.NodePathDict[nodeID]))
+                            .AddRow(Application.LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportAppId, dataCont.NodeAppInfoDict[nodeID].Item1)
+                            .AddRow(Application.LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportAppVersion, dataCont.NodeAppInfoDict[nodeID].Item2);
 
             T_NodeTile.AddElement(T_NodeInfoTable);
 
             foreach (var item in dataCont.NodeCritDisplayStringDict[nodeID])
             {
-                var T_Table = new HTMLReport_Core.Table(LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportHtmlCriteria);
+                var T_Table = new HTMLReport_Core.Table(Application.LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportHtmlCriteria);
                 T_Table.AdjustColWidth("100%");
-                T_Table.AddHeader(LanguageHandler.AllText.Properties.DisplayName.T_Criteria + string.Format(LanguageHandler.AllText.Properties.DisplayName.T1_CriteriaParameterSuffix, item.Item2));
+                T_Table.AddHeader(Application.LanguageHandler.AllText.Properties.DisplayName.T_Criteria + string.Format(Application.LanguageHandler.AllText.Properties.DisplayName.T1_CriteriaParameterSuffix, item.Item2));
 
                 // Union criteria go one per row; every part after the first gets a "∪ " prefix,
                 // e.g. "A ∪ B" gives rows "A" and "∪ B".
@@ -167,13 +167,13 @@ namespace ApplicationLogic.Helper
             if (dataCont.NodeResultLineCountDict != null && dataCont.NodeResultLineCountDict.ContainsKey(nodeID) &&
                 dataCont.NodeResultLineCountDict[nodeID] != null && dataCont.NodeResultLineCountDict[nodeID].Count > 0)
             {
-                var T_ResultTile = new HTMLReport_Core.Tile(LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportHtmlResultTile);
+                var T_ResultTile = new HTMLReport_Core.Tile(Application.LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportHtmlResultTile);
                 T_ResultTile.AddAttribute(new HTMLReport_Core.StyleAttribute("horizontal-align:left"));
 
                 var T_ResultTable = new HTMLReport_Core.Table("ResultTable");
                 T_ResultTable.AdjustColWidth("20%", "80%")
-                                .AddHeader(LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportHtmlResultTableName,
-                                            LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportHtmlResultTableRowCount);
+                                .AddHeader(Application.LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportHtmlResultTableName,
+                                            Application.LanguageHandler.AllText.Properties.DisplayName.T_FiltercriteriaExportHtmlResultTableRowCount);
 
                 foreach (var resNodeID in dataCont.NodeResultLineCountDict[nodeID].Keys)
                 {

@@ -12,21 +12,325 @@ namespace Veldevik.Editor.Wpf
 {
     public partial class TextEditor
     {
+        public NavigateOptions NavigateOptions { get; set; }
+
+        public System.Drawing.Point ScreenToText(double x, double y, ref bool isLineEnd) => throw StandIn.NotAvailable();
+
+        public bool CodeCompletionWindowFocused(out ICodeCompletionWindow window) => throw StandIn.NotAvailable();
+
+        public static readonly DependencyProperty AllowHorizontalEditorSplitProperty = DependencyProperty.Register("AllowHorizontalEditorSplit", typeof(object), typeof(TextEditor));
+
+        public static readonly DependencyProperty AllowVerticalEditorSplitProperty = DependencyProperty.Register("AllowVerticalEditorSplit", typeof(object), typeof(TextEditor));
+
+        public virtual dynamic ApplyTheme(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic ApplyThemeStyles(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic ClearSymbolReference(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic CloseMinimapHint(params object[] args) => throw StandIn.NotAvailable();
+
+        public dynamic CodeActionsOnGutter { get; set; }
+
+
+        public virtual dynamic CompleteCodeActions(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic CompleteCodeFixes(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic Copy(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic CreateBraces(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic CreateGotoLineDialog(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic CreateKeyList(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic CreateLineSeparator(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic CreateLineStyles(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic CreateMacroKeyList(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic CreateOutlining(params object[] args) => throw StandIn.NotAvailable();
+
+        public static readonly DependencyProperty CustomGutterItemsVisibleProperty = DependencyProperty.Register("CustomGutterItemsVisible", typeof(object), typeof(TextEditor));
+
+        public virtual dynamic Cut(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic Delete(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic DisableCodeCompletionTimer(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic DisplayToScreen(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic DoCodeCompletion(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic GetHitTest(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic GetImage(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic GetLinesInHeight(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic InitializeCodeCompletionTimer(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic InsertCodeFix(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic InsertCodeRefactor(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic InsertCodeSnippet(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic InsertTextFromProvider(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic Invalidate(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic JumpToDeclarationAsync(params object[] args) => throw StandIn.NotAvailable();
+
+        public static readonly DependencyProperty LineSpacingProperty = DependencyProperty.Register("LineSpacing", typeof(object), typeof(TextEditor));
+
+        public virtual dynamic MakeVisible(params object[] args) => throw StandIn.NotAvailable();
+
+        public dynamic MinimapScale { get; set; }
+
+        public virtual dynamic OnBracesChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnCodeActionImageChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnGotoLineDialogChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnGutterClick(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnGutterDlbClick(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnGutterItemMouseDown(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnLineSeparatorChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnLineSpaceChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnNeedCompletion(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnOutlineChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnSearchDialogChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnSearchGlobalChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnSearchOptionsChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnSearchPosChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic OnStateChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic Paste(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic Replace(params object[] args) => throw StandIn.NotAvailable();
+
+
+        public virtual dynamic Search(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic SetImage(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic UpdateAllowDrop(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic UpdateCaret(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic UpdateChildSplitEditorProperties(params object[] args) => throw StandIn.NotAvailable();
+
+        public virtual dynamic UpdateView(params object[] args) => throw StandIn.NotAvailable();
+
+        private AutoCorrectEventArgs autoCorrectEventArgs;
+
+        private IEditBraceMatching braces;
+
+        private Action codeCompletionAction;
+
+        private CodeCompletionBox codeCompletionBox;
+
+        private dynamic codeCompletionButton;
+
+        private Action codeCompletionEnd;
+
+        private CodeCompletionHint codeCompletionHint;
+
+        private Action codeCompletionStart;
+
+        private System.Threading.CancellationTokenSource codeCompletionTokenSource;
+
+        private TextEditorContentArea contentArea;
+
+        private ContextMenu defaultMenu;
+
+        private IDisplayStrings displayLines;
+
+        private bool dragMinimap;
+
+        private IMargin editMargin;
+
+        private IGotoLineDialog gotoLineDialog;
+
+        private dynamic gutterImages;
+
+        private string gutterImagesResourceNameSuffix;
+
+        private TextEditor horizontalSplitterEditor;
+
+        private IEditHyperText hyperText;
+
+        private bool inIncrementalSearch;
+
+        private ITextSource innerTextSource;
+
+        private IKeyList keyList;
+
+        private int lbuttonClicks;
+
+        private ILineSeparator lineSeparator;
+
+        private dynamic lineSpace;
+
+        private IEditLineStyles lineStyles;
+
+        private IKeyList macroRecords;
+
+        private MenuItem miCopy;
+
+        private MenuItem miCut;
+
+        private MenuItem miDelete;
+
+        private MenuItem miPaste;
+
+        private MenuItem miReplace;
+
+        private MenuItem miSearch;
+
+        private IMinimap minimap;
+
+        private dynamic mouseBookMark;
+
+        private dynamic mouseError;
+
+        private bool needStartDrag;
+
+        private NotifyEventArgs notifyEventArgs;
+
+        private IOutlining outlining;
+
+        private IPrintingWpf printing;
+
+        private IScrolling scrolling;
+
+        private bool searchCycled;
+
+        private ISearchDialog searchDialog;
+
+        private bool searchGlobal;
+
+        private int searchLen;
+
+        private System.Drawing.Point searchPos;
+
+        private string searchText;
+
+        private ISelection selection;
+
+        private ITextSource source;
+
+        private IEditSpelling spelling;
+
+        private Point startDragPos;
+
+        private ISyntaxPaint syntaxPaint;
+
+        private System.Windows.Threading.DispatcherTimer tripleClickTimer;
+
+        private bool urlAtCursor;
+
+        private TextEditor verticalSplitterEditor;
+
+        private IWhiteSpace whitespace;
+
+        public System.Drawing.Point Position { get; set; }
+
+        public TextEditorView TextView { get; }
+
+        public dynamic Lexer { get; set; }
+
+        private void TextEditor_PreviewDragEnter(object sender, DragEventArgs e) => throw StandIn.NotAvailable();
+
+        private void TextEditor_PreviewDragLeave(object sender, DragEventArgs e) => throw StandIn.NotAvailable();
+
+        private void TextEditor_PreviewDragOver(object sender, DragEventArgs e) => throw StandIn.NotAvailable();
+
+        private void TextEditor_PreviewDrop(object sender, DragEventArgs e) => throw StandIn.NotAvailable();
+
+        private void TextEditor_QueryCursor(object sender, System.Windows.Input.QueryCursorEventArgs e) => throw StandIn.NotAvailable();
+
+        private void TextEditor_Unloaded(object sender, RoutedEventArgs e) => throw StandIn.NotAvailable();
+
+        private void OnTextFormattingModeChanged(object sender, EventArgs e) => throw StandIn.NotAvailable();
+
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         protected void RaisePropertyChanged(string propertyName)
         {
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
-    }
+
+        public dynamic ClientHeight { get; set; }
+
+        public dynamic GutterWidth { get; set; }
+
+        public dynamic LineNumbersBackBrush { get; set; }
+
+        public dynamic LineNumbersBrush { get; set; }
+
+        public dynamic LineNumbersHorizontalAlignment { get; set; }
+
+        public dynamic LineNumbersLeftMargin { get; set; }
+
+        public dynamic LinesInHeight { get; set; }
+
+        public dynamic LinesOnGutter { get; set; }
+
+        public dynamic MinimapWidth { get; set; }
+
+        public dynamic ReadonlyBackColor { get; set; }
+
+        public dynamic ScreenToDisplay(params object[] args) => throw StandIn.NotAvailable();
+}
 
     public class TextEditorView : FrameworkElement
     {
-    }
+        public dynamic ArrangeLineNumbersLayer(params object[] args) => throw StandIn.NotAvailable();
+
+        public dynamic ArrangeMinimapLayer(params object[] args) => throw StandIn.NotAvailable();
+
+        public dynamic CodeActionLayer { get; set; }
+
+        public dynamic DefaultLineHeight { get; set; }
+
+        public dynamic Editor { get; set; }
+
+        public dynamic GutterLayer { get; set; }
+
+        public dynamic MinimapDragLayer { get; set; }
+
+        public dynamic MinimapLayer { get; set; }
+
+        public dynamic OnGutterPropertiesChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public dynamic OnMinimapPropertiesChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public dynamic VerticalOffset { get; set; }
+
+        public dynamic WideSpaceWidth { get; set; }
+}
 
     public class TextEditorContentArea : FrameworkElement
     {
-    }
+        public dynamic Editor { get; set; }
+}
 
     public abstract class Layer : UIElement
     {
@@ -47,11 +351,14 @@ namespace Veldevik.Editor.Wpf
         public LineNumbersBackgroundVisual(TextEditorView view)
         {
         }
-    }
+
+        public dynamic Height { get; set; }
+}
 
     public class MinimapVisualItem : DrawingVisual
     {
-    }
+        public dynamic Index { get; set; }
+}
 
     public class CodeCompletionBox : ContentControl
     {
@@ -59,7 +366,13 @@ namespace Veldevik.Editor.Wpf
         {
         }
 
-        protected virtual CodeCompletionList CreateCodeCompletionList() => new CodeCompletionList();
+        public TextEditor Editor { get; set; }
+
+        public ICodeCompletionProvider Provider { get; set; }
+
+        public CodeCompletionList List { get; }
+
+        protected virtual CodeCompletionList CreateCodeCompletionList() => new CodeCompletionList(Editor);
 
         protected virtual void DoShow(Point position)
         {
@@ -68,15 +381,35 @@ namespace Veldevik.Editor.Wpf
         protected virtual void SetProvider(ICodeCompletionProvider provider)
         {
         }
-    }
+
+        public dynamic Close(params object[] args) => throw StandIn.NotAvailable();
+
+        public dynamic PositionChanged(params object[] args) => throw StandIn.NotAvailable();
+
+        public dynamic Visible { get; set; }
+}
 
     public class CodeCompletionListBox : ListBox
     {
         public TextEditor Editor { get; set; }
-    }
+
+        public dynamic FocusMode { get; set; }
+
+        public event EventHandler PropertyChanged;
+
+        public dynamic Provider { get; set; }
+
+        public dynamic ScrollViewer { get; set; }
+
+        public dynamic SelectIndex(params object[] args) => throw StandIn.NotAvailable();
+
+        public dynamic VisibleItemCount { get; set; }
+}
 
     public class CodeCompletionHintControl : Control
     {
+        public Border Border { get; set; }
+
         public Size MeasureTextSize(string text, FontFamily fontFamily, FontStyle fontStyle, FontWeight fontWeight, FontStretch fontStretch, double fontSize) =>
             throw StandIn.NotAvailable();
     }
@@ -87,6 +420,10 @@ namespace Veldevik.Editor.Wpf
         {
         }
 
+        public TextEditor Editor { get; set; }
+
         public virtual CodeCompletionHintControl InnerControl { get; }
-    }
+
+        public dynamic PositionChanged(params object[] args) => throw StandIn.NotAvailable();
+}
 }

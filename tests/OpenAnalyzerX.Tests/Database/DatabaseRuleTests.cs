@@ -95,6 +95,17 @@ namespace OpenAnalyzerX.Tests.Database
             Assert.Equal([["a", "r1"], ["a", "r2"], ["b", DBNull.Value], ["c", DBNull.Value]], Rows(leftJoin));
         }
 
+        [Fact]
+        public void Joins_TwoKeyColumnsDoNotMatchAcrossTheirBorder()
+        {
+            var left = Insert(Db, "L2", ["K1", "K2", "X"], ["1", "23", "a"], ["1", "2", "b"]);
+            var right = Insert(Db, "R2", ["K1", "K2", "Y"], ["12", "3", "r1"], ["1", "2", "r2"]);
+
+            var inner = new InnerJoin(left, right, ["K1", "K2"], ["K1", "K2"], "X", "Y").ToTable("i2");
+
+            Assert.Equal([["b", "r2"]], Rows(inner));
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

@@ -57,7 +57,7 @@ namespace ApplicationLogic.DataObjects.ChartData
 					// index stands in for.
 					if (labelColName != "" && !sourceTable.ColumnExists(labelColName))
 					{
-						throw new System.Exception(string.Format(AllText.Messages.Errors.T2_ColumnDoesNotExist, labelColName, sourceTable.GetName()));
+						throw new System.Exception(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_ColumnDoesNotExist, labelColName, sourceTable.GetName()));
 					}
 				}
 
@@ -202,7 +202,7 @@ namespace ApplicationLogic.DataObjects.ChartData
 			}
 
 			// This is also thrown when the table named by the reference no longer exists.
-			throw new System.Exception(string.Format(AllText.Messages.Errors.T2_PropertyNotFound, reference.ToString()));
+			throw new System.Exception(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_PropertyNotFound, reference.ToString()));
 		}
 	}
 }

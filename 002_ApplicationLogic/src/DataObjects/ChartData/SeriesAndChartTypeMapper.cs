@@ -71,72 +71,72 @@ public class SeriesAndChartTypeMapper
 			case SeriesTypes.None:
 				return "<NULL>";
 			case SeriesTypes.Pie:
-				return LanguageHandler.AllText.Labels.T_PieSeries;
+				return Application.LanguageHandler.AllText.Labels.T_PieSeries;
 			case SeriesTypes.Donut:
-				return LanguageHandler.AllText.Labels.T_DonutSeries;
+				return Application.LanguageHandler.AllText.Labels.T_DonutSeries;
 			case SeriesTypes.NestedDonut:
-				return LanguageHandler.AllText.Labels.T_NestedDonutSeries;
+				return Application.LanguageHandler.AllText.Labels.T_NestedDonutSeries;
 			case SeriesTypes.Funnel:
-				return LanguageHandler.AllText.Labels.T_FunnelSeries;
+				return Application.LanguageHandler.AllText.Labels.T_FunnelSeries;
 			case SeriesTypes.Line:
-				return LanguageHandler.AllText.Labels.T_LineSeries;
+				return Application.LanguageHandler.AllText.Labels.T_LineSeries;
 			case SeriesTypes.Area:
-				return LanguageHandler.AllText.Labels.T_AreaSeries;
+				return Application.LanguageHandler.AllText.Labels.T_AreaSeries;
 			case SeriesTypes.StackedArea:
-				return LanguageHandler.AllText.Labels.T_StackedAreaSeries;
+				return Application.LanguageHandler.AllText.Labels.T_StackedAreaSeries;
 			case SeriesTypes.FullStackedArea:
-				return LanguageHandler.AllText.Labels.T_FullStackedAreaSeries;
+				return Application.LanguageHandler.AllText.Labels.T_FullStackedAreaSeries;
 			case SeriesTypes.FullStackedSplineArea:
-				return LanguageHandler.AllText.Labels.T_FullStackedSplineAreaSeries;
+				return Application.LanguageHandler.AllText.Labels.T_FullStackedSplineAreaSeries;
 			case SeriesTypes.SplineArea:
-				return LanguageHandler.AllText.Labels.T_SplineAreaSeries;
+				return Application.LanguageHandler.AllText.Labels.T_SplineAreaSeries;
 			case SeriesTypes.StackedSplineArea:
-				return LanguageHandler.AllText.Labels.T_StackedSplineAreaSeries;
+				return Application.LanguageHandler.AllText.Labels.T_StackedSplineAreaSeries;
 			case SeriesTypes.StepArea:
-				return LanguageHandler.AllText.Labels.T_StepAreaSeries;
+				return Application.LanguageHandler.AllText.Labels.T_StepAreaSeries;
 			case SeriesTypes.SideBySideBar:
-				return LanguageHandler.AllText.Labels.T_SideBySideBarSeries;
+				return Application.LanguageHandler.AllText.Labels.T_SideBySideBarSeries;
 			case SeriesTypes.SideBySideStackedBar:
-				return LanguageHandler.AllText.Labels.T_SideBySideStackedBarSeries;
+				return Application.LanguageHandler.AllText.Labels.T_SideBySideStackedBarSeries;
 			case SeriesTypes.SideBySideFullStackedBar:
-				return LanguageHandler.AllText.Labels.T_SideBySideFullStackedBarSeries;
+				return Application.LanguageHandler.AllText.Labels.T_SideBySideFullStackedBarSeries;
 			case SeriesTypes.FullStackedBar:
-				return LanguageHandler.AllText.Labels.T_FullStackedBarSeries;
+				return Application.LanguageHandler.AllText.Labels.T_FullStackedBarSeries;
 			case SeriesTypes.Spline:
-				return LanguageHandler.AllText.Labels.T_SplineSeries;
+				return Application.LanguageHandler.AllText.Labels.T_SplineSeries;
 			case SeriesTypes.StackedLine:
-				return LanguageHandler.AllText.Labels.T_StackedLineSeries;
+				return Application.LanguageHandler.AllText.Labels.T_StackedLineSeries;
 			case SeriesTypes.FullStackedLine:
-				return LanguageHandler.AllText.Labels.T_FullStackedLineSeries;
+				return Application.LanguageHandler.AllText.Labels.T_FullStackedLineSeries;
 			case SeriesTypes.StepLine:
-				return LanguageHandler.AllText.Labels.T_StepLineSeries;
+				return Application.LanguageHandler.AllText.Labels.T_StepLineSeries;
 			case SeriesTypes.ScatterLine:
-				return LanguageHandler.AllText.Labels.T_ScatterLineSeries;
+				return Application.LanguageHandler.AllText.Labels.T_ScatterLineSeries;
 			case SeriesTypes.Point:
-				return LanguageHandler.AllText.Labels.T_PointSeries;
+				return Application.LanguageHandler.AllText.Labels.T_PointSeries;
 			case SeriesTypes.StackedStepArea:
-				return LanguageHandler.AllText.Labels.T_StackedStepAreaSeries;
+				return Application.LanguageHandler.AllText.Labels.T_StackedStepAreaSeries;
 			case SeriesTypes.FullStackedStepArea:
-				return LanguageHandler.AllText.Labels.T_FullStackedStepAreaSeries;
+				return Application.LanguageHandler.AllText.Labels.T_FullStackedStepAreaSeries;
 			case SeriesTypes.Waterfall:
-				return LanguageHandler.AllText.Labels.T_WaterfallSeries;
+				return Application.LanguageHandler.AllText.Labels.T_WaterfallSeries;
 			case SeriesTypes.OverlappedRangeBar:
-				return LanguageHandler.AllText.Labels.T_OverlappedRangeBar;
+				return Application.LanguageHandler.AllText.Labels.T_OverlappedRangeBar;
 			case SeriesTypes.RangeArea:
-				return LanguageHandler.AllText.Labels.T_RangeArea;
+				return Application.LanguageHandler.AllText.Labels.T_RangeArea;
 			case SeriesTypes.SideBySideRangeBar:
-				return LanguageHandler.AllText.Labels.T_SideBySideRangeBar;
+				return Application.LanguageHandler.AllText.Labels.T_SideBySideRangeBar;
 			case SeriesTypes.Bubble:
-				return LanguageHandler.AllText.Labels.T_Bubble;
+				return Application.LanguageHandler.AllText.Labels.T_Bubble;
 			case SeriesTypes.CandleStick:
-				return LanguageHandler.AllText.Labels.T_CandleStick;
+				return Application.LanguageHandler.AllText.Labels.T_CandleStick;
 			case SeriesTypes.Stock:
-				return LanguageHandler.AllText.Labels.T_Stock;
+				return Application.LanguageHandler.AllText.Labels.T_Stock;
 			case SeriesTypes.Boxplot:
-				return LanguageHandler.AllText.Labels.T_Boxplot;
+				return Application.LanguageHandler.AllText.Labels.T_Boxplot;
 		}
 
-		throw new OAException(string.Format(LanguageHandler.AllText.Messages.Errors.T1_SeriesTypeNotSupported,
+		throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_SeriesTypeNotSupported,
 			seriesType));
 	}
 
@@ -158,7 +158,7 @@ public class SeriesAndChartTypeMapper
 				return "";
 		}
 
-		throw new OAException(string.Format(LanguageHandler.AllText.Messages.Errors.T1_ChartTypeNotSupported, chartType));
+		throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ChartTypeNotSupported, chartType));
 	}
 
 	/// <summary>
@@ -197,7 +197,7 @@ public class SeriesAndChartTypeMapper
 			case SeriesTypes.Waterfall:
 				return new List<string>
 				{
-					LanguageHandler.AllText.Labels.T_Values,
+					Application.LanguageHandler.AllText.Labels.T_Values,
 				};
 			// Range types take a minimum then a maximum.
 			case SeriesTypes.RangeArea:
@@ -205,26 +205,26 @@ public class SeriesAndChartTypeMapper
 			case SeriesTypes.OverlappedRangeBar:
 				return new List<string>
 				{
-					LanguageHandler.AllText.Labels.T_Minimum,
-					LanguageHandler.AllText.Labels.T_Maximum,
+					Application.LanguageHandler.AllText.Labels.T_Minimum,
+					Application.LanguageHandler.AllText.Labels.T_Maximum,
 				};
 			// Bubble takes a value then a bubble size, so it counts as two-valued like the range
 			// types.
 			case SeriesTypes.Bubble:
 				return new List<string>
 				{
-					LanguageHandler.AllText.Labels.T_Values,
-					LanguageHandler.AllText.Labels.T_BubbleSize,
+					Application.LanguageHandler.AllText.Labels.T_Values,
+					Application.LanguageHandler.AllText.Labels.T_BubbleSize,
 				};
 			// Order is minimum, maximum, opening price, closing price.
 			case SeriesTypes.Stock:
 			case SeriesTypes.CandleStick:
 				return new List<string>
 				{
-					LanguageHandler.AllText.Labels.T_Minimum,
-					LanguageHandler.AllText.Labels.T_Maximum,
-					LanguageHandler.AllText.Labels.T_OpeningPrice,
-					LanguageHandler.AllText.Labels.T_ClosingPrice,
+					Application.LanguageHandler.AllText.Labels.T_Minimum,
+					Application.LanguageHandler.AllText.Labels.T_Maximum,
+					Application.LanguageHandler.AllText.Labels.T_OpeningPrice,
+					Application.LanguageHandler.AllText.Labels.T_ClosingPrice,
 				};
 			// Boxplot returns an empty list and is in none of the single, double or four value
 			// groups.
@@ -233,7 +233,7 @@ public class SeriesAndChartTypeMapper
 		}
 
 		// Reached for None and for any value outside the enum.
-		throw new OAException(string.Format(LanguageHandler.AllText.Messages.Errors.T1_SeriesTypeNotSupported,
+		throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_SeriesTypeNotSupported,
 			seriesType));
 	}
 
@@ -245,16 +245,16 @@ public class SeriesAndChartTypeMapper
 		switch (chartType)
 		{
 			case ChartTypes.NoAxisSingleSeriesDiagram2D:
-				return LanguageHandler.AllText.Labels.T_NoAxisSingleSeriesDiagram2D;
+				return Application.LanguageHandler.AllText.Labels.T_NoAxisSingleSeriesDiagram2D;
 			case ChartTypes.NoAxisMultiSeriesDiagram2D:
-				return LanguageHandler.AllText.Labels.T_NoAxisMultiSeriesDiagram2D;
+				return Application.LanguageHandler.AllText.Labels.T_NoAxisMultiSeriesDiagram2D;
 			case ChartTypes.XYDiagramAbsolute2D:
-				return LanguageHandler.AllText.Labels.T_XYDiagramAbsolute2D;
+				return Application.LanguageHandler.AllText.Labels.T_XYDiagramAbsolute2D;
 			case ChartTypes.XYDiagramRelative2D:
-				return LanguageHandler.AllText.Labels.T_XYDiagramRelative2D;
+				return Application.LanguageHandler.AllText.Labels.T_XYDiagramRelative2D;
 		}
 
-		throw new OAException(string.Format(LanguageHandler.AllText.Messages.Errors.T1_ChartTypeNotSupported, chartType));
+		throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ChartTypeNotSupported, chartType));
 	}
 
 	/// <summary>
@@ -333,7 +333,7 @@ public class SeriesAndChartTypeMapper
 				return "BubbleChart";
 		}
 
-		throw new OAException(string.Format(LanguageHandler.AllText.Messages.Errors.T1_SeriesTypeNotSupported,
+		throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_SeriesTypeNotSupported,
 			seriesType));
 	}
 
@@ -396,7 +396,7 @@ public class SeriesAndChartTypeMapper
 				};
 		}
 
-		throw new OAException(string.Format(LanguageHandler.AllText.Messages.Errors.T1_ChartTypeNotSupported, chartType));
+		throw new OAException(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ChartTypeNotSupported, chartType));
 	}
 
 	/// <summary>

@@ -40,7 +40,7 @@ public class SingleValueColumnDataSeries : SingleValueDataSeries
 		// reported as a missing property.
 		if (tableRef == null || !project.Database.TableExists(tableRef.TableName))
 		{
-			throw new Exception(string.Format(LanguageHandler.AllText.Messages.Errors.T2_PropertyNotFound,
+			throw new Exception(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_PropertyNotFound,
 				reference.ToString()));
 		}
 		List<SingleValueDataPoint> retVal = new List<SingleValueDataPoint>();
@@ -51,7 +51,7 @@ public class SingleValueColumnDataSeries : SingleValueDataSeries
 			// An empty label name means "no label column" and is skipped here; any other name must
 			// exist in the table.
 			if (labelColName != "" && !table.ColumnExists(labelColName))
-				throw new Exception(string.Format(LanguageHandler.AllText.Messages.Errors.T2_ColumnDoesNotExist,
+				throw new Exception(string.Format(Application.LanguageHandler.AllText.Messages.Errors.T2_ColumnDoesNotExist,
 					labelColName, table.GetName()));
 		}
 

@@ -36,12 +36,11 @@ namespace Database.TableOperations.Joins
                 {
                     object[] rowRight = right.GetNextRow();
 
-                    // Key values are concatenated with no separator, so ("1","23") and ("12","3")
-                    // both give "123" and match each other.
-                    string key = string.Join("", rowRight);
+                    // Key values are joined with a unit separator, so ("1","23") and ("12","3") differ.
+                    string key = string.Join("\u001F", rowRight);
                     // Right rows whose joined key is empty are never indexed, so they can never
                     // match a left row.
-                    if (!string.IsNullOrEmpty(key))
+                    if (!string.IsNullOrEmpty(key.Replace("\u001F", "")))
                     {
                         if (hashTable.ContainsKey(key))
                         {
@@ -76,7 +75,7 @@ namespace Database.TableOperations.Joins
 
                     // A left row with an empty key finds nothing because empty keys were never
                     // added to the hash.
-                    string key = string.Join("", rowLeft);
+                    string key = string.Join("\u001F", rowLeft);
                     if (hashTable.ContainsKey(key))
                     {
                         List<int> rightIndices = hashTable[key];

@@ -36,12 +36,11 @@ namespace Database.TableOperations.Joins
                 {
                     object[] rowRight = right.GetNextRow();
 
-                    // Keys are concatenated with no separator, so different column splits such as
-                    // "1"+"23" and "12"+"3" collide.
-                    string key = string.Join("", rowRight);
+                    // Key values are joined with a unit separator, so "1"+"23" and "12"+"3" differ.
+                    string key = string.Join("\u001F", rowRight);
                     // Right rows with an empty joined key are never indexed. They cannot match and
                     // do not show up as right-side output.
-                    if (!string.IsNullOrEmpty(key))
+                    if (!string.IsNullOrEmpty(key.Replace("\u001F", "")))
                     {
                         if (hashTable.ContainsKey(key))
                         {
@@ -74,7 +73,7 @@ namespace Database.TableOperations.Joins
                 {
                     object[] rowLeft = left.GetNextRow();
 
-                    string key = string.Join("", rowLeft);
+                    string key = string.Join("\u001F", rowLeft);
                     if (hashTable.ContainsKey(key))
                     {
                         List<int> rightIndices = hashTable[key];

@@ -183,10 +183,9 @@ namespace GUIToolbox.Helper.PDF
                         double currentSeparator = cpy[i];
                         if (currentSeparator > setup.tableArea.Left && currentSeparator < setup.tableArea.Right)
                         {
-                            // Only index 0 is anchored at the left edge. If the first separator is
-                            // out of range, the next valid one links to result.Last(), and that
-                            // call throws when result is still empty.
-                            if (i == 0)
+                            // The first valid separator is anchored at the left edge, also when
+                            // separators before it lie outside or on the edge of the table area.
+                            if (result.Count == 0)
                             {
                                 result.Add(new double[2] { setup.tableArea.Left, currentSeparator });
                             }
@@ -234,7 +233,7 @@ namespace GUIToolbox.Helper.PDF
                     // auf ausreißer prüfen
                     if (currentSeparator > setup.tableArea.Bottom && currentSeparator < setup.tableArea.Top)
                     {
-                        if (i == 0)
+                        if (result.Count == 0)
                         {
                             // The first range runs from this separator up to the table top. Each
                             // later range ends at the bottom of the range before it.

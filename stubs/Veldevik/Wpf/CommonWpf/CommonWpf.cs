@@ -60,6 +60,17 @@ namespace Veldevik.Common.Wpf
         }
     }
 
+    public class PropertyChangeNotifier
+    {
+        public PropertyChangeNotifier(DependencyObject source, DependencyProperty property)
+        {
+            var descriptor = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(property, source.GetType());
+            descriptor?.AddValueChanged(source, (s, e) => ValueChanged?.Invoke(this, EventArgs.Empty));
+        }
+
+        public event EventHandler ValueChanged;
+    }
+
     public static class SystemMenuDropAlignmentFixer
     {
         public static void Fix()
@@ -107,7 +118,9 @@ namespace Veldevik.Common.Wpf
             stream.Position = 0;
             return LoadBitmap(stream);
         }
-    }
+
+        public static dynamic SystemDrawingBitmapToWpf(params object[] args) => throw StandIn.NotAvailable();
+}
 
     public static class ScaledImageLoader
     {
@@ -134,7 +147,9 @@ namespace Veldevik.Common
     public static class DisplayScaling
     {
         public static double DpiScale => 1.0;
-    }
+
+        public static dynamic AutoScale(params object[] args) => throw StandIn.NotAvailable();
+}
 
     public static class Check
     {
@@ -160,6 +175,23 @@ namespace Veldevik.Common
         }
 
         public AlphaImageList Images { get; }
+    }
+
+    public class DisplayScaledImages
+    {
+        public DisplayScaledImages(Func<AlphaImageList> loadNormal, Func<AlphaImageList> loadHighDpi)
+        {
+            Images = loadNormal();
+        }
+
+        public AlphaImageList Images { get; }
+    }
+
+    public static class Consts
+    {
+        public const int DefaultCodeCompletionDelay = 500;
+        public static readonly System.Drawing.Color DefaultHighlightMenuBackgroundColor = System.Drawing.SystemColors.Highlight;
+        public static readonly System.Drawing.Color DefaultHighlightMenuBorderColor = System.Drawing.SystemColors.HotTrack;
     }
 
     public class DisplayScaledImage

@@ -124,39 +124,39 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
             switch (Criteria)
             {
                 case FilterCriteria.Equal:
-                    comparisonStr = LanguageHandler.AllText.Labels.T_Equals;
+                    comparisonStr = Application.LanguageHandler.AllText.Labels.T_Equals;
                     valueStr = CompareValue.ToString("d");
                     break;
                 case FilterCriteria.NotEqual:
-                    comparisonStr = LanguageHandler.AllText.Labels.T_NotEquals;
+                    comparisonStr = Application.LanguageHandler.AllText.Labels.T_NotEquals;
                     valueStr = CompareValue.ToString("d");
                     break;
                 case FilterCriteria.BeforeExclusive:
-                    comparisonStr = LanguageHandler.AllText.Labels.T_BeforeDate;
+                    comparisonStr = Application.LanguageHandler.AllText.Labels.T_BeforeDate;
                     valueStr = CompareValue.ToString("d");
                     break;
                 case FilterCriteria.BeforeIncusive:
-                    comparisonStr = LanguageHandler.AllText.Labels.T_UpToDate;
+                    comparisonStr = Application.LanguageHandler.AllText.Labels.T_UpToDate;
                     valueStr = CompareValue.ToString("d");
                     break;
                 case FilterCriteria.AfterExclusive:
-                    comparisonStr = LanguageHandler.AllText.Labels.T_AfterDate;
+                    comparisonStr = Application.LanguageHandler.AllText.Labels.T_AfterDate;
                     valueStr = CompareValue.ToString("d");
                     break;
                 case FilterCriteria.AfterInclusive:
-                    comparisonStr = LanguageHandler.AllText.Labels.T_FromDate;
+                    comparisonStr = Application.LanguageHandler.AllText.Labels.T_FromDate;
                     valueStr = CompareValue.ToString("d");
                     break;
                 case FilterCriteria.Null:
-                    comparisonStr = LanguageHandler.AllText.Labels.T_Equals;
+                    comparisonStr = Application.LanguageHandler.AllText.Labels.T_Equals;
                     valueStr = "<NULL>";
                     break;
                 case FilterCriteria.NotNull:
-                    comparisonStr = LanguageHandler.AllText.Labels.T_NotEquals;
+                    comparisonStr = Application.LanguageHandler.AllText.Labels.T_NotEquals;
                     valueStr = "<NULL>";
                     break;
                 case FilterCriteria.DayOfWeek:
-                    comparisonStr = LanguageHandler.AllText.Labels.T_Equals;
+                    comparisonStr = Application.LanguageHandler.AllText.Labels.T_Equals;
                     num = CompareNumber;
                     // System.DayOfWeek runs from 0 = Sunday to 6 = Saturday. Out-of-range numbers
                     // are shown as plain digits instead of throwing.
@@ -166,7 +166,7 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
                         valueStr = num.ToString();
                     break;
                 case FilterCriteria.Month:
-                    comparisonStr = LanguageHandler.AllText.Labels.T_Equals;
+                    comparisonStr = Application.LanguageHandler.AllText.Labels.T_Equals;
                     num = CompareNumber;
                     // GetMonthName accepts 1 to 13, so 0 and negative numbers fall back to digits.
                     // 13 and above also fall back, even though the culture API would accept 13.
@@ -176,12 +176,12 @@ namespace ApplicationLogic.DataObjects.ColumnMappingSettings.Filters
                         valueStr = num.ToString();
                     break;
                 case FilterCriteria.DayOfMonth:
-                    comparisonStr = LanguageHandler.AllText.Labels.T_Equals;
+                    comparisonStr = Application.LanguageHandler.AllText.Labels.T_Equals;
                     // Gives for example "15. <day of month label>".
-                    valueStr = CompareNumber + ". " + LanguageHandler.AllText.Labels.T_DayOfMonth;
+                    valueStr = CompareNumber + ". " + Application.LanguageHandler.AllText.Labels.T_DayOfMonth;
                     break;
                 case FilterCriteria.EndOfMonth:
-                    return LanguageHandler.AllText.Labels.T_EndOfMonth;
+                    return Application.LanguageHandler.AllText.Labels.T_EndOfMonth;
                 default:
                     throw new NotImplementedException($"Criteria {Criteria} not implemented");
             }
