@@ -322,6 +322,8 @@ namespace ApplicationLogic
             SystemSettings = sysSet;
             UserSettings = usrSet;
             LanguageHandler = langHandler;
+            BaseHandler.BasePath = SystemSettings.GetUpdateBasePathURL;
+            BaseHandler.SubPath = SystemSettings.GetUpdateSubPathURL;
             // Takes a fresh culture object by name, so the startup culture is kept even if
             // CurrentCulture is changed or customised later.
             CultureInfoStartup = CultureInfo.GetCultureInfo(CultureInfo.CurrentCulture.Name);

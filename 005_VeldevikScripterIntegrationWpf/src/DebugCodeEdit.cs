@@ -14,6 +14,7 @@ using Veldevik.Scripter.Debugger;
 using Veldevik.Scripter.Debugger.UI.Wpf.DataTips;
 using Veldevik.Syntax;
 using Veldevik.Syntax.CodeCompletion;
+using Point = System.Drawing.Point;
 
 
 namespace Veldevik.Scripter.Integration.Wpf
@@ -805,13 +806,13 @@ namespace Veldevik.Scripter.Integration.Wpf
         protected virtual void ShowDataTip(CodeCompletionArgs e, string text)
         {
             // A new tip is made only when none is live or it shows another expression.
-            if (dataTip == null || dataTip.State == DataTipState.Disposed ||
+            if (dataTip == null || dataTip.State == DataTipState.Hidden ||
                 dataTip.Parameters.Expression != text)
             {
                 System.Windows.Point point = PointToScreen(Mouse.GetPosition(this));
                 // While the mouse is within 5 units of the open tip, it is kept so the user can
                 // move into it without it being replaced.
-                if (dataTip != null && dataTip.State != DataTipState.Disposed &&
+                if (dataTip != null && dataTip.State != DataTipState.Hidden &&
                     dataTip.ScreenBounds.Inflated(5).Contains(point))
                 {
                     return;

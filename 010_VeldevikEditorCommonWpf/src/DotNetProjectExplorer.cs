@@ -171,7 +171,7 @@ public class DotNetProjectExplorer : ProjectExplorer
                     fileName = (xamlDesignerNode.Tag as FormNodeData)?.FileName;
 
                 xamlDesignerNode.Tag = new FormNodeData(fileName!, fileName!,
-                    string.Compare("App.xaml", Path.GetFileName(fileName), true) == 0 || Project!.IsMaui ? FormOpenMode.Designer : FormOpenMode.Code);
+                    string.Compare("App.xaml", Path.GetFileName(fileName), true) == 0 || Project!.IsMaui ? FormOpenMode.Design : FormOpenMode.Code);
 
                 nodes = xamlDesignerNode.Items;
 
@@ -284,7 +284,7 @@ public class DotNetProjectExplorer : ProjectExplorer
             codeFileName = Path.Combine(Path.GetDirectoryName(codeFileName)!, xamlNode.Header.ToString()!);
 
             xamlNode.Tag = new FormNodeData(
-                codeFileName, codeFileName, Project!.IsMaui ? FormOpenMode.Designer : FormOpenMode.Code);
+                codeFileName, codeFileName, Project!.IsMaui ? FormOpenMode.Design : FormOpenMode.Code);
         }
     }
 

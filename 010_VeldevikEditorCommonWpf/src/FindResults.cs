@@ -12,7 +12,7 @@ using Wpf = System.Windows.Controls;
 namespace Veldevik.Editor.Common.Wpf
 {
     // Used to show find results in separate panel
-    public partial class FindResults : Wpf.UserControl
+    public partial class FindResults : System.Windows.Controls.UserControl
     {
         /// <summary>
         /// Rows actually bound to the list; rebuilt from references by UpdateContent, so edits made
@@ -39,7 +39,7 @@ namespace Veldevik.Editor.Common.Wpf
             InitializeComponent();
             this.lvFindResults.ContextMenu =
                 this.lvFindResults.Resources["cmFindResults"] as
-                Wpf.ContextMenu;
+                System.Windows.Controls.ContextMenu;
         }
 
         // Occurs when user double clicks a find result item

@@ -106,7 +106,7 @@ namespace Veldevik.Editor.Common.Wpf
         }
 
         // Clears navigation history
-        public void ClearHistory(Wpf.ItemCollection items,
+        public void ClearHistory(System.Windows.Controls.ItemCollection items,
           UIElement backward,
           UIElement backwardMenu,
           UIElement forward,
@@ -117,7 +117,7 @@ namespace Veldevik.Editor.Common.Wpf
         }
 
         // Clears current navigation history
-        public void ClearCurrentHistory(Wpf.ItemCollection items,
+        public void ClearCurrentHistory(System.Windows.Controls.ItemCollection items,
           UIElement backward,
           UIElement backwardMenu,
           UIElement forward,
@@ -136,7 +136,7 @@ namespace Veldevik.Editor.Common.Wpf
         }
 
         // Updates drop down history and enables/disables appropriate buttons
-        public void UpdateHistory(Wpf.ItemCollection items,
+        public void UpdateHistory(System.Windows.Controls.ItemCollection items,
           int newIndex,
           UIElement backward,
           UIElement backwardMenu,
@@ -147,7 +147,7 @@ namespace Veldevik.Editor.Common.Wpf
         }
 
         // Updates drop down history and enables/disables appropriate buttons
-        public void UpdateHistory(Wpf.ItemCollection items,
+        public void UpdateHistory(System.Windows.Controls.ItemCollection items,
           int newIndex,
           UIElement backward,
           UIElement backwardMenu,
@@ -181,8 +181,8 @@ namespace Veldevik.Editor.Common.Wpf
             if ((this.history.Count > offset) && (items.Count > 0))
             {
                 KeyValuePair<string, SymbolLocation> pair = this.history[offset];
-                SymbolLocation loc = items.Count > 0 && items[0] is Wpf.MenuItem ?
-                    (items[0] as Wpf.MenuItem).Tag as SymbolLocation : null;
+                SymbolLocation loc = items.Count > 0 && items[0] is System.Windows.Controls.MenuItem ?
+                    (items[0] as System.Windows.Controls.MenuItem).Tag as SymbolLocation : null;
                 if (loc != null)
                 {
 
@@ -204,7 +204,7 @@ namespace Veldevik.Editor.Common.Wpf
                     if (items.Count >= MaxVisibleHistory)
                         break;
                     KeyValuePair<string, SymbolLocation> pair = this.history[index];
-                    Wpf.MenuItem itemMenu = new Wpf.MenuItem();
+                    System.Windows.Controls.MenuItem itemMenu = new System.Windows.Controls.MenuItem();
                     itemMenu.Header = pair.Key;
                     itemMenu.Tag = pair.Value;
                     items.Add(itemMenu);
@@ -219,7 +219,7 @@ namespace Veldevik.Editor.Common.Wpf
             // collection.
             for (int i = 0; i < items.Count; i++)
             {
-                (items[i] as Wpf.MenuItem).IsChecked =
+                (items[i] as System.Windows.Controls.MenuItem).IsChecked =
                     (i == (this.currentHistoryIndex - offset));
             }
 

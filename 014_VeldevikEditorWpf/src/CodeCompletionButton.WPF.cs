@@ -145,12 +145,12 @@ namespace Veldevik.Editor.Wpf
         /// <summary>
         /// Defines the default highlight background color.
         /// </summary>
-        public static readonly Color DefaultHighlightBackgroundColor = Color.FromRgb(Common.Consts.DefaultHighlightMenuBackgroundColor.R, Common.Consts.DefaultHighlightMenuBackgroundColor.G, Common.Consts.DefaultHighlightMenuBackgroundColor.B);
+        public static readonly Color DefaultHighlightBackgroundColor = Color.FromRgb(Veldevik.Common.Consts.DefaultHighlightMenuBackgroundColor.R, Veldevik.Common.Consts.DefaultHighlightMenuBackgroundColor.G, Veldevik.Common.Consts.DefaultHighlightMenuBackgroundColor.B);
 
         /// <summary>
         /// Defines the default highlight border color.
         /// </summary>
-        public static readonly Color DefaultHighlightBorderColor = Color.FromRgb(Common.Consts.DefaultHighlightMenuBorderColor.R, Common.Consts.DefaultHighlightMenuBorderColor.G, Common.Consts.DefaultHighlightMenuBorderColor.B);
+        public static readonly Color DefaultHighlightBorderColor = Color.FromRgb(Veldevik.Common.Consts.DefaultHighlightMenuBorderColor.R, Veldevik.Common.Consts.DefaultHighlightMenuBorderColor.G, Veldevik.Common.Consts.DefaultHighlightMenuBorderColor.B);
 
         /// <summary>
         /// Can be null until Provider is first assigned; ProviderChanged checks for that before
@@ -309,7 +309,7 @@ namespace Veldevik.Editor.Wpf
         public void UpdatePlacement()
         {
             // Runs on every rebuild, before the placement target and mode are set.
-            Common.Wpf.SystemMenuDropAlignmentFixer.Fix();
+            Veldevik.Common.Wpf.SystemMenuDropAlignmentFixer.Fix();
             // Opens the menu directly below this button instead of at the mouse position.
             Menu.PlacementTarget = this;
             Menu.Placement = PlacementMode.Bottom;

@@ -32,24 +32,37 @@ namespace UpdateServer
                 try { context = await _listener.GetContextAsync(); }
                 catch (Exception) { return; }
 
-                var relative = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/');
-                var file = Path.GetFullPath(Path.Combine(_rootFolder, relative));
-                var response = context.Response;
-
-                if (file.StartsWith(_rootFolder, StringComparison.Ordinal) && File.Exists(file))
+                try
                 {
-                    var data = File.ReadAllBytes(file);
-                    response.StatusCode = 200;
-                    response.ContentLength64 = data.Length;
-                    if (context.Request.HttpMethod != "HEAD")
-                        await response.OutputStream.WriteAsync(data);
+                    await Answer(context);
                 }
-                else
+                catch (Exception)
                 {
-                    response.StatusCode = 404;
+                    // a client that went away ends only its own request
+                    context.Response.Abort();
                 }
-                response.Close();
             }
+        }
+
+        private async Task Answer(HttpListenerContext context)
+        {
+            var relative = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/');
+            var file = Path.GetFullPath(Path.Combine(_rootFolder, relative));
+            var response = context.Response;
+
+            if (file.StartsWith(Path.TrimEndingDirectorySeparator(_rootFolder) + Path.DirectorySeparatorChar, StringComparison.Ordinal) && File.Exists(file))
+            {
+                var data = File.ReadAllBytes(file);
+                response.StatusCode = 200;
+                response.ContentLength64 = data.Length;
+                if (context.Request.HttpMethod != "HEAD")
+                    await response.OutputStream.WriteAsync(data);
+            }
+            else
+            {
+                response.StatusCode = 404;
+            }
+            response.Close();
         }
 
         public void Dispose()

@@ -4,7 +4,6 @@ using ApplicationLogic.DatabaseWrapper.TableUtility;
 using ApplicationLogic.Exceptions;
 using Database.Columns;
 using Database.Exceptions;
-using DatabaseWrapper.TableUtility;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

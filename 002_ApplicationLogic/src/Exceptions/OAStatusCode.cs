@@ -9,5 +9,10 @@ namespace ApplicationLogic.Exceptions
         /// Failure without a more specific code (the priority most OAExceptions use).
         /// </summary>
         public const int UnknownError = 100;
+
+        /// <summary>
+        /// The program is not set up for the request (e.g. a column kind without wrapper).
+        /// </summary>
+        public const int ApplicationNotInitialized = 100;
     }
 }

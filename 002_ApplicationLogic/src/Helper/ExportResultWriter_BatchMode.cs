@@ -239,7 +239,7 @@ namespace ApplicationLogic.Helper
             {
                 // The entry inside the archive takes the target's file name, not the random temp
                 // name.
-                string zipFilePath = global::Helper.FileHelper.CreateZipFile(targetFile + @".zip", new[] { (tmpTargetFile, System.IO.Path.GetFileName(targetFile)) });
+                string zipFilePath = ApplicationLogic.Helper.FileHelper.CreateZipFile(targetFile + @".zip", new[] { (tmpTargetFile, System.IO.Path.GetFileName(targetFile)) });
                 // A temp file that cannot be deleted does not fail an export that already
                 // succeeded.
                 try { System.IO.File.Delete(tmpTargetFile); } catch { }

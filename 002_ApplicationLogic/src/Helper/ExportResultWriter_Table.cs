@@ -195,7 +195,7 @@ namespace ApplicationLogic.Helper
                 // Column count comes from the layouted reader, so it follows the effective layout.
                 colsWritten = dbRead.ColumnCount();
 
-                using (CSVWriter csvWri = new(targetFile, ";"))
+                using (CSVWriter csvWri = new(targetFile, ";", System.Text.Encoding.UTF8, System.Globalization.CultureInfo.CurrentCulture))
                 {
                     csvWri.WriteHeader(dbRead.GetHeaders());
 

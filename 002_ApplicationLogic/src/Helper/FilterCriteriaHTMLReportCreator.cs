@@ -104,12 +104,20 @@ namespace ApplicationLogic.Helper
                 // if open failed, still try to open the containing folder
                 if (success)
                 {
-                    // This fallback is not guarded, so an error here escapes the task.
-                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+                    // The report is written; a machine that cannot open folders either does not
+                    // fail the task.
+                    try
                     {
-                        FileName = System.IO.Path.GetDirectoryName(saveTarget),
-                        UseShellExecute = true
-                    });
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
+                        {
+                            FileName = System.IO.Path.GetDirectoryName(saveTarget),
+                            UseShellExecute = true
+                        });
+                    }
+                    catch (Exception)
+                    {
+                        // ignore: nothing to open the folder with
+                    }
                 }
             }
         }

@@ -257,11 +257,11 @@ namespace ApplicationLogic.ParameterSignatures
                 // 0 or DateTime.MinValue); any other value becomes EqualTo and is cast, so a value
                 // not matching the column type throws here.
                 if (colType == typeof(TextColumn))
-                    colSetting.FilterSettings = new TextFilterSettings() { CompareValue = value == DBNull.Value ? "" : value as string, Criteria = value == DBNull.Value ? TextFilterSettings.FilterCriteria.Null : TextFilterSettings.FilterCriteria.EqualTo };
+                    colSetting.FilterSettings = new TextFilterSettings() { CompareValue = value == DBNull.Value ? "" : value as string, Criteria = value == DBNull.Value ? TextFilterSettings.FilterCriteria.Null : TextFilterSettings.FilterCriteria.Equal };
                 else if (colType == typeof(LongColumn))
-                    colSetting.FilterSettings = new LongFilterSettings() { CompareValue = value == DBNull.Value ? 0 : (long)value, Criteria = value == DBNull.Value ? NumberFilterSettings.FilterCriteria.Null : NumberFilterSettings.FilterCriteria.EqualTo };
+                    colSetting.FilterSettings = new LongFilterSettings() { CompareValue = value == DBNull.Value ? 0 : (long)value, Criteria = value == DBNull.Value ? NumberFilterSettings.FilterCriteria.Null : NumberFilterSettings.FilterCriteria.Equal };
                 else if (colType == typeof(DecimalColumn))
-                    colSetting.FilterSettings = new DecimalFilterSettings() { CompareValue = value == DBNull.Value ? 0 : (decimal)value, Criteria = value == DBNull.Value ? NumberFilterSettings.FilterCriteria.Null : NumberFilterSettings.FilterCriteria.EqualTo };
+                    colSetting.FilterSettings = new DecimalFilterSettings() { CompareValue = value == DBNull.Value ? 0 : (decimal)value, Criteria = value == DBNull.Value ? NumberFilterSettings.FilterCriteria.Null : NumberFilterSettings.FilterCriteria.Equal };
                 else if (colType == typeof(BoolColumn))
                 {
                     // Bool columns have no compare value, so the value picks the criterion
@@ -274,9 +274,9 @@ namespace ApplicationLogic.ParameterSignatures
                         colSetting.FilterSettings = new BoolFilterSettings() { Criteria = BoolFilterSettings.FilterCriteria.False };
                 }
                 else if (colType == typeof(DateColumn))
-                    colSetting.FilterSettings = new DateFilterSettings() { CompareValue = value == DBNull.Value ? DateTime.MinValue : (DateTime)value, Criteria = value == DBNull.Value ? DateFilterSettings.FilterCriteria.Null : DateFilterSettings.FilterCriteria.EqualTo };
+                    colSetting.FilterSettings = new DateFilterSettings() { CompareValue = value == DBNull.Value ? DateTime.MinValue : (DateTime)value, Criteria = value == DBNull.Value ? DateFilterSettings.FilterCriteria.Null : DateFilterSettings.FilterCriteria.Equal };
                 else if (colType == typeof(TimeColumn))
-                    colSetting.FilterSettings = new TimeFilterSettings() { CompareValue = value == DBNull.Value ? DateTime.MinValue : (DateTime)value, Criteria = value == DBNull.Value ? DateFilterSettings.FilterCriteria.Null : DateFilterSettings.FilterCriteria.EqualTo };
+                    colSetting.FilterSettings = new TimeFilterSettings() { CompareValue = value == DBNull.Value ? DateTime.MinValue : (DateTime)value, Criteria = value == DBNull.Value ? DateFilterSettings.FilterCriteria.Null : DateFilterSettings.FilterCriteria.Equal };
                 else if (colType == typeof(GuidColumn))
                     colSetting.FilterSettings = new GuidFilterSettings();
             }

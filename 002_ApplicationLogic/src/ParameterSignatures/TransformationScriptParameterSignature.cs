@@ -66,7 +66,7 @@ namespace ApplicationLogic.ParameterSignatures
         {
             // Assign reference to value list
             BaseDataObject tmpValue = new TransformationScriptDataObject(project);
-            tmpValue.Reference = rference;
+            ((TransformationScriptDataObject)tmpValue).Reference = rference;
 
             AddAssignment(new ValueAssignment(tmpValue, project));
 

@@ -1,3 +1,4 @@
+using Veldevik.Common;
 using Veldevik.Common.Wpf;
 using Veldevik.Scripter.Debugger.ExpressionEvaluation;
 using Veldevik.Scripter.Debugger.UI.Wpf.DataTips.Painting;

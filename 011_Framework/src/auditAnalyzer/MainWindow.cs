@@ -27,7 +27,6 @@ using Framework.GUI.Dialogs;
 using Framework.Handlers;
 using GUIToolbox.BarItems;
 using GUIToolbox.Elements;
-using GUIToolbox.Handles;
 using GUIToolbox.Handlers;
 using GUIToolbox.HtmlGenerator;
 using NordaRa;
@@ -876,8 +875,8 @@ namespace auditAnalyzer
             // The project release button shows one of two icons, chosen by the released flag, at
             // normal and one-and-a-half size.
             string icon = released ? "glasses-ok" : "glasses-delete";
-            btnMcpReleaseProject.Glyph = GUIToolbox.Handles.IconHandler.ImageSource(icon);
-            btnMcpReleaseProject.LargeGlyph = GUIToolbox.Handles.IconHandler.ImageSource(icon, GUIToolbox.Handlers.IconHandler.ImageSizes.oneAndHalfTimes);
+            btnMcpReleaseProject.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource(icon);
+            btnMcpReleaseProject.LargeGlyph = GUIToolbox.Handlers.IconHandler.ImageSource(icon, GUIToolbox.Handlers.IconHandler.ImageSizes.oneAndHalfTimes);
         }
 
         private void ApplyMcpReleaseToolTip(bool released)

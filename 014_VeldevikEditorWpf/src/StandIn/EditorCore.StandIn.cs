@@ -298,39 +298,39 @@ namespace Veldevik.Editor.Wpf
         public dynamic ReadonlyBackColor { get; set; }
 
         public dynamic ScreenToDisplay(params object[] args) => throw StandIn.NotAvailable();
-}
+    }
 
     public class TextEditorView : FrameworkElement
     {
-        public dynamic ArrangeLineNumbersLayer(params object[] args) => throw StandIn.NotAvailable();
+        public void ArrangeLineNumbersLayer(IEnumerable<Visual> visuals) => throw StandIn.NotAvailable();
 
-        public dynamic ArrangeMinimapLayer(params object[] args) => throw StandIn.NotAvailable();
+        public void ArrangeMinimapLayer(IEnumerable<Visual> visuals) => throw StandIn.NotAvailable();
 
         public dynamic CodeActionLayer { get; set; }
 
-        public dynamic DefaultLineHeight { get; set; }
+        public double DefaultLineHeight { get; set; }
 
         public dynamic Editor { get; set; }
 
         public dynamic GutterLayer { get; set; }
 
-        public dynamic MinimapDragLayer { get; set; }
+        public MinimapDragLayer MinimapDragLayer { get; set; }
 
-        public dynamic MinimapLayer { get; set; }
+        public MinimapLayer MinimapLayer { get; set; }
 
         public dynamic OnGutterPropertiesChanged(params object[] args) => throw StandIn.NotAvailable();
 
         public dynamic OnMinimapPropertiesChanged(params object[] args) => throw StandIn.NotAvailable();
 
-        public dynamic VerticalOffset { get; set; }
+        public double VerticalOffset { get; set; }
 
-        public dynamic WideSpaceWidth { get; set; }
-}
+        public double WideSpaceWidth { get; set; }
+    }
 
     public class TextEditorContentArea : FrameworkElement
     {
-        public dynamic Editor { get; set; }
-}
+        public TextEditor Editor { get; set; }
+    }
 
     public abstract class Layer : UIElement
     {
@@ -353,12 +353,12 @@ namespace Veldevik.Editor.Wpf
         }
 
         public dynamic Height { get; set; }
-}
+    }
 
     public class MinimapVisualItem : DrawingVisual
     {
         public dynamic Index { get; set; }
-}
+    }
 
     public class CodeCompletionBox : ContentControl
     {
@@ -387,7 +387,7 @@ namespace Veldevik.Editor.Wpf
         public dynamic PositionChanged(params object[] args) => throw StandIn.NotAvailable();
 
         public dynamic Visible { get; set; }
-}
+    }
 
     public class CodeCompletionListBox : ListBox
     {
@@ -395,19 +395,21 @@ namespace Veldevik.Editor.Wpf
 
         public dynamic FocusMode { get; set; }
 
-        public event EventHandler PropertyChanged;
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
         public dynamic Provider { get; set; }
 
-        public dynamic ScrollViewer { get; set; }
+        public ScrollViewer ScrollViewer { get; set; }
 
-        public dynamic SelectIndex(params object[] args) => throw StandIn.NotAvailable();
+        public void SelectIndex(int index) => throw StandIn.NotAvailable();
 
-        public dynamic VisibleItemCount { get; set; }
-}
+        public int VisibleItemCount { get; set; }
+    }
 
     public class CodeCompletionHintControl : Control
     {
+        public TextEditor Editor { get; set; }
+
         public Border Border { get; set; }
 
         public Size MeasureTextSize(string text, FontFamily fontFamily, FontStyle fontStyle, FontWeight fontWeight, FontStretch fontStretch, double fontSize) =>

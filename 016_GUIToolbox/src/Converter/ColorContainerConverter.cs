@@ -15,7 +15,7 @@ namespace GUIToolbox.Converter
             // channel values.
             if (colCont.IsTransparentColor)
                 return Colors.Transparent;
-            return Color.FromArgb(colCont.A, colCont.R, colCont.G, colCont.B);
+            return Color.FromArgb(colCont.Alpha, colCont.Red, colCont.Green, colCont.Blue);
         }
 
         public List<Color> ColorListFromContainerList(List<ColorContainer> colContList)
@@ -46,7 +46,7 @@ namespace GUIToolbox.Converter
         {
             // Ignores IsTransparentColor, so a flagged container is judged by its stored channels,
             // unlike ContrastContainer.
-            return ContrastColor(Color.FromArgb(colCont.A, colCont.R, colCont.G, colCont.B));
+            return ContrastColor(Color.FromArgb(colCont.Alpha, colCont.Red, colCont.Green, colCont.Blue));
         }
 
         public ColorContainer ContainerFromColor(Color col)

@@ -69,7 +69,7 @@ public class ColorHandler
         p.ClearPalette();
         foreach (var color in baseColors)
         {
-            p.AddColor(new(alpha, color.R, color.G, color.B));
+            p.AddColor(new(alpha, color.Red, color.Green, color.Blue));
         }
             
         return p;
@@ -146,6 +146,8 @@ public class ColorHandler
             if (Palettes[i].PaletteName == name)
             {
                 Palettes.RemoveAt(i);
+                // A removed selected palette gives way to the standard palette.
+                if (SelectedPaletteName == name) { SelectedPaletteName = null; SelectedPalette = null; }
                 return;
             }
         }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace DatabaseWrapper.TableUtility;
+namespace ApplicationLogic.DatabaseWrapper.TableUtility;
 
 public class DynamicTableInserter : ApplicationLogic.DatabaseWrapper.TableUtility.BaseTableInserter
 {

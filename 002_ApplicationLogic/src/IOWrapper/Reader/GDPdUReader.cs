@@ -85,10 +85,10 @@ namespace ApplicationLogic.IOWrapper.Reader {
 					TextEncoding = "Latin1";
 				}
 				if (XMLFunctions.XmlNodeExist(xpathHelper, $"//DataSet//Table[URL = '{psTableName}']//Macintosh")) {
-					TextEncoding = "MAC";
+					TextEncoding = "macintosh";
 				}
 				if (XMLFunctions.XmlNodeExist(xpathHelper, $"//DataSet//Table[URL = '{psTableName}']//OEM")) {
-					TextEncoding = "OEM";
+					TextEncoding = "ibm850";
 				}
 				if (XMLFunctions.XmlNodeExist(xpathHelper, $"//DataSet//Table[URL = '{psTableName}']//UTF32")) {
 					TextEncoding = "UTF-32";

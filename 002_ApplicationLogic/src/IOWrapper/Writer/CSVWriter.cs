@@ -50,7 +50,7 @@ namespace ApplicationLogic.IOWrapper.Writer
             csvConfig.Delimiter = Delimiter;
 
             // The CsvWriter owns the stream and closes it on Dispose.
-            _Writer = new CsvWriter(tw, csvConfig, shouldLeaveOpen: false);
+            _Writer = new CsvWriter(tw, csvConfig, leaveOpen: false);
         }
 
         public override void Dispose()

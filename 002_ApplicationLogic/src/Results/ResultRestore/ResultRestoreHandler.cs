@@ -316,6 +316,7 @@ namespace ApplicationLogic.Results.ResultRestore
             {
                 node.App.Results.RemoveAll(r => r != null && r.Name == result.Name);
                 node.App.Results.Insert(Math.Min(Math.Max(info.Index, 0), node.App.Results.Count), result);
+                node.App.Properties[result.Name] = result.DataObject;
             }
         }
 

@@ -3,7 +3,7 @@ using ApplicationLogic.Exceptions;
 using ApplicationLogic.ResourcePools.Entries;
 using ApplicationLogic.Tasks;
 using ApplicationLogic.Tree;
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using NordaRa;
 using System;
 using System.Collections.Generic;

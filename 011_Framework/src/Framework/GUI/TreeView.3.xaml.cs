@@ -13,7 +13,7 @@ using Framework.GUI.EditForms;
 using Framework.GUI.Dialogs;
 using GUIRenderSupport.TGraphics;
 using GUIToolbox;
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using GlobalFuncInterface;
 using NordaRa;
 using System;

@@ -357,7 +357,7 @@ namespace auditAnalyzer.Views;
                // Button to open containing folder
                 SimpleButton button = new SimpleButton()
                 {
-                    Glyph = GUIToolbox.Handles.IconHandler.ImageSource("folder_open", GUIToolbox.Handlers.IconHandler.ImageSizes._24x24),
+                    Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("folder_open", GUIToolbox.Handlers.IconHandler.ImageSizes._24x24),
                     Width = 32,
                     Height = 32,
                     Margin = new Thickness(5, 0,0, 5),
@@ -395,7 +395,7 @@ namespace auditAnalyzer.Views;
             {
                 Caption = string.IsNullOrWhiteSpace(fileResult.DisplayName) ? fileResult.Name : fileResult.DisplayName,
                 Background = Brushes.White,
-                CaptionImage = GUIToolbox.Handles.IconHandler.ImageSource(fileResult.DataObject.ImageKey, GUIToolbox.Handlers.IconHandler.ImageSizes._16x16),
+                CaptionImage = GUIToolbox.Handlers.IconHandler.ImageSource(fileResult.DataObject.ImageKey, GUIToolbox.Handlers.IconHandler.ImageSizes._16x16),
                 Content = stackPanel,
                 AllowClose = false,
                 AllowFloat = false,

@@ -17,7 +17,7 @@ using DevExpress.Mvvm;
 using DevExpress.Xpf.Docking;
 
 using Framework.GUI.Dialogs;
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using NordaRa;
 using ImageSizes = GUIToolbox.Handlers.IconHandler.ImageSizes;
 

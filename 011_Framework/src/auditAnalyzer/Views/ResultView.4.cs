@@ -209,7 +209,7 @@ namespace auditAnalyzer.Views
                 DevExpress.Xpf.Charts.CustomPalette palette = new DevExpress.Xpf.Charts.CustomPalette();
                 foreach (ColorContainer colorContainer in GUIToolbox.Handles.ColorHandler.GetSelectedPalette().Colors)
                 {
-                    palette.Colors.Add(GUIToolbox.Handles.ColorConverter.ColorFromContainer(colorContainer));
+                    palette.Colors.Add(new GUIToolbox.Converter.ColorContainerConverter().ColorFromContainer(colorContainer));
                 }
                 chart.Palette = palette;
 
@@ -290,7 +290,7 @@ namespace auditAnalyzer.Views
             DevExpress.Xpf.Docking.LayoutPanel layoutPanel = new DevExpress.Xpf.Docking.LayoutPanel() {
                 Caption = String.IsNullOrWhiteSpace(chartResult.DisplayName) ? chartResult.Name : chartResult.DisplayName,
                 Background = System.Windows.Media.Brushes.White,
-                CaptionImage = GUIToolbox.Handles.IconHandler.ImageSource("charts_color", GUIToolbox.Handlers.IconHandler.ImageSizes.Size24x24),
+                CaptionImage = GUIToolbox.Handlers.IconHandler.ImageSource("charts_color", GUIToolbox.Handlers.IconHandler.ImageSizes.Size24x24),
                 Content = chart,
                 AllowClose = false,
                 AllowFloat = false,

@@ -11,7 +11,7 @@ using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Editors.Flyout;
 using DevExpress.Xpf.Grid;
 using Framework.GUI.Dialogs;
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using NordaRa;
 using System;
 using System.Collections.Generic;
@@ -22,7 +22,7 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Threading;
 using Color = System.Windows.Media.Color;
-using ColorConverter = GUIToolbox.Handles.ColorConverter;
+using ColorConverter = GUIToolbox.Converter.ColorContainerConverter;
 
 namespace auditAnalyzer.Views
 {
@@ -176,12 +176,12 @@ namespace auditAnalyzer.Views
                     if (lay != null)
                     {
                         cl = lay;
-                        cl.BackgroundColor = ColorConverter.ContainerFromColor(color);
+                        cl.BackgroundColor = new ColorConverter().ContainerFromColor(color);
                         flagExisting = true;
                     }
                     if (!flagExisting)
                     {
-                        cl = new ColumnLayoutDataObject() { BackgroundColor = ColorConverter.ContainerFromColor(color), ColumnName = colName };
+                        cl = new ColumnLayoutDataObject() { BackgroundColor = new ColorConverter().ContainerFromColor(color), ColumnName = colName };
                         result.Layout.ColumnLayouts.Add(cl);
                     }
                 }

@@ -22,7 +22,7 @@ using ApplicationLogic.Helper;
 using ApplicationLogic.Tree;
 using ApplicationLogic.Tree.NodeHandlers;
 using Framework.GUI.ViewComponents;
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using NordaRa;
 using Application = ApplicationLogic.Application;
 using BaseColumn = ApplicationLogic.DatabaseWrapper.Columns.BaseColumn;

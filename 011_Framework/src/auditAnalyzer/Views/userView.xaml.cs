@@ -1,5 +1,5 @@
 using ApplicationLogic.Scripting.ScriptTemplates;
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using System.Windows.Controls;
 
 namespace auditAnalyzer.Views

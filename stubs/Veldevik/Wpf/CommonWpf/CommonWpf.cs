@@ -60,17 +60,6 @@ namespace Veldevik.Common.Wpf
         }
     }
 
-    public class PropertyChangeNotifier
-    {
-        public PropertyChangeNotifier(DependencyObject source, DependencyProperty property)
-        {
-            var descriptor = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(property, source.GetType());
-            descriptor?.AddValueChanged(source, (s, e) => ValueChanged?.Invoke(this, EventArgs.Empty));
-        }
-
-        public event EventHandler ValueChanged;
-    }
-
     public static class SystemMenuDropAlignmentFixer
     {
         public static void Fix()
@@ -119,8 +108,8 @@ namespace Veldevik.Common.Wpf
             return LoadBitmap(stream);
         }
 
-        public static dynamic SystemDrawingBitmapToWpf(params object[] args) => throw StandIn.NotAvailable();
-}
+        public static ImageSource SystemDrawingBitmapToWpf(System.Drawing.Image image) => FromSystemDrawingImage(image);
+    }
 
     public static class ScaledImageLoader
     {
@@ -148,8 +137,8 @@ namespace Veldevik.Common
     {
         public static double DpiScale => 1.0;
 
-        public static dynamic AutoScale(params object[] args) => throw StandIn.NotAvailable();
-}
+        public static int AutoScale(int value) => value;
+    }
 
     public static class Check
     {
@@ -179,13 +168,31 @@ namespace Veldevik.Common
 
     public class DisplayScaledImages
     {
-        public DisplayScaledImages(Func<AlphaImageList> loadNormal, Func<AlphaImageList> loadHighDpi)
+        public DisplayScaledImages(Func<System.Windows.Forms.ImageList> loadNormal, Func<System.Windows.Forms.ImageList> loadHighDpi)
         {
             Images = loadNormal();
         }
 
-        public AlphaImageList Images { get; }
+        public System.Windows.Forms.ImageList Images { get; }
     }
+
+    public class PropertyChangeNotifier
+    {
+        public PropertyChangeNotifier(System.Windows.DependencyObject source, DependencyProperty property)
+        {
+            var descriptor = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(property, source.GetType());
+            descriptor?.AddValueChanged(source, (s, e) => ValueChanged?.Invoke(this, EventArgs.Empty));
+        }
+
+        public event EventHandler ValueChanged;
+    }
+
+    public static class DrawingExtensions
+    {
+        public static System.Drawing.Rectangle DeflatedWithPadding(this System.Drawing.Rectangle r, System.Windows.Forms.Padding p) =>
+            new System.Drawing.Rectangle(r.X + p.Left, r.Y + p.Top, r.Width - p.Horizontal, r.Height - p.Vertical);
+    }
+
 
     public static class Consts
     {

@@ -173,7 +173,7 @@ namespace Veldevik.Scripter.Debugger
     {
         event EventHandler<ScriptErrorEventArgs> ScriptError;
 
-        event EventHandler ScriptCompiled;
+        event EventHandler ScriptCompiled { add { } remove { } }
     }
 
     public interface IScopeResolutionService
@@ -265,11 +265,11 @@ namespace Veldevik.Scripter.Debugger
 
         event EventHandler<LogMessageReceivedEventArgs> LogMessageReceived;
 
-        event EventHandler BeforeContinue;
+        event EventHandler BeforeContinue { add { } remove { } }
 
-        event EventHandler BeforeStep;
+        event EventHandler BeforeStep { add { } remove { } }
 
-        event EventHandler BeforeStop;
+        event EventHandler BeforeStop { add { } remove { } }
 
         void ActivateThread(int threadId);
 

@@ -80,6 +80,11 @@ namespace Veldevik.Editor.Wpf
 
 namespace Veldevik.Common
 {
+    public static class ColorExtensions
+    {
+        public static System.Windows.Media.Color ToWpfColor(this System.Drawing.Color color) => System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
+    }
+
     public static class HashCodeHelper
     {
         public static int CombineHashCodes(IEnumerable<int> hashCodes)
@@ -109,10 +114,5 @@ namespace Veldevik.Common.Wpf
             for (var p = VisualTreeHelper.GetParent(element); p != null; p = VisualTreeHelper.GetParent(p))
                 yield return p;
         }
-    }
-
-    public static class ColorExtensions
-    {
-        public static Color ToWpfColor(this System.Drawing.Color color) => Color.FromArgb(color.A, color.R, color.G, color.B);
     }
 }

@@ -10,8 +10,10 @@ namespace Veldevik.Editor.Wpf
     public class TextSource : ITextSource
     {    }
 
-    public class TextStrings : ITextStrings
-    {    }
+    public class TextStrings : List<string>, ITextStrings
+    {
+        public string Text { get; set; }
+    }
 
     public class EditHyperText : IEditHyperText
     {
@@ -76,12 +78,12 @@ namespace Veldevik.Editor.Wpf
         public dynamic HitTest { get; set; }
 
         public dynamic OutlineIndex { get; set; }
-}
+    }
 
     public class SearchDialog : ISearchDialog
     {
         public static dynamic Done(params object[] args) => throw StandIn.NotAvailable();
-}
+    }
 
     public class PopupPanelSearchDialog : ISearchDialog
     {    }
@@ -99,10 +101,10 @@ namespace Veldevik.Editor.Wpf
 
     public interface IStringItem
     {
-        dynamic State { get; set; }
+        dynamic State { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic String { get; set; }
-}
+        dynamic String { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+    }
 
     public interface IBookMark
     {
@@ -110,10 +112,10 @@ namespace Veldevik.Editor.Wpf
 
     public interface ICategorizedCodeCompletionProvider : Veldevik.Syntax.CodeCompletion.ICodeCompletionProvider
     {
-        dynamic GetAvailableCategories(params object[] args);
+        IEnumerable<Veldevik.Syntax.CodeCompletion.CodeCompletionCategory> GetAvailableCategories() => throw StandIn.NotAvailable();
 
-        dynamic GetCategory(params object[] args);
-}
+        Veldevik.Syntax.CodeCompletion.CodeCompletionCategory GetCategory(int index) => throw StandIn.NotAvailable();
+    }
 
     public interface INotifier
     {
@@ -121,49 +123,64 @@ namespace Veldevik.Editor.Wpf
 
     public interface ISearch
     {
-        dynamic CanFindNextSelected(params object[] args);
+        dynamic CanFindNextSelected(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic CanFindPreviousSelected(params object[] args);
+        dynamic CanFindPreviousSelected(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic CanSearchSelection(params object[] args);
+        bool CanSearchSelection(out string selectedText) => throw StandIn.NotAvailable();
 
-        dynamic CycledSearch(params object[] args);
+        dynamic CycledSearch(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Find(params object[] args);
 
-        dynamic FinishIncrementalSearch(params object[] args);
+        dynamic FinishIncrementalSearch(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic GetTextToSearchAtCursor(params object[] args);
+        dynamic GetTextToSearchAtCursor(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic GotoLineDialog { get; set; }
+        dynamic GotoLineDialog { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic InIncrementalSearch { get; set; }
+        dynamic InIncrementalSearch { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic IncrementalSearch(params object[] args);
+        dynamic IncrementalSearch(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic IncrementalSearchString { get; set; }
+        dynamic IncrementalSearchString { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic MarkAll(params object[] args);
+        dynamic MarkAll(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic NeedReplaceCurrent(params object[] args);
 
-        dynamic ReplaceAll(params object[] args);
 
-        dynamic ReplaceCurrent(params object[] args);
+        dynamic ReplaceCurrent(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic SearchDialog { get; set; }
+        dynamic SearchDialog { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic SearchLen { get; set; }
+        dynamic SearchLen { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic SearchOptions { get; set; }
+        dynamic SearchOptions { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic SearchPos { get; set; }
+        dynamic SearchPos { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic StartIncrementalSearch(params object[] args);
-}
+        dynamic StartIncrementalSearch(params object[] args) => throw StandIn.NotAvailable();
+
+        bool Find(string text, SearchOptions options, System.Text.RegularExpressions.Regex expression, ref System.Drawing.Point position, out int len, out System.Text.RegularExpressions.Match match, bool reverse) => throw StandIn.NotAvailable();
+
+        dynamic Find(params object[] args) => throw StandIn.NotAvailable();
+
+        bool Replace(string text, string replaceWith) => throw StandIn.NotAvailable();
+
+        bool Replace(string text, string replaceWith, SearchOptions options) => throw StandIn.NotAvailable();
+
+        bool Replace(string text, string replaceWith, SearchOptions options, System.Text.RegularExpressions.Regex expression) => throw StandIn.NotAvailable();
+
+        bool NeedReplaceCurrent(out System.Text.RegularExpressions.Match match) => throw StandIn.NotAvailable();
+
+        void ReplaceAll(string text, string replaceWith, SearchOptions options, System.Text.RegularExpressions.Regex expression, out int count, out bool abort) => throw StandIn.NotAvailable();
+    }
 
     public interface ITextSearch
     {
+
+
+
+
     }
 
     public interface IAutoCorrect
@@ -172,174 +189,176 @@ namespace Veldevik.Editor.Wpf
 
     public interface ITextSource
     {
-        dynamic ActiveEdit { get; set; }
+        dynamic ActiveEdit { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic AddNotifier(params object[] args);
+        dynamic AddNotifier(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic BeginUpdate(params object[] args);
+        dynamic BeginUpdate(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic BookMarks { get; set; }
+        dynamic BookMarks { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic CanRedo(params object[] args);
+        dynamic CanRedo(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic CanUndo(params object[] args);
+        dynamic CanUndo(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Edits { get; set; }
+        dynamic Edits { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic EndUpdate(params object[] args);
+        dynamic EndUpdate(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic FileName { get; set; }
+        dynamic FileName { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic HighlightMatchingBlocks { get; set; }
+        dynamic HighlightMatchingBlocks { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic HighlightReferences { get; set; }
+        dynamic HighlightReferences { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic LineIsReadonly(params object[] args);
+        dynamic LineIsReadonly(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Lines { get; set; }
+        dynamic Lines { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic NeedCodeCompletion(params object[] args);
+        dynamic NeedCodeCompletion(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic NeedOutlineText(params object[] args);
+        dynamic NeedOutlineText(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic ReadOnly { get; set; }
+        dynamic ReadOnly { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic RemoveNotifier(params object[] args);
+        dynamic RemoveNotifier(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic SingleLineMode { get; set; }
+        dynamic SingleLineMode { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic State { get; set; }
+        dynamic State { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic SymbolReference { get; set; }
-}
+        dynamic SymbolReference { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+    }
 
-    public interface ITextStrings
+    public interface ITextStrings : Veldevik.Common.IStringList
     {
-        dynamic Add(params object[] args);
+        dynamic Add(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic BeginUpdate(params object[] args);
+        dynamic BeginUpdate(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Changed(params object[] args);
+        dynamic Changed(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Clear(params object[] args);
+        dynamic Clear(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Count { get; set; }
+        dynamic Count { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic EndUpdate(params object[] args);
+        dynamic EndUpdate(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Find(params object[] args);
 
-        dynamic GetItem(params object[] args);
+        dynamic GetItem(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic LineTerminator { get; set; }
+        dynamic LineTerminator { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic LoadFile(params object[] args);
-}
+        dynamic LoadFile(params object[] args) => throw StandIn.NotAvailable();
+
+        bool Find(string text, SearchOptions options, System.Text.RegularExpressions.Regex expression, ref System.Drawing.Point position, out int len, out System.Text.RegularExpressions.Match match, bool reverse) => throw StandIn.NotAvailable();
+    }
 
     public interface IDisplayStrings
     {
-        dynamic AllowHiddenLines { get; set; }
+        dynamic AllowHiddenLines { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic BlockDeleting(params object[] args);
+        dynamic BlockDeleting(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Count { get; set; }
+        dynamic Count { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic DisableUpdate(params object[] args);
+        dynamic DisableUpdate(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic DisplayCount { get; set; }
+        dynamic DisplayCount { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic DisplayPointToPoint(params object[] args);
+        dynamic DisplayPointToPoint(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic EnableUpdate(params object[] args);
+        dynamic EnableUpdate(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic LineEnd { get; set; }
+        dynamic LineEnd { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic Lines { get; set; }
+        dynamic Lines { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic PointToDisplayPoint(params object[] args);
+        dynamic PointToDisplayPoint(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic PositionChanged(params object[] args);
-}
+        dynamic PositionChanged(params object[] args) => throw StandIn.NotAvailable();
+    }
 
     public interface ISelection
     {
-        dynamic ApplyTextChanges(params object[] args);
+        dynamic ApplyTextChanges(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic BeginUpdate(params object[] args);
+        dynamic BeginUpdate(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic CanCopy(params object[] args);
+        dynamic CanCopy(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic CanCut(params object[] args);
+        dynamic CanCut(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic CanDelete(params object[] args);
+        dynamic CanDelete(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic CanPaste(params object[] args);
+        dynamic CanPaste(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Clear(params object[] args);
+        dynamic Clear(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic EndSelection(params object[] args);
+        dynamic EndSelection(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic EndUpdate(params object[] args);
+        dynamic EndUpdate(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic IsEmpty { get; set; }
+        dynamic IsEmpty { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic IsPosInSelection(params object[] args);
+        dynamic IsPosInSelection(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic IsValidSelectionPoint(params object[] args);
+        dynamic IsValidSelectionPoint(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Modified(params object[] args);
+        dynamic Modified(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic OnSelect(params object[] args);
+        dynamic OnSelect(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Options { get; set; }
+        dynamic Options { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic PositionChanged(params object[] args);
+        dynamic PositionChanged(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic SelectLine(params object[] args);
+        dynamic SelectLine(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic SelectLineOnTrippleClick(params object[] args);
+        dynamic SelectLineOnTrippleClick(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic SelectWord(params object[] args);
+        dynamic SelectWord(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic SelectedText { get; set; }
+        dynamic SelectedText { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        event EventHandler SelectionChanged;
+        event EventHandler SelectionChanged { add { } remove { } }
 
-        dynamic SelectionState { get; set; }
+        dynamic SelectionState { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic StartSelection(params object[] args);
+        dynamic StartSelection(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic UpdateSelRange(params object[] args);
+        dynamic UpdateSelRange(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic UpdateSelStart(params object[] args);
-}
+        dynamic UpdateSelStart(params object[] args) => throw StandIn.NotAvailable();
+    }
 
     public interface IScrolling
     {
-        dynamic HorizontalScroll { get; set; }
+        dynamic HorizontalScroll { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic UpdateScroll(params object[] args);
+        dynamic UpdateScroll(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic VerticalScroll { get; set; }
+        dynamic VerticalScroll { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic WindowOriginY { get; set; }
-}
+        dynamic WindowOriginY { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+    }
 
     public interface IOutlining
     {
-        dynamic AllowOutlining { get; set; }
+        dynamic AllowOutlining { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic Collapse(params object[] args);
+        dynamic Collapse(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic Expand(params object[] args);
+        dynamic Expand(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic IsExpanded(params object[] args);
+        dynamic IsExpanded(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic UnOutline(params object[] args);
-}
+        dynamic UnOutline(params object[] args) => throw StandIn.NotAvailable();
+    }
 
     public interface ISyntaxPaint
     {
+
     }
 
     public interface IMargin
@@ -368,17 +387,21 @@ namespace Veldevik.Editor.Wpf
 
     public interface IEditHyperText
     {
-        dynamic HyperText { get; set; }
+        dynamic HyperText { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic IsUrlAtPoint(params object[] args);
 
-        dynamic JumpToUrl { get; set; }
+        dynamic JumpToUrl { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic UrlJump(params object[] args);
-}
+        dynamic UrlJump(params object[] args) => throw StandIn.NotAvailable();
+
+        bool IsUrlAtPoint(double x, double y, out string url) => throw StandIn.NotAvailable();
+
+        bool IsUrlAtPoint(double x, double y) => throw StandIn.NotAvailable();
+    }
 
     public interface IEditSpelling
     {
+
     }
 
     public interface IPrintingWpf
@@ -387,36 +410,36 @@ namespace Veldevik.Editor.Wpf
 
     public interface IMinimap
     {
-        dynamic AllowDrag { get; set; }
+        dynamic AllowDrag { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic CancelDragging(params object[] args);
+        dynamic CancelDragging(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic CancelScrolling(params object[] args);
+        dynamic CancelScrolling(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic ContainsBorder(params object[] args);
+        dynamic ContainsBorder(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic IsDragging { get; set; }
+        dynamic IsDragging { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic IsScrolling { get; set; }
+        dynamic IsScrolling { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic OnClick(params object[] args);
-}
+        dynamic OnClick(params object[] args) => throw StandIn.NotAvailable();
+    }
 
     public interface IHitTestInfo
     {
-        dynamic HitTest { get; set; }
-}
+        dynamic HitTest { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+    }
 
     public interface ISearchDialog
     {
-        dynamic Close(params object[] args);
+        dynamic Close(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic IsFocused { get; set; }
+        dynamic IsFocused { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic SearchSettings { get; set; }
+        dynamic SearchSettings { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic Visible { get; set; }
-}
+        dynamic Visible { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+    }
 
     public interface IGotoLineDialog
     {
@@ -445,8 +468,8 @@ namespace Veldevik.Editor.Wpf
 
     public interface ICodeCompletionButton
     {
-        dynamic Close(params object[] args);
-}
+        dynamic Close(params object[] args) => throw StandIn.NotAvailable();
+    }
 
     public interface ICompletionButton
     {
@@ -505,7 +528,7 @@ namespace Veldevik.Editor.Wpf
         public static dynamic IgnoreChars { get; set; }
 
         public static dynamic KeyPressInterval { get; set; }
-}
+    }
 
     public class MinimapOptions
     {
@@ -514,14 +537,14 @@ namespace Veldevik.Editor.Wpf
         public static dynamic DrawCurrentFrame { get; set; }
 
         public static dynamic DrawCurrentFrameOnMouseHover { get; set; }
-}
+    }
 
     public class CodeCompletionImageCache
     {
         public dynamic Clear(params object[] args) => throw StandIn.NotAvailable();
 
         public dynamic GetImage(params object[] args) => throw StandIn.NotAvailable();
-}
+    }
 
     public class TextFragmentData
     {
@@ -542,7 +565,7 @@ namespace Veldevik.Editor.Wpf
         public dynamic State { get; set; }
 
         public dynamic Update { get; set; }
-}
+    }
 
     public class AutoCorrectEventArgs : EventArgs
     {
@@ -571,7 +594,7 @@ namespace Veldevik.Editor.Wpf
         }
 
         public dynamic Search { get; set; }
-}
+    }
 
     public class GetSearchEventArgs : EventArgs
     {
@@ -580,7 +603,7 @@ namespace Veldevik.Editor.Wpf
         }
 
         public dynamic Search { get; set; }
-}
+    }
 
     public class TextFoundEventArgs : EventArgs
     {
@@ -589,7 +612,7 @@ namespace Veldevik.Editor.Wpf
         }
 
         public dynamic Search { get; set; }
-}
+    }
 
     public class SearchChangedEventArgs : EventArgs
     {
@@ -614,8 +637,12 @@ namespace Veldevik.Editor.Wpf
 
     public class QueryCustomGutterItemEventArgs : EventArgs
     {
+        public QueryCustomGutterItemEventArgs(int line)
+        {
+        }
+
         public dynamic ItemRequired { get; set; }
-}
+    }
 
     public class RenderCustomGutterItemEventArgs : EventArgs
     {
@@ -659,10 +686,10 @@ namespace Veldevik.Syntax.CodeCompletion
 
     public interface ICodeCompletionProviderNamedItem : ICodeCompletionProviderItem
     {
-        dynamic ChildItems { get; set; }
+        dynamic ChildItems { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic Description { get; set; }
-}
+        dynamic Description { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+    }
 
     public interface ICodeSnippets
     {

@@ -17,7 +17,7 @@ namespace ApplicationLogic.DatabaseWrapper.TableOperations.Sorts
             DatabaseWrapper.DBLogger.Debug($"Sort Table '{table.GetName()}' in {(ascending ? "ascending" : "descending")} Order");
             // The sort always uses the engine's MergeSort; ascending applies to every column in
             // colNames.
-            _Sort = new MergeSort(table._Table, colNames, ascending, selectedColumns);
+            _Sort = new Database.TableOperations.Sorts.MergeSort(table._Table, colNames, ascending, selectedColumns);
         }
 
         public override Table ToTable(string tableName)

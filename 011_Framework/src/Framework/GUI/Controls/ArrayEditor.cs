@@ -1,7 +1,7 @@
 using ApplicationLogic.ParameterSignatures;
 using DevExpress.Xpf.Accordion;
 using DevExpress.Xpf.Core;
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using NordaRa;
 using System;
 using System.Windows;

@@ -2,7 +2,7 @@ using ApplicationLogic.Assignments;
 using DevExpress.Xpf.Accordion;
 using DevExpress.Xpf.Core;
 using Framework.GUI.Dialogs;
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using NordaRa;
 using System;
 using System.Windows;

@@ -1,6 +1,6 @@
 using ApplicationLogic;
 using DevExpress.Xpf.Core;
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;

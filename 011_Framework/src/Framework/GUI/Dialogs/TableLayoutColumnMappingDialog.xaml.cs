@@ -90,7 +90,7 @@ namespace Framework.GUI.Dialogs
                         // hidden flag, position and width are kept.
                         if (!colorDict.ContainsKey(tmpTrimedColName))
                         {
-                            colorDict.Add(tmpTrimedColName, GUIToolbox.Handles.ColorConverter.ColorFromContainer(tmpColLay.BackgroundColorVisible));
+                            colorDict.Add(tmpTrimedColName, new GUIToolbox.Converter.ColorContainerConverter().ColorFromContainer(tmpColLay.BackgroundColorVisible));
                         }
                         if (!hiddenDict.ContainsKey(tmpTrimedColName))
                         {
@@ -237,7 +237,7 @@ namespace Framework.GUI.Dialogs
             txtControlHeader.Text = ApplicationLogic.Application.LanguageHandler.AllText.Labels.T_TableLayoutColumnMapping;
             btnClose.Content = ApplicationLogic.Application.LanguageHandler.AllText.Labels.T_Assume;
             btnCancel.Content = ApplicationLogic.Application.LanguageHandler.AllText.Labels.T_Cancel;
-            imgControlImage.Source = GUIToolbox.Handles.IconHandler.ImageSource("table-paint2", GUIToolbox.Handlers.IconHandler.ImageSizes.size16x16);
+            imgControlImage.Source = GUIToolbox.Handlers.IconHandler.ImageSource("table-paint2", GUIToolbox.Handlers.IconHandler.ImageSizes.size16x16);
     
             tlcColName.Header = ApplicationLogic.Application.LanguageHandler.AllText.Labels.T_ColumnNameLayout;
             tlcColLayoutInfo.Header = ApplicationLogic.Application.LanguageHandler.AllText.Labels.T_ColumnLayoutInfo;

@@ -1,4 +1,4 @@
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
@@ -32,7 +32,7 @@ namespace Framework.GUI.Dialogs
     /// <summary>
     /// Enabled text contrasts with Color; disabled text is always Gray.
     /// </summary>
-    public SolidColorBrush TextColor => new SolidColorBrush(Enabled ? GUIToolbox.Handles.ColorConverter.ContrastColor(Color) : Colors.Gray);
+    public SolidColorBrush TextColor => new SolidColorBrush(Enabled ? new GUIToolbox.Converter.ColorContainerConverter().ContrastColor(Color) : Colors.Gray);
     public bool Enabled { get; set; }
     public string Tooltip { get; set; }
     public List<string> PreviewValues { get; set; }

@@ -50,7 +50,7 @@ namespace Framework.GUI.Dialogs
 
             Title = labels.T_McpRunThroughDialogTitle;
             txtHeader.Text = labels.T_McpRunThroughDialogTitle;
-            imgHeader.Source = GUIToolbox.Handles.IconHandler.ImageSource("manufacturing_process_2_gears-update", IconHandler.ImageSizes.Size32x32);
+            imgHeader.Source = GUIToolbox.Handlers.IconHandler.ImageSource("manufacturing_process_2_gears-update", IconHandler.ImageSizes.Size32x32);
             // Without a pairing time, a dash is shown; "t" is the short time pattern of the
             // current culture.
             txtFor.Text = string.Format(labels.T2_McpRunThroughFor, client ?? string.Empty, pairedAt?.ToString("t") ?? "-");
@@ -122,7 +122,7 @@ namespace Framework.GUI.Dialogs
             StackPanel row = new StackPanel { Orientation = Orientation.Horizontal, Margin = new Thickness(0, 1, 0, 1) };
             row.Children.Add(new Image
             {
-                Source = GUIToolbox.Handles.IconHandler.ImageSource(iconKey ?? (included ? "ok" : "delete"), IconHandler.ImageSizes.Size16x16),
+                Source = GUIToolbox.Handlers.IconHandler.ImageSource(iconKey ?? (included ? "ok" : "delete"), IconHandler.ImageSizes.Size16x16),
                 Width = 16,
                 Height = 16,
                 VerticalAlignment = VerticalAlignment.Center,

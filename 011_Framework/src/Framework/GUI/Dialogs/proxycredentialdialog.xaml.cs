@@ -43,7 +43,7 @@ namespace Framework.GUI.Dialogs
         {
             NordaRa.Logging.TraceEnterMethods();
             diaProxyCredentials.Title = Application.LanguageHandler.AllText.Dialogs.T_ApplicationName + "-" + Application.LanguageHandler.AllText.Dialogs.T_ProxyCredentialsDialog;
-            imgTitle.Source = GUIToolbox.Handles.IconHandler.ImageSource("proxy-account", IconHandler.ImageSizes.large);
+            imgTitle.Source = GUIToolbox.Handlers.IconHandler.ImageSource("proxy-account", IconHandler.ImageSizes.large);
             txtTitle.Text = Application.LanguageHandler.AllText.Labels.T_ProxyAuth;
             txtUsername.Text = Application.LanguageHandler.AllText.Labels.T_Username + ":";
             txtPassword.Text = Application.LanguageHandler.AllText.Labels.T_Password + ":";
@@ -66,7 +66,7 @@ namespace Framework.GUI.Dialogs
             btnOK.IsEnabled = false;
             // Stored dialog settings are restored after all content is set. They are written back
             // when the dialog closes.
-            GUIToolbox.Handles.DynamicSettings.RestoreDialogSettings(this);
+            GUIToolbox.Handlers.DynamicSettings.RestoreDialogSettings(this);
             NordaRa.Logging.TraceLeaveMethods();
         }
 
@@ -144,7 +144,7 @@ namespace Framework.GUI.Dialogs
             try
             {
                 NordaRa.Logging.TraceEnterMethods();
-                GUIToolbox.Handles.DynamicSettings.SetDialogSettings(this);
+                GUIToolbox.Handlers.DynamicSettings.SetDialogSettings(this);
                 // DialogResult is only set to true by OK, which is enabled only after a successful
                 // test. Cancel or closing the window leads to the else branch.
                 if (DialogResult.GetValueOrDefault())
@@ -195,8 +195,8 @@ namespace Framework.GUI.Dialogs
         private void SaveCredentials(string username, string password)
         {
             // Whitespace-only values are stored as an empty string instead of being encrypted.
-            GUIToolbox.Handles.DynamicSettings.SetStringValue("PX", string.IsNullOrWhiteSpace(username) ? "" : NordaRa.Common.SecurityFuctions.EncryptTD(username));
-            GUIToolbox.Handles.DynamicSettings.SetStringValue("PY", string.IsNullOrWhiteSpace(password) ? "" : NordaRa.Common.SecurityFuctions.EncryptTD(password));
+            GUIToolbox.Handlers.DynamicSettings.SetStringValue("PX", string.IsNullOrWhiteSpace(username) ? "" : NordaRa.Common.SecurityFuctions.EncryptTD(username));
+            GUIToolbox.Handlers.DynamicSettings.SetStringValue("PY", string.IsNullOrWhiteSpace(password) ? "" : NordaRa.Common.SecurityFuctions.EncryptTD(password));
         }
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
@@ -225,8 +225,8 @@ namespace Framework.GUI.Dialogs
                 _ProxyProvider.Password = null;
                 tbUsername.Text = _ProxyProvider.Username;
                 pwPassword.Text = _ProxyProvider.Password;
-                GUIToolbox.Handles.DynamicSettings.SetStringValue("PX", "");
-                GUIToolbox.Handles.DynamicSettings.SetStringValue("PY", "");
+                GUIToolbox.Handlers.DynamicSettings.SetStringValue("PX", "");
+                GUIToolbox.Handlers.DynamicSettings.SetStringValue("PY", "");
             }
         }
     }

@@ -13,7 +13,7 @@ using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Editors.Settings;
 
 using NordaRa;
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using auditAnalyzer;
 using ApplicationLogic;
 

@@ -11,7 +11,7 @@ using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
 using Framework.GUI.ContextMenu;
 using Framework.GUI.Dialogs;
-using GUIToolbox.Handles;
+using GUIToolbox.Handlers;
 using NordaRa;
 
 namespace Framework.GUI.ViewComponents
@@ -508,7 +508,7 @@ namespace Framework.GUI.ViewComponents
 				{
 					// Stored in the container form that ColorFromContainer reads back when the
 					// column menu is built.
-					colLayDataTarget.BackgroundColor = ColorConverter.ContainerFromColor(dataColor);
+					colLayDataTarget.BackgroundColor = new GUIToolbox.Converter.ColorContainerConverter().ContainerFromColor(dataColor);
 					RefreshItemSource();
 				}
 
@@ -988,7 +988,7 @@ namespace Framework.GUI.ViewComponents
 							builder.AddItem(layoutMenuItem);
 
 							var currColFormat = colLayData?.DataFormat;
-							var currBckgColor = colLayData != null ? ColorConverter.ColorFromContainer(colLayData.BackgroundColor) : System.Windows.Media.Colors.Transparent;
+							var currBckgColor = colLayData != null ? new GUIToolbox.Converter.ColorContainerConverter().ColorFromContainer(colLayData.BackgroundColor) : System.Windows.Media.Colors.Transparent;
 							var currColHidden = colLayData?.Hidden ?? false;
 
 							string currDisplayName = "";

@@ -154,7 +154,7 @@ namespace Framework.GUI.Controls.DataObjectEditors
             bHeader.BorderBrush = new SolidColorBrush(Color.FromRgb(171, 171, 171));
 
             // Löschicon
-            btnDelete.Glyph = GUIToolbox.Handles.IconHandler.ImageSource("delete", IconHandler.ImageSizes.Size16);
+            btnDelete.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("delete", IconHandler.ImageSizes.Size16);
 
             // Vorschauwerte hinzufügen
             if (withPreview)

@@ -6,7 +6,6 @@ using auditAnalyzer;
 using DevExpress.Xpf.Editors;
 using Framework.GUI.Controls.DataObjectEditors;
 using Framework.GUI.Dialogs;
-using GUIToolbox.Handles;
 using GUIToolbox.Handlers;
 using Microsoft.Win32;
 using System;
@@ -47,8 +46,8 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             this.btnVal.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_SetValue;
             this.btnRef.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_ReferenceValue;
 
-            this.btnVal.Glyph = GUIToolbox.Handles.IconHandler.ImageSource("keyboard", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
-            this.btnRef.Glyph = GUIToolbox.Handles.IconHandler.ImageSource("link", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
+            this.btnVal.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("keyboard", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
+            this.btnRef.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("link", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
 
             cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "=", Tag = FilterCriteria.Equal });
             cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<>", Tag = FilterCriteria.NotEqual });

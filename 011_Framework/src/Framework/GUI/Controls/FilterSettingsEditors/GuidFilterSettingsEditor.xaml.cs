@@ -6,7 +6,6 @@ using auditAnalyzer;
 using DevExpress.Xpf.Editors;
 using Framework.GUI.Controls.DataObjectEditors;
 using Framework.GUI.Dialogs;
-using GUIToolbox.Handles;
 using GUIToolbox.Handlers;
 using Microsoft.Win32;
 using System.IO.Packaging;

@@ -50,8 +50,8 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             this.txtCompareValue1.Text = Application.LanguageHandler.AllText.Labels.T_CompareValue;
             this.btnVal.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_SetValue;
             this.btnRef.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_ReferenceValue;
-            this.btnVal.Glyph = GUIToolbox.Handles.IconHandler.ImageSource("keyboard");
-            this.btnRef.Glyph = GUIToolbox.Handles.IconHandler.ImageSource("link");
+            this.btnVal.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("keyboard");
+            this.btnRef.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("link");
             this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "=", Tag = NumberFilterSettings.FilterCriteria.Equal });
             this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<>", Tag = NumberFilterSettings.FilterCriteria.Inequal });
             this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = ">", Tag = NumberFilterSettings.FilterCriteria.Larger });

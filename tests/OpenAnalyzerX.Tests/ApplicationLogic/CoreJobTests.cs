@@ -1,0 +1,265 @@
+using System.Globalization;
+using ApplicationLogic;
+using ApplicationLogic.Apps;
+using ApplicationLogic.Assignments;
+using ApplicationLogic.DataObjects;
+using ApplicationLogic.DataObjects.Results;
+using ApplicationLogic.DataTypes.Validation;
+using ApplicationLogic.ParameterSignatures;
+using ApplicationLogic.Scripting.ScriptTemplates;
+using ApplicationLogic.Tasks;
+using ApplicationLogic.Tree;
+using Xunit;
+using static OpenAnalyzerX.Tests.ApplicationLogic.TestProjectBuilder;
+
+namespace OpenAnalyzerX.Tests.ApplicationLogic;
+
+public class CoreJobTests : IDisposable
+{
+    private readonly TestProjectBuilder _b = new TestProjectBuilder();
+
+    public void Dispose() => _b.Dispose();
+
+    private const string Usings = @"using System; using System.Collections.Generic; using System.Globalization; using System.Text;
+using ApplicationLogic.Apps.DataProviders; using ApplicationLogic.DataObjects; using ApplicationLogic.DatabaseWrapper;
+using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using ApplicationLogic.DatabaseWrapper.TableUtility; using ApplicationLogic.IOWrapper.Reader; using ApplicationLogic.IOWrapper.Writer;
+";
+
+    // Reads the CSV named by parameter "file" into a new table, result "Table".
+    private const string ImportSource = Usings + @"public partial class Script {
+  public void Run(ImportDataProvider poHost) {
+    string file = poHost.GetParameterData(""file"").Value.ToString();
+    Table table = poHost.Database.CreateTable(""imp_"" + Guid.NewGuid().ToString(""N""));
+    using (var reader = new CSVReader(file, ';', Encoding.UTF8, true, CultureInfo.InvariantCulture)) {
+      var inserter = table.GetDynamicInserter(true, CultureInfo.InvariantCulture);
+      inserter.SetHeaders(reader.GetColumnHeaders());
+      List<string> record;
+      while ((record = reader.ReadNextRecordString()) != null) { inserter.InsertRecord(record); }
+      inserter.FinishInserting();
+    }
+    poHost.ExecutingApp.CreateResult(""Table"", new TableReferenceDataObject(table.GetName()), null);
+  }
+  public PreviewTable PreLoad(ImportDataProvider poHost) { return null; }
+}";
+
+    // Keeps the rows whose column "Amount" is greater than 10.
+    private const string FilterSource = Usings + @"public partial class Script {
+  public void Run(CalculationDataProvider poHost) {
+    var input = (TableReferenceDataObject)poHost.GetParameterData(""table"");
+    Table table = poHost.Database.GetTable(input.TableName);
+    Table filtered = new FilterByFunction(table, new[] { ""Amount"" }, row => Convert.ToDecimal(row[0]) > 10m).ToTable(""flt_"" + Guid.NewGuid().ToString(""N""));
+    poHost.ExecutingApp.CreateResult(""Filtered"", new TableReferenceDataObject(filtered.GetName()), null);
+  }
+}";
+
+    // Writes the table of parameter "table" to the CSV named by parameter "target".
+    private const string ExportSource = Usings + @"public partial class Script {
+  public void Run(ExportDataProvider poHost) {
+    var input = (TableReferenceDataObject)poHost.GetParameterData(""table"");
+    Table table = poHost.Database.GetTable(input.TableName);
+    string target = poHost.GetParameterData(""target"").Value.ToString();
+    var names = table.GetColumnNames();
+    var connector = table.GetColumnConnector(names);
+    connector.StartReading();
+    using (var writer = new CSVWriter(target, "";"", new UTF8Encoding(false), CultureInfo.InvariantCulture)) {
+      writer.WriteHeader(names);
+      for (int i = 0; i < table.GetRowCount(); i++) { writer.WriteRecord(connector.GetRowAt(i)); }
+    }
+    connector.FinishReading();
+  }
+}";
+
+    private static string CalcSource(string body) => Usings + "public partial class Script {\n  public void Run(CalculationDataProvider poHost) {\n" + body + "\n  }\n}";
+
+    private static string SwitchSource(bool result) => Usings + "public partial class Script {\n  public void Run(CalculationDataProvider poHost) { }\n  public bool Evaluate(CalculationDataProvider poHost) { return " + (result ? "true" : "false") + "; }\n}";
+
+    private static TextParameterSignature TextParam(string name) => new TextParameterSignature(name, 1) { MaxAssignments = 1 };
+
+    private (Project project, AppNodeHandler import, AppNodeHandler filter, AppNodeHandler export, string target) BuildCsvBranch(string csvPath)
+    {
+        Project project = _b.NewProject();
+        AppNodeHandler import = AddApp(project, project.RootNode, CreateApp<ImportApp>(project, "Import", ImportSource, SourceCodeLanguage.CSharp, TextParam("file")));
+        AppNodeHandler filter = AddApp(project, import, CreateApp<CalculationApp>(project, "Filter", FilterSource, SourceCodeLanguage.CSharp, new TableReferenceParameterSignature("table", 1)));
+        AppNodeHandler export = AddApp(project, filter, CreateApp<ExportApp>(project, "Export", ExportSource, SourceCodeLanguage.CSharp, new TableReferenceParameterSignature("table", 1), TextParam("target")));
+
+        string target = Path.Combine(_b.Root, "out.csv");
+        ((TextParameterSignature)import.App.GetParameterSignature("file")).AssignFromString(csvPath, project);
+        filter.App.GetParameterSignature("table").AssignPropertyReference(import.LocalID, "Table", project);
+        export.App.GetParameterSignature("table").AssignPropertyReference(filter.LocalID, "Filtered", project);
+        ((TextParameterSignature)export.App.GetParameterSignature("target")).AssignFromString(target, project);
+        return (project, import, filter, export, target);
+    }
+
+    [Fact]
+    public void BranchImportsFiltersAndExportsCsv()
+    {
+        string csv = _b.WriteFile("in.csv", "Name;Amount\nA;5\nB;20\nC;11\n");
+        var (project, import, filter, export, target) = BuildCsvBranch(csv);
+
+        Exception failure = Run(project.RootNode.GetBranchExecuteTask());
+
+        Assert.Null(failure);
+        Assert.All(new[] { import, filter, export }, n => Assert.Equal(BaseApp.Status.Executed, n.App.ExecutionStatus));
+        Assert.IsType<TableReferenceResult>(Assert.Single(filter.App.Results));
+        Assert.Equal(new[] { "Name;Amount", "B;20", "C;11" }, File.ReadAllLines(target));
+    }
+
+    [Fact]
+    public void MissingInputFileFailsTheAppAndStopsTheBranch()
+    {
+        var (project, import, filter, _, target) = BuildCsvBranch(Path.Combine(_b.Root, "missing.csv"));
+
+        Run(project.RootNode.GetBranchExecuteTask());
+
+        Assert.Equal(BaseApp.Status.Failed, import.App.ExecutionStatus);
+        var error = Assert.IsType<ExceptionDataObject>(Assert.Single(import.App.Results).DataObject);
+        Assert.Contains("missing.csv", error.Exception.Message);
+        Assert.Equal(BaseApp.Status.NotExecuted, filter.App.ExecutionStatus);
+        Assert.False(File.Exists(target));
+    }
+
+    [Fact]
+    public void ScriptThatDoesNotCompileFailsWithCompilerMessage()
+    {
+        Project project = _b.NewProject();
+        AppNodeHandler node = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "Broken", CalcSource("int x = \"text\";")));
+
+        Assert.Null(Run(node.GetExecuteTask()));
+
+        Assert.Equal(BaseApp.Status.Failed, node.App.ExecutionStatus);
+        var error = Assert.IsType<ExceptionDataObject>(Assert.Single(node.App.Results).DataObject);
+        Assert.Contains("Cannot implicitly convert type 'string' to 'int'", error.Exception.Message);
+    }
+
+    [Fact]
+    public void VisualBasicAppRunsAndCreatesResult()
+    {
+        Project project = _b.NewProject();
+        const string vb = "Imports System\nImports ApplicationLogic.Apps.DataProviders\nImports ApplicationLogic.DataObjects\n" +
+                          "Public Partial Class Script\n  Public Sub Run(poHost As CalculationDataProvider)\n" +
+                          "    poHost.ExecutingApp.CreateResult(\"Greeting\", New TextDataObject(\"Hallo \" & poHost.GetParameterData(\"who\").Value.ToString()), Nothing)\n" +
+                          "  End Sub\nEnd Class\n";
+        AppNodeHandler node = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "VB", vb, SourceCodeLanguage.VB, TextParam("who")));
+        ((TextParameterSignature)node.App.GetParameterSignature("who")).AssignFromString("Welt", project);
+
+        Assert.Null(Run(node.GetExecuteTask()));
+
+        Assert.Equal(BaseApp.Status.Executed, node.App.ExecutionStatus);
+        Assert.Equal("Hallo Welt", node.App.GetProperty("Greeting").Value);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void SwitchNodeDecidesWhetherItsBranchRuns(bool evaluate)
+    {
+        Project project = _b.NewProject();
+        AppNodeHandler sw = AddApp(project, project.RootNode, CreateApp<SwitchApp>(project, "Switch", SwitchSource(evaluate)));
+        AppNodeHandler child = AddApp(project, sw, CreateApp<CalculationApp>(project, "Child", CalcSource("poHost.ExecutingApp.CreateResult(\"R\", new TextDataObject(\"x\"), null);")));
+
+        Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
+
+        Assert.Equal(BaseApp.Status.Executed, sw.App.ExecutionStatus);
+        Assert.Equal(evaluate ? BaseApp.Status.Executed : BaseApp.Status.NotExecuted, child.App.ExecutionStatus);
+    }
+
+    [Fact]
+    public void TestCompileAndCodeSearchTasksCoverTheBranch()
+    {
+        Project project = _b.NewProject();
+        AppNodeHandler good = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "Good", CalcSource("// marker: findme\nint a = 1;")));
+        AppNodeHandler bad = AddApp(project, good, CreateApp<CalculationApp>(project, "Bad", CalcSource("undefinedCall(); // FINDME")));
+
+        TestBranchTask test = project.RootNode.GetBranchTestTask();
+        Assert.Null(Run(test));
+        AppTestResult nok = Assert.Single(test.GetNOKTestResults());
+        Assert.Equal(bad.LocalID, nok.AppNameLocal);
+        Assert.Contains("undefinedCall", nok.TestException.Message);
+
+        SearchBranchTask caseSensitive = project.RootNode.GetBranchSearchTask("findme", false, true);
+        Assert.Null(Run(caseSensitive));
+        Assert.Equal(1, caseSensitive.SearchMatchCount);
+
+        SearchBranchTask regex = project.RootNode.GetBranchSearchTask("find[m]e", true, false);
+        Assert.Null(Run(regex));
+        Assert.Equal(2, regex.SearchMatchCount);
+        Assert.Equal(BaseApp.Status.NotExecuted, good.App.ExecutionStatus);
+    }
+
+    [Fact]
+    public void ParametersAreAssignedFromStrings()
+    {
+        Project project = _b.NewProject();
+        var text = TextParam("t");
+        var number = new NumberParameterSignature("n", 2) { MaxAssignments = 1, AllowDecimal = true };
+        var date = new DateParameterSignature("d", 3) { MaxAssignments = 1 };
+        var list = new TextParameterSignature("l", 4) { MaxAssignments = 3 };
+        AppNodeHandler node = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "P", CalcSource(""), SourceCodeLanguage.CSharp, text, number, date, list));
+        BaseApp app = node.App;
+
+        ((IAssignableFromString)app.GetParameterSignature("t")).AssignFromString("abc", project);
+        ((IAssignableFromString)app.GetParameterSignature("n")).AssignFromString("1,5", project, CultureInfo.GetCultureInfo("de-DE"));
+        ((IAssignableFromString)app.GetParameterSignature("d")).AssignFromStringParseExact("24.12.2023", project, CultureInfo.InvariantCulture, "dd.MM.yyyy");
+        ((IAssignableFromString)app.GetParameterSignature("l")).AssignFromStringList("a|b|c", "|", project);
+
+        Assert.Equal("abc", app.GetParameterSignature("t").GetAssignedDataObject().Value);
+        Assert.Equal(1.5m, Convert.ToDecimal(app.GetParameterSignature("n").GetAssignedDataObject().Value));
+        Assert.Equal(new DateTime(2023, 12, 24), app.GetParameterSignature("d").GetAssignedDataObject().Value);
+        Assert.Equal(new object[] { "a", "b", "c" }, app.GetParameterSignature("l").Assignments.Select(a => a.DataObject.Value));
+        Assert.All(app.ParameterSignatures, p => Assert.Equal(ValidationStatus.ValidationCode.Valid, p.ValidateAssignments().Code));
+
+        // A list longer than allowed is refused as a whole.
+        Assert.ThrowsAny<Exception>(() => ((IAssignableFromString)app.GetParameterSignature("t")).AssignFromStringList("x;y", ";", project));
+    }
+
+    [Fact]
+    public void ParameterValueOfWrongTypeIsNotValid()
+    {
+        Project project = _b.NewProject();
+        var number = new NumberParameterSignature("n", 1) { MaxAssignments = 1 };
+        AppNodeHandler node = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "P", CalcSource(""), SourceCodeLanguage.CSharp, number));
+        BaseParameterSignature parameter = node.App.GetParameterSignature("n");
+
+        ((IAssignableFromString)parameter).AssignFromString("abc", project);
+        Assert.Equal(ValidationStatus.ValidationCode.NotAssigned, parameter.ValidateAssignments().Code);
+
+        parameter.AddAssignment(new ValueAssignment(new TextDataObject("abc"), project));
+        Assert.Equal(ValidationStatus.ValidationCode.DataObjectTypeMissmatch, parameter.ValidateAssignments().Code);
+    }
+
+    [Fact]
+    public void FrozenAppKeepsItsResultsUntilUnfrozen()
+    {
+        Project project = _b.NewProject();
+        AppNodeHandler node = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "F",
+            CalcSource("poHost.ExecutingApp.CreateResult(\"Stamp\", new TextDataObject(Guid.NewGuid().ToString()), null);")));
+        Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
+        object stamp = node.App.GetProperty("Stamp").Value;
+
+        node.FreezeApp(new NonCancelableTask(() => { }));
+        Assert.True(node.App.IsFrozen);
+        Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
+        Assert.Equal(stamp, node.App.GetProperty("Stamp").Value);
+
+        node.UnFreezeApp();
+        Assert.False(node.App.IsFrozen);
+        Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
+        Assert.NotEqual(stamp, node.App.GetProperty("Stamp").Value);
+    }
+
+    [Fact]
+    public void AppBoundToTemplateLicenceIsRefused()
+    {
+        Project project = _b.NewProject();
+        BaseApp template = CreateApp<CalculationApp>(project, "Licensed", CalcSource("poHost.ExecutingApp.CreateResult(\"R\", new TextDataObject(\"ran\"), null);"));
+        template.LicenseBinding = "PremiumKey";
+        AppNodeHandler node = AddApp(project, project.RootNode, template);
+
+        Assert.Null(Run(node.GetExecuteTask()));
+
+        Assert.Equal(BaseApp.Status.Failed, node.App.ExecutionStatus);
+        Assert.Null(node.App.GetProperty("R"));
+        var error = Assert.IsType<ExceptionDataObject>(Assert.Single(node.App.Results).DataObject);
+        Assert.Equal(string.Format(global::ApplicationLogic.Application.LanguageHandler.AllText.Messages.Warnings.T1_ExecuteNotLicensed, "Licensed"), error.Exception.Message);
+    }
+}
