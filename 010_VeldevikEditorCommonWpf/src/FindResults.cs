@@ -1,6 +1,6 @@
 using Veldevik.Common;
+using Veldevik.Syntax;
 using Veldevik.Editor;
-using Veldevik.Editor.Core;
 
 using System;
 using System.Collections.ObjectModel;

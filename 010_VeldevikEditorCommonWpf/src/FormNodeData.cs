@@ -1,5 +1,4 @@
 using Veldevik.Common;
-using Veldevik.Editor.Core;
 using W = System.Windows.Controls;
 
 namespace Veldevik.Editor.Common.Wpf

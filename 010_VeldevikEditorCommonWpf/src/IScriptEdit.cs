@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Veldevik.Common;
+using Veldevik.Syntax;
 using Veldevik.Syntax.Lexer;
 using Point = System.Drawing.Point;
 

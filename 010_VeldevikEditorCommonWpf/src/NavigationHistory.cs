@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Wpf = System.Windows.Controls;
 using System.Windows;
 using Veldevik.Common;
+using Veldevik.Syntax;
 using System.IO;
 
 namespace Veldevik.Editor.Common.Wpf

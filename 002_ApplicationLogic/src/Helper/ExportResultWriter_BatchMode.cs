@@ -137,6 +137,8 @@ namespace ApplicationLogic.Helper
             // A reference that no longer resolves to a result counts as a normal failure, not as
             // an exception.
             if (baseResult == null) return null;
+            // the writers reach the result's node through its reference
+            baseResult.SetPropertyReference(setup.ResultReference);
             //Get resolved target file path
             string targetFile = setup.GetResolvedTargetFilePath(project, baseResult);
             if (string.IsNullOrWhiteSpace(targetFile)) return null;

@@ -12,6 +12,34 @@ namespace Veldevik.Editor.Wpf
 {
     public partial class TextEditor
     {
+        public virtual void MakeVisible(System.Drawing.Point position, bool centerLine = false) => throw StandIn.NotAvailable();
+
+        public virtual bool Find(string text) => throw StandIn.NotAvailable();
+
+        public virtual void MoveToLine(int y) => throw StandIn.NotAvailable();
+
+        public virtual void MoveLineEnd() => throw StandIn.NotAvailable();
+
+        public virtual Veldevik.Syntax.SymbolLocation FindDeclaration() => throw StandIn.NotAvailable();
+
+        public virtual Veldevik.Syntax.SymbolLocation FindDeclaration(System.Drawing.Point position, bool includeNonSource = false) => throw StandIn.NotAvailable();
+
+        public virtual System.Threading.Tasks.Task<Veldevik.Syntax.SymbolLocation> FindDeclarationAsync() => throw StandIn.NotAvailable();
+
+        public virtual System.Threading.Tasks.Task<Veldevik.Syntax.SymbolLocation> FindDeclarationAsync(System.Drawing.Point position, bool includeNonSource = false) => throw StandIn.NotAvailable();
+
+        public virtual int FindReferences(System.Drawing.Point position, Veldevik.Common.IRangeList references) => throw StandIn.NotAvailable();
+
+        public virtual System.Threading.Tasks.Task<int> FindReferencesAsync(System.Drawing.Point position, Veldevik.Common.IRangeList references) => throw StandIn.NotAvailable();
+
+        public virtual int FindImplementations(System.Drawing.Point position, Veldevik.Common.IRangeList references) => throw StandIn.NotAvailable();
+
+        public virtual System.Threading.Tasks.Task<int> FindImplementationsAsync(System.Drawing.Point position, Veldevik.Common.IRangeList references) => throw StandIn.NotAvailable();
+
+        public virtual void JumpToDeclaration() => throw StandIn.NotAvailable();
+
+        public virtual System.Threading.Tasks.Task JumpToDeclarationAsync() => throw StandIn.NotAvailable();
+
         public NavigateOptions NavigateOptions { get; set; }
 
         public System.Drawing.Point ScreenToText(double x, double y, ref bool isLineEnd) => throw StandIn.NotAvailable();
@@ -83,11 +111,9 @@ namespace Veldevik.Editor.Wpf
 
         public virtual dynamic Invalidate(params object[] args) => throw StandIn.NotAvailable();
 
-        public virtual dynamic JumpToDeclarationAsync(params object[] args) => throw StandIn.NotAvailable();
 
         public static readonly DependencyProperty LineSpacingProperty = DependencyProperty.Register("LineSpacing", typeof(object), typeof(TextEditor));
 
-        public virtual dynamic MakeVisible(params object[] args) => throw StandIn.NotAvailable();
 
         public dynamic MinimapScale { get; set; }
 

@@ -31,10 +31,10 @@ public class IOJobTests : IDisposable
     /// <summary>
     /// Reads all records of the reader into a new table of the project (text records, type detection).
     /// </summary>
-    private static Table Import(Project project, List<string> headers, Func<List<object>> next)
+    private static Table Import(Project project, List<string> headers, Func<List<object>> next, bool textRecords = false)
     {
         Table table = project.Database.CreateTable("t_" + Guid.NewGuid().ToString("N"));
-        var inserter = table.GetDynamicInserter(false, CultureInfo.InvariantCulture);
+        var inserter = table.GetDynamicInserter(textRecords, CultureInfo.InvariantCulture);
         inserter.SetHeaders(headers);
         List<object> record;
         while ((record = next()) != null)
@@ -48,7 +48,15 @@ public class IOJobTests : IDisposable
     private static List<object[]> Rows(Table table)
     {
         var connector = table.GetColumnConnector(table.GetColumnNames());
-        return Enumerable.Range(0, table.GetRowCount()).Select(i => connector.GetRowAt(i)).ToList();
+        connector.StartReading();
+        try
+        {
+            return Enumerable.Range(0, table.GetRowCount()).Select(i => connector.GetRowAt(i)).ToList();
+        }
+        finally
+        {
+            connector.FinishReading();
+        }
     }
 
     [Fact]
@@ -58,7 +66,7 @@ public class IOJobTests : IDisposable
         string csv = _b.WriteFile("in.csv", "Name;Amount;Booked\n\"Müller; GmbH\";12.50;2024-03-01\nMeier;7;2024-03-02\n");
         using var reader = new CSVReader(csv, ';', Encoding.UTF8, true, CultureInfo.InvariantCulture);
 
-        Table table = Import(project, reader.GetColumnHeaders(), reader.ReadNextRecord);
+        Table table = Import(project, reader.GetColumnHeaders(), reader.ReadNextRecord, textRecords: true);
 
         Assert.Equal(new[] { typeof(string), typeof(decimal), typeof(DateTime) }, table.GetColumnDataTypes());
         var rows = Rows(table);
@@ -92,7 +100,8 @@ public class IOJobTests : IDisposable
         var styles = wb.AddNewPart<WorkbookStylesPart>();
         styles.Stylesheet = new Stylesheet(
             new Fonts(new Font()), new Fills(new Fill()), new Borders(new Border()),
-            new CellFormats(new CellFormat(), new CellFormat { NumberFormatId = 14, ApplyNumberFormat = true }));
+            new CellFormats(new CellFormat(), new CellFormat { FormatId = 0, NumberFormatId = 14, ApplyNumberFormat = true }),
+            new CellStyles(new CellStyle { Name = "Normal", FormatId = 0, BuiltinId = 0 }));
         var sst = wb.AddNewPart<SharedStringTablePart>();
         sst.SharedStringTable = new SharedStringTable(
             new SharedStringItem(new Text("Name")), new SharedStringItem(new Text("Amount")), new SharedStringItem(new Text("Booked")),
@@ -100,7 +109,7 @@ public class IOJobTests : IDisposable
         WorksheetPart ws = wb.AddNewPart<WorksheetPart>();
         Cell S(string r, int i) => new Cell { CellReference = r, DataType = CellValues.SharedString, CellValue = new CellValue(i.ToString()) };
         Cell N(string r, string v, uint style = 0) => new Cell { CellReference = r, CellValue = new CellValue(v), StyleIndex = style };
-        ws.Worksheet = new Worksheet(new SheetData(
+        ws.Worksheet = new Worksheet(new SheetDimension { Reference = "A1:C3" }, new SheetData(
             new Row(S("A1", 0), S("B1", 1), S("C1", 2)) { RowIndex = 1 },
             new Row(S("A2", 3), N("B2", "3.25"), N("C2", "45291", 1)) { RowIndex = 2 },
             new Row(S("A3", 4), N("B3", "4"), N("C3", "45322", 1)) { RowIndex = 3 }));
@@ -204,7 +213,6 @@ public class IOJobTests : IDisposable
         var setup = TableSetup(node, ProjectResultExportSetupTableType.CSV);
 
         string written = Assert.Single(Export(project, setup));
-        Console.WriteLine("DBG " + written);
 
         Assert.Equal(Path.Combine(_b.Root, "out", "Export.csv"), written);
         Assert.Equal(new[] { "Name;Betrag", "A;1.5", "B;20" }, File.ReadAllLines(written));

@@ -331,11 +331,11 @@ namespace ApplicationLogic.IOWrapper.Reader
                     {
                         inText = true;
                         // in-text, the first qualifier to be found dictates the text qualifier position.
-                        // it will surely be thrown out at the end of the segment processing when assigned to the record array
+                        // an opening qualifier at the start of the segment is left out of the slice (like the closing one)
                         if (prevQuotePos < 0)
                         {
                             prevQuotePos = eachChar;
-                            segmentLength++;
+                            if (eachChar == segmentStart) { segmentStart++; } else { segmentLength++; }
                         }
                     }
                 }

@@ -96,6 +96,7 @@ namespace ApplicationLogic.IOWrapper.Reader {
       uint i = 0;
       foreach (CellFormat item in _WorkbookPart.WorkbookStylesPart?.Stylesheet?.CellFormats) {
         if (item.FormatId == null || !item.NumberFormatId.HasValue) {
+          i++;
           continue;
         }
         uint formatId = item.NumberFormatId ?? 0;

@@ -162,7 +162,7 @@ namespace Veldevik.Common
     }
 
     /// <summary>Captions of the editor.</summary>
-    public static class StringConsts
+    public static partial class StringConsts
     {
         public const string ReswordsInternalName = "Reswords";
         public static string CategoryAssemblies = "Assemblies";
@@ -213,6 +213,12 @@ namespace Veldevik.Common
         public static string ColorToHtml(Color color)
         {
             return $"#{color.R:X2}{color.G:X2}{color.B:X2}";
+        }
+
+        // Added for the WinForms control base (006 FlickerFreeControl).
+        public static bool IsDark(Color color)
+        {
+            return color.GetBrightness() < 0.5f;
         }
     }
 

@@ -27,6 +27,27 @@ namespace Veldevik.Syntax
         public Point InsertPosition { get; set; }
 
         public bool NeedSmartFormat { get; set; }
+
+        // Added for the WPF editor (014 TextEditor), which reads how the accepted item is inserted.
+        public string Text { get; set; }
+
+        public string InsertText { get; set; }
+
+        public Point StartPosition { get; set; }
+
+        public Point EndPosition { get; set; }
+
+        public Point InsertEndPosition { get; set; }
+
+        public int CaretOffset { get; set; }
+
+        public bool UseIndent { get; set; }
+
+        public bool NeedSmartIndent { get; set; }
+
+        public bool UseCaretSymbols { get; set; }
+
+        public IList<object> Operations { get; set; }
     }
 }
 
@@ -114,6 +135,7 @@ namespace Veldevik.Syntax.CodeCompletion
         Suggestion,
         DontFocus,
         ForceCodeClick,
+        Focused,
     }
 
     public class CodeCompletionCategory
@@ -137,7 +159,10 @@ namespace Veldevik.Syntax.CodeCompletion
 
         public string DisplayName { get; }
 
-        public int ImageIndex { get; }
+        public int? ImageIndex { get; }
+
+        // Added for the WPF category filter (014).
+        public object Image { get; set; }
     }
 
     public interface ICodeCompletionProvider
@@ -151,6 +176,17 @@ namespace Veldevik.Syntax.CodeCompletion
         IDisposable Images { get; set; }
 
         bool ShowDescriptions { get; set; }
+
+        // Added for the WPF completion list (014); defaults keep the existing implementers unchanged.
+        object this[int index] => null;
+
+        string GetName(int index) => null;
+
+        int GetImageIndex(int index) => -1;
+
+        int GetPriority(int index) => 0;
+
+        bool UseHtmlFormatting => false;
     }
 
     /// <summary>One completion request of the editor and its result (<see cref="Provider"/>).</summary>

@@ -13,7 +13,7 @@ using Veldevik.Syntax.Lexer;
 
 namespace Veldevik.Syntax
 {
-    public interface ISyntaxParser
+    public interface ISyntaxParser : Veldevik.Syntax.Lexer.ILexer
     {
         string FileName { get; set; }
 
@@ -430,6 +430,11 @@ namespace Veldevik.Syntax
 
 namespace Veldevik.Syntax.Lexer
 {
+    /// <summary>Added for the WPF editor (010 ScriptCodeEdit): what an editor's Lexer property holds.</summary>
+    public interface ILexer
+    {
+    }
+
     public interface ILexStyle
     {
         string Name { get; set; }

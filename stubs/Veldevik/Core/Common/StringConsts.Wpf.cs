@@ -1,0 +1,89 @@
+// Stand-in for the Veldevik core captions (Veldevik.Common.StringConsts) that the WPF editor and debugger libraries
+// 005, 007, 010 and 014 read: English captions, as the neighbouring debugger texts are English.
+namespace Veldevik.Common
+{
+    public static partial class StringConsts
+    {
+        public const string AddToWatchCaption = "Add to Watch";
+        public const string AddWatchCaption = "Add Watch";
+        public const string AddWatchCaptionEvaluateDlg = "Add Watch";
+        public const string CancelCaptionWatchDlg = "Cancel";
+        public const string ClearAllCaption = "Clear All";
+        public const string CloseCaptionEvaluateDlg = "Close";
+        public const string ColumnHeaderCode = "Code";
+        public const string ColumnHeaderDescription = "Description";
+        public const string ColumnHeaderFile = "File";
+        public const string ColumnHeaderID = "ID";
+        public const string ColumnHeaderLine = "Line";
+        public const string ColumnHeaderName = "Name";
+        public const string ColumnHeaderScope = "Location";
+        public const string ColumnHeaderSource = "Source";
+        public const string CopyCaption = "Copy";
+        public const string CopyValueCaption = "Copy Value";
+        public const string DebugCaption = "Debug";
+        public const string DebuggerBreak = "Break All";
+        public const string DebuggerCompile = "Compile";
+        public const string DebuggerContinue = "Continue";
+        public const string DebuggerEvaluate = "Evaluate";
+        public const string DebuggerException = "Exception";
+        public const string DebuggerStart = "Start";
+        public const string DebuggerStepInto = "Step Into";
+        public const string DebuggerStepOut = "Step Out";
+        public const string DebuggerStepOver = "Step Over";
+        public const string DebuggerStop = "Stop";
+        public const string DeleteBreakpointCaption = "Delete Breakpoint";
+        public const string DeleteWatchCaption = "Delete Watch";
+        public const string DisableBreakpointCaption = "Disable Breakpoint";
+        public const string EditWatchCaption = "Edit Watch";
+        public const string EnableBreakpointCaption = "Enable Breakpoint";
+        public const string ErrorCode = "{0}: {1} ({2}, line {3})";
+        public const string ErrorText = "{0} Error";
+        public const string ErrorsCaption = "Errors";
+        public const string ErrorsText = "{0} Errors";
+        public const string EvaluateCaptionEvaluateDlg = "Evaluate";
+        public const string EvaluateDlgCaption = "Evaluate Expression";
+        public const string ExpressionCaptionWatchDlg = "Expression:";
+        public const string FindImplementations = "Find Implementations";
+        public const string FindReferences = "Find References";
+        public const string FolderNode = "FolderNode";
+        public const string GeneralCaption = "General";
+        public const string GoToSourceCodeCaption = "Go To Source Code";
+        public const string GotoDefinition = "Go To Definition";
+        public const string GotoLocationCaption = "Go To Location";
+        public const string MenuCopyCaption = "Copy";
+        public const string MenuCutCaption = "Cut";
+        public const string MenuCutName = "miCut";
+        public const string MenuDeleteCaption = "Delete";
+        public const string MenuDeleteName = "miDelete";
+        public const string MenuPasteCaption = "Paste";
+        public const string MenuPasteName = "miPaste";
+        public const string MenuReplaceName = "miReplace";
+        public const string MenuSearchName = "miSearch";
+        public const string NextErrorCaption = "Next Error";
+        public const string NoCodeCompletionSuggestions = "No suggestions";
+        public const string NugetPrefix = "nuget:";
+        public const string OKCaptionWatchDlg = "OK";
+        public const string PreviousErrorCaption = "Previous Error";
+        public const string ReplaceCaption = "Replace";
+        public const string RunToCursor = "Run To Cursor";
+        public const string SearchCaption = "Search";
+        public const string SearchReachedStartPos = "Search reached the starting point.";
+        public const string SetNextStatement = "Set Next Statement";
+        public const string ShowLineNumbersCaption = "Show Line Numbers";
+        public const string ShowParameterNamesCaption = "Show Parameter Names";
+        public const string ShowParameterTypesCaption = "Show Parameter Types";
+        public const string StartWithoutDebugging = "Start Without Debugging";
+        public const string StatusModified = "Modified";
+        public const string StatusOverwrite = "Overwrite";
+        public const string StatusReadOnly = "Read only";
+        public const string StatusText = "Ln {0}, Col {1}";
+        public const string StringNotFound = "String '{0}' not found.";
+        public const string SwitchToFrameCaption = "Switch To Frame";
+        public const string ToggleBreakpoint = "Toggle Breakpoint";
+        public const string UnhandledException = "Unhandled Exception";
+        public const string WarningText = "{0} Warning";
+        public const string WarningsCaption = "Warnings";
+        public const string WarningsText = "{0} Warnings";
+        public const string WatchDlgCaption = "Add Watch";
+    }
+}
