@@ -12,6 +12,14 @@ namespace Veldevik.Editor.Wpf
 {
     public partial class TextEditor
     {
+        public string Text { get; set; }
+
+        public bool LineModificatorsVisible { get; set; }
+
+        public ITextSource InnerTextSource => innerTextSource;
+
+        public virtual void ExecuteCodeCompletion(Veldevik.Syntax.CodeCompletion.CodeCompletionArgs args) => throw StandIn.NotAvailable();
+
         public virtual void MakeVisible(System.Drawing.Point position, bool centerLine = false) => throw StandIn.NotAvailable();
 
         public virtual bool Find(string text) => throw StandIn.NotAvailable();

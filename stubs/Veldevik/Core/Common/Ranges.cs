@@ -10,10 +10,15 @@ namespace Veldevik.Common
         Point StartPoint { get; set; }
 
         Point EndPoint { get; set; }
+
+        // Added for the WPF find results (010).
+        object Clone();
     }
 
     public class Range : IRange
     {
+        public object Clone() => MemberwiseClone();
+
         public Range()
         {
         }
@@ -56,6 +61,9 @@ namespace Veldevik.Common
         string FileName { get; set; }
 
         string Text { get; set; }
+
+        // Added for the WPF find results (010): the source line shown with a hit.
+        string SourceText => Text;
     }
 
     public class FileRange : Range, IFileRange

@@ -29,6 +29,9 @@ namespace Veldevik.Syntax
 
         void Prepare(string fileName, IStringList lines, ISyntaxTree syntaxTree, bool useThread, PrepareReason reason = PrepareReason.Prepare);
 
+        // Added for the WPF script editor (010 ScriptCodeEdit): prepare a loaded file without a previous tree.
+        void Prepare(string fileName, IStringList lines, PrepareReason reason) => Prepare(fileName, lines, null, false, reason);
+
         void ReparseText();
 
         int GetSyntaxErrors(IList<ISyntaxError> errors);

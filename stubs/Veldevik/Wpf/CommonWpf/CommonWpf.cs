@@ -109,6 +109,8 @@ namespace Veldevik.Common.Wpf
         }
 
         public static ImageSource SystemDrawingBitmapToWpf(System.Drawing.Image image) => FromSystemDrawingImage(image);
+
+        public static dynamic FromSystemDrawingIcon(params object[] args) => throw StandIn.NotAvailable();
     }
 
     public static class ScaledImageLoader

@@ -177,10 +177,6 @@ namespace Veldevik.Editor.Wpf
 
     public interface ITextSearch
     {
-
-
-
-
     }
 
     public interface IAutoCorrect
@@ -228,6 +224,18 @@ namespace Veldevik.Editor.Wpf
         dynamic State { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
         dynamic SymbolReference { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+
+        dynamic LoadFile(params object[] args) => throw StandIn.NotAvailable();
+
+        dynamic Modified { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+
+        dynamic Overwrite { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+
+        dynamic Redo(params object[] args) => throw StandIn.NotAvailable();
+
+        dynamic SaveFile(params object[] args) => throw StandIn.NotAvailable();
+
+        dynamic Undo(params object[] args) => throw StandIn.NotAvailable();
     }
 
     public interface ITextStrings : Veldevik.Common.IStringList
@@ -252,6 +260,8 @@ namespace Veldevik.Editor.Wpf
         dynamic LoadFile(params object[] args) => throw StandIn.NotAvailable();
 
         bool Find(string text, SearchOptions options, System.Text.RegularExpressions.Regex expression, ref System.Drawing.Point position, out int len, out System.Text.RegularExpressions.Match match, bool reverse) => throw StandIn.NotAvailable();
+
+        dynamic UseSpaces { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
     }
 
     public interface IDisplayStrings
@@ -330,6 +340,8 @@ namespace Veldevik.Editor.Wpf
         dynamic UpdateSelRange(params object[] args) => throw StandIn.NotAvailable();
 
         dynamic UpdateSelStart(params object[] args) => throw StandIn.NotAvailable();
+
+        dynamic SelectAll(params object[] args) => throw StandIn.NotAvailable();
     }
 
     public interface IScrolling
@@ -358,7 +370,6 @@ namespace Veldevik.Editor.Wpf
 
     public interface ISyntaxPaint
     {
-
     }
 
     public interface IMargin
@@ -401,11 +412,13 @@ namespace Veldevik.Editor.Wpf
 
     public interface IEditSpelling
     {
-
     }
 
     public interface IPrintingWpf
     {
+        dynamic ExecutePrintPreviewDialog(params object[] args) => throw StandIn.NotAvailable();
+
+        dynamic Print(params object[] args) => throw StandIn.NotAvailable();
     }
 
     public interface IMinimap
@@ -443,6 +456,7 @@ namespace Veldevik.Editor.Wpf
 
     public interface IGotoLineDialog
     {
+        dynamic Execute(params object[] args) => throw StandIn.NotAvailable();
     }
 
     public interface ICodeCompletionWindow
@@ -676,6 +690,13 @@ namespace Veldevik.Editor.Wpf
     public delegate void GetSearchEvent(object sender, GetSearchEventArgs e);
 
     public delegate void TextFoundEvent(object sender, TextFoundEventArgs e);
+}
+
+namespace Veldevik.Syntax
+{
+    public class XmlParser : Veldevik.Syntax.Lexer.ILexer
+    {
+    }
 }
 
 namespace Veldevik.Syntax.CodeCompletion

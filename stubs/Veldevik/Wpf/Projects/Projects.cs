@@ -7,10 +7,34 @@ namespace Veldevik.Common.Projects
 {
     public class Project
     {
+        public dynamic DefaultExtension { get; set; }
+
+        public dynamic Files { get; set; }
+
+        public dynamic IsModified { get; set; }
+
+        public dynamic ProjectFileName { get; set; }
+
+        public dynamic ProjectName { get; set; }
     }
 
     public struct ProjectCreationData
     {
+        public ProjectCreationData(params object[] args)
+        {
+        }
+
+        public dynamic Description { get; set; }
+
+        public dynamic Language { get; set; }
+
+        public dynamic ProjectLocation { get; set; }
+
+        public dynamic ProjectName { get; set; }
+
+        public dynamic ProjectType { get; set; }
+
+        public dynamic TemplatePath { get; set; }
     }
 }
 
@@ -21,11 +45,15 @@ namespace Veldevik.Common.Projects.DotNet
         public class AssemblyReference
         {
             public string Name { get; set; }
+
+            public dynamic Assemblies { get; set; }
+
+            public dynamic FullName { get; set; }
         }
 
-        public IList<string> References { get; } = new List<string>();
+        public IList<AssemblyReference> References { get; } = new List<AssemblyReference>();
 
-        public IList<string> AutoReferences { get; } = new List<string>();
+        public IList<AssemblyReference> AutoReferences { get; } = new List<AssemblyReference>();
 
         public IList<AssemblyReference> FrameworkReferences { get; } = new List<AssemblyReference>();
 
@@ -36,9 +64,36 @@ namespace Veldevik.Common.Projects.DotNet
         public bool IsWpf { get; set; }
 
         public bool IsMaui { get; set; }
+
+        public dynamic DefaultExtension { get; set; }
+
+        public dynamic Files { get; set; }
+
+        public dynamic IsFolder { get; set; }
+
+        public dynamic IsModified { get; set; }
+
+        public dynamic ProjectFileName { get; set; }
+
+        public dynamic ProjectName { get; set; }
+
+        public dynamic SolutionItems { get; set; }
+
+        public dynamic SolutionSettings { get; set; }
     }
 
     public class DotNetSolution
     {
+        public dynamic DefaultProject { get; set; }
+
+        public dynamic IsEmpty { get; set; }
+
+        public dynamic IsModified { get; set; }
+
+        public dynamic Projects { get; set; }
+
+        public dynamic SolutionFileName { get; set; }
+
+        public dynamic SolutionName { get; set; }
     }
 }
