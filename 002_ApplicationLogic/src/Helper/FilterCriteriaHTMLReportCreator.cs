@@ -104,20 +104,12 @@ namespace ApplicationLogic.Helper
                 // if open failed, still try to open the containing folder
                 if (success)
                 {
-                    // The report is written; a machine that cannot open folders either does not
-                    // fail the task.
-                    try
+                    // This fallback is not guarded, so an error here escapes the task.
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
                     {
-                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
-                        {
-                            FileName = System.IO.Path.GetDirectoryName(saveTarget),
-                            UseShellExecute = true
-                        });
-                    }
-                    catch (Exception)
-                    {
-                        // ignore: nothing to open the folder with
-                    }
+                        FileName = System.IO.Path.GetDirectoryName(saveTarget),
+                        UseShellExecute = true
+                    });
                 }
             }
         }

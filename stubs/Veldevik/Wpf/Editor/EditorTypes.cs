@@ -456,7 +456,7 @@ namespace Veldevik.Editor.Wpf
 
     public interface IGotoLineDialog
     {
-        dynamic Execute(params object[] args) => throw StandIn.NotAvailable();
+        bool Execute(System.Windows.Controls.Control owner, int lineCount, ref int line) => throw StandIn.NotAvailable();
     }
 
     public interface ICodeCompletionWindow
