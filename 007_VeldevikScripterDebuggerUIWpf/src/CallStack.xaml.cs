@@ -12,7 +12,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 using Veldevik.Common;
-using Veldevik.UI;
 
 namespace Veldevik.Scripter.Debugger.UI.Wpf;
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Veldevik.Scripter.Debugger;
-using Veldevik.Scripter.UI.Wpf;
 using Veldevik.Common;
 
 namespace Veldevik.Scripter.Debugger.UI.Wpf

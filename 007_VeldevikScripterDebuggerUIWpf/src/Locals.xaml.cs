@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Veldevik.Scripter.Debugger.ExpressionEvaluation;
-using Veldevik.Scripter.UI.Wpf;
 using Veldevik.Common;
 using Veldevik.Common.Wpf;
 

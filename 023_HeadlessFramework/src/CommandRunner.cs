@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Text.Json;
 using ApplicationLogic;
 using ApplicationLogic.Apps;
+using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.Helper;
@@ -166,7 +167,7 @@ namespace HeadlessFramework
             string kind = signature?.GetType().Name.Replace("ParameterSignature", string.Empty);
             string values = signature == null ? string.Empty : string.Join("; ", signature.Assignments.Select(a => a.DataObject?.GetValueDisplayString()));
             string description = string.IsNullOrWhiteSpace(signature?.DescriptionLocalized) ? string.Empty : " " + signature.DescriptionLocalized.Trim();
-            return $"-par{index}: {reference.ToString(project)} [{kind}]{description} = {values}";
+            return $"-par{index}: {reference.GetReferencedNode(project)?.DisplayName}/{signature?.DisplayName ?? reference.ItemID} [{kind}]{description} = {values}";
         }
 
         private static void PrintParameters(Project project)
@@ -185,8 +186,13 @@ namespace HeadlessFramework
             Stopwatch watch = Stopwatch.StartNew();
             ProjectExecutor executor = new ProjectExecutor(project);
             executor.Execute();
-            // a failed app stops its branch, the branch task itself finishes normally
-            bool succeeded = !executor.TaskFailed && !project.AppNodes.Values.Any(n => n.App.ExecutionStatus == BaseApp.Status.Failed);
+            // a failed app stops its branch (the branch task itself finishes normally) and holds its error as result
+            List<AppNodeHandler> failedNodes = project.AppNodes.Values.Where(n => n.App.ExecutionStatus == BaseApp.Status.Failed).ToList();
+            foreach (AppNodeHandler node in failedNodes)
+            {
+                WriteLine(node.DisplayName + ": " + string.Join(" | ", node.App.Results.Select(r => (r.DataObject as ExceptionDataObject)?.Exception?.Message ?? r.DataObject?.GetValueDisplayString())));
+            }
+            bool succeeded = !executor.TaskFailed && failedNodes.Count == 0;
             if (succeeded)
             {
                 succeeded = WriteExportResults(project, texts);

@@ -94,8 +94,9 @@ namespace HeadlessFramework
         internal static void PrintHelp(LanguageHandler lang)
         {
             var labels = lang.AllText.Labels;
-            WriteLine(labels.T_HeadlessModeHelpRequested);
-            WriteLine(string.Format(labels.T1_HeadlessModeHelpHeader, Application.ApplicationVersion));
+            // the help lines keep their layout
+            Console.WriteLine(labels.T_HeadlessModeHelpRequested);
+            Console.WriteLine(string.Format(labels.T1_HeadlessModeHelpHeader, Application.ApplicationVersion));
             foreach (string line in new[]
                      {
                          labels.T_HeadlessModeHelpParamHelp, labels.T_HeadlessModeHelpExecuteProject, labels.T_HeadlessModeHelpGetParamInfo,
@@ -105,7 +106,7 @@ namespace HeadlessFramework
                          labels.T_HeadlessModeHelpListParamFormat
                      })
             {
-                WriteLine(line);
+                Console.WriteLine(line);
             }
         }
 

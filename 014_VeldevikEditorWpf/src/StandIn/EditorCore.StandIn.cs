@@ -58,7 +58,7 @@ namespace Veldevik.Editor.Wpf
 
         public static readonly DependencyProperty AllowVerticalEditorSplitProperty = DependencyProperty.Register("AllowVerticalEditorSplit", typeof(object), typeof(TextEditor));
 
-        public virtual dynamic ApplyTheme(params object[] args) => throw StandIn.NotAvailable();
+        public virtual void ApplyTheme(IVisualTheme theme = null) => throw StandIn.NotAvailable();
 
         public virtual dynamic ApplyThemeStyles(params object[] args) => throw StandIn.NotAvailable();
 
@@ -141,7 +141,7 @@ namespace Veldevik.Editor.Wpf
 
         public virtual dynamic OnLineSpaceChanged(params object[] args) => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnNeedCompletion(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual bool OnNeedCompletion(CodeCompletionArgs e) => throw StandIn.NotAvailable();
 
         public virtual dynamic OnOutlineChanged(params object[] args) => throw StandIn.NotAvailable();
 
@@ -421,6 +421,8 @@ namespace Veldevik.Editor.Wpf
         public dynamic PositionChanged(params object[] args) => throw StandIn.NotAvailable();
 
         public dynamic Visible { get; set; }
+
+        public dynamic PopupAt(params object[] args) => throw StandIn.NotAvailable();
     }
 
     public class CodeCompletionListBox : ListBox
@@ -461,5 +463,13 @@ namespace Veldevik.Editor.Wpf
         public virtual CodeCompletionHintControl InnerControl { get; }
 
         public dynamic PositionChanged(params object[] args) => throw StandIn.NotAvailable();
-}
+
+        public dynamic Close(params object[] args) => throw StandIn.NotAvailable();
+
+        public dynamic PopupAt(params object[] args) => throw StandIn.NotAvailable();
+
+        public dynamic Provider { get; set; }
+
+        public dynamic SelectedIndex { get; set; }
+    }
 }

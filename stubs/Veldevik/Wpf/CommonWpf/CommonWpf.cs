@@ -213,17 +213,3 @@ namespace Veldevik.Common
         public System.Drawing.Image Image { get; }
     }
 }
-
-namespace Veldevik.Scripter.UI.Wpf
-{
-    internal class Zz__Placeholder
-    {
-    }
-}
-
-namespace Veldevik.UI
-{
-    internal class Zz__Placeholder
-    {
-    }
-}

@@ -26,6 +26,7 @@ namespace Veldevik.Scripter.Debugger
         StepInto = 1,
         Threads = 2,
         CanSetValues = 4,
+        SupportsUIChanges,
     }
 
     public static class ScriptDebuggerCapabilities
@@ -100,6 +101,8 @@ namespace Veldevik.Scripter.Debugger
         public void EndUpdate()
         {
         }
+
+        public dynamic BreakpointStateChanged { get; set; }
     }
 
     public class StackFrame
@@ -113,6 +116,8 @@ namespace Veldevik.Scripter.Debugger
         public bool IsMyCode { get; }
 
         public bool IsManaged { get; }
+
+        public dynamic Index { get; set; }
     }
 
     public class ThreadInfo
@@ -135,6 +140,14 @@ namespace Veldevik.Scripter.Debugger
         public string File { get; }
 
         public int Line { get; }
+
+        public dynamic EndColumn { get; set; }
+
+        public dynamic EndLine { get; set; }
+
+        public dynamic StartColumn { get; set; }
+
+        public dynamic StartLine(params object[] args) => throw StandIn.NotAvailable();
     }
 
     public enum ScriptCompilationDiagnosticKind
@@ -205,6 +218,8 @@ namespace Veldevik.Scripter.Debugger
         public ExecutionStopReason StopReason { get; }
 
         public ExecutionPosition Position { get; }
+
+        public dynamic Exception { get; set; }
     }
 
     public class ExecutionResumedEventArgs : EventArgs
@@ -214,6 +229,8 @@ namespace Veldevik.Scripter.Debugger
     public class StackFrameSwitchedEventArgs : EventArgs
     {
         public StackFrame Frame { get; }
+
+        public dynamic ErrorMessage { get; set; }
     }
 
     public class DebuggerErrorOccurredEventArgs : EventArgs
@@ -276,6 +293,14 @@ namespace Veldevik.Scripter.Debugger
         void SwitchToStackFrame(StackFrame frame);
 
         Task StopDebuggingAsync();
+
+        dynamic EvaluateExpressionAsync(params object[] args) => throw StandIn.NotAvailable();
+
+        dynamic GetStackFramesAsync(params object[] args) => throw StandIn.NotAvailable();
+
+        dynamic GetThreadsAsync(params object[] args) => throw StandIn.NotAvailable();
+
+        dynamic GetVariablesInScopeAsync(params object[] args) => throw StandIn.NotAvailable();
     }
 
     public interface IDebuggerUICommands
@@ -350,6 +375,9 @@ namespace Veldevik.Scripter
 {
     public class ExpressionEvaluationResult
     {
+        public dynamic Expression { get; set; }
+
+        public dynamic Result { get; set; }
     }
 }
 
@@ -445,9 +473,30 @@ namespace Veldevik.Scripter.Debugger.ExpressionEvaluation.CodeCompletion
 
     public class Symbol
     {
+        public dynamic Documentation { get; set; }
+
+        public dynamic Kind { get; set; }
+
+        public dynamic Name { get; set; }
+    }
+
+    public class SymbolDocumentation
+    {
+        public string Definition { get; set; }
+
+        public string Summary { get; set; }
     }
 
     public class ParameterInfoSymbol
     {
+        public dynamic CurrentSymbolIndex { get; set; }
+
+        public dynamic DisplayText { get; set; }
+
+        public dynamic ParameterDescription { get; set; }
+
+        public dynamic SymbolDescription { get; set; }
+
+        public dynamic SymbolsCount { get; set; }
     }
 }

@@ -7,6 +7,11 @@ using System.Windows.Media;
 
 namespace Veldevik.Editor.Wpf
 {
+    public interface IVisualTheme
+    {
+        dynamic ImagesColor { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+    }
+
     public class TextSource : ITextSource
     {    }
 
@@ -236,6 +241,8 @@ namespace Veldevik.Editor.Wpf
         dynamic SaveFile(params object[] args) => throw StandIn.NotAvailable();
 
         dynamic Undo(params object[] args) => throw StandIn.NotAvailable();
+
+        dynamic LineStyles { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
     }
 
     public interface ITextStrings : Veldevik.Common.IStringList
@@ -342,6 +349,8 @@ namespace Veldevik.Editor.Wpf
         dynamic UpdateSelStart(params object[] args) => throw StandIn.NotAvailable();
 
         dynamic SelectAll(params object[] args) => throw StandIn.NotAvailable();
+
+        dynamic SelectionLength { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
     }
 
     public interface IScrolling
@@ -353,6 +362,8 @@ namespace Veldevik.Editor.Wpf
         dynamic VerticalScroll { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
         dynamic WindowOriginY { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+
+        dynamic Annotations { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
     }
 
     public interface IOutlining
@@ -386,6 +397,7 @@ namespace Veldevik.Editor.Wpf
 
     public interface IEditLineStyles
     {
+        dynamic Add(params object[] args) => throw StandIn.NotAvailable();
     }
 
     public interface IEditBraceMatching
