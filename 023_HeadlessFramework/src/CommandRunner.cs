@@ -186,13 +186,13 @@ namespace HeadlessFramework
             Stopwatch watch = Stopwatch.StartNew();
             ProjectExecutor executor = new ProjectExecutor(project);
             executor.Execute();
-            // a failed app stops its branch (the branch task itself finishes normally) and holds its error as result
+            // a failed app stops its branch, marks the task as failed and holds its error as result
             List<AppNodeHandler> failedNodes = project.AppNodes.Values.Where(n => n.App.ExecutionStatus == BaseApp.Status.Failed).ToList();
             foreach (AppNodeHandler node in failedNodes)
             {
                 WriteLine(node.DisplayName + ": " + string.Join(" | ", node.App.Results.Select(r => (r.DataObject as ExceptionDataObject)?.Exception?.Message ?? r.DataObject?.GetValueDisplayString())));
             }
-            bool succeeded = !executor.TaskFailed && failedNodes.Count == 0;
+            bool succeeded = !executor.TaskFailed;
             if (succeeded)
             {
                 succeeded = WriteExportResults(project, texts);

@@ -16,7 +16,7 @@ namespace HeadlessFramework
         public const string CommandResults = "RESULTS";
         public const string CommandExportCatalog = "EXPORT-CATALOG";
 
-        private static readonly Regex _parameterOption = new Regex(@"^-par(\d+)(L|DL|cu|fr)?$", RegexOptions.IgnoreCase);
+        private static readonly Regex _parameterOption = new Regex(@"^-par(\d{1,9})(L|DL|cu|fr)?$", RegexOptions.IgnoreCase);
 
         public string Command { get; private set; }
 

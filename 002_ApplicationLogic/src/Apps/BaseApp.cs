@@ -466,6 +466,8 @@ namespace ApplicationLogic.Apps
                 Application.ApplicationLogger.Error(exception, $"App '{Name}' ({GlobalID}) failed");
                 ExecutionStatus = Status.Failed;
                 CreateResult(Application.LanguageHandler.AllText.Labels.T_Error, new ExceptionDataObject(exception), null);
+                // the running task reports the failure (ProjectExecutor reads HasFailed)
+                task?.SetFailed();
             }
         }
 

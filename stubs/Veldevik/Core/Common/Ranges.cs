@@ -13,6 +13,9 @@ namespace Veldevik.Common
 
         // Added for the WPF find results (010).
         object Clone();
+
+        // Added for the WPF debug editor (005): a range that starts where it ends holds no text.
+        bool IsEmpty => StartPoint == EndPoint;
     }
 
     public class Range : IRange
@@ -37,6 +40,24 @@ namespace Veldevik.Common
         public Point StartPoint { get; set; }
 
         public Point EndPoint { get; set; }
+
+        public bool IsEmpty => StartPoint == EndPoint;
+
+        /// <summary>
+        /// Moves <paramref name="pos"/> for an edit at (<paramref name="x"/>, <paramref name="y"/>) that inserted
+        /// <paramref name="deltaY"/> lines (removed, when negative) and <paramref name="deltaX"/> columns on that line.
+        /// A position before the edit stays; one at or after it moves. Returns whether it moved.
+        /// </summary>
+        public static bool UpdatePos(int x, int y, int deltaX, int deltaY, ref Point pos)
+        {
+            if (pos.Y < y || (pos.Y == y && pos.X < x))
+                return false;
+            var old = pos;
+            if (pos.Y == y)
+                pos.X = System.Math.Max(x, pos.X + deltaX);
+            pos.Y = System.Math.Max(y, pos.Y + deltaY);
+            return pos != old;
+        }
 
         public override string ToString() => $"({StartPoint.X},{StartPoint.Y})-({EndPoint.X},{EndPoint.Y})";
     }

@@ -165,7 +165,7 @@ namespace Veldevik.Syntax.CodeCompletion
         public object Image { get; set; }
     }
 
-    public interface ICodeCompletionProvider
+    public interface ICodeCompletionProvider : System.Collections.IEnumerable
     {
         int Count { get; }
 
@@ -187,6 +187,13 @@ namespace Veldevik.Syntax.CodeCompletion
         int GetPriority(int index) => 0;
 
         bool UseHtmlFormatting => false;
+
+        // Added for the WPF completion controller (005): the items by index.
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            for (int i = 0; i < Count; i++)
+                yield return this[i];
+        }
     }
 
     /// <summary>One completion request of the editor and its result (<see cref="Provider"/>).</summary>
@@ -358,6 +365,9 @@ namespace Veldevik.Syntax.CodeCompletion
         bool ShowParams { get; set; }
 
         void Add(IListMember member);
+
+        // Added for the WPF debug editor (005): adds a new empty item and returns it.
+        IListMember AddListMember();
     }
 
     /// <summary>A completion list.</summary>
@@ -394,6 +404,23 @@ namespace Veldevik.Syntax.CodeCompletion
         public IEnumerable<IListMember> Items => items;
 
         public void Add(IListMember member) => items.Add(member);
+
+        /// <summary>Adds a new empty item and returns it.</summary>
+        public virtual IListMember AddListMember()
+        {
+            var member = new ListMember(this);
+            items.Add(member);
+            return member;
+        }
+
+        /// <summary>Adds the given item.</summary>
+        public void AddListMember(IListMember member) => items.Add(member);
+
+        object ICodeCompletionProvider.this[int index] => items[index];
+
+        string ICodeCompletionProvider.GetName(int index) => items[index].Name;
+
+        int ICodeCompletionProvider.GetImageIndex(int index) => items[index] is ListMember member ? member.ImageIndex : -1;
 
         /// <summary>Tells the listeners that the popup closes, accepted or not.</summary>
         public void OnClosePopup(bool accepted)
@@ -463,6 +490,9 @@ namespace Veldevik.Syntax.CodeCompletion
         string Text { get; set; }
 
         string Symbol { get; set; }
+
+        // Added for the WPF debug editor (005): whether the debugger may evaluate the symbol for a value tip.
+        bool CanEvaluateSymbol { get; set; }
     }
 
     /// <summary>The tooltip of the symbol at a position.</summary>

@@ -148,6 +148,9 @@ namespace Veldevik.Syntax
         public int Line { get; set; }
 
         public int Column { get; set; }
+
+        // Added for the WPF debugger controller (005): only a declaration in a source file has a file name.
+        public bool InSource => !string.IsNullOrEmpty(FileName);
     }
 
     /// <summary>A foldable range of the text with its level and the text shown when folded.</summary>

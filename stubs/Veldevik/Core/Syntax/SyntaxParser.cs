@@ -47,6 +47,9 @@ namespace Veldevik.Syntax
         int FindReferences(Point position, IRangeList references, bool allDocuments = false);
 
         IRange GetActiveStatementAt(Point position);
+
+        // Added for the WPF debug editor (005).
+        bool SupportsCodeActions();
     }
 
     /// <summary>
@@ -270,6 +273,14 @@ namespace Veldevik.Syntax
         public virtual Task<bool> HasCodeRefactorsAsync(Point startPos, Point endPos, bool allDocuments = false, CancellationToken cancellationToken = default(CancellationToken))
         {
             return Task.FromResult(false);
+        }
+
+        /// <summary>Whether the parser offers code fixes or refactorings: a derived parser that supplies them does.</summary>
+        public virtual bool SupportsCodeActions()
+        {
+            var type = GetType();
+            return type.GetMethod(nameof(GetCodeFixesAsync), new[] { typeof(ISyntaxError), typeof(bool), typeof(CancellationToken) }).DeclaringType != typeof(SyntaxParser) ||
+                type.GetMethod(nameof(GetCodeRefactorsAsync), new[] { typeof(Point), typeof(Point), typeof(bool), typeof(CancellationToken) }).DeclaringType != typeof(SyntaxParser);
         }
 
         public virtual void FindCodeActions(Point position, Point startPos, Point endPos, ISyntaxError error, bool allDocuments = false)
