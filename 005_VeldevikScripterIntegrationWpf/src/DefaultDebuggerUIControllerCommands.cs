@@ -48,7 +48,7 @@ namespace Veldevik.Scripter.Integration.Wpf
 
             // A static local function captures no state, so the completion controller is built
             // only from the site, debugger and text box the dialog supplies.
-            static EvaluationCodeCompletionControllerBase CreateCodeCompletionController(
+            static EvaluationCodeCompletionController CreateCodeCompletionController(
                 EvaluationCodeCompletionControllerBase.ISite s,
                 IScriptDebuggerBase d,
                 System.Windows.Controls.TextBox tb)

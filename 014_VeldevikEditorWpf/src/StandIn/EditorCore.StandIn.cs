@@ -52,6 +52,20 @@ namespace Veldevik.Editor.Wpf
 
         public System.Drawing.Point ScreenToText(double x, double y, ref bool isLineEnd) => throw StandIn.NotAvailable();
 
+        public System.Drawing.Point ScreenToText(Point point)
+        {
+            bool isLineEnd = false;
+            return ScreenToText(point.X, point.Y, ref isLineEnd);
+        }
+
+        public void MakeVisible(System.Drawing.Point position) => MakeVisible(position, false);
+
+        protected Point TextToScreen(System.Drawing.Point position) => TextToScreen(position.X, position.Y, false);
+
+        public bool LineNumbersVisible { get; set; }
+
+        public IVisualTheme EffectiveVisualTheme { get; protected set; }
+
         public bool CodeCompletionWindowFocused(out ICodeCompletionWindow window) => throw StandIn.NotAvailable();
 
         public static readonly DependencyProperty AllowHorizontalEditorSplitProperty = DependencyProperty.Register("AllowHorizontalEditorSplit", typeof(object), typeof(TextEditor));

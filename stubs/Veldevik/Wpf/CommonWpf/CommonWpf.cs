@@ -130,6 +130,27 @@ namespace Veldevik.Common.Wpf
             new Rect(rect.X - padding.Left, rect.Y - padding.Top, rect.Width + padding.Left + padding.Right, rect.Height + padding.Top + padding.Bottom);
 
         public static Rect WithLocation(this Rect rect, Point location) => new Rect(location, rect.Size);
+
+        public static Rect Inflated(this Rect rect, double size)
+        {
+            if (!rect.IsEmpty)
+                rect.Inflate(size, size);
+            return rect;
+        }
+    }
+
+    public static class KeyboardUtility
+    {
+        /// <summary>Sends a press of <paramref name="key"/> to the element that has the keyboard focus.</summary>
+        public static void SendKey(Key key)
+        {
+            var target = Keyboard.FocusedElement;
+            var source = target is Visual visual ? PresentationSource.FromVisual(visual) : Keyboard.PrimaryDevice.ActiveSource;
+            if (target == null || source == null)
+                return;
+            // The keyboard device raises KeyDown after an unhandled PreviewKeyDown, as for a real press.
+            InputManager.Current.ProcessInput(new KeyEventArgs(Keyboard.PrimaryDevice, source, 0, key) { RoutedEvent = Keyboard.PreviewKeyDownEvent });
+        }
     }
 }
 
@@ -148,7 +169,7 @@ namespace Veldevik.Common
             new NotSupportedException($"Enum value '{value}' is not supported.");
     }
 
-    public class AlphaImageList
+    public class AlphaImageList : IDisposable
     {
         public AlphaImageList(IList<System.Drawing.Image> images)
         {
@@ -156,6 +177,14 @@ namespace Veldevik.Common
         }
 
         public IList<System.Drawing.Image> Images { get; }
+
+        public void Dispose()
+        {
+            foreach (var image in Images)
+                image?.Dispose();
+            if (!Images.IsReadOnly)
+                Images.Clear();
+        }
     }
 
     public class DisplayScaledAlphaImages

@@ -26,7 +26,7 @@ namespace Veldevik.Scripter.Debugger
         StepInto = 1,
         Threads = 2,
         CanSetValues = 4,
-        SupportsUIChanges,
+        SupportsUIChanges = 8,
     }
 
     public static class ScriptDebuggerCapabilities
@@ -102,7 +102,7 @@ namespace Veldevik.Scripter.Debugger
         {
         }
 
-        public dynamic BreakpointStateChanged { get; set; }
+        public event EventHandler<BreakpointEventArgs> BreakpointStateChanged;
     }
 
     public class StackFrame
@@ -117,7 +117,7 @@ namespace Veldevik.Scripter.Debugger
 
         public bool IsManaged { get; }
 
-        public dynamic Index { get; set; }
+        public int Index { get; }
     }
 
     public class ThreadInfo
@@ -141,13 +141,13 @@ namespace Veldevik.Scripter.Debugger
 
         public int Line { get; }
 
-        public dynamic EndColumn { get; set; }
+        public int StartLine { get; }
 
-        public dynamic EndLine { get; set; }
+        public int StartColumn { get; }
 
-        public dynamic StartColumn { get; set; }
+        public int EndLine { get; }
 
-        public dynamic StartLine(params object[] args) => throw StandIn.NotAvailable();
+        public int EndColumn { get; }
     }
 
     public enum ScriptCompilationDiagnosticKind
@@ -219,7 +219,16 @@ namespace Veldevik.Scripter.Debugger
 
         public ExecutionPosition Position { get; }
 
-        public dynamic Exception { get; set; }
+        public ExceptionInfo Exception { get; }
+    }
+
+    public class ExceptionInfo
+    {
+        public string ExceptionType { get; }
+
+        public string Message { get; }
+
+        public string ExceptionEvaluationExpression { get; }
     }
 
     public class ExecutionResumedEventArgs : EventArgs
@@ -230,7 +239,7 @@ namespace Veldevik.Scripter.Debugger
     {
         public StackFrame Frame { get; }
 
-        public dynamic ErrorMessage { get; set; }
+        public string ErrorMessage { get; }
     }
 
     public class DebuggerErrorOccurredEventArgs : EventArgs
@@ -294,13 +303,28 @@ namespace Veldevik.Scripter.Debugger
 
         Task StopDebuggingAsync();
 
-        dynamic EvaluateExpressionAsync(params object[] args) => throw StandIn.NotAvailable();
+        Task<ExpressionEvaluationResult> EvaluateExpressionAsync(ExpressionEvaluationRequest request, CancellationToken cancellationToken = default);
 
-        dynamic GetStackFramesAsync(params object[] args) => throw StandIn.NotAvailable();
+        Task<GetStackFramesResult> GetStackFramesAsync(CancellationToken cancellationToken);
 
-        dynamic GetThreadsAsync(params object[] args) => throw StandIn.NotAvailable();
+        Task<GetThreadsResult> GetThreadsAsync(CancellationToken cancellationToken);
 
-        dynamic GetVariablesInScopeAsync(params object[] args) => throw StandIn.NotAvailable();
+        Task<GetVariablesInScopeResult> GetVariablesInScopeAsync(CancellationToken cancellationToken);
+    }
+
+    public class GetStackFramesResult
+    {
+        public StackFrame[] Frames { get; }
+    }
+
+    public class GetThreadsResult
+    {
+        public ThreadInfo[] Threads { get; }
+    }
+
+    public class GetVariablesInScopeResult
+    {
+        public string[] VariableNames { get; }
     }
 
     public interface IDebuggerUICommands
@@ -373,11 +397,26 @@ namespace Veldevik.Scripter.Debugger
 
 namespace Veldevik.Scripter
 {
+    public class ExpressionEvaluationRequest
+    {
+        public ExpressionEvaluationRequest(string expression)
+        {
+            Expression = expression;
+        }
+
+        public string Expression { get; }
+    }
+
     public class ExpressionEvaluationResult
     {
-        public dynamic Expression { get; set; }
+        public string Expression { get; }
 
-        public dynamic Result { get; set; }
+        public ExpressionEvaluationValue Result { get; }
+    }
+
+    public class ExpressionEvaluationValue
+    {
+        public string Value { get; }
     }
 }
 
@@ -473,11 +512,11 @@ namespace Veldevik.Scripter.Debugger.ExpressionEvaluation.CodeCompletion
 
     public class Symbol
     {
-        public dynamic Documentation { get; set; }
+        public Lazy<SymbolDocumentation> Documentation { get; }
 
-        public dynamic Kind { get; set; }
+        public SymbolKind Kind { get; }
 
-        public dynamic Name { get; set; }
+        public string Name { get; }
     }
 
     public class SymbolDocumentation
@@ -489,14 +528,14 @@ namespace Veldevik.Scripter.Debugger.ExpressionEvaluation.CodeCompletion
 
     public class ParameterInfoSymbol
     {
-        public dynamic CurrentSymbolIndex { get; set; }
+        public int CurrentSymbolIndex { get; }
 
-        public dynamic DisplayText { get; set; }
+        public string DisplayText { get; }
 
-        public dynamic ParameterDescription { get; set; }
+        public string ParameterDescription { get; }
 
-        public dynamic SymbolDescription { get; set; }
+        public string SymbolDescription { get; }
 
-        public dynamic SymbolsCount { get; set; }
+        public int SymbolsCount { get; }
     }
 }

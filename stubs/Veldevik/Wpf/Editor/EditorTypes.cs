@@ -9,7 +9,9 @@ namespace Veldevik.Editor.Wpf
 {
     public interface IVisualTheme
     {
-        dynamic ImagesColor { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        VisualThemeImagesColor ImagesColor { get; }
+
+        VisualThemeColor this[string name] { get; }
     }
 
     public class TextSource : ITextSource
@@ -206,7 +208,7 @@ namespace Veldevik.Editor.Wpf
 
         dynamic EndUpdate(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic FileName { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        string FileName { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
         dynamic HighlightMatchingBlocks { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
@@ -242,7 +244,7 @@ namespace Veldevik.Editor.Wpf
 
         dynamic Undo(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic LineStyles { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        ILineStyles LineStyles { get => throw StandIn.NotAvailable(); }
     }
 
     public interface ITextStrings : Veldevik.Common.IStringList
@@ -350,7 +352,7 @@ namespace Veldevik.Editor.Wpf
 
         dynamic SelectAll(params object[] args) => throw StandIn.NotAvailable();
 
-        dynamic SelectionLength { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        int SelectionLength { get => throw StandIn.NotAvailable(); }
     }
 
     public interface IScrolling
@@ -363,7 +365,7 @@ namespace Veldevik.Editor.Wpf
 
         dynamic WindowOriginY { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic Annotations { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        ScrollBarAnnotations Annotations { get => throw StandIn.NotAvailable(); }
     }
 
     public interface IOutlining
@@ -397,7 +399,9 @@ namespace Veldevik.Editor.Wpf
 
     public interface IEditLineStyles
     {
-        dynamic Add(params object[] args) => throw StandIn.NotAvailable();
+        EditLineStyle this[int index] { get; }
+
+        int Add(EditLineStyle style);
     }
 
     public interface IEditBraceMatching
@@ -537,14 +541,14 @@ namespace Veldevik.Editor.Wpf
     public enum SearchOptions
     {
         None = 0,
-        AllDocuments,
-        BackwardSearch,
-        CurrentProject,
-        CycledSearch,
-        EntireScope,
-        EntireSolution,
-        PromptOnReplace,
-        SilentSearch,
+        AllDocuments = 1,
+        BackwardSearch = 2,
+        CurrentProject = 4,
+        CycledSearch = 8,
+        EntireScope = 16,
+        EntireSolution = 32,
+        PromptOnReplace = 64,
+        SilentSearch = 128,
     }
 
     public class CodeCompletionOptions
