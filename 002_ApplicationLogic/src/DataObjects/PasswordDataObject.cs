@@ -17,7 +17,7 @@ namespace ApplicationLogic.DataObjects
         [System.Xml.Serialization.XmlIgnore]
         public override object Value
         {
-            get { return NordaRa.Common.StringFunctions.DecryptString(this._Value, ""); }
+            get { return NordaRa.Common.StringFunctions.DecryptString(this._Value, "ENCRYPTION_KEY_PLACEHOLDER"); }
             set 
             {
                 if (value != null)

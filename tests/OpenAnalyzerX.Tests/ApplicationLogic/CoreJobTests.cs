@@ -194,18 +194,24 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
         var number = new NumberParameterSignature("n", 2) { MaxAssignments = 1, AllowDecimal = true };
         var date = new DateParameterSignature("d", 3) { MaxAssignments = 1 };
         var list = new TextParameterSignature("l", 4) { MaxAssignments = 3 };
-        AppNodeHandler node = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "P", CalcSource(""), SourceCodeLanguage.CSharp, text, number, date, list));
+        var password = new PasswordParameterSignature("p", 5) { MaxAssignments = 1 };
+        AppNodeHandler node = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "P", CalcSource(""), SourceCodeLanguage.CSharp, text, number, date, list, password));
         BaseApp app = node.App;
 
         ((IAssignableFromString)app.GetParameterSignature("t")).AssignFromString("abc", project);
         ((IAssignableFromString)app.GetParameterSignature("n")).AssignFromString("1,5", project, CultureInfo.GetCultureInfo("de-DE"));
         ((IAssignableFromString)app.GetParameterSignature("d")).AssignFromStringParseExact("24.12.2023", project, CultureInfo.InvariantCulture, "dd.MM.yyyy");
         ((IAssignableFromString)app.GetParameterSignature("l")).AssignFromStringList("a|b|c", "|", project);
+        ((IAssignableFromString)app.GetParameterSignature("p")).AssignFromString("geheim", project);
 
         Assert.Equal("abc", app.GetParameterSignature("t").GetAssignedDataObject().Value);
         Assert.Equal(1.5m, Convert.ToDecimal(app.GetParameterSignature("n").GetAssignedDataObject().Value));
         Assert.Equal(new DateTime(2023, 12, 24), app.GetParameterSignature("d").GetAssignedDataObject().Value);
         Assert.Equal(new object[] { "a", "b", "c" }, app.GetParameterSignature("l").Assignments.Select(a => a.DataObject.Value));
+        // the password is stored encrypted and read back in plain text
+        var secret = (PasswordDataObject)app.GetParameterSignature("p").GetAssignedDataObject();
+        Assert.NotEqual("geheim", secret._Value);
+        Assert.Equal("geheim", secret.Value);
         Assert.All(app.ParameterSignatures, p => Assert.Equal(ValidationStatus.ValidationCode.Valid, p.ValidateAssignments().Code));
 
         // A list longer than allowed is refused as a whole.
