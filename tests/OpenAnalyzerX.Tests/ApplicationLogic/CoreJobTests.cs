@@ -20,13 +20,13 @@ public class CoreJobTests : IDisposable
 
     public void Dispose() => _b.Dispose();
 
-    private const string Usings = @"using System; using System.Collections.Generic; using System.Globalization; using System.Text;
+    internal const string Usings = @"using System; using System.Collections.Generic; using System.Globalization; using System.Text;
 using ApplicationLogic.Apps.DataProviders; using ApplicationLogic.DataObjects; using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using ApplicationLogic.DatabaseWrapper.TableUtility; using ApplicationLogic.IOWrapper.Reader; using ApplicationLogic.IOWrapper.Writer;
 ";
 
     // Reads the CSV named by parameter "file" into a new table, result "Table".
-    private const string ImportSource = Usings + @"public partial class Script {
+    internal const string ImportSource = Usings + @"public partial class Script {
   public void Run(ImportDataProvider poHost) {
     string file = poHost.GetParameterData(""file"").Value.ToString();
     Table table = poHost.Database.CreateTable(""imp_"" + Guid.NewGuid().ToString(""N""));
@@ -43,7 +43,7 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
 }";
 
     // Keeps the rows whose column "Amount" is greater than 10.
-    private const string FilterSource = Usings + @"public partial class Script {
+    internal const string FilterSource = Usings + @"public partial class Script {
   public void Run(CalculationDataProvider poHost) {
     var input = (TableReferenceDataObject)poHost.GetParameterData(""table"");
     Table table = poHost.Database.GetTable(input.TableName);
@@ -53,7 +53,7 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
 }";
 
     // Writes the table of parameter "table" to the CSV named by parameter "target".
-    private const string ExportSource = Usings + @"public partial class Script {
+    internal const string ExportSource = Usings + @"public partial class Script {
   public void Run(ExportDataProvider poHost) {
     var input = (TableReferenceDataObject)poHost.GetParameterData(""table"");
     Table table = poHost.Database.GetTable(input.TableName);

@@ -48,43 +48,6 @@ using ApplicationLogic; using ApplicationLogic.Apps.DataProviders; using Applica
 using ApplicationLogic.DatabaseWrapper; using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using ApplicationLogic.DatabaseWrapper.TableUtility; using ApplicationLogic.IOWrapper.Reader; using ApplicationLogic.IOWrapper.Writer;
 ";
 
-    private const string ImportSource = Usings + @"public partial class Script {
-  public void Run(ImportDataProvider poHost) {
-    Table table = poHost.Database.CreateTable(""imp_"" + Guid.NewGuid().ToString(""N""));
-    using (var reader = new CSVReader(poHost.GetParameterData(""file"").Value.ToString(), ';', Encoding.UTF8, true, CultureInfo.InvariantCulture)) {
-      var inserter = table.GetDynamicInserter(true, CultureInfo.InvariantCulture);
-      inserter.SetHeaders(reader.GetColumnHeaders());
-      List<string> record;
-      while ((record = reader.ReadNextRecordString()) != null) { inserter.InsertRecord(record); }
-      inserter.FinishInserting();
-    }
-    poHost.ExecutingApp.CreateResult(""Table"", new TableReferenceDataObject(table.GetName()), null);
-  }
-  public PreviewTable PreLoad(ImportDataProvider poHost) { return null; }
-}";
-
-    private const string FilterSource = Usings + @"public partial class Script {
-  public void Run(CalculationDataProvider poHost) {
-    Table table = poHost.Database.GetTable(((TableReferenceDataObject)poHost.GetParameterData(""table"")).TableName);
-    Table filtered = new FilterByFunction(table, new[] { ""Amount"" }, row => Convert.ToDecimal(row[0]) > 10m).ToTable(""flt_"" + Guid.NewGuid().ToString(""N""));
-    poHost.ExecutingApp.CreateResult(""Filtered"", new TableReferenceDataObject(filtered.GetName()), null);
-  }
-}";
-
-    private const string ExportSource = Usings + @"public partial class Script {
-  public void Run(ExportDataProvider poHost) {
-    Table table = poHost.Database.GetTable(((TableReferenceDataObject)poHost.GetParameterData(""table"")).TableName);
-    var names = table.GetColumnNames();
-    var connector = table.GetColumnConnector(names);
-    connector.StartReading();
-    using (var writer = new CSVWriter(poHost.GetParameterData(""target"").Value.ToString(), "";"", new UTF8Encoding(false), CultureInfo.InvariantCulture)) {
-      writer.WriteHeader(names);
-      for (int i = 0; i < table.GetRowCount(); i++) { writer.WriteRecord(connector.GetRowAt(i)); }
-    }
-    connector.FinishReading();
-  }
-}";
-
     // A table of two rows and a chart over it (labels Name, values Amount).
     private const string ChartSource = Usings + @"public partial class Script {
   public void Run(CalculationDataProvider poHost) {
@@ -110,9 +73,9 @@ using ApplicationLogic.DatabaseWrapper; using ApplicationLogic.DatabaseWrapper.T
     private string SaveCsvProject()
     {
         Project project = _b.NewProject();
-        AppNodeHandler import = AddApp(project, project.RootNode, CreateApp<ImportApp>(project, "Import", ImportSource, parameters: TextParam("file")));
-        AppNodeHandler filter = AddApp(project, import, CreateApp<CalculationApp>(project, "Filter", FilterSource, parameters: new TableReferenceParameterSignature("table", 1)));
-        AppNodeHandler export = AddApp(project, filter, CreateApp<ExportApp>(project, "Export", ExportSource, parameters: new BaseParameterSignature[] { new TableReferenceParameterSignature("table", 1), TextParam("target") }));
+        AppNodeHandler import = AddApp(project, project.RootNode, CreateApp<ImportApp>(project, "Import", CoreJobTests.ImportSource, parameters: TextParam("file")));
+        AppNodeHandler filter = AddApp(project, import, CreateApp<CalculationApp>(project, "Filter", CoreJobTests.FilterSource, parameters: new TableReferenceParameterSignature("table", 1)));
+        AppNodeHandler export = AddApp(project, filter, CreateApp<ExportApp>(project, "Export", CoreJobTests.ExportSource, parameters: new BaseParameterSignature[] { new TableReferenceParameterSignature("table", 1), TextParam("target") }));
         ((TextParameterSignature)import.App.GetParameterSignature("file")).AssignFromString(Path.Combine(_b.Root, "missing.csv"), project);
         filter.App.GetParameterSignature("table").AssignPropertyReference(import.LocalID, "Table", project);
         export.App.GetParameterSignature("table").AssignPropertyReference(filter.LocalID, "Filtered", project);
