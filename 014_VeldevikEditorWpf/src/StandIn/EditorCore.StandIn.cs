@@ -68,123 +68,128 @@ namespace Veldevik.Editor.Wpf
 
         public bool CodeCompletionWindowFocused(out ICodeCompletionWindow window) => throw StandIn.NotAvailable();
 
-        public static readonly DependencyProperty AllowHorizontalEditorSplitProperty = DependencyProperty.Register("AllowHorizontalEditorSplit", typeof(object), typeof(TextEditor));
+        public static readonly DependencyProperty AllowHorizontalEditorSplitProperty = DependencyProperty.Register("AllowHorizontalEditorSplit", typeof(bool), typeof(TextEditor));
 
-        public static readonly DependencyProperty AllowVerticalEditorSplitProperty = DependencyProperty.Register("AllowVerticalEditorSplit", typeof(object), typeof(TextEditor));
+        public static readonly DependencyProperty AllowVerticalEditorSplitProperty = DependencyProperty.Register("AllowVerticalEditorSplit", typeof(bool), typeof(TextEditor));
 
         public virtual void ApplyTheme(IVisualTheme theme = null) => throw StandIn.NotAvailable();
 
-        public virtual dynamic ApplyThemeStyles(params object[] args) => throw StandIn.NotAvailable();
+        public virtual void ApplyThemeStyles() => throw StandIn.NotAvailable();
 
-        public virtual dynamic ClearSymbolReference(params object[] args) => throw StandIn.NotAvailable();
+        public virtual void ClearSymbolReference() => throw StandIn.NotAvailable();
 
-        public virtual dynamic CloseMinimapHint(params object[] args) => throw StandIn.NotAvailable();
+        public virtual void CloseMinimapHint() => throw StandIn.NotAvailable();
 
-        public dynamic CodeActionsOnGutter { get; set; }
-
-
-        public virtual dynamic CompleteCodeActions(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic CompleteCodeFixes(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic Copy(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic CreateBraces(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic CreateGotoLineDialog(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic CreateKeyList(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic CreateLineSeparator(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic CreateLineStyles(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic CreateMacroKeyList(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic CreateOutlining(params object[] args) => throw StandIn.NotAvailable();
-
-        public static readonly DependencyProperty CustomGutterItemsVisibleProperty = DependencyProperty.Register("CustomGutterItemsVisible", typeof(object), typeof(TextEditor));
-
-        public virtual dynamic Cut(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic Delete(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic DisableCodeCompletionTimer(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic DisplayToScreen(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic DoCodeCompletion(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic GetHitTest(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic GetImage(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic GetLinesInHeight(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic InitializeCodeCompletionTimer(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic InsertCodeFix(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic InsertCodeRefactor(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic InsertCodeSnippet(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic InsertTextFromProvider(params object[] args) => throw StandIn.NotAvailable();
-
-        public virtual dynamic Invalidate(params object[] args) => throw StandIn.NotAvailable();
+        public bool CodeActionsOnGutter { get; set; }
 
 
-        public static readonly DependencyProperty LineSpacingProperty = DependencyProperty.Register("LineSpacing", typeof(object), typeof(TextEditor));
+        public virtual void CompleteCodeActions(CodeCompletionArgs args, System.Drawing.Point position, System.Drawing.Point startPosition, System.Drawing.Point endPosition, System.Drawing.Point screenPosition) => throw StandIn.NotAvailable();
+
+        public virtual void CompleteCodeFixes(CodeCompletionArgs args, System.Drawing.Point position, System.Drawing.Point screenPosition) => throw StandIn.NotAvailable();
+
+        public virtual void Copy() => throw StandIn.NotAvailable();
+
+        protected virtual IEditBraceMatching CreateBraces() => throw StandIn.NotAvailable();
+
+        protected virtual IGotoLineDialog CreateGotoLineDialog() => throw StandIn.NotAvailable();
+
+        protected virtual IKeyList CreateKeyList() => throw StandIn.NotAvailable();
+
+        protected virtual ILineSeparator CreateLineSeparator() => throw StandIn.NotAvailable();
+
+        protected virtual IEditLineStyles CreateLineStyles() => throw StandIn.NotAvailable();
+
+        protected virtual IKeyList CreateMacroKeyList() => throw StandIn.NotAvailable();
+
+        protected virtual IOutlining CreateOutlining() => throw StandIn.NotAvailable();
+
+        public static readonly DependencyProperty CustomGutterItemsVisibleProperty = DependencyProperty.Register("CustomGutterItemsVisible", typeof(bool), typeof(TextEditor));
+
+        public virtual void Cut() => throw StandIn.NotAvailable();
+
+        public virtual void Delete() => throw StandIn.NotAvailable();
+
+        protected virtual void DisableCodeCompletionTimer() => throw StandIn.NotAvailable();
+
+        public virtual Point DisplayToScreen(int x, int y) => throw StandIn.NotAvailable();
+
+        protected virtual void DoCodeCompletion(CodeCompletionArgs args) => throw StandIn.NotAvailable();
+
+        protected virtual void DoCodeCompletion(Veldevik.Syntax.ISyntaxParser parser, System.Drawing.Point position, bool needReparse, CodeCompletionArgs args) => throw StandIn.NotAvailable();
+
+        public virtual void GetHitTest(Point point, IHitTestInfo hitTestInfo) => GetHitTest(point.X, point.Y, hitTestInfo);
+
+        public virtual void GetHitTest(double x, double y, IHitTestInfo hitTestInfo) => throw StandIn.NotAvailable();
+
+        public virtual ImageSource GetImage(int index) => throw StandIn.NotAvailable();
+
+        public virtual int GetLinesInHeight(double height) => throw StandIn.NotAvailable();
+
+        protected virtual void InitializeCodeCompletionTimer() => throw StandIn.NotAvailable();
+
+        protected virtual void InsertCodeFix(ICodeActionItem item, bool useIndent) => throw StandIn.NotAvailable();
+
+        protected virtual void InsertCodeRefactor(ICodeActionItem item, bool useIndent) => throw StandIn.NotAvailable();
+
+        protected virtual void InsertCodeSnippet(ICodeSnippet snippet, System.Drawing.Point startPosition, System.Drawing.Point endPosition, bool useIndent) => throw StandIn.NotAvailable();
+
+        protected virtual bool InsertTextFromProvider(ICodeCompletionProvider provider, string text, System.Drawing.Point startPosition, System.Drawing.Point endPosition,
+            int caretOffset, bool useIndent, bool needSmartFormat, bool needSmartIndent, bool useCaretSymbols) => throw StandIn.NotAvailable();
+
+        public virtual void Invalidate() => throw StandIn.NotAvailable();
 
 
-        public dynamic MinimapScale { get; set; }
+        public static readonly DependencyProperty LineSpacingProperty = DependencyProperty.Register("LineSpacing", typeof(double), typeof(TextEditor));
 
-        public virtual dynamic OnBracesChanged(params object[] args) => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnCodeActionImageChanged(params object[] args) => throw StandIn.NotAvailable();
+        public double MinimapScale { get; set; }
 
-        public virtual dynamic OnGotoLineDialogChanged(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnBracesChanged() => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnGutterClick(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnCodeActionImageChanged() => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnGutterDlbClick(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnGotoLineDialogChanged() => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnGutterItemMouseDown(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnGutterClick(object sender, EventArgs e) => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnLineSeparatorChanged(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnGutterDlbClick(object sender, EventArgs e) => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnLineSpaceChanged(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnGutterItemMouseDown(object sender, GutterMouseButtonEventArgs e) => throw StandIn.NotAvailable();
+
+        protected virtual void OnLineSeparatorChanged() => throw StandIn.NotAvailable();
+
+        protected virtual void OnLineSpaceChanged() => throw StandIn.NotAvailable();
 
         protected virtual bool OnNeedCompletion(CodeCompletionArgs e) => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnOutlineChanged(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnOutlineChanged(bool update) => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnSearchDialogChanged(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnSearchDialogChanged() => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnSearchGlobalChanged(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnSearchGlobalChanged() => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnSearchOptionsChanged(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnSearchOptionsChanged() => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnSearchPosChanged(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnSearchPosChanged() => throw StandIn.NotAvailable();
 
-        public virtual dynamic OnStateChanged(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void OnStateChanged(ITextSource source, NotifyState state) => throw StandIn.NotAvailable();
 
-        public virtual dynamic Paste(params object[] args) => throw StandIn.NotAvailable();
+        public virtual void Paste() => throw StandIn.NotAvailable();
 
-        public virtual dynamic Replace(params object[] args) => throw StandIn.NotAvailable();
+        public virtual void Replace() => throw StandIn.NotAvailable();
 
 
-        public virtual dynamic Search(params object[] args) => throw StandIn.NotAvailable();
+        public virtual void Search() => throw StandIn.NotAvailable();
 
-        public virtual dynamic SetImage(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void SetImage(System.Drawing.Image image) => throw StandIn.NotAvailable();
 
-        public virtual dynamic UpdateAllowDrop(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void UpdateAllowDrop() => throw StandIn.NotAvailable();
 
-        public virtual dynamic UpdateCaret(params object[] args) => throw StandIn.NotAvailable();
+        public virtual void UpdateCaret() => throw StandIn.NotAvailable();
 
-        public virtual dynamic UpdateChildSplitEditorProperties(params object[] args) => throw StandIn.NotAvailable();
+        protected virtual void UpdateChildSplitEditorProperties() => throw StandIn.NotAvailable();
 
-        public virtual dynamic UpdateView(params object[] args) => throw StandIn.NotAvailable();
+        public virtual void UpdateView() => throw StandIn.NotAvailable();
 
         private AutoCorrectEventArgs autoCorrectEventArgs;
 
@@ -194,7 +199,7 @@ namespace Veldevik.Editor.Wpf
 
         private CodeCompletionBox codeCompletionBox;
 
-        private dynamic codeCompletionButton;
+        private CodeCompletionButton codeCompletionButton;
 
         private Action codeCompletionEnd;
 
@@ -216,7 +221,7 @@ namespace Veldevik.Editor.Wpf
 
         private IGotoLineDialog gotoLineDialog;
 
-        private dynamic gutterImages;
+        private IList<ImageSource> gutterImages;
 
         private string gutterImagesResourceNameSuffix;
 
@@ -234,7 +239,7 @@ namespace Veldevik.Editor.Wpf
 
         private ILineSeparator lineSeparator;
 
-        private dynamic lineSpace;
+        private int lineSpace;
 
         private IEditLineStyles lineStyles;
 
@@ -254,9 +259,9 @@ namespace Veldevik.Editor.Wpf
 
         private IMinimap minimap;
 
-        private dynamic mouseBookMark;
+        private IBookMark mouseBookMark;
 
-        private dynamic mouseError;
+        private Veldevik.Syntax.ISyntaxError mouseError;
 
         private bool needStartDrag;
 
@@ -302,7 +307,7 @@ namespace Veldevik.Editor.Wpf
 
         public TextEditorView TextView { get; }
 
-        public dynamic Lexer { get; set; }
+        public Veldevik.Syntax.Lexer.ILexer Lexer { get; set; }
 
         private void TextEditor_PreviewDragEnter(object sender, DragEventArgs e) => throw StandIn.NotAvailable();
 
@@ -325,27 +330,47 @@ namespace Veldevik.Editor.Wpf
             PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
 
-        public dynamic ClientHeight { get; set; }
+        public double ClientHeight { get; }
 
-        public dynamic GutterWidth { get; set; }
+        public double GutterWidth { get; }
 
-        public dynamic LineNumbersBackBrush { get; set; }
+        public double LineModificatorWidth { get; set; }
 
-        public dynamic LineNumbersBrush { get; set; }
+        public Thickness LineModificatorPadding { get; set; }
 
-        public dynamic LineNumbersHorizontalAlignment { get; set; }
+        public double LineNumbersRightMargin { get; set; }
 
-        public dynamic LineNumbersLeftMargin { get; set; }
+        public MinimapOptions MinimapOptions { get; set; }
 
-        public dynamic LinesInHeight { get; set; }
+        public bool MinimapVisible { get; set; }
 
-        public dynamic LinesOnGutter { get; set; }
+        public Color MinimapBackColor { get; set; }
 
-        public dynamic MinimapWidth { get; set; }
+        public Color MinimapBorderColor { get; set; }
 
-        public dynamic ReadonlyBackColor { get; set; }
+        public Color MinimapCurrentFrameColor { get; set; }
 
-        public dynamic ScreenToDisplay(params object[] args) => throw StandIn.NotAvailable();
+        public Color MinimapCurrentFrameBorderColor { get; set; }
+
+        public Color MinimapDragBorderColor { get; set; }
+
+        public Brush LineNumbersBackBrush { get; set; }
+
+        public Brush LineNumbersBrush { get; set; }
+
+        public TextAlignment LineNumbersHorizontalAlignment { get; set; }
+
+        public double LineNumbersLeftMargin { get; set; }
+
+        public int LinesInHeight { get; }
+
+        public bool LinesOnGutter { get; set; }
+
+        public double MinimapWidth { get; set; }
+
+        public Color ReadonlyBackColor { get; set; }
+
+        public System.Drawing.Point ScreenToDisplay(double x, double y) => throw StandIn.NotAvailable();
     }
 
     public class TextEditorView : FrameworkElement
@@ -354,25 +379,47 @@ namespace Veldevik.Editor.Wpf
 
         public void ArrangeMinimapLayer(IEnumerable<Visual> visuals) => throw StandIn.NotAvailable();
 
-        public dynamic CodeActionLayer { get; set; }
+        public Layer CodeActionLayer { get; }
 
         public double DefaultLineHeight { get; set; }
 
-        public dynamic Editor { get; set; }
+        public TextEditor Editor { get; }
 
-        public dynamic GutterLayer { get; set; }
+        public GutterLayer GutterLayer { get; }
 
         public MinimapDragLayer MinimapDragLayer { get; set; }
 
         public MinimapLayer MinimapLayer { get; set; }
 
-        public dynamic OnGutterPropertiesChanged(params object[] args) => throw StandIn.NotAvailable();
+        public void OnGutterPropertiesChanged() => throw StandIn.NotAvailable();
 
-        public dynamic OnMinimapPropertiesChanged(params object[] args) => throw StandIn.NotAvailable();
+        public void OnMinimapPropertiesChanged() => throw StandIn.NotAvailable();
 
         public double VerticalOffset { get; set; }
 
         public double WideSpaceWidth { get; set; }
+    }
+
+    public class GutterLayer : Layer
+    {
+        public GutterLayer(TextEditorView view)
+            : base(view)
+        {
+        }
+
+        public GutterVisualItem TryGetVisualItemAtPoint(Point point) => throw StandIn.NotAvailable();
+    }
+
+    public class GutterVisualItem : DrawingVisual
+    {
+        public Rect ItemRect { get; set; }
+    }
+
+    public class CodeCompletionButton : ICodeCompletionButton
+    {
+        public CompletionButton CompletionButton { get; }
+
+        public void Close(bool accepted) => throw StandIn.NotAvailable();
     }
 
     public class TextEditorContentArea : FrameworkElement
@@ -400,12 +447,12 @@ namespace Veldevik.Editor.Wpf
         {
         }
 
-        public dynamic Height { get; set; }
+        public double Height { get; set; }
     }
 
     public class MinimapVisualItem : DrawingVisual
     {
-        public dynamic Index { get; set; }
+        public int Index { get; set; }
     }
 
     public class CodeCompletionBox : ContentControl
@@ -430,24 +477,24 @@ namespace Veldevik.Editor.Wpf
         {
         }
 
-        public dynamic Close(params object[] args) => throw StandIn.NotAvailable();
+        public void Close(bool accepted) => throw StandIn.NotAvailable();
 
-        public dynamic PositionChanged(params object[] args) => throw StandIn.NotAvailable();
+        public void PositionChanged(int x, int y, int deltaX, int deltaY) => throw StandIn.NotAvailable();
 
-        public dynamic Visible { get; set; }
+        public bool Visible { get; }
 
-        public dynamic PopupAt(params object[] args) => throw StandIn.NotAvailable();
+        public void PopupAt(Point position) => throw StandIn.NotAvailable();
     }
 
     public class CodeCompletionListBox : ListBox
     {
         public TextEditor Editor { get; set; }
 
-        public dynamic FocusMode { get; set; }
+        public ItemFocusMode FocusMode { get; set; }
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 
-        public dynamic Provider { get; set; }
+        public ICodeCompletionProvider Provider { get; set; }
 
         public ScrollViewer ScrollViewer { get; set; }
 
@@ -476,14 +523,14 @@ namespace Veldevik.Editor.Wpf
 
         public virtual CodeCompletionHintControl InnerControl { get; }
 
-        public dynamic PositionChanged(params object[] args) => throw StandIn.NotAvailable();
+        public void PositionChanged(int x, int y, int deltaX, int deltaY) => throw StandIn.NotAvailable();
 
-        public dynamic Close(params object[] args) => throw StandIn.NotAvailable();
+        public void Close(bool accepted) => throw StandIn.NotAvailable();
 
-        public dynamic PopupAt(params object[] args) => throw StandIn.NotAvailable();
+        public void PopupAt(Point position) => throw StandIn.NotAvailable();
 
-        public dynamic Provider { get; set; }
+        public ICodeCompletionProvider Provider { get; set; }
 
-        public dynamic SelectedIndex { get; set; }
+        public int SelectedIndex { get; set; }
     }
 }

@@ -23,8 +23,6 @@ namespace Veldevik.Syntax
 
         ISyntaxTree SyntaxTree { get; }
 
-        LexScheme Scheme { get; }
-
         ICodeCompletionRepository CompletionRepository { get; }
 
         void Prepare(string fileName, IStringList lines, ISyntaxTree syntaxTree, bool useThread, PrepareReason reason = PrepareReason.Prepare);
@@ -447,6 +445,7 @@ namespace Veldevik.Syntax.Lexer
     /// <summary>Added for the WPF editor (010 ScriptCodeEdit): what an editor's Lexer property holds.</summary>
     public interface ILexer
     {
+        LexScheme Scheme { get; }
     }
 
     public interface ILexStyle

@@ -110,7 +110,12 @@ namespace Veldevik.Common.Wpf
 
         public static ImageSource SystemDrawingBitmapToWpf(System.Drawing.Image image) => FromSystemDrawingImage(image);
 
-        public static dynamic FromSystemDrawingIcon(params object[] args) => throw StandIn.NotAvailable();
+        public static ImageSource FromSystemDrawingIcon(System.Drawing.Icon icon, int width, int height)
+        {
+            using var sized = new System.Drawing.Icon(icon, width, height);
+            using var bitmap = sized.ToBitmap();
+            return FromSystemDrawingImage(bitmap);
+        }
     }
 
     public static class ScaledImageLoader
@@ -137,6 +142,11 @@ namespace Veldevik.Common.Wpf
                 rect.Inflate(size, size);
             return rect;
         }
+    }
+
+    public static class ThicknessExtensions
+    {
+        public static double Horizontal(this Thickness thickness) => thickness.Left + thickness.Right;
     }
 
     public static class KeyboardUtility

@@ -72,9 +72,9 @@ namespace Veldevik.Editor.Wpf
         public const string DefaultAutoCorrectDelimiters = " \t.,;:()[]{}";
         public const string DefaultCodeCompletionChars = ".";
         public const SearchOptions DefaultSearchOptions = SearchOptions.None;
-        public static readonly MinimapOptions DefaultMinimapOptions = new MinimapOptions();
+        public const MinimapOptions DefaultMinimapOptions = MinimapOptions.None;
 
-        public static bool IsEmptyColor(System.Drawing.Color color) => color.IsEmpty;
+        public static bool IsEmptyColor(System.Windows.Media.Color color) => color.A == 0 && color.R == 0 && color.G == 0 && color.B == 0;
     }
 }
 

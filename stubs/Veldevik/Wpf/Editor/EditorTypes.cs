@@ -80,16 +80,16 @@ namespace Veldevik.Editor.Wpf
 
     public class HitTestInfo : IHitTestInfo
     {
-        public dynamic GutterImage { get; set; }
+        public int GutterImage { get; set; }
 
-        public dynamic HitTest { get; set; }
+        public HitTest HitTest { get; set; }
 
-        public dynamic OutlineIndex { get; set; }
+        public int OutlineIndex { get; set; }
     }
 
     public class SearchDialog : ISearchDialog
     {
-        public static dynamic Done(params object[] args) => throw StandIn.NotAvailable();
+        public static void Done(ISearch search) => throw StandIn.NotAvailable();
     }
 
     public class PopupPanelSearchDialog : ISearchDialog
@@ -108,13 +108,23 @@ namespace Veldevik.Editor.Wpf
 
     public interface IStringItem
     {
-        dynamic State { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        StringState State { get => throw StandIn.NotAvailable(); }
 
-        dynamic String { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        string String { get => throw StandIn.NotAvailable(); }
     }
 
     public interface IBookMark
     {
+        string Url { get => throw StandIn.NotAvailable(); }
+    }
+
+    public interface IBookMarks
+    {
+        IBookMark FindBookMark(int imageIndex, int line) => throw StandIn.NotAvailable();
+
+        void OnClick(IBookMark bookMark) => throw StandIn.NotAvailable();
+
+        void OnDoubleClick(IBookMark bookMark) => throw StandIn.NotAvailable();
     }
 
     public interface ICategorizedCodeCompletionProvider : Veldevik.Syntax.CodeCompletion.ICodeCompletionProvider
@@ -130,46 +140,49 @@ namespace Veldevik.Editor.Wpf
 
     public interface ISearch
     {
-        dynamic CanFindNextSelected(params object[] args) => throw StandIn.NotAvailable();
+        bool CanFindNextSelected() => throw StandIn.NotAvailable();
 
-        dynamic CanFindPreviousSelected(params object[] args) => throw StandIn.NotAvailable();
+        bool CanFindPreviousSelected() => throw StandIn.NotAvailable();
 
         bool CanSearchSelection(out string selectedText) => throw StandIn.NotAvailable();
 
-        dynamic CycledSearch(params object[] args) => throw StandIn.NotAvailable();
+        bool CycledSearch(string text, SearchOptions options, System.Text.RegularExpressions.Regex expression, bool silent) => throw StandIn.NotAvailable();
 
+        void FinishIncrementalSearch() => throw StandIn.NotAvailable();
 
-        dynamic FinishIncrementalSearch(params object[] args) => throw StandIn.NotAvailable();
+        string GetTextToSearchAtCursor() => throw StandIn.NotAvailable();
 
-        dynamic GetTextToSearchAtCursor(params object[] args) => throw StandIn.NotAvailable();
+        IGotoLineDialog GotoLineDialog { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic GotoLineDialog { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool InIncrementalSearch { get => throw StandIn.NotAvailable(); }
 
-        dynamic InIncrementalSearch { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool IncrementalSearch(string key, bool deleteLast) => throw StandIn.NotAvailable();
 
-        dynamic IncrementalSearch(params object[] args) => throw StandIn.NotAvailable();
+        string IncrementalSearchString { get => throw StandIn.NotAvailable(); }
 
-        dynamic IncrementalSearchString { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        int MarkAll(string text, SearchOptions options, System.Text.RegularExpressions.Regex expression, bool clearPrevious) => throw StandIn.NotAvailable();
 
-        dynamic MarkAll(params object[] args) => throw StandIn.NotAvailable();
+        bool ReplaceCurrent(string replaceWith, SearchOptions options, System.Text.RegularExpressions.Match match) => throw StandIn.NotAvailable();
 
+        ISearchDialog SearchDialog { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
+        int SearchLen { get => throw StandIn.NotAvailable(); }
 
-        dynamic ReplaceCurrent(params object[] args) => throw StandIn.NotAvailable();
+        SearchOptions SearchOptions { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic SearchDialog { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        System.Drawing.Point SearchPos { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic SearchLen { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        void StartIncrementalSearch() => throw StandIn.NotAvailable();
 
-        dynamic SearchOptions { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
-
-        dynamic SearchPos { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
-
-        dynamic StartIncrementalSearch(params object[] args) => throw StandIn.NotAvailable();
+        void StartIncrementalSearch(bool backwardSearch) => throw StandIn.NotAvailable();
 
         bool Find(string text, SearchOptions options, System.Text.RegularExpressions.Regex expression, ref System.Drawing.Point position, out int len, out System.Text.RegularExpressions.Match match, bool reverse) => throw StandIn.NotAvailable();
 
-        dynamic Find(params object[] args) => throw StandIn.NotAvailable();
+        bool Find(string text, SearchOptions options, System.Text.RegularExpressions.Regex expression) => throw StandIn.NotAvailable();
+
+        bool Find(string text, SearchOptions options, System.Text.RegularExpressions.Regex expression, bool firstSearch, bool silent) => throw StandIn.NotAvailable();
+
+        bool Find(string text, SearchOptions options, System.Text.RegularExpressions.Regex expression, IList<Veldevik.Common.IRange> ranges) => throw StandIn.NotAvailable();
 
         bool Replace(string text, string replaceWith) => throw StandIn.NotAvailable();
 
@@ -192,193 +205,190 @@ namespace Veldevik.Editor.Wpf
 
     public interface ITextSource
     {
-        dynamic ActiveEdit { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        INotifier ActiveEdit { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic AddNotifier(params object[] args) => throw StandIn.NotAvailable();
+        void AddNotifier(INotifier notifier) => throw StandIn.NotAvailable();
 
-        dynamic BeginUpdate(params object[] args) => throw StandIn.NotAvailable();
+        int BeginUpdate() => throw StandIn.NotAvailable();
 
-        dynamic BookMarks { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        int BeginUpdate(UpdateReason reason) => throw StandIn.NotAvailable();
 
-        dynamic CanRedo(params object[] args) => throw StandIn.NotAvailable();
+        IBookMarks BookMarks { get => throw StandIn.NotAvailable(); }
 
-        dynamic CanUndo(params object[] args) => throw StandIn.NotAvailable();
+        bool CanRedo() => throw StandIn.NotAvailable();
 
-        dynamic Edits { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool CanUndo() => throw StandIn.NotAvailable();
 
-        dynamic EndUpdate(params object[] args) => throw StandIn.NotAvailable();
+        IList<INotifier> Edits { get => throw StandIn.NotAvailable(); }
+
+        int EndUpdate() => throw StandIn.NotAvailable();
 
         string FileName { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic HighlightMatchingBlocks { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool HighlightMatchingBlocks { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic HighlightReferences { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool HighlightReferences { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic LineIsReadonly(params object[] args) => throw StandIn.NotAvailable();
+        bool LineIsReadonly(int line) => throw StandIn.NotAvailable();
 
-        dynamic Lines { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        ITextStrings Lines { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic NeedCodeCompletion(params object[] args) => throw StandIn.NotAvailable();
+        bool NeedCodeCompletion() => throw StandIn.NotAvailable();
 
-        dynamic NeedOutlineText(params object[] args) => throw StandIn.NotAvailable();
+        bool NeedOutlineText() => throw StandIn.NotAvailable();
 
-        dynamic ReadOnly { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool ReadOnly { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic RemoveNotifier(params object[] args) => throw StandIn.NotAvailable();
+        void RemoveNotifier(INotifier notifier) => throw StandIn.NotAvailable();
 
-        dynamic SingleLineMode { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool SingleLineMode { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic State { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        NotifyState State { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic SymbolReference { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        Veldevik.Common.IRange SymbolReference { get => throw StandIn.NotAvailable(); }
 
-        dynamic LoadFile(params object[] args) => throw StandIn.NotAvailable();
+        void LoadFile(string fileName) => throw StandIn.NotAvailable();
 
-        dynamic Modified { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool Modified { get => throw StandIn.NotAvailable(); }
 
-        dynamic Overwrite { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool Overwrite { get => throw StandIn.NotAvailable(); }
 
-        dynamic Redo(params object[] args) => throw StandIn.NotAvailable();
+        void Redo() => throw StandIn.NotAvailable();
 
-        dynamic SaveFile(params object[] args) => throw StandIn.NotAvailable();
+        void SaveFile(string fileName) => throw StandIn.NotAvailable();
 
-        dynamic Undo(params object[] args) => throw StandIn.NotAvailable();
+        void Undo(bool joinUndo) => throw StandIn.NotAvailable();
 
         ILineStyles LineStyles { get => throw StandIn.NotAvailable(); }
     }
 
     public interface ITextStrings : Veldevik.Common.IStringList
     {
-        dynamic Add(params object[] args) => throw StandIn.NotAvailable();
+        int BeginUpdate() => throw StandIn.NotAvailable();
 
-        dynamic BeginUpdate(params object[] args) => throw StandIn.NotAvailable();
+        void Changed(int first, int last) => throw StandIn.NotAvailable();
 
-        dynamic Changed(params object[] args) => throw StandIn.NotAvailable();
+        int EndUpdate() => throw StandIn.NotAvailable();
 
-        dynamic Clear(params object[] args) => throw StandIn.NotAvailable();
+        IStringItem GetItem(int index) => throw StandIn.NotAvailable();
 
-        dynamic Count { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        string LineTerminator { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic EndUpdate(params object[] args) => throw StandIn.NotAvailable();
-
-
-        dynamic GetItem(params object[] args) => throw StandIn.NotAvailable();
-
-        dynamic LineTerminator { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
-
-        dynamic LoadFile(params object[] args) => throw StandIn.NotAvailable();
+        void LoadFile(string fileName) => throw StandIn.NotAvailable();
 
         bool Find(string text, SearchOptions options, System.Text.RegularExpressions.Regex expression, ref System.Drawing.Point position, out int len, out System.Text.RegularExpressions.Match match, bool reverse) => throw StandIn.NotAvailable();
 
-        dynamic UseSpaces { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool UseSpaces { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
     }
 
     public interface IDisplayStrings
     {
-        dynamic AllowHiddenLines { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool AllowHiddenLines { get => throw StandIn.NotAvailable(); }
 
-        dynamic BlockDeleting(params object[] args) => throw StandIn.NotAvailable();
+        void BlockDeleting(System.Drawing.Rectangle rect) => throw StandIn.NotAvailable();
 
-        dynamic Count { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        int Count { get => throw StandIn.NotAvailable(); }
 
-        dynamic DisableUpdate(params object[] args) => throw StandIn.NotAvailable();
+        int DisableUpdate() => throw StandIn.NotAvailable();
 
-        dynamic DisplayCount { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        int DisplayCount { get => throw StandIn.NotAvailable(); }
 
-        dynamic DisplayPointToPoint(params object[] args) => throw StandIn.NotAvailable();
+        System.Drawing.Point DisplayPointToPoint(System.Drawing.Point point) => throw StandIn.NotAvailable();
 
-        dynamic EnableUpdate(params object[] args) => throw StandIn.NotAvailable();
+        System.Drawing.Point DisplayPointToPoint(int x, int y) => throw StandIn.NotAvailable();
 
-        dynamic LineEnd { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        int EnableUpdate() => throw StandIn.NotAvailable();
 
-        dynamic Lines { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool LineEnd { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic PointToDisplayPoint(params object[] args) => throw StandIn.NotAvailable();
+        ITextStrings Lines { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic PositionChanged(params object[] args) => throw StandIn.NotAvailable();
+        System.Drawing.Point PointToDisplayPoint(int x, int y, bool lineEnd) => throw StandIn.NotAvailable();
+
+        void PositionChanged(UpdateReason reason, int x, int y, int deltaX, int deltaY) => throw StandIn.NotAvailable();
     }
 
     public interface ISelection
     {
-        dynamic ApplyTextChanges(params object[] args) => throw StandIn.NotAvailable();
+        void ApplyTextChanges(IEnumerable<object> operations, bool select) => throw StandIn.NotAvailable();
 
-        dynamic BeginUpdate(params object[] args) => throw StandIn.NotAvailable();
+        int BeginUpdate() => throw StandIn.NotAvailable();
 
-        dynamic CanCopy(params object[] args) => throw StandIn.NotAvailable();
+        bool CanCopy() => throw StandIn.NotAvailable();
 
-        dynamic CanCut(params object[] args) => throw StandIn.NotAvailable();
+        bool CanCut() => throw StandIn.NotAvailable();
 
-        dynamic CanDelete(params object[] args) => throw StandIn.NotAvailable();
+        bool CanDelete() => throw StandIn.NotAvailable();
 
-        dynamic CanPaste(params object[] args) => throw StandIn.NotAvailable();
+        bool CanPaste() => throw StandIn.NotAvailable();
 
-        dynamic Clear(params object[] args) => throw StandIn.NotAvailable();
+        void Clear() => throw StandIn.NotAvailable();
 
-        dynamic EndSelection(params object[] args) => throw StandIn.NotAvailable();
+        void EndSelection() => throw StandIn.NotAvailable();
 
-        dynamic EndUpdate(params object[] args) => throw StandIn.NotAvailable();
+        int EndUpdate() => throw StandIn.NotAvailable();
 
-        dynamic IsEmpty { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool IsEmpty { get => throw StandIn.NotAvailable(); }
 
-        dynamic IsPosInSelection(params object[] args) => throw StandIn.NotAvailable();
+        bool IsPosInSelection(System.Drawing.Point position) => throw StandIn.NotAvailable();
 
-        dynamic IsValidSelectionPoint(params object[] args) => throw StandIn.NotAvailable();
+        bool IsValidSelectionPoint(System.Drawing.Point position) => throw StandIn.NotAvailable();
 
-        dynamic Modified(params object[] args) => throw StandIn.NotAvailable();
+        void Modified() => throw StandIn.NotAvailable();
 
-        dynamic OnSelect(params object[] args) => throw StandIn.NotAvailable();
+        void OnSelect(object sender, EventArgs e) => throw StandIn.NotAvailable();
 
-        dynamic Options { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        SelectionOptions Options { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic PositionChanged(params object[] args) => throw StandIn.NotAvailable();
+        void PositionChanged(int x, int y, int deltaX, int deltaY) => throw StandIn.NotAvailable();
 
-        dynamic SelectLine(params object[] args) => throw StandIn.NotAvailable();
+        void SelectLine() => throw StandIn.NotAvailable();
 
-        dynamic SelectLineOnTrippleClick(params object[] args) => throw StandIn.NotAvailable();
+        void SelectLineOnTrippleClick() => throw StandIn.NotAvailable();
 
-        dynamic SelectWord(params object[] args) => throw StandIn.NotAvailable();
+        void SelectWord() => throw StandIn.NotAvailable();
 
-        dynamic SelectedText { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        string SelectedText { get => throw StandIn.NotAvailable(); }
 
         event EventHandler SelectionChanged { add { } remove { } }
 
-        dynamic SelectionState { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        SelectionState SelectionState { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic StartSelection(params object[] args) => throw StandIn.NotAvailable();
+        void StartSelection() => throw StandIn.NotAvailable();
 
-        dynamic UpdateSelRange(params object[] args) => throw StandIn.NotAvailable();
+        void UpdateSelRange(System.Drawing.Point start, System.Drawing.Point end) => throw StandIn.NotAvailable();
 
-        dynamic UpdateSelStart(params object[] args) => throw StandIn.NotAvailable();
+        void UpdateSelStart(bool extend) => throw StandIn.NotAvailable();
 
-        dynamic SelectAll(params object[] args) => throw StandIn.NotAvailable();
+        void SelectAll() => throw StandIn.NotAvailable();
 
         int SelectionLength { get => throw StandIn.NotAvailable(); }
     }
 
     public interface IScrolling
     {
-        dynamic HorizontalScroll { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        event EventHandler HorizontalScroll { add { } remove { } }
 
-        dynamic UpdateScroll(params object[] args) => throw StandIn.NotAvailable();
+        void UpdateScroll() => throw StandIn.NotAvailable();
 
-        dynamic VerticalScroll { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        event EventHandler VerticalScroll { add { } remove { } }
 
-        dynamic WindowOriginY { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        double WindowOriginY { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
         ScrollBarAnnotations Annotations { get => throw StandIn.NotAvailable(); }
     }
 
     public interface IOutlining
     {
-        dynamic AllowOutlining { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool AllowOutlining { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
 
-        dynamic Collapse(params object[] args) => throw StandIn.NotAvailable();
+        void Collapse(int index) => throw StandIn.NotAvailable();
 
-        dynamic Expand(params object[] args) => throw StandIn.NotAvailable();
+        void Expand(int index) => throw StandIn.NotAvailable();
 
-        dynamic IsExpanded(params object[] args) => throw StandIn.NotAvailable();
+        bool IsExpanded(int index) => throw StandIn.NotAvailable();
 
-        dynamic UnOutline(params object[] args) => throw StandIn.NotAvailable();
+        void UnOutline() => throw StandIn.NotAvailable();
     }
 
     public interface ISyntaxPaint
@@ -414,12 +424,11 @@ namespace Veldevik.Editor.Wpf
 
     public interface IEditHyperText
     {
-        dynamic HyperText { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        event HyperTextEvent HyperText { add { } remove { } }
 
+        event UrlJumpEvent JumpToUrl { add { } remove { } }
 
-        dynamic JumpToUrl { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
-
-        dynamic UrlJump(params object[] args) => throw StandIn.NotAvailable();
+        void UrlJump(string url) => throw StandIn.NotAvailable();
 
         bool IsUrlAtPoint(double x, double y, out string url) => throw StandIn.NotAvailable();
 
@@ -432,42 +441,49 @@ namespace Veldevik.Editor.Wpf
 
     public interface IPrintingWpf
     {
-        dynamic ExecutePrintPreviewDialog(params object[] args) => throw StandIn.NotAvailable();
+        void ExecutePrintPreviewDialog(DependencyObject owner) => throw StandIn.NotAvailable();
 
-        dynamic Print(params object[] args) => throw StandIn.NotAvailable();
+        void Print() => throw StandIn.NotAvailable();
     }
 
     public interface IMinimap
     {
-        dynamic AllowDrag { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool AllowDrag { get; set; }
 
-        dynamic CancelDragging(params object[] args) => throw StandIn.NotAvailable();
+        void CancelDragging();
 
-        dynamic CancelScrolling(params object[] args) => throw StandIn.NotAvailable();
+        void CancelScrolling();
 
-        dynamic ContainsBorder(params object[] args) => throw StandIn.NotAvailable();
+        bool ContainsBorder(double x, double y);
 
-        dynamic IsDragging { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        System.Drawing.Point GetDisplayPoint(int y);
 
-        dynamic IsScrolling { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool IsDragging { get; set; }
 
-        dynamic OnClick(params object[] args) => throw StandIn.NotAvailable();
+        bool IsScrolling { get; set; }
+
+        void OnClick(System.Drawing.Point pos);
     }
 
     public interface IHitTestInfo
     {
-        dynamic HitTest { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        HitTest HitTest { get; set; }
+    }
+
+    public interface ISearchSettings
+    {
+        SearchOptions SearchOptions { get; set; }
     }
 
     public interface ISearchDialog
     {
-        dynamic Close(params object[] args) => throw StandIn.NotAvailable();
+        void Close() => throw StandIn.NotAvailable();
 
-        dynamic IsFocused { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool IsFocused { get => throw StandIn.NotAvailable(); }
 
-        dynamic SearchSettings { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        ISearchSettings SearchSettings { get => throw StandIn.NotAvailable(); }
 
-        dynamic Visible { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        bool Visible { get => throw StandIn.NotAvailable(); }
     }
 
     public interface IGotoLineDialog
@@ -498,7 +514,7 @@ namespace Veldevik.Editor.Wpf
 
     public interface ICodeCompletionButton
     {
-        dynamic Close(params object[] args) => throw StandIn.NotAvailable();
+        void Close(bool accepted) => throw StandIn.NotAvailable();
     }
 
     public interface ICompletionButton
@@ -523,11 +539,12 @@ namespace Veldevik.Editor.Wpf
         None,
     }
 
+    [Flags]
     public enum NotifyState
     {
-        None,
-        CountChanged,
-        FirstSearchChanged,
+        None = 0,
+        CountChanged = 1,
+        FirstSearchChanged = 2,
     }
 
     public enum UpdateReason
@@ -551,29 +568,32 @@ namespace Veldevik.Editor.Wpf
         SilentSearch = 128,
     }
 
-    public class CodeCompletionOptions
+    [Flags]
+    public enum CodeCompletionOptions
     {
-        public dynamic HasFlag(params object[] args) => throw StandIn.NotAvailable();
-
-        public static dynamic IgnoreChars { get; set; }
-
-        public static dynamic KeyPressInterval { get; set; }
+        None = 0,
+        KeyPressInterval = 1,
+        IgnoreChars = 2,
     }
 
-    public class MinimapOptions
+    [Flags]
+    public enum MinimapOptions
     {
-        public static dynamic DrawBorder { get; set; }
-
-        public static dynamic DrawCurrentFrame { get; set; }
-
-        public static dynamic DrawCurrentFrameOnMouseHover { get; set; }
+        None = 0,
+        DrawBorder = 1,
+        DrawCurrentFrame = 2,
+        DrawCurrentFrameOnMouseHover = 4,
     }
 
     public class CodeCompletionImageCache
     {
-        public dynamic Clear(params object[] args) => throw StandIn.NotAvailable();
+        public void Clear() => throw StandIn.NotAvailable();
 
-        public dynamic GetImage(params object[] args) => throw StandIn.NotAvailable();
+        public ImageSource GetImage(Veldevik.Common.AlphaImageList images, int index) => throw StandIn.NotAvailable();
+
+        public ImageSource GetImage(System.Windows.Forms.ImageList images, int index) => throw StandIn.NotAvailable();
+
+        public ImageSource GetImage(System.Drawing.Image image) => throw StandIn.NotAvailable();
     }
 
     public class TextFragmentData
@@ -588,13 +608,13 @@ namespace Veldevik.Editor.Wpf
 
     public class NotifyEventArgs : EventArgs
     {
-        public dynamic FirstChanged { get; set; }
+        public int FirstChanged { get; set; }
 
-        public dynamic LastChanged { get; set; }
+        public int LastChanged { get; set; }
 
-        public dynamic State { get; set; }
+        public NotifyState State { get; set; }
 
-        public dynamic Update { get; set; }
+        public bool Update { get; set; }
     }
 
     public class AutoCorrectEventArgs : EventArgs
@@ -619,48 +639,55 @@ namespace Veldevik.Editor.Wpf
 
     public class InitSearchEventArgs : EventArgs
     {
-        public InitSearchEventArgs(params object[] args)
+        public InitSearchEventArgs(ISearch search, IList<string> searchList, SearchOptions options, string filter)
         {
+            Search = search;
         }
 
-        public dynamic Search { get; set; }
+        public ISearch Search { get; set; }
     }
 
     public class GetSearchEventArgs : EventArgs
     {
-        public GetSearchEventArgs(params object[] args)
+        public GetSearchEventArgs(string fileName)
         {
         }
 
-        public dynamic Search { get; set; }
+        public ISearch Search { get; set; }
     }
 
     public class TextFoundEventArgs : EventArgs
     {
-        public TextFoundEventArgs(params object[] args)
+        public TextFoundEventArgs(ISearch search)
+        {
+            Search = search;
+        }
+
+        public TextFoundEventArgs(string fileName, string text, SearchOptions options, System.Text.RegularExpressions.Regex expression,
+            System.Text.RegularExpressions.Match match, System.Drawing.Point position, int len, bool multiLine)
         {
         }
 
-        public dynamic Search { get; set; }
+        public ISearch Search { get; set; }
     }
 
     public class SearchChangedEventArgs : EventArgs
     {
-        public SearchChangedEventArgs(params object[] args)
+        public SearchChangedEventArgs(ISearch oldSearch, ISearch newSearch)
         {
         }
     }
 
     public class SearchResultsEventArgs : EventArgs
     {
-        public SearchResultsEventArgs(params object[] args)
+        public SearchResultsEventArgs(IList<Veldevik.Common.IFileRange> ranges)
         {
         }
     }
 
     public class GutterMouseButtonEventArgs : EventArgs
     {
-        public GutterMouseButtonEventArgs(params object[] args)
+        public GutterMouseButtonEventArgs(System.Windows.Input.MouseButtonEventArgs mouseArgs, int line, Rect itemRect, Point position)
         {
         }
     }
@@ -671,12 +698,12 @@ namespace Veldevik.Editor.Wpf
         {
         }
 
-        public dynamic ItemRequired { get; set; }
+        public bool ItemRequired { get; set; }
     }
 
     public class RenderCustomGutterItemEventArgs : EventArgs
     {
-        public RenderCustomGutterItemEventArgs(params object[] args)
+        public RenderCustomGutterItemEventArgs(int line, DrawingContext drawingContext, Rect itemBounds)
         {
         }
     }
@@ -712,6 +739,13 @@ namespace Veldevik.Syntax
 {
     public class XmlParser : Veldevik.Syntax.Lexer.ILexer
     {
+        public Veldevik.Syntax.Lexer.LexScheme Scheme => throw StandIn.NotAvailable();
+    }
+
+    public static class LexSchemeExtensions
+    {
+        /// <summary>Whether the lexer style with this index marks plain text (no code completion on it).</summary>
+        public static bool IsPlainText(this Veldevik.Syntax.Lexer.LexScheme scheme, byte style) => throw StandIn.NotAvailable();
     }
 }
 
@@ -723,9 +757,9 @@ namespace Veldevik.Syntax.CodeCompletion
 
     public interface ICodeCompletionProviderNamedItem : ICodeCompletionProviderItem
     {
-        dynamic ChildItems { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        IList<ICodeCompletionProviderItem> ChildItems { get => throw StandIn.NotAvailable(); }
 
-        dynamic Description { get => throw StandIn.NotAvailable(); set => throw StandIn.NotAvailable(); }
+        string Description { get => throw StandIn.NotAvailable(); }
     }
 
     public interface ICodeSnippets
@@ -736,12 +770,12 @@ namespace Veldevik.Syntax.CodeCompletion
     {
     }
 
-    public class CompletionListItemComparer : IComparer<object>
+    public class CompletionListItemComparer : IComparer<string>
     {
         public CompletionListItemComparer(string filter)
         {
         }
 
-        public int Compare(object x, object y) => throw StandIn.NotAvailable();
+        public int Compare(string x, string y) => throw StandIn.NotAvailable();
     }
 }

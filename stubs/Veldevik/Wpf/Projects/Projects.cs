@@ -7,34 +7,41 @@ namespace Veldevik.Common.Projects
 {
     public class Project
     {
-        public dynamic DefaultExtension { get; set; }
+        public string DefaultExtension { get; set; }
 
-        public dynamic Files { get; set; }
+        public IList<string> Files { get; } = new List<string>();
 
-        public dynamic IsModified { get; set; }
+        public bool IsModified { get; set; }
 
-        public dynamic ProjectFileName { get; set; }
+        public string ProjectFileName { get; set; }
 
-        public dynamic ProjectName { get; set; }
+        public string ProjectName { get; set; }
     }
 
     public struct ProjectCreationData
     {
-        public ProjectCreationData(params object[] args)
+        public ProjectCreationData(string language, string projectType, string projectName, string projectLocation,
+            string description, string templatePath)
         {
+            Language = language;
+            ProjectType = projectType;
+            ProjectName = projectName;
+            ProjectLocation = projectLocation;
+            Description = description;
+            TemplatePath = templatePath;
         }
 
-        public dynamic Description { get; set; }
+        public string Description { get; set; }
 
-        public dynamic Language { get; set; }
+        public string Language { get; set; }
 
-        public dynamic ProjectLocation { get; set; }
+        public string ProjectLocation { get; set; }
 
-        public dynamic ProjectName { get; set; }
+        public string ProjectName { get; set; }
 
-        public dynamic ProjectType { get; set; }
+        public string ProjectType { get; set; }
 
-        public dynamic TemplatePath { get; set; }
+        public string TemplatePath { get; set; }
     }
 }
 
@@ -46,9 +53,15 @@ namespace Veldevik.Common.Projects.DotNet
         {
             public string Name { get; set; }
 
-            public dynamic Assemblies { get; set; }
+            public IList<AssemblyReference> Assemblies { get; } = new List<AssemblyReference>();
 
-            public dynamic FullName { get; set; }
+            public string FullName { get; set; }
+        }
+
+        /// <summary>The child projects of a solution folder.</summary>
+        public class FolderSettings
+        {
+            public IList<DotNetProject> Nodes { get; } = new List<DotNetProject>();
         }
 
         public IList<AssemblyReference> References { get; } = new List<AssemblyReference>();
@@ -65,35 +78,27 @@ namespace Veldevik.Common.Projects.DotNet
 
         public bool IsMaui { get; set; }
 
-        public dynamic DefaultExtension { get; set; }
+        public bool IsFolder { get; set; }
 
-        public dynamic Files { get; set; }
+        public DotNetProject Parent { get; set; }
 
-        public dynamic IsFolder { get; set; }
+        public IList<string> SolutionItems { get; } = new List<string>();
 
-        public dynamic IsModified { get; set; }
-
-        public dynamic ProjectFileName { get; set; }
-
-        public dynamic ProjectName { get; set; }
-
-        public dynamic SolutionItems { get; set; }
-
-        public dynamic SolutionSettings { get; set; }
+        public FolderSettings SolutionSettings { get; } = new FolderSettings();
     }
 
     public class DotNetSolution
     {
-        public dynamic DefaultProject { get; set; }
+        public DotNetProject DefaultProject { get; set; }
 
-        public dynamic IsEmpty { get; set; }
+        public bool IsEmpty => Projects.Count == 0;
 
-        public dynamic IsModified { get; set; }
+        public bool IsModified { get; set; }
 
-        public dynamic Projects { get; set; }
+        public IList<DotNetProject> Projects { get; } = new List<DotNetProject>();
 
-        public dynamic SolutionFileName { get; set; }
+        public string SolutionFileName { get; set; }
 
-        public dynamic SolutionName { get; set; }
+        public string SolutionName { get; set; }
     }
 }
