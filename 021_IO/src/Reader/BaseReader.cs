@@ -18,6 +18,26 @@ namespace IO.Reader
             this.ValueCount = (int)(Stream.Length / byteSize);
         }
 
+        /// <summary>
+        /// Loads the aligned chunk that holds the value at index (unless the buffer holds it) and
+        /// points BufferPosition at that value, as LongReader.ReadAt does.
+        /// </summary>
+        protected void PositionAt(int index)
+        {
+            int byteIndex = index * ByteSize;
+            if ((byteIndex >= this.StreamPosition) || (byteIndex < (this.StreamPosition - BufferSizeInByte)))
+            {
+                long jump = ((int)(byteIndex / this.BufferSizeInByte)) * this.BufferSizeInByte;
+                Stream.Seek(jump, SeekOrigin.Begin);
+                if (Stream.Read(Buffer, 0, BufferSizeInByte) == 0)
+                {
+                    throw new System.Exception("End of Stream was reached");
+                }
+                this.StreamPosition = jump + this.BufferSizeInByte;
+            }
+            BufferPosition = byteIndex % BufferSizeInByte;
+        }
+
         public abstract T ReadNext();
         public abstract T ReadAt(int index);
         public virtual int Count()
