@@ -7,18 +7,30 @@ using Vb = Microsoft.CodeAnalysis.VisualBasic.Syntax;
 
 namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
 {
+    /// <summary>The token at a position of a syntax tree, where the position lies inside it.</summary>
+    internal static class BreakpointToken
+    {
+        public static bool TryFind(SyntaxTree tree, int position, CancellationToken cancellationToken, out SyntaxToken token)
+        {
+            token = default;
+            if (tree == null)
+                return false;
+            var root = tree.GetRoot(cancellationToken);
+            if (position < 0 || position > root.FullSpan.End)
+                return false;
+            token = root.FindToken(position);
+            return true;
+        }
+    }
+
     /// <summary>Where a breakpoint set at a position of C# code stops: the statement there.</summary>
     public static class CsStatements
     {
         public static bool TryGetBreakpointSpan(SyntaxTree tree, int position, CancellationToken cancellationToken, out TextSpan breakpointSpan)
         {
             breakpointSpan = default;
-            if (tree == null)
+            if (!BreakpointToken.TryFind(tree, position, cancellationToken, out var token))
                 return false;
-            var root = tree.GetRoot(cancellationToken);
-            if (position < 0 || position > root.FullSpan.End)
-                return false;
-            var token = root.FindToken(position);
             foreach (var node in token.Parent?.AncestorsAndSelf() ?? Enumerable.Empty<SyntaxNode>())
             {
                 switch (node)
@@ -83,12 +95,8 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         public static bool TryGetBreakpointSpan(SyntaxTree tree, int position, CancellationToken cancellationToken, out TextSpan breakpointSpan)
         {
             breakpointSpan = default;
-            if (tree == null)
+            if (!BreakpointToken.TryFind(tree, position, cancellationToken, out var token))
                 return false;
-            var root = tree.GetRoot(cancellationToken);
-            if (position < 0 || position > root.FullSpan.End)
-                return false;
-            var token = root.FindToken(position);
             foreach (var node in token.Parent?.AncestorsAndSelf() ?? Enumerable.Empty<SyntaxNode>())
             {
                 switch (node)
