@@ -142,8 +142,9 @@ namespace NordaRa.Common
         }
 
         /// <summary>
-        /// Encrypts text the program itself stores (script sources, passwords) with AES; the key is
-        /// derived from psKey. The result is Base64 of salt, IV and cipher text. Null gives null.
+        /// Encrypts text the program itself stores (script sources, passwords) with AES; the keys
+        /// are derived from psKey. The result is Base64 of salt, IV, cipher text and an HMAC-SHA256
+        /// over those three. Null gives null.
         /// </summary>
         public static string EncryptString(string psText, string psKey)
         {
@@ -151,19 +152,22 @@ namespace NordaRa.Common
                 return null;
 
             byte[] salt = RandomNumberGenerator.GetBytes(16);
+            byte[] keys = DeriveKey(psKey, salt);
             using (Aes aes = Aes.Create())
             {
-                aes.Key = DeriveKey(psKey, salt);
+                aes.Key = keys.AsSpan(0, 32).ToArray();
                 aes.GenerateIV();
                 using (var ms = new MemoryStream())
                 {
                     ms.Write(salt, 0, salt.Length);
                     ms.Write(aes.IV, 0, aes.IV.Length);
-                    using (var cs = new CryptoStream(ms, aes.CreateEncryptor(), CryptoStreamMode.Write))
+                    using (var cs = new CryptoStream(ms, aes.CreateEncryptor(), CryptoStreamMode.Write, leaveOpen: true))
                     {
                         byte[] plain = Encoding.UTF8.GetBytes(psText);
                         cs.Write(plain, 0, plain.Length);
                     }
+                    byte[] mac = HMACSHA256.HashData(keys.AsSpan(32), ms.ToArray());
+                    ms.Write(mac, 0, mac.Length);
                     return Convert.ToBase64String(ms.ToArray());
                 }
             }
@@ -179,18 +183,24 @@ namespace NordaRa.Common
                 return "";
 
             byte[] data = Convert.FromBase64String(psEncrypted);
-            if (data.Length < 32)
+            if (data.Length < 64)
                 throw new CryptographicException("The encrypted text is too short.");
 
             byte[] salt = new byte[16];
             byte[] iv = new byte[16];
             Array.Copy(data, 0, salt, 0, 16);
             Array.Copy(data, 16, iv, 0, 16);
+            byte[] keys = DeriveKey(psKey, salt);
+            int macStart = data.Length - 32;
+            byte[] mac = HMACSHA256.HashData(keys.AsSpan(32), data.AsSpan(0, macStart));
+            if (!CryptographicOperations.FixedTimeEquals(mac, data.AsSpan(macStart)))
+                throw new CryptographicException("The key does not fit or the encrypted text was changed.");
+
             using (Aes aes = Aes.Create())
             {
-                aes.Key = DeriveKey(psKey, salt);
+                aes.Key = keys.AsSpan(0, 32).ToArray();
                 aes.IV = iv;
-                using (var ms = new MemoryStream(data, 32, data.Length - 32))
+                using (var ms = new MemoryStream(data, 32, macStart - 32))
                 using (var cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Read))
                 using (var reader = new StreamReader(cs, Encoding.UTF8))
                 {
@@ -201,7 +211,7 @@ namespace NordaRa.Common
 
         private static byte[] DeriveKey(string psKey, byte[] salt)
         {
-            return Rfc2898DeriveBytes.Pbkdf2(psKey ?? "", salt, 10_000, HashAlgorithmName.SHA256, 32);
+            return Rfc2898DeriveBytes.Pbkdf2(psKey ?? "", salt, 10_000, HashAlgorithmName.SHA256, 64);
         }
     }
 }
