@@ -401,7 +401,7 @@ namespace ApplicationLogic
 
         public void AddProjectParameter(ParameterReference reference)
         {
-            if (reference != null && !ProjectParameters.Any(p => Equals(p, reference)))
+            if (reference != null && !Is_ProjectParameter(reference))
             {
                 ProjectParameters.Add(reference);
             }

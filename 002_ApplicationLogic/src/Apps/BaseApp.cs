@@ -601,10 +601,7 @@ namespace ApplicationLogic.Apps
         /// </summary>
         public object CallDisplayResultFunction(BaseDataProvider dataProvider, string functionName)
         {
-            Assembly assembly = CompileAssembly();
-            MethodInfo methodInfo = GetScriptMethod(assembly, "Script", functionName, out Type type);
-            object instance = Activator.CreateInstance(type);
-            return Invoke(methodInfo, instance, new object[] { dataProvider });
+            return Execute("Script", functionName, dataProvider);
         }
 
         #endregion

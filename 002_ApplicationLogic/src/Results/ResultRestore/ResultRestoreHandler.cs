@@ -4,6 +4,7 @@ using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.Tasks;
 using ApplicationLogic.Tree;
+using NordaRa.Common;
 using NordaRa.GeneralTypes;
 
 namespace ApplicationLogic.Results.ResultRestore
@@ -173,11 +174,8 @@ namespace ApplicationLogic.Results.ResultRestore
                         QueueJob(info, () =>
                         {
                             string file = $"{nodeID}_{Guid.NewGuid():N}{ChartBackupFileExtension}";
-                            XmlSerializer serializer = new XmlSerializer(typeof(ChartResult), Application.EXTRA_TYPES);
-                            using (StreamWriter sw = new StreamWriter(Path.Combine(project.Database.GetBackupLocation(), file)))
-                            {
-                                serializer.Serialize(sw, chartResult);
-                            }
+                            File.WriteAllText(Path.Combine(project.Database.GetBackupLocation(), file),
+                                XMLFunctions.ObjectToString(chartResult, typeof(ChartResult), Application.EXTRA_TYPES));
                             info.BackupFile = file;
                         });
                     }
@@ -298,9 +296,8 @@ namespace ApplicationLogic.Results.ResultRestore
                     break;
                 case ChartResultRestoreInfo chartInfo:
                     {
-                        XmlSerializer serializer = new XmlSerializer(typeof(ChartResult), Application.EXTRA_TYPES);
-                        using StreamReader sr = new StreamReader(Path.Combine(project.Database.GetBackupLocation(), chartInfo.BackupFile));
-                        ChartResult chartResult = (ChartResult)serializer.Deserialize(sr);
+                        string xml = File.ReadAllText(Path.Combine(project.Database.GetBackupLocation(), chartInfo.BackupFile));
+                        ChartResult chartResult = (ChartResult)XMLFunctions.StringToObject(xml, typeof(ChartResult), Application.EXTRA_TYPES);
                         chartResult.RebuildAfterLoad(project);
                         result = chartResult;
                     }
