@@ -32,11 +32,6 @@ public class VendorKey
         return new XmlSerilizationHandler<VendorKey>().LoadFromFile(psFilename);
     }
 
-    public static VendorKey LoadFromXmlString(string psXML)
-    {
-        return new XmlSerilizationHandler<VendorKey>().LoadFromString(psXML);
-    }
-
     public bool VerifySignature(string psContent, string psSignature)
     {
         return new VerifyHandler().VerifySignature(psContent, psSignature, PublicKey);

@@ -34,10 +34,5 @@ namespace NordaRa.GeneralTypes
         {
             return new SerializableColor(color);
         }
-
-        public static implicit operator Color(SerializableColor color)
-        {
-            return color == null ? Color.Empty : color.Color;
-        }
     }
 }

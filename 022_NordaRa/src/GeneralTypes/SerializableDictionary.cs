@@ -18,14 +18,6 @@ namespace NordaRa.GeneralTypes
         {
         }
 
-        public SerializableDictionary(IDictionary<TKey, TValue> dictionary) : base(dictionary)
-        {
-        }
-
-        public SerializableDictionary(IEqualityComparer<TKey> comparer) : base(comparer)
-        {
-        }
-
         public XmlSchema GetSchema()
         {
             return null;

@@ -40,7 +40,7 @@ namespace Database.TableOperations.Joins
                     string key = string.Join("\u001F", rowRight);
                     // Right rows whose joined key is empty are never indexed, so they can never
                     // match a left row.
-                    if (!string.IsNullOrEmpty(key.Replace("\u001F", "")))
+                    if (key.AsSpan().ContainsAnyExcept('\u001F'))
                     {
                         if (hashTable.ContainsKey(key))
                         {

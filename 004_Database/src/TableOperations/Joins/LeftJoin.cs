@@ -40,7 +40,7 @@ namespace Database.TableOperations.Joins
                     string key = string.Join("\u001F", rowRight);
                     // Right rows with an empty joined key are never indexed. They cannot match and
                     // do not show up as right-side output.
-                    if (!string.IsNullOrEmpty(key.Replace("\u001F", "")))
+                    if (key.AsSpan().ContainsAnyExcept('\u001F'))
                     {
                         if (hashTable.ContainsKey(key))
                         {
