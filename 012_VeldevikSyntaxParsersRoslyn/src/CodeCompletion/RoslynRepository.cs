@@ -2388,7 +2388,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             return false;
         }
 
-        /// @exclude
         /// <summary>
         /// Called when a completion list closes: an accepted item with insertion text of its own
         /// inserts that text.
@@ -2399,6 +2398,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                 e.UseTextAndInsertText = true;
         }
 
+        /// @exclude
         private CompletionTrigger GetCompletionTrigger(char triggerChar)
         {
             // A typed character gives an insertion trigger; no character means an explicit invoke.

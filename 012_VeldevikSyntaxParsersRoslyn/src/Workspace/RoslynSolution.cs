@@ -30,7 +30,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         private readonly HashSet<DocumentId> openDocuments = new HashSet<DocumentId>();
         private int updateCount;
         private int disableCount;
-        private bool updatePending;
 
         protected RoslynSolution(SourceCodeKind sourceKind, Type globalType)
         {
@@ -241,7 +240,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             }
 
             ApplySolutionChanges(s => s.AddMetadataReferences(project.Id, references));
-            Update();
         }
 
         public virtual bool RegisterNamespaces(string[] nameSpaces, ProjectId projectId = null, string rootNamespace = null)
@@ -289,8 +287,6 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         {
             if (updateCount > 0)
                 updateCount--;
-            if (updateCount == 0 && updatePending)
-                Update();
             return updateCount;
         }
 
@@ -307,18 +303,10 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         }
 
         /// <summary>
-        /// Changes are applied to the workspace at once; inside Begin/EndUpdate the update is
-        /// deferred to the outermost EndUpdate, and the workspace is told the solution changed.
+        /// Nothing to do: every change is applied to the workspace at once (<see cref="ApplySolutionChanges"/>).
         /// </summary>
         public void Update()
         {
-            if (updateCount > 0 || disableCount > 0)
-            {
-                updatePending = true;
-                return;
-            }
-
-            updatePending = false;
         }
 
         /// <summary>

@@ -41,8 +41,6 @@ namespace Veldevik.Common
 
         public Point EndPoint { get; set; }
 
-        public bool IsEmpty => StartPoint == EndPoint;
-
         /// <summary>
         /// Moves <paramref name="pos"/> for an edit at (<paramref name="x"/>, <paramref name="y"/>) that inserted
         /// <paramref name="deltaY"/> lines (removed, when negative) and <paramref name="deltaX"/> columns on that line.
