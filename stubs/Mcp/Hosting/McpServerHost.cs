@@ -25,6 +25,11 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
 {
     private static readonly JsonElement EmptyObject = JsonDocument.Parse("{}").RootElement.Clone();
 
+    /// <summary>The session and request-bound server of the tool call running in this async flow.</summary>
+    private static readonly AsyncLocal<CallScope?> CurrentCall = new();
+
+    private sealed record CallScope(string SessionId, McpServer Server);
+
     private readonly McpServerHostOptions _options;
     private readonly IMcpLog? _log;
     private readonly ConcurrentDictionary<string, Session> _sessions = new(StringComparer.Ordinal);
@@ -132,9 +137,10 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
                     await stream.DisposeAsync().ConfigureAwait(false);
                     continue;
                 }
-                var session = new Session(Guid.NewGuid().ToString("N"), stream, ct);
+                var session = new Session(Guid.NewGuid().ToString("N"), stream, _options.AttachSource, ct);
                 _sessions[session.Id] = session;
                 session.Run = Task.Run(() => ServeSessionAsync(session));
+                _log?.Info($"MCP session {session.Id} opened.");
                 RaiseSessionsChanged();
             }
         }
@@ -181,6 +187,10 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
         {
             // Ended by the host.
         }
+        catch (IOException)
+        {
+            // The client went away.
+        }
         catch (Exception ex)
         {
             _log?.Warn($"MCP session {session.Id} ended with a fault.", ex);
@@ -221,34 +231,14 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
             Capabilities = new ServerCapabilities { Tools = new ToolsCapability() },
             Handlers = new McpServerHandlers
             {
-                ListToolsHandler = (request, ct) => ListToolsAsync(session),
-                CallToolHandler = (request, ct) => CallToolAsync(session, request.Params, ct),
-                NotificationHandlers =
-                [
-                    new(NotificationMethods.InitializedNotification, (notification, ct) =>
-                    {
-                        SessionInitialized(session);
-                        return ValueTask.CompletedTask;
-                    }),
-                ],
+                ListToolsHandler = (request, ct) =>
+                {
+                    session.RequestServer = request.Server;
+                    return ListToolsAsync(session);
+                },
+                CallToolHandler = (request, ct) => CallToolAsync(session, request, ct),
             },
         };
-    }
-
-    /// <summary>The client introduced itself: note whether it is the service, and log it.</summary>
-    private void SessionInitialized(Session session)
-    {
-        try
-        {
-            session.ViaService = _options.AttachSource?.IsServiceClient(session.Server?.ClientInfo?.Name) ?? false;
-        }
-        catch (Exception ex)
-        {
-            _log?.Warn("MCP: could not tell whether a session came through the service.", ex);
-        }
-        _log?.Info($"MCP session {session.Id} opened by {session.DescribeClient() ?? "an unnamed client"}" +
-            (session.ViaService ? " through the service." : "."));
-        RaiseSessionsChanged();
     }
 
     private McpToolCallContext ContextOf(Session session) => new()
@@ -273,8 +263,13 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
     }
 
     private async ValueTask<CallToolResult> CallToolAsync(
-        Session session, CallToolRequestParams? request, CancellationToken requestCt)
+        Session session, RequestContext<CallToolRequestParams> context, CancellationToken requestCt)
     {
+        // Prompts asked while this call runs go out bound to this request (AsyncLocal flows with the
+        // call's awaits), which newer protocol versions need to reach the calling client.
+        session.RequestServer = context.Server;
+        CurrentCall.Value = new CallScope(session.Id, context.Server);
+        CallToolRequestParams? request = context.Params;
         using var linked = CancellationTokenSource.CreateLinkedTokenSource(requestCt, session.Ending.Token);
         CancellationToken ct = linked.Token;
         string toolName = request?.Name ?? string.Empty;
@@ -520,7 +515,12 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
         {
             return (McpPromptOutcome.Unavailable, null);
         }
-        McpServer server = session.Server;
+        // Bound to the calling request when asked from inside this session's tool call, else to the
+        // session's latest request, else to the session itself.
+        CallScope? call = CurrentCall.Value;
+        McpServer server = call != null && call.SessionId == sessionId
+            ? call.Server
+            : session.RequestServer ?? session.Server;
         if (server.ClientCapabilities?.Elicitation == null)
         {
             _log?.Warn($"MCP session {sessionId}: the client cannot ask its user (no elicitation support).");
@@ -552,8 +552,10 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
     }
 
     /// <summary>One connection, served as one MCP session.</summary>
-    private sealed class Session(string id, Stream stream, CancellationToken hostStopping)
+    private sealed class Session(string id, Stream stream, IMcpAttachSource? attachSource, CancellationToken hostStopping)
     {
+        private int _viaService = -1;
+
         public string Id { get; } = id;
 
         public Stream Stream { get; } = stream;
@@ -563,9 +565,28 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
 
         public McpServer? Server { get; set; }
 
+        /// <summary>The server bound to the session's latest request (carries the client's capabilities).</summary>
+        public McpServer? RequestServer { get; set; }
+
         public Task? Run { get; set; }
 
-        public volatile bool ViaService;
+        /// <summary>
+        /// Whether the client came through the service: decided once, as soon as the client has
+        /// introduced itself (its name tells the attach source).
+        /// </summary>
+        public bool ViaService
+        {
+            get
+            {
+                if (_viaService < 0)
+                {
+                    Implementation? client = Server?.ClientInfo;
+                    if (client == null) return false;
+                    _viaService = attachSource?.IsServiceClient(client.Name) == true ? 1 : 0;
+                }
+                return _viaService == 1;
+            }
+        }
 
         public string? DescribeClient()
         {
