@@ -113,7 +113,7 @@ namespace auditAnalyzer
         /// Picks the dot colours from the outcome of the finished tool call and flashes them on the
         /// window's thread.
         /// </summary>
-        private void McpToolCall_Finished(object sender, hfp.Mcp.Server.Hosting.McpToolActivity activity)
+        private void McpToolCall_Finished(object sender, dorvitec.Mcp.Server.Hosting.McpToolActivity activity)
         {
             if (!IsMcpEnabled) { return; }
             // A null activity or any outcome other than Ok and Failed is shown in the refused
@@ -123,8 +123,8 @@ namespace auditAnalyzer
                 (Brush fill, Brush ring) =
                     activity?.Outcome switch
                     {
-                        hfp.Mcp.Server.Hosting.McpToolOutcome.Ok => (McpActivityOk, McpActivityOkRing),
-                        hfp.Mcp.Server.Hosting.McpToolOutcome.Failed => (McpActivityFailed, McpActivityFailedRing),
+                        dorvitec.Mcp.Server.Hosting.McpToolOutcome.Ok => (McpActivityOk, McpActivityOkRing),
+                        dorvitec.Mcp.Server.Hosting.McpToolOutcome.Failed => (McpActivityFailed, McpActivityFailedRing),
                         _ => (McpActivityRefused, McpActivityRefusedRing),
                     };
 
@@ -413,7 +413,7 @@ namespace auditAnalyzer
 
         private void McpSelection_Requested(
             object sender,
-            hfp.Mcp.Server.Service.McpSelectionRequestedEventArgs e)
+            dorvitec.Mcp.Server.Service.McpSelectionRequestedEventArgs e)
         {
             // With the service disabled, selection events are ignored and no entries are ever
             // queued.
@@ -437,7 +437,7 @@ namespace auditAnalyzer
 
         private void McpSelection_Ended(
             object sender,
-            hfp.Mcp.Server.Service.McpSelectionEndedEventArgs e)
+            dorvitec.Mcp.Server.Service.McpSelectionEndedEventArgs e)
         {
             if (!IsMcpServiceEnabled) { return; }
             try
@@ -465,7 +465,7 @@ namespace auditAnalyzer
         /// When this runs through BeginInvoke, the caller's try/catch has already returned, so the
         /// queued call needs its own handler.
         /// </summary>
-        private void AddMcpSelection(hfp.Mcp.Server.Service.McpSelectionRequestedEventArgs request)
+        private void AddMcpSelection(dorvitec.Mcp.Server.Service.McpSelectionRequestedEventArgs request)
         {
             try
             {
@@ -477,7 +477,7 @@ namespace auditAnalyzer
             }
         }
 
-        private void AddMcpSelectionCore(hfp.Mcp.Server.Service.McpSelectionRequestedEventArgs request)
+        private void AddMcpSelectionCore(dorvitec.Mcp.Server.Service.McpSelectionRequestedEventArgs request)
         {
             // Requests without a usable ID are dropped, since removal and activation match on it.
             if (request is null || string.IsNullOrWhiteSpace(request.RequestId)) { return; }
