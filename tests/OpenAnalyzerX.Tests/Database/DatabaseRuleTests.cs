@@ -1,8 +1,11 @@
 using System.Globalization;
 using Database;
+using Database.Columns;
 using Database.Exceptions;
 using Database.TableOperations.Filters;
 using Database.TableOperations.Filters.Schemas;
+using Database.TableOperations.Grouping;
+using Database.TableOperations.Grouping.Schemas;
 using Database.TableOperations.Joins;
 using Database.TableOperations.Sorts;
 using Database.TableUtility;
@@ -104,6 +107,21 @@ namespace OpenAnalyzerX.Tests.Database
             var inner = new InnerJoin(left, right, ["K1", "K2"], ["K1", "K2"], "X", "Y").ToTable("i2");
 
             Assert.Equal([["b", "r2"]], Rows(inner));
+        }
+
+        [Fact]
+        public void GroupBy_TwoKeyColumnsDoNotMergeAcrossTheirBorder()
+        {
+            var t = Insert(Db, "G2", ["K1", "K2", "N"], ["4400_1", "A", "1"], ["4400", "1_A", "2"]);
+            var schema = new GroupSchema();
+            schema.Aggregates.Add(new Count("N"));
+
+            var bySchema = new GroupBySchema(t, ["K1", "K2"], schema).ToTable("gs");
+            var sum = BaseColumnHandler.CreateColumnHandler(Db, "Summe", typeof(LongColumnHandler), true);
+            var byFunction = new GroupByFunction(t, ["K1", "K2"], ["N"], (res, val) => res[0] = (long)(res[0] ?? 0L) + (long)val[0], null, sum).ToTable("gf");
+
+            Assert.Equal([["4400", "1_A", 1L], ["4400_1", "A", 1L]], Rows(bySchema));     // sorted by the group values
+            Assert.Equal([["4400_1", "A", 1L], ["4400", "1_A", 2L]], Rows(byFunction));
         }
 
         [Theory]

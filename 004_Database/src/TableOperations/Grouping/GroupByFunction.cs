@@ -112,9 +112,7 @@ namespace Database.TableOperations.Grouping
                             }
                         }
 
-                        // The key uses "_" as separator, so the values "a_b","c" and "a","b_c"
-                        // fall into the same group.
-                        string key = string.Join("_", groupData);
+                        string key = string.Join("\u001F", groupData);
 
                         if (!Groups.ContainsKey(key))
                         {

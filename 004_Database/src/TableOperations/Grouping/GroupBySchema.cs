@@ -107,9 +107,7 @@ namespace Database.TableOperations.Grouping
                             groupData[groupIndex] = rawData[GroupColumnIndex[groupIndex]];
                         }
 
-                        // The key uses "_" as separator, so the values "a_b","c" and "a","b_c"
-                        // collide into one group.
-                        string key = string.Join("_", groupData);
+                        string key = string.Join("\u001F", groupData);
                         // Looks up or adds the group in one step. On a miss the reference points
                         // at a null default, which has to be replaced before the next lookup.
                         ref var entry = ref CollectionsMarshal.GetValueRefOrAddDefault(_Groups, key, out var exists);
