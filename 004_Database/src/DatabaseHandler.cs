@@ -369,15 +369,15 @@ public sealed class DatabaseHandler
 		databaseHandler.Modulo = int.Parse(xDocument.Root.Element("Modulo").Value);
 		databaseHandler.BulkRebaseThreshold = int.Parse(xDocument.Root.Element("BulkRebaseThreshold").Value);
 		databaseHandler.UseStringCaching = bool.Parse(xDocument.Root.Element("UseStringCaching").Value);
-		// These fields are assigned directly, so the setters' clamping and culture resolution are
-		// not applied here. Culture and CompareInfo keep their constructor values.
+		// These fields are assigned directly, so the setters' clamping is not applied here. The
+		// culture name goes through its setter, which sets Culture and CompareInfo.
 		databaseHandler._mergeSortMaxMemoryInGB = int.Parse(xDocument.Root.Element("MergeSortMaxMemoryInGB").Value);
 		databaseHandler._stringSortSliceLength = int.Parse(xDocument.Root.Element("StringSortSliceLength").Value);
 		databaseHandler._stringCompareOptionIgnoreCase = bool.Parse(xDocument.Root.Element("StringCompareOptionIgnoreCase").Value);
 		databaseHandler._stringCompareOptionIgnoreSymbols = bool.Parse(xDocument.Root.Element("StringCompareOptionIgnoreSymbols").Value);
 		databaseHandler._stringCompareOptionIgnoreNonSpace = bool.Parse(xDocument.Root.Element("StringCompareOptionIgnoreNonSpace").Value);
 		databaseHandler._stringCompareOptionStringSort = bool.Parse(xDocument.Root.Element("StringCompareOptionStringSort").Value);
-		databaseHandler._stringCompareCultureName = xDocument.Root.Element("StringCompareCultureName").Value;
+		databaseHandler.StringCompareCultureName = xDocument.Root.Element("StringCompareCultureName").Value;
 		// Each Table element holds a table ID, which is also the name of that table's folder under
 		// RootDir.
 		foreach (XElement item in xDocument.Root.Element("Tables").Descendants())

@@ -124,6 +124,23 @@ namespace OpenAnalyzerX.Tests.Database
             Assert.Equal([["4400_1", "A", 1L], ["4400", "1_A", 2L]], Rows(byFunction));
         }
 
+        [Fact]
+        public void Load_SortsWithTheSavedCompareCulture()
+        {
+            Db.StringCompareCultureName = "sv-SE";
+            Insert(Db, "W", ["Name"], ["Zebra"], ["Äpple"], ["Apa"]);
+            Db.Save();
+            Db.Close();
+
+            var loaded = DatabaseHandler.Load(Db.RootDir);
+            try
+            {
+                var result = new MergeSort(loaded.GetTable("W"), ["Name"], true).ToTable("sortiert");
+                Assert.Equal(["Apa", "Zebra", "Äpple"], Col(result, "Name"));
+            }
+            finally { loaded.Close(); }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
