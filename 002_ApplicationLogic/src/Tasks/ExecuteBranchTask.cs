@@ -56,6 +56,11 @@ namespace ApplicationLogic.Tasks
           }
         }
         Logging.TraceEnterMethods();
+        // A frozen app in the branch keeps its results: apps then clear only themselves, not
+        // their descendants.
+        if (ContainsFrozenApp(NodeHandler)) {
+          AppNodeHandler.TurnOffChildClearing();
+        }
         ExecuteBranch(NodeHandler, token);
         RaiseFinishedEvent(new TaskEventArgs.TaskFinishedEventArgs(this));
         Logging.TraceLeaveMethods();
@@ -64,9 +69,13 @@ namespace ApplicationLogic.Tasks
         RaiseFailedEvent(new TaskEventArgs.TaskFailedEventArgs(this, exc));
       }
       finally {
+        AppNodeHandler.TurnOnChildClearing();
         Directory.SetCurrentDirectory(_saveDirectory);
       }
     }
+
+    private static bool ContainsFrozenApp(BaseNodeHandler node) =>
+        node is AppNodeHandler app ? app.IsThisOrChildFrozen() : node.Children.Any(ContainsFrozenApp);
 
     /// <summary>
     /// Recursive; NodeHandler is reassigned to each child before descending, so after the run it

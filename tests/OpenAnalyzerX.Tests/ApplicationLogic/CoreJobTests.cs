@@ -164,6 +164,30 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
     }
 
     [Fact]
+    public void FrozenAppInsideTheBranchKeepsItsResultsForTheAppsBelow()
+    {
+        Project project = _b.NewProject();
+        string stampSource = CalcSource("poHost.ExecutingApp.CreateResult(\"Stamp\", new TextDataObject(Guid.NewGuid().ToString()), null);");
+        AppNodeHandler top = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "Top", stampSource));
+        AppNodeHandler frozen = AddApp(project, top, CreateApp<CalculationApp>(project, "Frozen", stampSource));
+        AppNodeHandler below = AddApp(project, frozen, CreateApp<CalculationApp>(project, "Below",
+            CalcSource("poHost.ExecutingApp.CreateResult(\"Copy\", new TextDataObject(poHost.GetParameterData(\"in\").Value.ToString()), null);"), SourceCodeLanguage.CSharp, TextParam("in")));
+        below.App.GetParameterSignature("in").AssignPropertyReference(frozen.LocalID, "Stamp", project);
+        Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
+        object stamp = frozen.App.GetProperty("Stamp").Value;
+
+        frozen.FreezeApp(new NonCancelableTask(() => { }));
+        Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
+
+        Assert.Equal(BaseApp.Status.Executed, frozen.App.ExecutionStatus);
+        Assert.Equal(stamp, frozen.App.GetProperty("Stamp").Value);
+        Assert.Equal(BaseApp.Status.Executed, below.App.ExecutionStatus);
+        Assert.Equal(stamp, below.App.GetProperty("Copy").Value);
+        top.ClearResults();                 // the run switched child clearing back on
+        Assert.Equal(BaseApp.Status.NotExecuted, below.App.ExecutionStatus);
+    }
+
+    [Fact]
     public void TestCompileAndCodeSearchTasksCoverTheBranch()
     {
         Project project = _b.NewProject();
