@@ -160,10 +160,9 @@ namespace ApplicationLogic.Tasks
             }
           }
           if (nodeHandler is SwitchNodeHandler switchHandler) {
-            // A false switch stops the branch and raises Finished, and DoAction raises Finished
-            // again afterwards.
+            // A false switch skips its own children; DoAction raises Finished once the whole branch
+            // is done.
             if (!switchHandler.Evaluate(this)) {
-              RaiseFinishedEvent(new TaskEventArgs.TaskFinishedEventArgs(this));
               return;
             }
           }

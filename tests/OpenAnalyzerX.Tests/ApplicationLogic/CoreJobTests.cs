@@ -164,6 +164,23 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
     }
 
     [Fact]
+    public void FalseSwitchSkipsOnlyItsBranchAndFinishesOnce()
+    {
+        Project project = _b.NewProject();
+        AppNodeHandler sw = AddApp(project, project.RootNode, CreateApp<SwitchApp>(project, "Switch", SwitchSource(false)));
+        AppNodeHandler child = AddApp(project, sw, CreateApp<CalculationApp>(project, "Child", CalcSource("")));
+        AppNodeHandler sibling = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "Sibling", CalcSource("")));
+        ExecuteBranchTask task = project.RootNode.GetBranchExecuteTask();
+        var siblingAtFinished = new List<BaseApp.Status>();
+        task.TaskFinishedEvent += (_, _) => siblingAtFinished.Add(sibling.App.ExecutionStatus);
+
+        Assert.Null(Run(task));
+
+        Assert.Equal([BaseApp.Status.Executed], siblingAtFinished);
+        Assert.Equal(BaseApp.Status.NotExecuted, child.App.ExecutionStatus);
+    }
+
+    [Fact]
     public void FrozenAppInsideTheBranchKeepsItsResultsForTheAppsBelow()
     {
         Project project = _b.NewProject();
