@@ -181,6 +181,8 @@ namespace AccountingTree3
                 for (int i = 0; i <= divCnt; i++)
                 {
                     curStart = divOpPositions[i] + 1;
+                    while (char.IsWhiteSpace(curChars[curStart]))
+                        curStart++;
                     char curStartChar = curChars[curStart];
                     curEnd = getCorrespondingEnd(curStartChar, curStart, psExpression);
                     string divExpression = psExpression.Substring(curStart, curEnd - curStart + 1);
@@ -254,6 +256,9 @@ namespace AccountingTree3
                 result = poString.IndexOf("}", startpos);
             else if (Conversions.ToString(startChar) == "(")
                 result = getCorrespondingEndComplex(poString, startpos);
+            // an account reference is already its balance, e.g. "0.00" or "-12.50"
+            else if (char.IsDigit(startChar) || (startChar == '-' && char.IsDigit(poString, startpos + 1)))
+                result = startpos + poString.Skip(startpos + 1).TakeWhile(c => char.IsDigit(c) || c == '.').Count();
             else
                 throw new Exception("Ende einer Division kann nicht gefunden werden: " + poString);
             return result;

@@ -122,6 +122,25 @@ public class AccountingTreeTests : IDisposable
     }
 
     [Fact]
+    public void CalculationPlan_DivisionByZeroAccountOrAfterASpaceGivesZero()
+    {
+        var root = LoadChartOfAccounts();
+        Book(root);
+        var plan = new Item("*", "GuV", "", "", null);
+
+        Accounting.LoadCalculationPlan(plan, root, Write("plan.csv",
+            "Umsatz;Umsatz;Umsatzerlöse;[40#0]\n" +
+            "Kasse;Kasse;Kasse;[!1300]\n" +
+            "JeKonto;JK;Umsatz je Konto 1800;[4000]/[1800]\n" +
+            "JeKasse;JP;Umsatz je Kasse;{Umsatz} / {Kasse}\n" +
+            "JeBank;JB;Umsatz je Bank;[4000] * 57 / [1200]\n"), ["1"]);
+
+        Assert.Equal(0m, Value(plan, "JeKonto"));
+        Assert.Equal(0m, Value(plan, "JeKasse"));
+        Assert.Equal(7m, Value(plan, "JeBank"));            // 70 * 57 / 570
+    }
+
+    [Fact]
     public void CalculationPlan_MissingAccountIsReported()
     {
         var root = LoadChartOfAccounts();
