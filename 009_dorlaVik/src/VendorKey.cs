@@ -11,6 +11,8 @@ namespace dorlaVik
 /// date and RSA key in .NET XML form. PublicKey verifies; PrivateKey is present only in the file the
 /// vendor holds, and only then can CreateSignature sign. This class never makes a key.
 /// Signatures are Base64, RSA PKCS#1 v1.5 over SHA-1 of the UTF-8 text (as VerifyHandler checks).
+/// As vendor certificate (*.vCert) it also holds Signature: the program maker's signature over its
+/// Guid, owner and public key.
 /// </summary>
 [Serializable]
 public class VendorKey
@@ -20,6 +22,7 @@ public class VendorKey
     public DateTime CreatedAt;
     public string PublicKey;
     public string PrivateKey;
+    public string Signature;
 
     // nur für XML -Serialisierung
     protected VendorKey()
@@ -30,6 +33,17 @@ public class VendorKey
     public static VendorKey Load(string psFilename)
     {
         return new XmlSerilizationHandler<VendorKey>().LoadFromFile(psFilename);
+    }
+
+    /// <summary>
+    /// True when Signature verifies with the maker's public key over the Guid, the owner's fields
+    /// and PublicKey, one per line; an unsigned certificate does not verify.
+    /// </summary>
+    public bool VerifyCertificate(string psMakerPublicKey)
+    {
+        OwnerKeyInfo o = Owner ?? new OwnerKeyInfo();
+        string sContent = string.Join("\n", Guid.ToString("D"), o.Firstname, o.Lastname, o.Company, o.Adress, o.Email, o.Country, PublicKey);
+        return new VerifyHandler().VerifySignature(sContent, Signature, psMakerPublicKey);
     }
 
     public bool VerifySignature(string psContent, string psSignature)

@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using ApplicationLogic.Apps;
 using dorlaVik;
+using NordaRa.Customizing;
 
 namespace ApplicationLogic.Licensing
 {
     /// <summary>
-    /// Template (app) licences: vendor certificates (*.vCert, public vendor keys) from the certificate folder, template
-    /// licence files (*.oatlx, dorlaVik licence files signed by a vendor) from the licence folder, and the developer's
-    /// own vendor key. Only verifies; nothing is signed here.
+    /// Template (app) licences: vendor certificates (*.vCert, public vendor keys signed by the program's maker) from the
+    /// certificate folder, template licence files (*.oatlx, dorlaVik licence files signed by a vendor) from the licence
+    /// folder, and the developer's own vendor key. Only verifies; nothing is signed here.
     /// An app with a LicenseBinding may only run when a valid licence of its vendor holds a licence key of that name.
     /// </summary>
     public class TemplateLicenseHandler
@@ -65,9 +66,15 @@ namespace ApplicationLogic.Licensing
                 try
                 {
                     VendorKey cert = VendorKey.Load(file);
-                    if (cert != null && cert.Guid != Guid.Empty && !string.IsNullOrWhiteSpace(cert.PublicKey))
+                    // Trusted only when the program's maker signed it (the key the program licence is checked with).
+                    if (cert != null && cert.Guid != Guid.Empty && !string.IsNullOrWhiteSpace(cert.PublicKey)
+                        && cert.VerifyCertificate(DLLCustomPart.PublicVendorKey))
                     {
                         VendorCertificates[cert.Guid] = cert;
+                    }
+                    else
+                    {
+                        _Logger.Error($"Vendor certificate '{file}' is incomplete or not signed by the program's maker and was skipped.");
                     }
                 }
                 catch (Exception ex)

@@ -64,6 +64,29 @@ public class LicenseAndRestoreTests : IDisposable
     }
 
     [Fact]
+    public void VendorCertificateNotSignedByTheProgramsMakerIsNotTrusted()
+    {
+        var (licDir, certDir) = LicenseDirs();
+        Project project = _b.NewProject();
+        CalculationApp app = BoundApp(project, "Template.Filter");
+        string Cert(string signature) => $"<?xml version=\"1.0\"?><VendorKey><Guid>{app.VendorInfo.VendorGuid}</Guid><Owner><Company>Fremd</Company></Owner>" +
+            $"<PublicKey>&lt;RSAKeyValue&gt;&lt;Modulus&gt;AQAB&lt;/Modulus&gt;&lt;Exponent&gt;AQAB&lt;/Exponent&gt;&lt;/RSAKeyValue&gt;</PublicKey>{signature}</VendorKey>";
+        File.WriteAllText(Path.Combine(certDir, "unsigned" + TemplateLicenseHandler.VendorCertificateExtension), Cert(""));
+        File.WriteAllText(Path.Combine(certDir, "forged" + TemplateLicenseHandler.VendorCertificateExtension), Cert("<Signature>" + Convert.ToBase64String(new byte[512]) + "</Signature>"));
+
+        var handler = new TemplateLicenseHandler(_b.Application, null, licDir, certDir);
+        // the handler the start would have set (the test start stops at the missing program licence)
+        typeof(global::ApplicationLogic.Application).GetProperty(nameof(_b.Application.TemplateLicenses)).SetValue(_b.Application, handler);
+        AppNodeHandler node = TestProjectBuilder.AddApp(project, project.RootNode, app);
+        TestProjectBuilder.Run(node.GetExecuteTask());
+
+        Assert.Empty(handler.VendorCertificates);
+        Assert.Equal(BaseApp.Status.Failed, node.App.ExecutionStatus);
+        var error = Assert.IsType<ExceptionDataObject>(Assert.Single(node.App.Results).DataObject);
+        Assert.Equal(string.Format(global::ApplicationLogic.Application.LanguageHandler.AllText.Messages.Warnings.T1_ExecuteNotLicensed, "Licensed"), error.Exception.Message);
+    }
+
+    [Fact]
     public void EditAndTakeOverRightsNeedTheVendorsOwnKey()
     {
         var (licDir, certDir) = LicenseDirs();
