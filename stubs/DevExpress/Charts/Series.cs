@@ -38,6 +38,7 @@ namespace DevExpress.Xpf.Charts
         public string ArgumentDataMember { get; set; }
         public string ValueDataMember { get; set; }
         public string LegendTextPattern { get; set; }
+        public bool DataSourceSorted { get; set; }
     }
 
     public interface ISupportMarker2D
@@ -52,6 +53,7 @@ namespace DevExpress.Xpf.Charts
     {
         public Brush Brush { get; set; }
         public AxisY2D AxisY { get; set; }
+        public bool AllowResample { get; set; }
     }
 
     // Bars
