@@ -1,6 +1,6 @@
 // Stand-in for DevExpress.Xpf.Grid (DevExpress WPF grid) as the result view uses it: GridControl with its
 // columns and rows, TableView with cell selection, GridColumn, GridCell, LightweightCellEditor and
-// GridColumnWidth. Compile-only in spirit: it keeps the values set on it and answers from them, it does not draw.
+// GridColumnWidth, HeaderContentControl. Compile-only in spirit: it keeps the values set on it and answers from them, it does not draw.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -263,6 +263,10 @@ namespace DevExpress.Xpf.Grid
 
         public static implicit operator GridColumnWidth(double value) => new(value);
     }
+
+    /// <summary>Hosts a column header: shows the header content through the column's HeaderTemplate; its
+    /// DataContext is the column.</summary>
+    public partial class HeaderContentControl : ContentControl { }
 
     /// <summary>Light cell editor that shows a cell's display text.</summary>
     public partial class LightweightCellEditor : Control { }

@@ -8,29 +8,19 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
 using ApplicationLogic;
-using ApplicationLogic.Application;
 using ApplicationLogic.DataObjects;
-using ApplicationLogic.DataObjects.Attribute;
 using ApplicationLogic.DataObjects.Results;
-using ApplicationLogic.Handler;
-using ApplicationLogic.Handler.OpenAIGpt;
 using ApplicationLogic.Helper;
 using ApplicationLogic.Tree;
-using auditAnalyzer.Helper;
-using auditAnalyzer.Manager;
-using auditAnalyzer.Tree;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Core.Native;
 using DevExpress.Xpf.Docking;
-using Framework.GUI.OtherComponents.TrueDBGrid;
-using Framework.GUI.OtherComponents.TrueDBGrid.Support.TaskDialog;
 using Framework.GUI.ViewComponents;
-using GUIRenderSupport.AcceleratedObjects.Elements;
 using Microsoft.Win32;
 using NordaRa;
 
 namespace auditAnalyzer.Views;
-    public partial class ResultView : UserControl, IComponentConnector, IStyleConnector
+    public partial class ResultView : UserControl
     {
         /// <summary>
         /// Selects the first tab whose Tag tuple holds this result. Tabs with a blank handler

@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Media;
 
-using ApplicationLogic.Application;
 using ApplicationLogic.Apps.DataProviders;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
@@ -23,7 +22,7 @@ using ImageSizes = GUIToolbox.Handlers.IconHandler.ImageSizes;
 
 namespace auditAnalyzer.Views
 {
-    public partial class ResultView : UserControl, IComponentConnector, IStyleConnector
+    public partial class ResultView : UserControl
     {
         private LayoutPanel CreateExceptionResult(ExceptionResult exceptionResult, AppNodeHandler nodeHandler)
         {

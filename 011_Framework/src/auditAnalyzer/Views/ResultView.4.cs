@@ -1,32 +1,17 @@
-using ApplicationLogic.Application;
 using ApplicationLogic.DatabaseWrapper;
-using ApplicationLogic.DatabaseWrapper.ColumnFilter;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.ChartData;
-using ApplicationLogic.DataObjects.DatabaseViewer;
-using ApplicationLogic.DataObjects.Grouping;
-using ApplicationLogic.DataObjects.Keys;
-using ApplicationLogic.DataObjects.PDF;
 using ApplicationLogic.DataObjects.Results;
-using ApplicationLogic.DataObjects.Results.HTML;
-using ApplicationLogic.DataObjects.WindowLayout;
 using ApplicationLogic.DataTypes;
 using ApplicationLogic.DataTypes.DataObjects;
-using ApplicationLogic.Expression;
-using ApplicationLogic.Expression.Expressions;
-using ApplicationLogic.ExpressionParser;
 using ApplicationLogic.Tree;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Charts;
-using DevExpress.Xpf.Charts.Native;
 using DevExpress.Xpf.Core;
-using DevExpress.Xpf.DXBinding;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.Editors.Settings;
 using NordaRa;
-using NordaRa.ApplicationService;
-using NordaRa.ApplicationService.Parameters;
 using System;
 using System.Buffers;
 using System.Collections;
@@ -42,9 +27,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using WindowLayoutHandler;
 using Control = System.Windows.Controls.Control;
-using MessageBox = DevExpress.Xpf.Core.MessageBox;
 using ToolTip = System.Windows.Controls.ToolTip;
 
 namespace auditAnalyzer.Views
@@ -108,8 +91,8 @@ namespace auditAnalyzer.Views
             IEnumerable[] preloadedData = new IEnumerable[count];
 
             // Capture property object values for thread-safe access
-            string capturedProject = data.Project;
-            string capturedReference = data.Reference;
+            Project capturedProject = data.Project;
+            PropertyReference capturedReference = data.Reference;
             // A disabled preview limit becomes int.MaxValue and acts as "no limit".
             int effectiveLimit = layout.PreviewLimitDisabled
                 ? int.MaxValue
@@ -151,9 +134,8 @@ namespace auditAnalyzer.Views
                     else
                     {
                         BaseDataSeries series = visibleDataSeries[i];
-                        string expression = series.Expression;
                         int limit = effectiveLimits[i];
-                        IEnumerable loaded = BaseChart.LoadData(capturedProject, expression, capturedReference, limit, ct);
+                        IEnumerable loaded = LoadSeriesData(series, capturedProject, capturedReference, limit, visibleLayouts[i].GroupHandler, ct);
                         preloadedData[i] = loaded;
                         // Cache raw rows for future tab/window switches
                         System.Collections.ICollection coll = loaded as System.Collections.ICollection;
@@ -162,13 +144,16 @@ namespace auditAnalyzer.Views
                         if (coll != null && coll.Count >= 0)
                             _seriesRawDataCache[cacheKey] = loaded;
                     }
+                    // Point clouds are reduced to what the canvas can show; the cache keeps the raw rows.
+                    if (NeedsPixelDeduplication(visibleLayouts[i]))
+                        preloadedData[i] = DeduplicatePoints(preloadedData[i], canvasW, canvasH);
                 }
             }, ct);
 
             //---------------------------------------------------
             // Pie charts may only show a limited number of points
             //---------------------------------------------------
-            int maxPiePoints = GUIToolbox.Handles.UserSettings.ChartMaxPiePoints;
+            int maxPiePoints = ParentWindow.Application.UserSettings.ChartMaxPiePoints;
             for (int i = 0; i < count; i++)
             {
                 if (!IsPieType(visibleLayouts[i])) continue;
@@ -207,7 +192,7 @@ namespace auditAnalyzer.Views
                 chart.Diagram = GetDiagram(layout);
 
                 DevExpress.Xpf.Charts.CustomPalette palette = new DevExpress.Xpf.Charts.CustomPalette();
-                foreach (ColorContainer colorContainer in GUIToolbox.Handles.ColorHandler.GetSelectedPalette().Colors)
+                foreach (ColorContainer colorContainer in ParentWindow.ColorHandler.GetSelectedPalette().Colors)
                 {
                     palette.Colors.Add(new GUIToolbox.Converter.ColorContainerConverter().ColorFromContainer(colorContainer));
                 }
@@ -314,9 +299,9 @@ namespace auditAnalyzer.Views
             {
                 try
                 {
-                    // The cast assumes the sender is the panel, which is a HeaderedContentControl.
+                    // The cast assumes the sender is the panel, which is a ContentControl.
                     // Any other sender throws before cleanup runs.
-                    DevExpress.Xpf.Core.HeaderedContentControl panel = (DevExpress.Xpf.Core.HeaderedContentControl)s;
+                    ContentControl panel = (ContentControl)s;
                     DevExpress.Xpf.Charts.ChartControl chartControl = panel.Content as DevExpress.Xpf.Charts.ChartControl;
                     // Errors from resetting CacheMode are swallowed so the chart cleanup below
                     // still runs.

@@ -29,7 +29,7 @@ namespace auditAnalyzer.Views
     /// <summary>
     /// Interaction logic for ResultView.xaml
     /// </summary>
-    public partial class ResultView : UserControl, IComponentConnector, IStyleConnector
+    public partial class ResultView : UserControl
     {
         /// <summary>
         /// Deletes column widths only for columns specified in columns

@@ -20,7 +20,6 @@ using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.Helper;
 using ApplicationLogic.Tree;
-using ApplicationLogic.Tree.NodeHandlers;
 using Framework.GUI.ViewComponents;
 using GUIToolbox.Handlers;
 using NordaRa;

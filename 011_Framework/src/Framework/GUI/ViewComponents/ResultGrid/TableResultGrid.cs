@@ -1,0 +1,116 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using ApplicationLogic;
+using ApplicationLogic.DataObjects;
+using ApplicationLogic.DataObjects.Results;
+using ApplicationLogic.Tree;
+using auditAnalyzer;
+using auditAnalyzer.Views;
+using DevExpress.Xpf.Core;
+using DevExpress.Xpf.Grid;
+using GUIToolbox.Handlers;
+using NordaRa;
+
+namespace Framework.GUI.ViewComponents
+{
+    /// <summary>
+    /// Content of a table result tab: a bar with the button that pulls the parent's table layout
+    /// again, above the result grid.
+    /// </summary>
+    public class TableResultGrid : Grid
+    {
+        private readonly GridControl _gridControl;
+        private readonly TableReferenceResult _tableResult;
+        private readonly Project _project;
+        private readonly MainWindow _parentWindow;
+        private readonly ResultView _resultView;
+        private readonly bool _isTempResult;
+        private readonly SimpleButton _btnRestoreLayout;
+
+        public TableResultGrid(GridControl gridControl, TableReferenceResult tableResult, Project project, MainWindow parentWindow, ResultView resultView, bool isTempResult)
+        {
+            _gridControl = gridControl;
+            _tableResult = tableResult;
+            _project = project;
+            _parentWindow = parentWindow;
+            _resultView = resultView;
+            _isTempResult = isTempResult;
+
+            RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            RowDefinitions.Add(new RowDefinition { Height = new GridLength(1.0, GridUnitType.Star) });
+
+            _btnRestoreLayout = new SimpleButton
+            {
+                Content = ApplicationLogic.Application.LanguageHandler.AllText.Labels.T_DefaultLayout,
+                Glyph = IconHandler.ImageSource("table-paint", IconHandler.ImageSizes.Smaller16),
+                HorizontalAlignment = HorizontalAlignment.Left,
+                Margin = new Thickness(2),
+                Visibility = Visibility.Collapsed
+            };
+            _btnRestoreLayout.Click += BtnRestoreLayout_Click;
+            SetRow(_btnRestoreLayout, 0);
+            Children.Add(_btnRestoreLayout);
+
+            SetRow(_gridControl, 1);
+            Children.Add(_gridControl);
+
+            ToggleLayoutButtonVisibility();
+        }
+
+        /// <summary>
+        /// The grid control shown in this tab.
+        /// </summary>
+        public object GetTableGridControlContent()
+        {
+            return _gridControl;
+        }
+
+        /// <summary>
+        /// Marks the result so that its next build pulls the table layout from its parent again;
+        /// when the parent reference changed, the remembered source of the inherited layout is dropped.
+        /// </summary>
+        public void Do_RestoreLayout(BaseResult result, AppNodeHandler nodeHandler, bool flagLayoutParentRefChanged)
+        {
+            if (result is TableReferenceResult tableResult)
+            {
+                if (flagLayoutParentRefChanged && tableResult.Layout != null)
+                {
+                    tableResult.Layout.LastLayoutInheritanceFromTableRef = null;
+                }
+                tableResult.LayoutRefreshRequired = true;
+                nodeHandler?.UpdateProperty("LayoutIndicatorKeyAndSize");
+            }
+        }
+
+        /// <summary>
+        /// The restore button shows while the result has own layout settings that a parent layout
+        /// could replace (never for temporary results).
+        /// </summary>
+        public void ToggleLayoutButtonVisibility()
+        {
+            TableLayoutDataObject layout = _tableResult?.Layout;
+            bool hasOwnLayout = layout != null && layout.PullParentTableLayout
+                && (layout.HasColumnLayout || (layout.ColumnOrder?.Count ?? 0) > 0 || (layout.ColumnWidths?.Count ?? 0) > 0);
+            _btnRestoreLayout.Visibility = !_isTempResult && hasOwnLayout ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        private async void BtnRestoreLayout_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Logging.TraceEnterMethods();
+                if (_gridControl.Tag is Tuple<BaseResult, AppNodeHandler> tuple)
+                {
+                    // The restore itself happens in UpdateResultAsync (Do_RestoreLayout on the selected grid).
+                    await _resultView.UpdateResultAsync(_resultView.resultGroup.SelectedTabIndex, _tableResult, tuple.Item2, true, false);
+                }
+                Logging.TraceLeaveMethods();
+            }
+            catch (Exception ex)
+            {
+                _parentWindow.DisplayException(ex);
+            }
+        }
+    }
+}
