@@ -1,7 +1,7 @@
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Ribbon;
 using GUIToolbox;
-using hfp.Mcp.Server.Service;
+using dorvitec.Mcp.Server.Service;
 using NLog;
 using System;
 using System.Threading.Tasks;

@@ -9,29 +9,18 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Veldevik.UI.Text.RichEdit;
 using ApplicationLogic;
 using ApplicationLogic.Helper;
-using DevExpress.Grid.Core;
-using DevExpress.Xpf.Accordion;
 using DevExpress.Xpf.Bars;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.NavBar;
-using DevExpress.Xpf.RichEdit;
 using Framework;
-using Framework.Global;
 using Framework.GUI;
 using Framework.GUI.Dialogs;
 using Framework.Handlers;
-using GUIToolbox.BarItems;
-using GUIToolbox.Elements;
 using GUIToolbox.Handlers;
-using GUIToolbox.HtmlGenerator;
 using NordaRa;
-using NordaRa.Dialogs;
-using NordaRa.Global;
 using NordaRa.Handlers;
 using OAXMcpTools;
 namespace auditAnalyzer
@@ -39,13 +28,6 @@ namespace auditAnalyzer
     public partial class MainWindow : ThemedWindow
     {
         #region DependencyProperty: McpActivityFill
-
-        /// <summary>
-        /// Bound from XAML. Like every dependency property here, it may only be set on the window's
-        /// thread.
-        /// </summary>
-        public static readonly DependencyProperty McpActivityFillProperty =
-            DependencyProperty.Register(nameof(McpActivityFill), typeof(Brush), typeof(MainWindow));
 
         public Brush McpActivityFill
         {
@@ -57,9 +39,6 @@ namespace auditAnalyzer
 
         #region DependencyProperty: McpActivityToolTip
 
-        public static readonly DependencyProperty McpActivityToolTipProperty =
-            DependencyProperty.Register(nameof(McpActivityToolTip), typeof(string), typeof(MainWindow));
-
         public string McpActivityToolTip
         {
             get => (string)GetValue(McpActivityToolTipProperty);
@@ -69,9 +48,6 @@ namespace auditAnalyzer
         #endregion
 
         #region DependencyProperty: McpCoupledToolTip
-
-        public static readonly DependencyProperty McpCoupledToolTipProperty =
-            DependencyProperty.Register(nameof(McpCoupledToolTip), typeof(string), typeof(MainWindow));
 
         public string McpCoupledToolTip
         {
@@ -113,7 +89,7 @@ namespace auditAnalyzer
         /// Picks the dot colours from the outcome of the finished tool call and flashes them on the
         /// window's thread.
         /// </summary>
-        private void McpToolCall_Finished(object sender, hfp.Mcp.Server.Hosting.McpToolActivity activity)
+        private void McpToolCall_Finished(object sender, dorvitec.Mcp.Server.Hosting.McpToolActivity activity)
         {
             if (!IsMcpEnabled) { return; }
             // A null activity or any outcome other than Ok and Failed is shown in the refused
@@ -123,8 +99,8 @@ namespace auditAnalyzer
                 (Brush fill, Brush ring) =
                     activity?.Outcome switch
                     {
-                        hfp.Mcp.Server.Hosting.McpToolOutcome.Ok => (McpActivityOk, McpActivityOkRing),
-                        hfp.Mcp.Server.Hosting.McpToolOutcome.Failed => (McpActivityFailed, McpActivityFailedRing),
+                        dorvitec.Mcp.Server.Hosting.McpToolOutcome.Ok => (McpActivityOk, McpActivityOkRing),
+                        dorvitec.Mcp.Server.Hosting.McpToolOutcome.Failed => (McpActivityFailed, McpActivityFailedRing),
                         _ => (McpActivityRefused, McpActivityRefusedRing),
                     };
 
@@ -384,26 +360,17 @@ namespace auditAnalyzer
 
         #region McpSelectField
 
-        public static readonly DependencyProperty McpSelectVisibleProperty =
-            DependencyProperty.Register(nameof(McpSelectVisible), typeof(bool), typeof(MainWindow));
-
         public bool McpSelectVisible
         {
             get => (bool)GetValue(McpSelectVisibleProperty);
             set => SetValue(McpSelectVisibleProperty, value);
         }
 
-        public static readonly DependencyProperty McpSelectTextProperty =
-            DependencyProperty.Register(nameof(McpSelectText), typeof(string), typeof(MainWindow));
-
         public string McpSelectText
         {
             get => (string)GetValue(McpSelectTextProperty);
             set => SetValue(McpSelectTextProperty, value);
         }
-
-        public static readonly DependencyProperty McpSelectToolTipProperty =
-            DependencyProperty.Register(nameof(McpSelectToolTip), typeof(string), typeof(MainWindow));
 
         public string McpSelectToolTip
         {
@@ -413,7 +380,7 @@ namespace auditAnalyzer
 
         private void McpSelection_Requested(
             object sender,
-            hfp.Mcp.Server.Service.McpSelectionRequestedEventArgs e)
+            dorvitec.Mcp.Server.Service.McpSelectionRequestedEventArgs e)
         {
             // With the service disabled, selection events are ignored and no entries are ever
             // queued.
@@ -437,7 +404,7 @@ namespace auditAnalyzer
 
         private void McpSelection_Ended(
             object sender,
-            hfp.Mcp.Server.Service.McpSelectionEndedEventArgs e)
+            dorvitec.Mcp.Server.Service.McpSelectionEndedEventArgs e)
         {
             if (!IsMcpServiceEnabled) { return; }
             try
@@ -465,7 +432,7 @@ namespace auditAnalyzer
         /// When this runs through BeginInvoke, the caller's try/catch has already returned, so the
         /// queued call needs its own handler.
         /// </summary>
-        private void AddMcpSelection(hfp.Mcp.Server.Service.McpSelectionRequestedEventArgs request)
+        private void AddMcpSelection(dorvitec.Mcp.Server.Service.McpSelectionRequestedEventArgs request)
         {
             try
             {
@@ -477,7 +444,7 @@ namespace auditAnalyzer
             }
         }
 
-        private void AddMcpSelectionCore(hfp.Mcp.Server.Service.McpSelectionRequestedEventArgs request)
+        private void AddMcpSelectionCore(dorvitec.Mcp.Server.Service.McpSelectionRequestedEventArgs request)
         {
             // Requests without a usable ID are dropped, since removal and activation match on it.
             if (request is null || string.IsNullOrWhiteSpace(request.RequestId)) { return; }
@@ -647,7 +614,7 @@ namespace auditAnalyzer
                 // The entry is removed before activation starts, so the badge moves on and a
                 // second double-click cannot pick the same request again.
                 RemoveMcpSelection(entry.RequestId);
-                ActivateMcpInstanceAsync(entry.RequestId);
+                ActivateMcpSelectionAsync(entry.RequestId);
             }
             catch (System.Exception ex)
             {
