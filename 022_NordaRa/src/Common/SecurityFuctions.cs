@@ -12,5 +12,13 @@ namespace NordaRa.Common
         {
             return StringFunctions.EncryptString(value, Environment.UserName + "@" + Environment.MachineName);
         }
+
+        /// <summary>
+        /// Reads a value written by EncryptTD (same user and machine).
+        /// </summary>
+        public static string DecryptTD(string value)
+        {
+            return StringFunctions.DecryptString(value, Environment.UserName + "@" + Environment.MachineName);
+        }
     }
 }
