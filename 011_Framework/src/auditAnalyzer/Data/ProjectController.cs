@@ -192,6 +192,29 @@ namespace auditAnalyzer.Data
             return true;
         }
 
+        /// <summary>
+        /// Puts the project back to a snapshot (its XML); it keeps the file it was saved to.
+        /// </summary>
+        public void RestoreSnapshot(string snapshotXml)
+        {
+            string savePath = Project?.ProjectSaveFilePath;
+            string tempFile = Path.Combine(_window.Application.SystemSettings.ResolvedApplicationTempDir, Guid.NewGuid().ToString("N") + ApplicationLogic.Application.ProjectFileExtension);
+            Directory.CreateDirectory(Path.GetDirectoryName(tempFile));
+            File.WriteAllText(tempFile, snapshotXml, Encoding.UTF8);
+            try
+            {
+                Project project = Project.Load(tempFile, _window.Application);
+                project.ProjectSaveFilePath = savePath;
+                string savedXml = _savedProjectXml;
+                SetProject(project);
+                _savedProjectXml = savedXml;
+            }
+            finally
+            {
+                File.Delete(tempFile);
+            }
+        }
+
         public void SaveProject(string path = null)
         {
             Project.Save(path);
@@ -510,6 +533,34 @@ namespace auditAnalyzer.Data
                 CheckTemplateVersion(Project.RootNode, false);
             }
             return new Tuple<bool, BaseApp>(true, template);
+        }
+
+        /// <summary>
+        /// Writes an app as template file (*.oatx).
+        /// </summary>
+        public static void SaveTemplateFile(BaseApp app, string path)
+        {
+            File.WriteAllText(path, XMLFunctions.ObjectToString(app, typeof(BaseApp), ApplicationLogic.Application.EXTRA_TYPES), Encoding.UTF8);
+        }
+
+        /// <summary>
+        /// Writes the release candidates whose version is higher than the installed template (or that have none)
+        /// as template files into the folder; returns how many were written.
+        /// </summary>
+        public int ExtractReleaseCandidates(IEnumerable<AppNodeHandler> candidates, string folder)
+        {
+            int count = 0;
+            foreach (AppNodeHandler node in candidates)
+            {
+                BaseApp installed = GetAppTemplate(node.App.GlobalID);
+                if (installed != null && installed.AppVersion >= node.App.AppVersion)
+                {
+                    continue;
+                }
+                SaveTemplateFile(node.App, Path.Combine(folder, MakeFileName(node.App.GlobalID + "_" + node.App.VersionString) + ApplicationLogic.Application.TemplateFileExtension));
+                count++;
+            }
+            return count;
         }
 
         /// <summary>
