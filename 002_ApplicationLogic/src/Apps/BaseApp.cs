@@ -623,6 +623,16 @@ namespace ApplicationLogic.Apps
             return SearchScripts(line => rxSearch != null && rxSearch.IsMatch(line));
         }
 
+        /// <summary>
+        /// The scripts of the app as (name, source) pairs, read the same way as the code search does.
+        /// </summary>
+        public List<(string Name, string Source)> GetScriptSources()
+        {
+            return Scripts.Where(script => script != null)
+                .Select(script => (script.Name ?? string.Empty, StringFunctions.DecryptString(script.EncrypredSourceCode, SourceEncryptionKey) ?? string.Empty))
+                .ToList();
+        }
+
         private SortedDictionary<string, SortedDictionary<int, string>> SearchScripts(Func<string, bool> isMatch)
         {
             SortedDictionary<string, SortedDictionary<int, string>> matches = new SortedDictionary<string, SortedDictionary<int, string>>();

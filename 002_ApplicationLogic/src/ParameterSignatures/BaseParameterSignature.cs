@@ -163,6 +163,11 @@ namespace ApplicationLogic.ParameterSignatures
 		public bool IsHidden { get; set; } = false;
 
 		/// <summary>
+		/// True, if the value is confidential: it is never handed to an AI client (MCP).
+		/// </summary>
+		public bool IsSensible { get; set; } = false;
+
+		/// <summary>
 		/// Optional, language-independent plausibility validation function for parameter values.
 		/// </summary>
 		[Localizable(false)]

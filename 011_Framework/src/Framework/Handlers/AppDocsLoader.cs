@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using hfp.Mcp.Server.Logging;
+using dorvitec.Mcp.Server.Logging;
 using NordaRa.Settings;
 using OAXMcpTools;
 

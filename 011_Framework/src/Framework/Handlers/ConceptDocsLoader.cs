@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text.Json;
 using NordaRa.Settings;
 using OAXMcpTools;
-using hfp.Mcp.Server.Logging;
+using dorvitec.Mcp.Server.Logging;
 
 namespace Framework.Handlers;
 

@@ -8,6 +8,7 @@ using ApplicationLogic.DataObjects.ColumnMappingSettings.Filters;
 using ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings;
 using ApplicationLogic.DatabaseWrapper.Columns;
 using ApplicationLogic.ParameterSignatures;
+using static Database.DatabaseDataModel;
 
 namespace Framework.Handlers
 {

@@ -13,8 +13,8 @@ using auditAnalyzer.Data;
 
 using Framework.GUI;
 
-using hfp.Mcp.Server.Hosting;
-using hfp.Mcp.Server.Logging;
+using dorvitec.Mcp.Server.Hosting;
+using dorvitec.Mcp.Server.Logging;
 
 using OAXMcpTools;
 

@@ -1,0 +1,235 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using ApplicationLogic.Tree;
+
+namespace OAXMcpTools.Providers
+{
+    /// <summary>
+    /// Changes to the project tree. Every change is put to the user as a question first and done
+    /// only after a "yes".
+    /// </summary>
+    public sealed class ProjectEditToolProvider : OaxProviderBase
+    {
+        public ProjectEditToolProvider(IOaxMcpContext context) : base(context)
+        {
+        }
+
+        public override IReadOnlyList<OaxTool> Tools => new[]
+        {
+            new OaxTool
+            {
+                Name = "oax_insert_app_node",
+                Description = "Inserts an installed app as a new node under a parent node, after the user approved it. Returns the id of the new node.",
+                DataClass = OaxDataClass.Structure,
+                ReadOnly = false,
+                InputSchema = OaxSchema.Object(
+                    OaxSchema.Text("parentId", "The node to insert under (root, group or app).", required: true),
+                    OaxSchema.Text("appId", "The app id from oax_get_catalogue or oax_find_apps.", required: true),
+                    OaxSchema.Text("name", "A name for the new node; leave it out to keep the app's name."),
+                    OaxSchema.Number("index", "Position among the parent's children; leave it out to append.")),
+                Run = InsertAppNodeAsync
+            },
+            new OaxTool
+            {
+                Name = "oax_rename_node",
+                Description = "Renames a node, after the user approved it. App nodes can only be renamed while their names are released.",
+                DataClass = OaxDataClass.Structure,
+                ReadOnly = false,
+                InputSchema = OaxSchema.Object(
+                    OaxSchema.Text("nodeId", "The node to rename.", required: true),
+                    OaxSchema.Text("name", "The new name.", required: true)),
+                Run = RenameNodeAsync
+            },
+            new OaxTool
+            {
+                Name = "oax_move_node",
+                Description = "Moves a node with its subtree before, after or inside a target node, after the user approved it. The moved nodes lose their results.",
+                DataClass = OaxDataClass.Structure,
+                ReadOnly = false,
+                InputSchema = OaxSchema.Object(
+                    OaxSchema.Text("nodeId", "The node to move.", required: true),
+                    OaxSchema.Text("targetId", "The node to move it to.", required: true),
+                    OaxSchema.Choice("position", "Where, relative to the target (default inside).", Positions)),
+                Run = (call, ct) => MoveOrCopyAsync(call, copy: false, ct)
+            },
+            new OaxTool
+            {
+                Name = "oax_copy_node",
+                Description = "Copies a node, with or without its subtree, before, after or inside a target node, after the user approved it.",
+                DataClass = OaxDataClass.Structure,
+                ReadOnly = false,
+                InputSchema = OaxSchema.Object(
+                    OaxSchema.Text("nodeId", "The node to copy.", required: true),
+                    OaxSchema.Text("targetId", "The node to copy it to.", required: true),
+                    OaxSchema.Choice("position", "Where, relative to the target (default inside).", Positions),
+                    OaxSchema.Flag("includeSubtree", "Copy the nodes below it as well (default true).")),
+                Run = (call, ct) => MoveOrCopyAsync(call, copy: true, ct)
+            }
+        };
+
+        private async Task<object> InsertAppNodeAsync(OaxToolCall call, CancellationToken ct)
+        {
+            RequireReleased(OaxDataClass.Structure);
+            RequireIdle();
+
+            var parentId = call.RequiredString("parentId");
+            var appId = call.RequiredString("appId");
+            var name = call.String("name");
+            var index = call.Int("index", -1);
+
+            await Context.GetAppStoreSnapshotAsync(ct).ConfigureAwait(false);
+
+            if (!Context.IdHashes.CreateScope(null).TryGetAppGlobalId(appId, out var globalId))
+            {
+                throw new OaxArgumentException($"There is no app '{appId}'. Get current ids from oax_get_catalogue or oax_find_apps.");
+            }
+
+            var appName = await Context.BuildFromProjectAsync(access =>
+            {
+                if (access.Ids.Node(parentId) is not ExecutableNodeHandler)
+                {
+                    throw new OaxArgumentException("Apps can only be inserted under the root, a group or an app node.");
+                }
+
+                return access.TryGetInstalledAppName(globalId) ?? globalId;
+            }, ct).ConfigureAwait(false);
+
+            var result = await ApprovedChangeAsync(call,
+                new OaxApprovalSubject(OaxApprovalKind.InsertAppNode, AppName: appName),
+                parentId,
+                mutation =>
+                {
+                    var app = mutation.FindApp(globalId)
+                        ?? throw new OaxArgumentException("The app is not installed on this instance any more. Get current ids from oax_get_catalogue or oax_find_apps.");
+
+                    var node = mutation.InsertAppNode(new OaxInsertAppNodeRequest
+                    {
+                        App = app,
+                        Parent = mutation.Access.Ids.Node(parentId),
+                        DisplayName = name,
+                        Index = index
+                    });
+
+                    return node;
+                }, ct).ConfigureAwait(false);
+
+            return result is BaseNodeHandler inserted
+                ? new { applied = true, nodeId = await FreshIdAsync(inserted, ct).ConfigureAwait(false) }
+                : result;
+        }
+
+        private async Task<object> RenameNodeAsync(OaxToolCall call, CancellationToken ct)
+        {
+            RequireReleased(OaxDataClass.Structure);
+            RequireIdle();
+
+            var nodeId = call.RequiredString("nodeId");
+            var name = call.RequiredString("name").Trim();
+
+            await Context.BuildFromProjectAsync(access =>
+            {
+                var node = access.Ids.Node(nodeId);
+
+                if (node is not (GroupNodeHandler or AppNodeHandler) || node is RootNodeHandler)
+                {
+                    throw new OaxArgumentException("Only group and app nodes can be renamed.");
+                }
+
+                if (node is AppNodeHandler && !access.Has(OaxReleaseLevel.NodeNames))
+                {
+                    throw new OaxArgumentException("The names of app nodes are not released in this project, so they cannot be renamed. Group nodes can.");
+                }
+
+                return true;
+            }, ct).ConfigureAwait(false);
+
+            return await ApprovedChangeAsync(call,
+                new OaxApprovalSubject(OaxApprovalKind.RenameNode, NewName: name),
+                nodeId,
+                mutation =>
+                {
+                    var node = mutation.Access.Ids.Node(nodeId);
+                    node.DisplayName = name;
+
+                    return new { applied = true, nodeId, viewsUpdated = mutation.AfterNodeRenamed(node) };
+                }, ct).ConfigureAwait(false);
+        }
+
+        private async Task<object> MoveOrCopyAsync(OaxToolCall call, bool copy, CancellationToken ct)
+        {
+            RequireReleased(OaxDataClass.Structure);
+            RequireIdle();
+
+            var nodeId = call.RequiredString("nodeId");
+            var targetId = call.RequiredString("targetId");
+            var position = ParsePosition(call.String("position"));
+            var includeSubtree = call.Bool("includeSubtree", true);
+
+            var discardsResults = await Context.BuildFromProjectAsync(access =>
+            {
+                var node = access.Ids.Node(nodeId);
+                var target = access.Ids.Node(targetId);
+
+                if (node is not ExecutableNodeHandler || node is RootNodeHandler || target is not ExecutableNodeHandler)
+                {
+                    throw new OaxArgumentException("Only group and app nodes can be moved or copied, and only to a group, app or root node.");
+                }
+
+                return HasResults(node);
+            }, ct).ConfigureAwait(false);
+
+            var subject = new OaxApprovalSubject(
+                copy ? OaxApprovalKind.CopyNode : OaxApprovalKind.MoveNode,
+                SubnodesIncluded: copy ? includeSubtree : true,
+                NodePosition: PositionWord(position),
+                MoveDiscardsResults: discardsResults);
+
+            var result = await ApprovedChangeAsync(call, subject, nodeId, mutation =>
+            {
+                var node = mutation.Access.Ids.Node(nodeId);
+                var target = mutation.Access.Ids.Node(targetId);
+
+                if (!copy)
+                {
+                    mutation.MoveNode(new OaxMoveNodeRequest { Node = node, Destination = target, Position = position });
+                    return (object)new { applied = true, nodeId };
+                }
+
+                return mutation.CopyNode(new OaxCopyNodeRequest { Node = node, Destination = target, Position = position, IncludeSubtree = includeSubtree });
+            }, ct, targetId).ConfigureAwait(false);
+
+            if (result is BaseNodeHandler copied)
+            {
+                return new { applied = true, nodeId = await FreshIdAsync(copied, ct).ConfigureAwait(false) };
+            }
+
+            if (!copy)
+            {
+                Context.InvalidateNodeRegister();
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The id of a node the change made: the register is built again so it holds the node.
+        /// </summary>
+        private async Task<string> FreshIdAsync(BaseNodeHandler node, CancellationToken ct)
+        {
+            Context.InvalidateNodeRegister();
+            return await Context.BuildFromProjectAsync(access => access.Ids.NodeId(node), ct).ConfigureAwait(false);
+        }
+
+        private static bool HasResults(BaseNodeHandler node)
+        {
+            if (node is AppNodeHandler app && app.App?.Results?.Count > 0)
+            {
+                return true;
+            }
+
+            return node.Children.Any(HasResults);
+        }
+    }
+}
