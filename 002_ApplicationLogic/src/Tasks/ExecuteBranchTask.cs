@@ -56,7 +56,13 @@ namespace ApplicationLogic.Tasks
           }
         }
         Logging.TraceEnterMethods();
-        ExecuteBranch(NodeHandler, token);
+        ExecutionHeartbeat.BeginRun(NodeHandler.CountProgressSteps());
+        try {
+          ExecuteBranch(NodeHandler, token);
+        }
+        finally {
+          ExecutionHeartbeat.EndRun();
+        }
         RaiseFinishedEvent(new TaskEventArgs.TaskFinishedEventArgs(this));
         Logging.TraceLeaveMethods();
       }
@@ -121,7 +127,13 @@ namespace ApplicationLogic.Tasks
               CultureInfo.DefaultThreadCurrentCulture = _appCulture;
               Thread.CurrentThread.CurrentCulture = _appCulture;
             }
-            appHandler.Execute(this);
+            ExecutionHeartbeat.StepStarted(appHandler.LocalID);
+            try {
+              appHandler.Execute(this);
+            }
+            finally {
+              ExecutionHeartbeat.StepEnded();
+            }
           }
           catch (ValidationException exc) when (exc.Code == ValidationStatus.ValidationCode.ReferencedObjectMissing) {
             // Restore last valid culture info

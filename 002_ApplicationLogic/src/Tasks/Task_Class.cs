@@ -97,6 +97,7 @@ namespace ApplicationLogic.Tasks
 
         public void RaiseUpdateEvent(string message, bool incrProgress = true)
         {
+            ExecutionHeartbeat.Beat();
             TaskUpdateEvent?.Invoke(this, new TaskUpdateEventArgs(this, message, incrProgress));
         }
 
@@ -233,7 +234,17 @@ namespace ApplicationLogic.Tasks
                 
                 // Now Node Handler can be executed with CultureInfo settings of Wrapping
                 // To reset it afterwards
-                NodeHandler.Execute(this);
+                ExecutionHeartbeat.BeginRun(1);
+                ExecutionHeartbeat.StepStarted((NodeHandler as AppNodeHandler)?.LocalID);
+                try
+                {
+                    NodeHandler.Execute(this);
+                }
+                finally
+                {
+                    ExecutionHeartbeat.StepEnded();
+                    ExecutionHeartbeat.EndRun();
+                }
                 // A run that did not fail leaves the app NotExecuted; as in the branch task, it
                 // counts as executed then (aborted when cancelled).
                 if (NodeHandler is AppNodeHandler executedNode && !executedNode.App.IsFrozen && executedNode.App.ExecutionStatus == BaseApp.Status.NotExecuted)

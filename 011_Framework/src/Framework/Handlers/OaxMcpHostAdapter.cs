@@ -3171,7 +3171,7 @@ namespace Framework.Handlers
         // Installed apps and documentation
         // -------------------------------------------------------------------------------------
 
-        private AppDocumentationDto? TryGetInstalledAppDocumentation(string globalId, string language)
+        private string? TryGetInstalledAppDocumentation(string globalId, string language)
         {
             try
             {
