@@ -13,8 +13,8 @@ using auditAnalyzer.Data;
 
 using Framework.GUI;
 
-using hfp.Mcp.Server.Hosting;
-using hfp.Mcp.Server.Logging;
+using dorvitec.Mcp.Server.Hosting;
+using dorvitec.Mcp.Server.Logging;
 
 using OAXMcpTools;
 
@@ -3171,7 +3171,7 @@ namespace Framework.Handlers
         // Installed apps and documentation
         // -------------------------------------------------------------------------------------
 
-        private AppDocumentationDto? TryGetInstalledAppDocumentation(string globalId, string language)
+        private string? TryGetInstalledAppDocumentation(string globalId, string language)
         {
             try
             {
