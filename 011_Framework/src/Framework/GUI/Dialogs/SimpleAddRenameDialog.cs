@@ -1,0 +1,90 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using auditAnalyzer;
+using DevExpress.Xpf.Core;
+using GUIToolbox.Handlers;
+using Application = ApplicationLogic.Application;
+
+namespace Framework.GUI.Dialogs
+{
+    /// <summary>
+    /// Fragt einen Namen ab, zum Hinzufügen oder Umbenennen eines Elements. Result hält den eingegebenen Namen
+    /// (ohne führende und folgende Leerzeichen); OK ist nur mit einem nicht leeren Namen möglich.
+    /// </summary>
+    public class SimpleAddRenameDialog : ThemedWindow
+    {
+        public MainWindow ParentWindow { get; private set; }
+
+        public AddRenameDialogMode Mode { get; private set; }
+
+        public string Result { get; private set; }
+
+        private readonly TextBox tbName = new TextBox { MinWidth = 300, Margin = new Thickness(0, 4, 0, 0) };
+
+        /// <param name="itemTypeName">What is added or renamed (e.g. "Baustein"), shown in the title.</param>
+        /// <param name="placementTarget">Element the dialog opens under (e.g. the selected row); null: centred on the main window.</param>
+        /// <param name="selectText">Selects the given name, so typing replaces it.</param>
+        public SimpleAddRenameDialog(MainWindow parent, string itemTypeName, string value, AddRenameDialogMode mode, FrameworkElement placementTarget = null, bool selectText = false)
+        {
+            var labels = Application.LanguageHandler.AllText.Labels;
+            ParentWindow = parent;
+            Mode = mode;
+            Owner = parent;
+            ShowInTaskbar = false;
+            ResizeMode = ResizeMode.NoResize;
+            SizeToContent = SizeToContent.WidthAndHeight;
+            Title = (mode == AddRenameDialogMode.Rename ? labels.T_Rename : labels.T_Add) + (string.IsNullOrWhiteSpace(itemTypeName) ? string.Empty : ": " + itemTypeName);
+            Icon = IconHandler.ImageSource(mode == AddRenameDialogMode.Rename ? "tool_pencil" : "add");
+
+            if (placementTarget != null && placementTarget.IsVisible)
+            {
+                Point pos = placementTarget.PointToScreen(new Point(0, placementTarget.ActualHeight));
+                WindowStartupLocation = WindowStartupLocation.Manual;
+                Left = pos.X;
+                Top = pos.Y;
+            }
+            else
+            {
+                WindowStartupLocation = parent != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
+            }
+
+            tbName.Text = value ?? string.Empty;
+            SimpleButton btnOK = new SimpleButton { Content = labels.T_OK, MinWidth = 80, IsDefault = true };
+            SimpleButton btnCancel = new SimpleButton { Content = labels.T_Cancel, MinWidth = 80, IsCancel = true, Margin = new Thickness(6, 0, 0, 0) };
+            btnOK.IsEnabled = !string.IsNullOrWhiteSpace(tbName.Text);
+            tbName.TextChanged += (s, e) => btnOK.IsEnabled = !string.IsNullOrWhiteSpace(tbName.Text);
+            btnOK.Click += btnOK_Click;
+
+            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 10, 0, 0) };
+            buttons.Children.Add(btnOK);
+            buttons.Children.Add(btnCancel);
+            StackPanel panel = new StackPanel { Margin = new Thickness(10) };
+            panel.Children.Add(new TextBlock { Text = labels.T_Name + ":" });
+            panel.Children.Add(tbName);
+            panel.Children.Add(buttons);
+            Content = panel;
+
+            Loaded += (s, e) =>
+            {
+                tbName.Focus();
+                if (selectText) tbName.SelectAll();
+                else tbName.CaretIndex = tbName.Text.Length;
+            };
+        }
+
+        private void btnOK_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (string.IsNullOrWhiteSpace(tbName.Text)) return;
+                Result = tbName.Text.Trim();
+                DialogResult = true;
+            }
+            catch (Exception ex)
+            {
+                ParentWindow?.DisplayException(ex, this);
+            }
+        }
+    }
+}
