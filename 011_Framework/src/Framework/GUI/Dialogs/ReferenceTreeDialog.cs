@@ -12,8 +12,9 @@ using Application = ApplicationLogic.Application;
 namespace Framework.GUI.Dialogs
 {
     /// <summary>
-    /// Wählt eine Referenz auf einen Parameter eines anderen Bausteins im Projekt: der Baum zeigt die Bausteine
-    /// des Projekts mit ihren Parametern, deren Datentyp dem gesuchten entspricht. Reference hält die Auswahl.
+    /// Wählt eine Referenz auf einen Parameter oder ein Ergebnis eines anderen Bausteins im Projekt: der Baum zeigt die
+    /// Bausteine des Projekts mit ihren Parametern und Ergebnissen, deren Datentyp dem gesuchten entspricht.
+    /// Reference hält die Auswahl.
     /// </summary>
     public class ReferenceTreeDialog : ThemedWindow
     {
@@ -101,6 +102,19 @@ namespace Framework.GUI.Dialogs
                         item.IsExpanded = true;
                     }
                     item.Items.Add(paramItem);
+                }
+                // Results of the app (e.g. its tables) whose data object is of the type sought.
+                foreach (var result in appNode.App.Results)
+                {
+                    if (result?.DataObject == null || (DataObjectType != null && !DataObjectType.IsInstanceOfType(result.DataObject))) continue;
+                    PropertyReference reference = new PropertyReference(appNode.LocalID, result.Name);
+                    TreeViewItem resultItem = new TreeViewItem { Header = result.DisplayName, Tag = reference };
+                    if (current != null && current == reference)
+                    {
+                        resultItem.IsSelected = true;
+                        item.IsExpanded = true;
+                    }
+                    item.Items.Add(resultItem);
                 }
             }
             foreach (BaseNodeHandler child in node.Children)
