@@ -1,4 +1,4 @@
-// Stand-in for DevExpress.Xpf.Core members the result view uses: SimpleButton.Glyph/CornerRadius, the
+// Stand-in for DevExpress.Xpf.Core members the result view uses: SimpleButton.CornerRadius, the
 // LayoutHelper tree search (DevExpress.Xpf.Core.Native) and the GetVisualParent extension.
 using System.Windows;
 using System.Windows.Media;
@@ -7,7 +7,6 @@ namespace DevExpress.Xpf.Core
 {
     public partial class SimpleButton
     {
-        public ImageSource Glyph { get; set; }
         public CornerRadius CornerRadius { get; set; }
     }
 

@@ -214,20 +214,16 @@ namespace DevExpress.Xpf.Grid
             DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(GridColumn), new PropertyMetadata(true));
 
         public DataViewBase View { get; internal set; }
-        public object Header { get; set; }
         public object HeaderToolTip { get; set; }
         public ImageSource Image { get; set; }
         public System.Drawing.StringAlignment ImageAlignment { get; set; }
         public DataTemplate HeaderTemplate { get; set; }
-        public string FieldName { get; set; }
-        public bool ReadOnly { get; set; }
         public DefaultBoolean AllowEditing { get; set; }
         public DefaultBoolean AllowColumnFiltering { get; set; }
         public DefaultBoolean AllowGrouping { get; set; }
         public DefaultBoolean AllowSorting { get; set; }
         public DefaultBoolean AllowSearchPanel { get; set; }
         public Style CellStyle { get; set; }
-        public BaseEditSettings EditSettings { get; set; }
 
         public bool Visible
         {
@@ -241,7 +237,8 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(VisibleIndexProperty, value);
         }
 
-        public GridColumnWidth Width
+        /// <summary>Column width as the grid uses it (hides the plain double width of ColumnBase).</summary>
+        public new GridColumnWidth Width
         {
             get => (GridColumnWidth)GetValue(WidthProperty);
             set => SetValue(WidthProperty, value);
