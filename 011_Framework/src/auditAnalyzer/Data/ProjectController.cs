@@ -602,6 +602,7 @@ namespace auditAnalyzer.Data
                     appNode.IsTemplateNewer = newer;
                     appNode.UpdateAll();
                 }
+            }
             if (handler.HasChildren)
             {
                 foreach (BaseNodeHandler child in handler.Children)
