@@ -105,19 +105,21 @@ namespace auditAnalyzer
 
         private static LanguageHandler.C_AllText Texts => ApplicationLogic.Application.LanguageHandler.AllText;
 
-        private static string DefaultTitle => Texts.Dialogs.T_ApplicationName;
-
         private Window GetOwner(Window owner)
         {
             return owner ?? (IsLoaded ? this : null);
         }
 
-        private MessageBoxResult ShowMessage(string message, string title, MessageBoxButton buttons, MessageBoxImage image, Window owner, MessageBoxResult defaultResult = MessageBoxResult.None)
+        /// <summary>
+        /// Shows the message box of the program; the button that closed it. A null title gives the title of the
+        /// message type.
+        /// </summary>
+        private MessageBoxDialog.MessageBoxButtonID ShowMessage(string message, string title, MessageBoxDialog.MessageBoxType type, MessageBoxDialog.MessageBoxButtons buttons,
+            Window owner, MessageBoxDialog.MessageBoxButtonID defaultButton = MessageBoxDialog.MessageBoxButtonID.None)
         {
-            Window ownerWindow = GetOwner(owner);
-            return ownerWindow == null
-                ? MessageBox.Show(message, title, buttons, image, defaultResult)
-                : MessageBox.Show(ownerWindow, message, title, buttons, image, defaultResult);
+            MessageBoxDialog dialog = new MessageBoxDialog(message, type, buttons, GetOwner(owner), title, defaultButton);
+            dialog.ShowDialog();
+            return dialog.Result;
         }
 
         public void LogException(Exception exception)
@@ -145,38 +147,37 @@ namespace auditAnalyzer
                     messages.Add(e.Message);
                 }
             }
-            ShowMessage(string.Join("\r\n\r\n", messages), DefaultTitle, MessageBoxButton.OK, MessageBoxImage.Error, owner);
+            ShowMessage(string.Join("\r\n\r\n", messages), null, MessageBoxDialog.MessageBoxType.Error, MessageBoxDialog.MessageBoxButtons.OK, owner);
         }
 
         public void DisplayErrorMessage(string message, Window owner = null)
         {
-            DisplayErrorMessageWithTitle(message, DefaultTitle, owner);
+            DisplayErrorMessageWithTitle(message, null, owner);
         }
 
         public void DisplayErrorMessageWithTitle(string message, string title, Window owner = null)
         {
-            ShowMessage(message, title, MessageBoxButton.OK, MessageBoxImage.Error, owner);
+            ShowMessage(message, title, MessageBoxDialog.MessageBoxType.Error, MessageBoxDialog.MessageBoxButtons.OK, owner);
         }
 
         public void DisplayInfoMessage(string message, Window owner = null)
         {
-            DisplayInfoMessageWithTitle(message, DefaultTitle, owner);
+            DisplayInfoMessageWithTitle(message, null, owner);
         }
 
         public void DisplayInfoMessageWithTitle(string message, string title, Window owner = null)
         {
-            ShowMessage(message, title, MessageBoxButton.OK, MessageBoxImage.Information, owner);
+            ShowMessage(message, title, MessageBoxDialog.MessageBoxType.Information, MessageBoxDialog.MessageBoxButtons.OK, owner);
         }
 
         public bool DisplayYesNoMessage(string message, Window owner = null, MessageBoxDialog.MessageBoxButtonID defaultButton = MessageBoxDialog.MessageBoxButtonID.Yes)
         {
-            return DisplayYesNoMessageWithTitle(message, DefaultTitle, owner, defaultButton);
+            return DisplayYesNoMessageWithTitle(message, null, owner, defaultButton);
         }
 
         public bool DisplayYesNoMessageWithTitle(string message, string title, Window owner = null, MessageBoxDialog.MessageBoxButtonID defaultButton = MessageBoxDialog.MessageBoxButtonID.Yes)
         {
-            MessageBoxResult defaultResult = defaultButton == MessageBoxDialog.MessageBoxButtonID.No ? MessageBoxResult.No : MessageBoxResult.Yes;
-            return ShowMessage(message, title, MessageBoxButton.YesNo, MessageBoxImage.Question, owner, defaultResult) == MessageBoxResult.Yes;
+            return ShowMessage(message, title, MessageBoxDialog.MessageBoxType.Question, MessageBoxDialog.MessageBoxButtons.YesNo, owner, defaultButton) == MessageBoxDialog.MessageBoxButtonID.Yes;
         }
 
         /// <summary>
@@ -184,15 +185,15 @@ namespace auditAnalyzer
         /// </summary>
         public bool? DisplayYesNoCancelMessage(string message, Window owner = null)
         {
-            return DisplayYesNoCancelMessageWithTitle(message, DefaultTitle, owner);
+            return DisplayYesNoCancelMessageWithTitle(message, null, owner);
         }
 
         public bool? DisplayYesNoCancelMessageWithTitle(string message, string title, Window owner = null)
         {
-            return ShowMessage(message, title, MessageBoxButton.YesNoCancel, MessageBoxImage.Question, owner) switch
+            return ShowMessage(message, title, MessageBoxDialog.MessageBoxType.Question, MessageBoxDialog.MessageBoxButtons.YesNoCancel, owner) switch
             {
-                MessageBoxResult.Yes => true,
-                MessageBoxResult.No => false,
+                MessageBoxDialog.MessageBoxButtonID.Yes => true,
+                MessageBoxDialog.MessageBoxButtonID.No => false,
                 _ => null
             };
         }
