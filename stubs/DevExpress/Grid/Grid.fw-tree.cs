@@ -1,0 +1,442 @@
+// Stand-in for DevExpress.Xpf.Grid (DevExpress WPF tree list): the members of TreeListControl, TreeListView,
+// TreeListColumn and TreeListNode that the project tree (011 Framework.GUI.TreeView) and its XAML use, plus
+// RowHandle and EditGridCellData. Plain: the rows are the flattened tree of ItemsSource (children read from
+// TreeListView.ChildNodesPath); nothing draws.
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+
+namespace DevExpress.Xpf.Grid
+{
+    /// <summary>
+    /// The handle of a row as the tree list hands it out (the row index of the flattened tree).
+    /// </summary>
+    public partial class RowHandle
+    {
+        public int Value { get; }
+
+        public RowHandle(int value)
+        {
+            Value = value;
+        }
+
+        public static implicit operator int(RowHandle handle) => handle?.Value ?? DataControlBase_InvalidRowHandle;
+
+        internal const int DataControlBase_InvalidRowHandle = int.MinValue + 1;
+    }
+
+    /// <summary>
+    /// The data a cell template gets: the row and the cell value.
+    /// </summary>
+    public partial class EditGridCellData : DependencyObject
+    {
+        public static readonly DependencyProperty ValueProperty =
+            DependencyProperty.Register(nameof(Value), typeof(object), typeof(EditGridCellData));
+
+        public object Value
+        {
+            get => GetValue(ValueProperty);
+            set => SetValue(ValueProperty, value);
+        }
+
+        public object Row { get; set; }
+    }
+
+    [ContentProperty(nameof(Columns))]
+    public partial class TreeListControl
+    {
+        public const int InvalidRowHandle = RowHandle.DataControlBase_InvalidRowHandle;
+
+        public static readonly DependencyProperty ItemsSourceProperty =
+            DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(TreeListControl));
+
+        public static readonly DependencyProperty CurrentItemProperty =
+            DependencyProperty.Register(nameof(CurrentItem), typeof(object), typeof(TreeListControl),
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public static readonly DependencyProperty SelectedItemProperty =
+            DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(TreeListControl),
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public static readonly DependencyProperty ViewProperty =
+            DependencyProperty.Register(nameof(View), typeof(TreeListView), typeof(TreeListControl),
+                new PropertyMetadata(null, (d, e) =>
+                {
+                    if (e.NewValue is TreeListView view)
+                    {
+                        view.DataControl = (TreeListControl)d;
+                    }
+                }));
+
+        public object ItemsSource
+        {
+            get => GetValue(ItemsSourceProperty);
+            set => SetValue(ItemsSourceProperty, value);
+        }
+
+        public object CurrentItem
+        {
+            get => GetValue(CurrentItemProperty);
+            set => SetValue(CurrentItemProperty, value);
+        }
+
+        public object SelectedItem
+        {
+            get => GetValue(SelectedItemProperty);
+            set => SetValue(SelectedItemProperty, value);
+        }
+
+        public TreeListView View
+        {
+            get => (TreeListView)GetValue(ViewProperty);
+            set => SetValue(ViewProperty, value);
+        }
+
+        public ObservableCollection<TreeListColumn> Columns { get; } = new ObservableCollection<TreeListColumn>();
+
+        /// <summary>
+        /// The rows in display order: every item of ItemsSource followed by its children.
+        /// </summary>
+        internal List<TreeListNode> BuildNodes()
+        {
+            var nodes = new List<TreeListNode>();
+            if (ItemsSource is IEnumerable roots)
+            {
+                foreach (var item in roots)
+                {
+                    AddNode(nodes, item, null);
+                }
+            }
+            return nodes;
+        }
+
+        private void AddNode(List<TreeListNode> nodes, object item, TreeListNode parent)
+        {
+            var node = new TreeListNode(item, nodes.Count, parent, View?.ExpandStateFieldName);
+            parent?.Nodes.Add(node);
+            nodes.Add(node);
+
+            var path = View?.ChildNodesPath;
+            if (item == null || string.IsNullOrEmpty(path))
+            {
+                return;
+            }
+            if (item.GetType().GetProperty(path, BindingFlags.Public | BindingFlags.Instance)?.GetValue(item) is IEnumerable children)
+            {
+                foreach (var child in children)
+                {
+                    AddNode(nodes, child, node);
+                }
+            }
+        }
+
+        public int FindRow(object item)
+        {
+            var node = BuildNodes().FirstOrDefault(n => ReferenceEquals(n.Content, item));
+            return node?.RowHandle ?? InvalidRowHandle;
+        }
+
+        public object GetRow(int rowHandle)
+        {
+            var nodes = BuildNodes();
+            return rowHandle >= 0 && rowHandle < nodes.Count ? nodes[rowHandle].Content : null;
+        }
+
+        public TreeListNode GetNodeByRowHandle(RowHandle rowHandle)
+        {
+            var nodes = BuildNodes();
+            int index = rowHandle;
+            return index >= 0 && index < nodes.Count ? nodes[index] : null;
+        }
+
+        /// <summary>
+        /// The row a (menu or mouse) event belongs to: the row whose item is the data context of the
+        /// element that raised it; null when there is none.
+        /// </summary>
+        public RowHandle GetRowHandleByMouseEventArgs(RoutedEventArgs e)
+        {
+            var item = (e?.OriginalSource as FrameworkElement)?.DataContext ?? (e?.Source as FrameworkElement)?.DataContext;
+            if (item == null)
+            {
+                return null;
+            }
+            int row = FindRow(item);
+            return row == InvalidRowHandle ? null : new RowHandle(row);
+        }
+
+        public event EventHandler DataRefreshed;
+
+        public void RefreshData()
+        {
+            DataRefreshed?.Invoke(this, EventArgs.Empty);
+        }
+
+        public void RefreshRow(int rowHandle)
+        {
+        }
+    }
+
+    public partial class TreeListView
+    {
+        public static readonly DependencyProperty ChildNodesPathProperty =
+            DependencyProperty.Register(nameof(ChildNodesPath), typeof(string), typeof(TreeListView));
+
+        public static readonly DependencyProperty AllowEditingProperty =
+            DependencyProperty.Register(nameof(AllowEditing), typeof(bool), typeof(TreeListView), new PropertyMetadata(true));
+
+        public static readonly DependencyProperty AllowDragDropProperty =
+            DependencyProperty.Register(nameof(AllowDragDrop), typeof(bool), typeof(TreeListView));
+
+        public static readonly DependencyProperty AutoWidthProperty =
+            DependencyProperty.Register(nameof(AutoWidth), typeof(bool), typeof(TreeListView));
+
+        public static readonly DependencyProperty ShowNodeImagesProperty =
+            DependencyProperty.Register(nameof(ShowNodeImages), typeof(bool), typeof(TreeListView));
+
+        public static readonly DependencyProperty ImageFieldNameProperty =
+            DependencyProperty.Register(nameof(ImageFieldName), typeof(string), typeof(TreeListView));
+
+        public static readonly DependencyProperty ShowIndicatorProperty =
+            DependencyProperty.Register(nameof(ShowIndicator), typeof(bool), typeof(TreeListView), new PropertyMetadata(true));
+
+        public static readonly DependencyProperty ShowHorizontalLinesProperty =
+            DependencyProperty.Register(nameof(ShowHorizontalLines), typeof(bool), typeof(TreeListView), new PropertyMetadata(true));
+
+        public static readonly DependencyProperty ShowVerticalLinesProperty =
+            DependencyProperty.Register(nameof(ShowVerticalLines), typeof(bool), typeof(TreeListView), new PropertyMetadata(true));
+
+        public static readonly DependencyProperty ExpandStateFieldNameProperty =
+            DependencyProperty.Register(nameof(ExpandStateFieldName), typeof(string), typeof(TreeListView));
+
+        public string ChildNodesPath
+        {
+            get => (string)GetValue(ChildNodesPathProperty);
+            set => SetValue(ChildNodesPathProperty, value);
+        }
+
+        public bool AllowEditing
+        {
+            get => (bool)GetValue(AllowEditingProperty);
+            set => SetValue(AllowEditingProperty, value);
+        }
+
+        public bool AllowDragDrop
+        {
+            get => (bool)GetValue(AllowDragDropProperty);
+            set => SetValue(AllowDragDropProperty, value);
+        }
+
+        public bool AutoWidth
+        {
+            get => (bool)GetValue(AutoWidthProperty);
+            set => SetValue(AutoWidthProperty, value);
+        }
+
+        public bool ShowNodeImages
+        {
+            get => (bool)GetValue(ShowNodeImagesProperty);
+            set => SetValue(ShowNodeImagesProperty, value);
+        }
+
+        public string ImageFieldName
+        {
+            get => (string)GetValue(ImageFieldNameProperty);
+            set => SetValue(ImageFieldNameProperty, value);
+        }
+
+        public bool ShowIndicator
+        {
+            get => (bool)GetValue(ShowIndicatorProperty);
+            set => SetValue(ShowIndicatorProperty, value);
+        }
+
+        public bool ShowHorizontalLines
+        {
+            get => (bool)GetValue(ShowHorizontalLinesProperty);
+            set => SetValue(ShowHorizontalLinesProperty, value);
+        }
+
+        public bool ShowVerticalLines
+        {
+            get => (bool)GetValue(ShowVerticalLinesProperty);
+            set => SetValue(ShowVerticalLinesProperty, value);
+        }
+
+        /// <summary>
+        /// Name of the row item's bool property that holds the expansion state.
+        /// </summary>
+        public string ExpandStateFieldName
+        {
+            get => (string)GetValue(ExpandStateFieldNameProperty);
+            set => SetValue(ExpandStateFieldNameProperty, value);
+        }
+
+        public TreeListControl DataControl { get; internal set; }
+
+        public event EventHandler<DevExpress.Xpf.Core.DragRecordOverEventArgs> DragRecordOver;
+
+        /// <summary>
+        /// Raises DragRecordOver, as the real view does while records are dragged over a row.
+        /// </summary>
+        public void RaiseDragRecordOver(DevExpress.Xpf.Core.DragRecordOverEventArgs e)
+        {
+            DragRecordOver?.Invoke(this, e);
+        }
+
+        public TreeListNode GetNodeByContent(object content)
+        {
+            return DataControl?.BuildNodes().FirstOrDefault(n => ReferenceEquals(n.Content, content));
+        }
+
+        /// <summary>
+        /// Removes the row's item from the child collection of its parent (or from ItemsSource).
+        /// </summary>
+        public void DeleteNode(int rowHandle, bool updateFocusedRow)
+        {
+            var node = DataControl?.GetNodeByRowHandle(new RowHandle(rowHandle));
+            if (node == null)
+            {
+                return;
+            }
+            IList owner = node.ParentNode == null
+                ? DataControl.ItemsSource as IList
+                : node.ParentNode.Content?.GetType().GetProperty(ChildNodesPath ?? string.Empty)?.GetValue(node.ParentNode.Content) as IList;
+            if (owner != null && !owner.IsReadOnly && owner.Contains(node.Content))
+            {
+                owner.Remove(node.Content);
+            }
+            if (updateFocusedRow && ReferenceEquals(DataControl.CurrentItem, node.Content))
+            {
+                DataControl.CurrentItem = node.ParentNode?.Content;
+            }
+        }
+
+        public void ScrollIntoView(object item)
+        {
+        }
+    }
+
+    public partial class TreeListColumn
+    {
+        public static readonly DependencyProperty FieldNameProperty =
+            DependencyProperty.Register(nameof(FieldName), typeof(string), typeof(TreeListColumn));
+
+        public static readonly DependencyProperty HeaderProperty =
+            DependencyProperty.Register(nameof(Header), typeof(object), typeof(TreeListColumn));
+
+        public static readonly DependencyProperty VisibleProperty =
+            DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(TreeListColumn), new PropertyMetadata(true));
+
+        public static readonly DependencyProperty WidthProperty =
+            DependencyProperty.Register(nameof(Width), typeof(double), typeof(TreeListColumn), new PropertyMetadata(double.NaN));
+
+        public static readonly DependencyProperty AllowEditingProperty =
+            DependencyProperty.Register(nameof(AllowEditing), typeof(bool), typeof(TreeListColumn), new PropertyMetadata(true));
+
+        public static readonly DependencyProperty CellTemplateProperty =
+            DependencyProperty.Register(nameof(CellTemplate), typeof(DataTemplate), typeof(TreeListColumn));
+
+        public static readonly DependencyProperty CellTemplateSelectorProperty =
+            DependencyProperty.Register(nameof(CellTemplateSelector), typeof(DataTemplateSelector), typeof(TreeListColumn));
+
+        public string FieldName
+        {
+            get => (string)GetValue(FieldNameProperty);
+            set => SetValue(FieldNameProperty, value);
+        }
+
+        public object Header
+        {
+            get => GetValue(HeaderProperty);
+            set => SetValue(HeaderProperty, value);
+        }
+
+        public bool Visible
+        {
+            get => (bool)GetValue(VisibleProperty);
+            set => SetValue(VisibleProperty, value);
+        }
+
+        public double Width
+        {
+            get => (double)GetValue(WidthProperty);
+            set => SetValue(WidthProperty, value);
+        }
+
+        public bool AllowEditing
+        {
+            get => (bool)GetValue(AllowEditingProperty);
+            set => SetValue(AllowEditingProperty, value);
+        }
+
+        public DataTemplate CellTemplate
+        {
+            get => (DataTemplate)GetValue(CellTemplateProperty);
+            set => SetValue(CellTemplateProperty, value);
+        }
+
+        public DataTemplateSelector CellTemplateSelector
+        {
+            get => (DataTemplateSelector)GetValue(CellTemplateSelectorProperty);
+            set => SetValue(CellTemplateSelectorProperty, value);
+        }
+    }
+
+    public partial class TreeListNode
+    {
+        public object Content { get; }
+
+        public int RowHandle { get; }
+
+        public TreeListNode ParentNode { get; }
+
+        public List<TreeListNode> Nodes { get; } = new List<TreeListNode>();
+
+        private bool _isExpanded;
+
+        private readonly string _expandStateFieldName;
+
+        /// <summary>
+        /// Kept in the item's ExpandStateFieldName property when the view names one (the rows are
+        /// rebuilt from the items).
+        /// </summary>
+        public bool IsExpanded
+        {
+            get
+            {
+                var property = ExpandStateProperty();
+                return property != null ? property.GetValue(Content) is true : _isExpanded;
+            }
+            set
+            {
+                _isExpanded = value;
+                ExpandStateProperty()?.SetValue(Content, value);
+            }
+        }
+
+        private PropertyInfo ExpandStateProperty()
+        {
+            if (Content == null || string.IsNullOrEmpty(_expandStateFieldName))
+            {
+                return null;
+            }
+            var property = Content.GetType().GetProperty(_expandStateFieldName, BindingFlags.Public | BindingFlags.Instance);
+            return property != null && property.PropertyType == typeof(bool) && property.CanWrite ? property : null;
+        }
+
+        public TreeListNode()
+        {
+        }
+
+        internal TreeListNode(object content, int rowHandle, TreeListNode parent, string expandStateFieldName)
+        {
+            Content = content;
+            RowHandle = rowHandle;
+            ParentNode = parent;
+            _expandStateFieldName = expandStateFieldName;
+        }
+    }
+}
