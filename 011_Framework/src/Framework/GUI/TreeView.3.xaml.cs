@@ -1,20 +1,12 @@
 using ApplicationLogic;
 using ApplicationLogic.Apps;
-using ApplicationLogic.Application;
-using ApplicationLogic.Assist;
-using ApplicationLogic.Data;
-using ApplicationLogic.Data.Interfaces;
-using ApplicationLogic.DependencyRelations;
-using ApplicationLogic.IndexAndSearch;
+using Application = ApplicationLogic.Application;
+using static ApplicationLogic.Application;
 using ApplicationLogic.Licensing;
 using ApplicationLogic.Tree;
-using auditAnalyzer.Data.ProjectController;
-using Framework.GUI.EditForms;
 using Framework.GUI.Dialogs;
-using GUIRenderSupport.TGraphics;
 using GUIToolbox;
 using GUIToolbox.Handlers;
-using GlobalFuncInterface;
 using NordaRa;
 using System;
 using System.Collections.Concurrent;
@@ -26,18 +18,9 @@ using System.Xml.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.TreeList;
-using Framework.Support.OAX;
-using Framework.Support.NordaRa;
 using auditAnalyzer;
-using ApplicationLogic.Releases;
-using DevExpress.Mvvm.DataAnnotations;
-using hfpProxy.Data;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Framework.GUI.PropertyGrid;
-using DevExpress.Mvvm;
-using ApplicationLogic.Models;
 
 #nullable enable
 
@@ -177,7 +160,7 @@ namespace Framework.GUI {
                         treeListControl.GetRow(node.RowHandle) is AppNodeHandler handle) {
 
                 // records the current isfrozen status 
-                bool isFrozen = handle.IsFrozen;
+                bool isFrozen = handle.App.IsFrozen;
 
                 // toggles the frozen state of the app
                 DoJob(() => ToggleFreezeApp(handle, isFrozen), this);
@@ -462,10 +445,10 @@ namespace Framework.GUI {
                     treeListControl.GetNodeByRowHandle(rh) is TreeListNode node && 
                         treeListControl.GetRow(node.RowHandle) is AppNodeHandler handle) {
 
-                // Both the plain and the PNG icon are cleared; if either stayed set, the custom
+                // Both the small and the large icon are cleared; if either stayed set, the custom
                 // icon could still appear instead of the standard tree icons.
-                handle.DefinitionNode.MetaData.IconSmall = null;
-                handle.DefinitionNode.MetaData.IconSmallPNG = null;
+                handle.App.EncodedSmallImage = null;
+                handle.App.EncodedLargeImage = null;
                 // The changed metadata is written back to the project before the node is
                 // reselected, so the reselection shows the node without its icon.
                 ParentWindow.ProjectController.UpdateSelectedAppInProject();
