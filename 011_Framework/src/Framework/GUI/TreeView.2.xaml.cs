@@ -14,6 +14,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ApplicationLogic.Apps;
 using auditAnalyzer.Data;
+using Application = ApplicationLogic.Application;
 
 namespace Framework.GUI;
 

@@ -418,7 +418,7 @@ namespace Framework.GUI {
 
 
                     // Assignments aus der App-History zuweisen
-                    if (parameter.UseAssignmentHistory && appHistory != null && !String.IsNullOrEmpty(parameter.Name))
+                    if (parameter.UseAssignmentHistroy && appHistory != null && !String.IsNullOrEmpty(parameter.Name))
                     {
                         if (appHistory.ParameterHistories.ContainsKey(parameter.Name))
                         {

@@ -12,7 +12,9 @@ namespace ApplicationLogic.DataTypes.DataObjects.ColumnMappingSettings.Sort
         public enum SortMode
         {
             Ascending,
-            Descending
+            Descending,
+            // no sorting (the tree resets the sort settings of a copied sort app to it)
+            None
         };
 
         public SortMode Mode { get; set; }
