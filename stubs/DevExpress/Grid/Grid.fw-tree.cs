@@ -45,6 +45,19 @@ namespace DevExpress.Xpf.Grid
         public object Row { get; set; }
     }
 
+    public partial class CurrentItemChangedEventArgs : EventArgs
+    {
+        public object OldItem { get; }
+
+        public object NewItem { get; }
+
+        public CurrentItemChangedEventArgs(object oldItem, object newItem)
+        {
+            OldItem = oldItem;
+            NewItem = newItem;
+        }
+    }
+
     [ContentProperty(nameof(Columns))]
     public partial class TreeListControl
     {
@@ -55,7 +68,10 @@ namespace DevExpress.Xpf.Grid
 
         public static readonly DependencyProperty CurrentItemProperty =
             DependencyProperty.Register(nameof(CurrentItem), typeof(object), typeof(TreeListControl),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
+                    (d, e) => ((TreeListControl)d).CurrentItemChanged?.Invoke(d, new CurrentItemChangedEventArgs(e.OldValue, e.NewValue))));
+
+        public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
 
         public static readonly DependencyProperty SelectedItemProperty =
             DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(TreeListControl),
