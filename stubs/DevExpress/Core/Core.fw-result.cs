@@ -7,7 +7,6 @@ namespace DevExpress.Xpf.Core
 {
     public partial class SimpleButton
     {
-        public ImageSource Glyph { get; set; }
         public CornerRadius CornerRadius { get; set; }
     }
 

@@ -1,13 +1,12 @@
 // Stand-in for DevExpress.Xpf.Grid (DevExpress WPF tree list): the members of TreeListControl, TreeListView,
-// TreeListColumn and TreeListNode that the project tree (011 Framework.GUI.TreeView) and its XAML use, plus
-// RowHandle and EditGridCellData. Plain: the rows are the flattened tree of ItemsSource (children read from
+// TreeListColumn and TreeListNode that the project tree (011 Framework.GUI.TreeView) and its XAML use beyond those
+// of Grid.fw-dialogs.cs / Grid.fw-result.cs, plus RowHandle, EditGridCellData and CurrentItemChangedEventArgs. Plain: the rows are the flattened tree of ItemsSource (children read from
 // TreeListView.ChildNodesPath); nothing draws.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 
 namespace DevExpress.Xpf.Grid
 {
@@ -58,13 +57,9 @@ namespace DevExpress.Xpf.Grid
         }
     }
 
-    [ContentProperty(nameof(Columns))]
     public partial class TreeListControl
     {
         public const int InvalidRowHandle = RowHandle.DataControlBase_InvalidRowHandle;
-
-        public static readonly DependencyProperty ItemsSourceProperty =
-            DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(TreeListControl));
 
         public static readonly DependencyProperty CurrentItemProperty =
             DependencyProperty.Register(nameof(CurrentItem), typeof(object), typeof(TreeListControl),
@@ -77,23 +72,10 @@ namespace DevExpress.Xpf.Grid
             DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(TreeListControl),
                 new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
-        public static readonly DependencyProperty ViewProperty =
-            DependencyProperty.Register(nameof(View), typeof(TreeListView), typeof(TreeListControl),
-                new PropertyMetadata(null, (d, e) =>
-                {
-                    if (e.NewValue is TreeListView view)
-                    {
-                        view.DataControl = (TreeListControl)d;
-                    }
-                }));
-
-        public object ItemsSource
-        {
-            get => GetValue(ItemsSourceProperty);
-            set => SetValue(ItemsSourceProperty, value);
-        }
-
-        public object CurrentItem
+        /// <summary>
+        /// The focused row's item; a change raises CurrentItemChanged.
+        /// </summary>
+        public new object CurrentItem
         {
             get => GetValue(CurrentItemProperty);
             set => SetValue(CurrentItemProperty, value);
@@ -105,19 +87,15 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(SelectedItemProperty, value);
         }
 
-        public TreeListView View
-        {
-            get => (TreeListView)GetValue(ViewProperty);
-            set => SetValue(ViewProperty, value);
-        }
-
-        public ObservableCollection<TreeListColumn> Columns { get; } = new ObservableCollection<TreeListColumn>();
-
         /// <summary>
         /// The rows in display order: every item of ItemsSource followed by its children.
         /// </summary>
         internal List<TreeListNode> BuildNodes()
         {
+            if (View != null)
+            {
+                View.DataControl = this;
+            }
             var nodes = new List<TreeListNode>();
             if (ItemsSource is IEnumerable roots)
             {
@@ -155,7 +133,7 @@ namespace DevExpress.Xpf.Grid
             return node?.RowHandle ?? InvalidRowHandle;
         }
 
-        public object GetRow(int rowHandle)
+        public new object GetRow(int rowHandle)
         {
             var nodes = BuildNodes();
             return rowHandle >= 0 && rowHandle < nodes.Count ? nodes[rowHandle].Content : null;
@@ -183,13 +161,6 @@ namespace DevExpress.Xpf.Grid
             return row == InvalidRowHandle ? null : new RowHandle(row);
         }
 
-        public event EventHandler DataRefreshed;
-
-        public void RefreshData()
-        {
-            DataRefreshed?.Invoke(this, EventArgs.Empty);
-        }
-
         public void RefreshRow(int rowHandle)
         {
         }
@@ -206,27 +177,15 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty AllowDragDropProperty =
             DependencyProperty.Register(nameof(AllowDragDrop), typeof(bool), typeof(TreeListView));
 
-        public static readonly DependencyProperty AutoWidthProperty =
-            DependencyProperty.Register(nameof(AutoWidth), typeof(bool), typeof(TreeListView));
-
-        public static readonly DependencyProperty ShowNodeImagesProperty =
-            DependencyProperty.Register(nameof(ShowNodeImages), typeof(bool), typeof(TreeListView));
-
-        public static readonly DependencyProperty ImageFieldNameProperty =
-            DependencyProperty.Register(nameof(ImageFieldName), typeof(string), typeof(TreeListView));
-
         public static readonly DependencyProperty ShowIndicatorProperty =
             DependencyProperty.Register(nameof(ShowIndicator), typeof(bool), typeof(TreeListView), new PropertyMetadata(true));
-
-        public static readonly DependencyProperty ShowHorizontalLinesProperty =
-            DependencyProperty.Register(nameof(ShowHorizontalLines), typeof(bool), typeof(TreeListView), new PropertyMetadata(true));
-
-        public static readonly DependencyProperty ShowVerticalLinesProperty =
-            DependencyProperty.Register(nameof(ShowVerticalLines), typeof(bool), typeof(TreeListView), new PropertyMetadata(true));
 
         public static readonly DependencyProperty ExpandStateFieldNameProperty =
             DependencyProperty.Register(nameof(ExpandStateFieldName), typeof(string), typeof(TreeListView));
 
+        /// <summary>
+        /// Name of the row item's property that holds its child items.
+        /// </summary>
         public string ChildNodesPath
         {
             get => (string)GetValue(ChildNodesPathProperty);
@@ -245,40 +204,10 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(AllowDragDropProperty, value);
         }
 
-        public bool AutoWidth
-        {
-            get => (bool)GetValue(AutoWidthProperty);
-            set => SetValue(AutoWidthProperty, value);
-        }
-
-        public bool ShowNodeImages
-        {
-            get => (bool)GetValue(ShowNodeImagesProperty);
-            set => SetValue(ShowNodeImagesProperty, value);
-        }
-
-        public string ImageFieldName
-        {
-            get => (string)GetValue(ImageFieldNameProperty);
-            set => SetValue(ImageFieldNameProperty, value);
-        }
-
         public bool ShowIndicator
         {
             get => (bool)GetValue(ShowIndicatorProperty);
             set => SetValue(ShowIndicatorProperty, value);
-        }
-
-        public bool ShowHorizontalLines
-        {
-            get => (bool)GetValue(ShowHorizontalLinesProperty);
-            set => SetValue(ShowHorizontalLinesProperty, value);
-        }
-
-        public bool ShowVerticalLines
-        {
-            get => (bool)GetValue(ShowVerticalLinesProperty);
-            set => SetValue(ShowVerticalLinesProperty, value);
         }
 
         /// <summary>
@@ -289,8 +218,6 @@ namespace DevExpress.Xpf.Grid
             get => (string)GetValue(ExpandStateFieldNameProperty);
             set => SetValue(ExpandStateFieldNameProperty, value);
         }
-
-        public TreeListControl DataControl { get; internal set; }
 
         public event EventHandler<DevExpress.Xpf.Core.DragRecordOverEventArgs> DragRecordOver;
 
@@ -304,7 +231,7 @@ namespace DevExpress.Xpf.Grid
 
         public TreeListNode GetNodeByContent(object content)
         {
-            return DataControl?.BuildNodes().FirstOrDefault(n => ReferenceEquals(n.Content, content));
+            return (DataControl as TreeListControl)?.BuildNodes().FirstOrDefault(n => ReferenceEquals(n.Content, content));
         }
 
         /// <summary>
@@ -312,21 +239,22 @@ namespace DevExpress.Xpf.Grid
         /// </summary>
         public void DeleteNode(int rowHandle, bool updateFocusedRow)
         {
-            var node = DataControl?.GetNodeByRowHandle(new RowHandle(rowHandle));
+            var control = DataControl as TreeListControl;
+            var node = control?.GetNodeByRowHandle(new RowHandle(rowHandle));
             if (node == null)
             {
                 return;
             }
             IList owner = node.ParentNode == null
-                ? DataControl.ItemsSource as IList
+                ? control.ItemsSource as IList
                 : node.ParentNode.Content?.GetType().GetProperty(ChildNodesPath ?? string.Empty)?.GetValue(node.ParentNode.Content) as IList;
             if (owner != null && !owner.IsReadOnly && owner.Contains(node.Content))
             {
                 owner.Remove(node.Content);
             }
-            if (updateFocusedRow && ReferenceEquals(DataControl.CurrentItem, node.Content))
+            if (updateFocusedRow && ReferenceEquals(control.CurrentItem, node.Content))
             {
-                DataControl.CurrentItem = node.ParentNode?.Content;
+                control.CurrentItem = node.ParentNode?.Content;
             }
         }
 
@@ -337,38 +265,14 @@ namespace DevExpress.Xpf.Grid
 
     public partial class TreeListColumn
     {
-        public static readonly DependencyProperty FieldNameProperty =
-            DependencyProperty.Register(nameof(FieldName), typeof(string), typeof(TreeListColumn));
-
-        public static readonly DependencyProperty HeaderProperty =
-            DependencyProperty.Register(nameof(Header), typeof(object), typeof(TreeListColumn));
-
         public static readonly DependencyProperty VisibleProperty =
             DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(TreeListColumn), new PropertyMetadata(true));
-
-        public static readonly DependencyProperty WidthProperty =
-            DependencyProperty.Register(nameof(Width), typeof(double), typeof(TreeListColumn), new PropertyMetadata(double.NaN));
 
         public static readonly DependencyProperty AllowEditingProperty =
             DependencyProperty.Register(nameof(AllowEditing), typeof(bool), typeof(TreeListColumn), new PropertyMetadata(true));
 
-        public static readonly DependencyProperty CellTemplateProperty =
-            DependencyProperty.Register(nameof(CellTemplate), typeof(DataTemplate), typeof(TreeListColumn));
-
         public static readonly DependencyProperty CellTemplateSelectorProperty =
             DependencyProperty.Register(nameof(CellTemplateSelector), typeof(DataTemplateSelector), typeof(TreeListColumn));
-
-        public string FieldName
-        {
-            get => (string)GetValue(FieldNameProperty);
-            set => SetValue(FieldNameProperty, value);
-        }
-
-        public object Header
-        {
-            get => GetValue(HeaderProperty);
-            set => SetValue(HeaderProperty, value);
-        }
 
         public bool Visible
         {
@@ -376,22 +280,10 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(VisibleProperty, value);
         }
 
-        public double Width
-        {
-            get => (double)GetValue(WidthProperty);
-            set => SetValue(WidthProperty, value);
-        }
-
         public bool AllowEditing
         {
             get => (bool)GetValue(AllowEditingProperty);
             set => SetValue(AllowEditingProperty, value);
-        }
-
-        public DataTemplate CellTemplate
-        {
-            get => (DataTemplate)GetValue(CellTemplateProperty);
-            set => SetValue(CellTemplateProperty, value);
         }
 
         public DataTemplateSelector CellTemplateSelector
