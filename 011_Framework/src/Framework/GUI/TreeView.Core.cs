@@ -36,12 +36,9 @@ namespace Framework.GUI
         }
 
         /// <summary>
-        /// The tutorial video links of the apps (kept by the main window, which refreshes them).
+        /// The tutorial video links of the apps (the main window's refresh fills them).
         /// </summary>
-        public VideoTutorialHandler VideoTutorialHandler
-        {
-            get { return ParentWindow?.VideoTutorialHandler; }
-        }
+        public VideoTutorialHandler VideoTutorialHandler { get; } = new VideoTutorialHandler();
 
         public TreeView(MainWindow parentWindow)
         {
