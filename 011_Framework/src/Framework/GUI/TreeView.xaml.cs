@@ -6,39 +6,24 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using DevExpress.Xpf.Core;
 using DevExpress.Xpf.Grid;
-using ApplicationLogic.Application;
+using Application = ApplicationLogic.Application;
 using ApplicationLogic.Tree;
 using ApplicationLogic.ParameterSignatures;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic;
-using Framework.IO;
 using ApplicationLogic.Tasks;
 using System.Windows.Threading;
 using System;
 using System.Windows.Controls.Ribbon;
 using DevExpress.Xpf.Bars;
-using DevExpress.Xpf.Grid.Printing;
 using NordaRa;
-using ApplicationLogic.Tree.Events;
-using DevExpress.Mvvm;
 using auditAnalyzer.Data;
 using Framework.GUI.Dialogs;
-using ApplicationLogic.DataObjects.Serialization.BoundaryConverter;
-using Framework.GUI.Shared;
-using Framework.GUI.Windows;
-using ApplicationLogic.ObjectModelHandler;
-using ApplicationLogic.ParameterSignatures.TableValueParameterSignatureHandler;
-using ApplicationLogic.ParameterSignatures.Events;
 using ApplicationLogic.Assignments;
 using ApplicationLogic.DataTypes.DataObjects.ColumnMappingSettings.Sort;
-using ApplicationLogic.DataTypes.Events;
-using ApplicationLogic.GUIControl;
-using ApplicationLogic.ModalWindowControlHandler;
-using auditAnalyzer.DataObjects;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
 using auditAnalyzer;
-using ApplicationLogic.DataTypes.DataObjects.JQA;
 
 namespace Framework.GUI {
     /// <summary>
@@ -433,7 +418,7 @@ namespace Framework.GUI {
 
 
                     // Assignments aus der App-History zuweisen
-                    if (parameter.UseAssignmentHistory && appHistory != null && !String.IsNullOrEmpty(parameter.Name))
+                    if (parameter.UseAssignmentHistroy && appHistory != null && !String.IsNullOrEmpty(parameter.Name))
                     {
                         if (appHistory.ParameterHistories.ContainsKey(parameter.Name))
                         {
