@@ -257,21 +257,21 @@ namespace Framework.GUI.Controls.DataObjectEditors
 
         /// <summary>
         /// Only long, decimal, DateTime, bool and Guid map to their own kind. Every other type,
-        /// such as int or double, becomes String.
+        /// such as int or double, becomes Text (the import data types are those of Database.DatabaseDataModel).
         /// </summary>
-        private ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings.DataType FromType(Type t)
+        private Database.DatabaseDataModel.DataType FromType(Type t)
         {
             if (t == typeof(long))
-                return ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings.DataType.Long;
+                return Database.DatabaseDataModel.DataType.WholeNumber;
             else if (t == typeof(decimal))
-                return ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings.DataType.Decimal;
+                return Database.DatabaseDataModel.DataType.RealNumber;
             else if (t == typeof(DateTime))
-                return ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings.DataType.DateTime;
+                return Database.DatabaseDataModel.DataType.Date;
             else if (t == typeof(bool))
-                return ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings.DataType.Bool;
+                return Database.DatabaseDataModel.DataType.Bool;
             else if (t == typeof(Guid))
-                return ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings.DataType.Guid;
-            return ApplicationLogic.DataObjects.ColumnMappingSettings.ImportMappings.DataType.String;
+                return Database.DatabaseDataModel.DataType.Guid;
+            return Database.DatabaseDataModel.DataType.Text;
         }
 
         //

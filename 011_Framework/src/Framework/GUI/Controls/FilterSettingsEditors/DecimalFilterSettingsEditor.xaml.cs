@@ -51,12 +51,12 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
             cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "=", Tag = FilterCriteria.Equal });
             cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<>", Tag = FilterCriteria.NotEqual });
-            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = ">", Tag = FilterCriteria.Bigger });
-            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = ">=", Tag = FilterCriteria.BiggerEqual });
-            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<", Tag = FilterCriteria.Smaller });
-            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<=", Tag = FilterCriteria.SmallerEqual });
-            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = Application.LanguageHandler.AllText.Labels.T_Null, Tag = FilterCriteria.IsNull });
-            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = Application.LanguageHandler.AllText.Labels.T_NotNull, Tag = FilterCriteria.IsNotNull });
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = ">", Tag = FilterCriteria.Greater });
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = ">=", Tag = FilterCriteria.GreaterOrEqual });
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<", Tag = FilterCriteria.Lesser });
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<=", Tag = FilterCriteria.LesserOrEqual });
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = Application.LanguageHandler.AllText.Labels.T_Null, Tag = FilterCriteria.Null });
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = Application.LanguageHandler.AllText.Labels.T_NotNull, Tag = FilterCriteria.NotNull });
 
             // SelectItem leaves the combo box with no selection when no item carries this
             // criterion.
@@ -137,7 +137,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
                 FilterCriteria criteria = (FilterCriteria)item.Tag;
                 // Empty and not-empty checks need no compare value, so every value and reference
                 // input is disabled.
-                if (criteria == FilterCriteria.IsNull || criteria == FilterCriteria.IsNotNull)
+                if (criteria == FilterCriteria.Null || criteria == FilterCriteria.NotNull)
                 {
                     this.seCompareValue.IsEnabled = false;
                     this.tbRef.IsEnabled = false;

@@ -53,13 +53,13 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             this.btnVal.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("keyboard");
             this.btnRef.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("link");
             this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "=", Tag = NumberFilterSettings.FilterCriteria.Equal });
-            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<>", Tag = NumberFilterSettings.FilterCriteria.Inequal });
-            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = ">", Tag = NumberFilterSettings.FilterCriteria.Larger });
-            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = ">=", Tag = NumberFilterSettings.FilterCriteria.LargerOrEqual });
-            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<", Tag = NumberFilterSettings.FilterCriteria.Lower });
-            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<=", Tag = NumberFilterSettings.FilterCriteria.LowerOrEqual });
-            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = Application.LanguageHandler.AllText.Labels.T_Null, Tag = NumberFilterSettings.FilterCriteria.IsNull });
-            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = Application.LanguageHandler.AllText.Labels.T_NotNull, Tag = NumberFilterSettings.FilterCriteria.IsNotNull });
+            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<>", Tag = NumberFilterSettings.FilterCriteria.NotEqual });
+            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = ">", Tag = NumberFilterSettings.FilterCriteria.Greater });
+            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = ">=", Tag = NumberFilterSettings.FilterCriteria.GreaterOrEqual });
+            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<", Tag = NumberFilterSettings.FilterCriteria.Lesser });
+            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = "<=", Tag = NumberFilterSettings.FilterCriteria.LesserOrEqual });
+            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = Application.LanguageHandler.AllText.Labels.T_Null, Tag = NumberFilterSettings.FilterCriteria.Null });
+            this.cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = Application.LanguageHandler.AllText.Labels.T_NotNull, Tag = NumberFilterSettings.FilterCriteria.NotNull });
             // Runs after the items are added. Setting SelectedIndex raises
             // cbFilterCriteria_SelectedIndexChanged, which applies the enabled state for the
             // stored criterion. An unknown criterion leaves the index at -1.
@@ -144,7 +144,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
                 NumberFilterSettings.FilterCriteria criteria = (NumberFilterSettings.FilterCriteria)item.Tag;
                 // Null checks take no compare value, so both input modes are locked. The stored
                 // value or reference is kept and still written by UpdateSettings.
-                if (criteria == NumberFilterSettings.FilterCriteria.IsNull || criteria == NumberFilterSettings.FilterCriteria.IsNotNull)
+                if (criteria == NumberFilterSettings.FilterCriteria.Null || criteria == NumberFilterSettings.FilterCriteria.NotNull)
                 {
                     this.seCompareValue.IsEnabled = false;
                     this.tbRef.IsEnabled = false;

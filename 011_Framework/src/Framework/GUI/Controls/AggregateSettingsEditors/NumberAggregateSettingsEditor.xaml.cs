@@ -1,0 +1,62 @@
+using System;
+using System.Windows.Controls;
+using ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates;
+using DevExpress.Xpf.Editors;
+using Application = ApplicationLogic.Application;
+
+namespace Framework.GUI.Controls.AggregateSettingsEditors
+{
+    /// <summary>
+    /// Edits the aggregate of a long or decimal column (LongAggregateSettings or DecimalAggregateSettings) in place.
+    /// The choice is written back by UpdateSettings, which ColumnMappingEditor calls by reflection.
+    /// </summary>
+    public partial class NumberAggregateSettingsEditor : UserControl
+    {
+        public NumberAggregateSettings Settings { get; private set; }
+
+        public NumberAggregateSettingsEditor(NumberAggregateSettings settings)
+        {
+            InitializeComponent();
+
+            this.Settings = settings;
+
+            SetupControl();
+        }
+
+        private void SetupControl()
+        {
+            txtAggregate.Text = Application.LanguageHandler.AllText.Labels.T_AggregateFunction;
+
+            var aggregates = (NumberAggregateSettings.AggregateTypes[])Enum.GetValues(typeof(NumberAggregateSettings.AggregateTypes));
+
+            foreach (var aggregate in aggregates)
+            {
+                cbAggregate.Items.Add(new ComboBoxEditItem() { Content = new LongAggregateSettings(aggregate).GetSettingsDisplayString(), Tag = aggregate });
+            }
+
+            // Preselects the stored aggregate; an unknown value leaves no selection.
+            int i = 0;
+            foreach (ComboBoxEditItem item in cbAggregate.Items)
+            {
+                if (item.Tag is NumberAggregateSettings.AggregateTypes aggregate && aggregate == Settings.Aggregate)
+                {
+                    cbAggregate.SelectedIndex = i;
+                    break;
+                }
+                i++;
+            }
+            cbAggregate.IsTextEditable = false;
+        }
+
+        /// <summary>
+        /// Writes the chosen aggregate into the settings; without a choice the settings stay as they are.
+        /// </summary>
+        public void UpdateSettings()
+        {
+            if (cbAggregate.SelectedItem is ComboBoxEditItem item)
+            {
+                this.Settings.Aggregate = (NumberAggregateSettings.AggregateTypes)item.Tag;
+            }
+        }
+    }
+}

@@ -1,0 +1,134 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using ApplicationLogic;
+using ApplicationLogic.Assignments;
+using ApplicationLogic.DataObjects;
+using ApplicationLogic.DataObjects.ColumnMappingSettings.Filters;
+using auditAnalyzer;
+using DevExpress.Xpf.Editors;
+using Framework.GUI.Controls.DataObjectEditors;
+using Framework.GUI.Dialogs;
+using Application = ApplicationLogic.Application;
+using FilterCriteria = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.BoolFilterSettings.FilterCriteria;
+
+namespace Framework.GUI.Controls.FilterSettingsEditors
+{
+    public partial class BoolFilterSettingsEditor : UserControl
+    {
+        /// <summary>
+        /// Edits a BoolFilterSettings in place. Yes, no, null and not null need no compare value;
+        /// only the reference criterion compares against a referenced bool, picked with btnRef.
+        /// </summary>
+        public BoolFilterSettings Settings { get; private set; }
+        public ColumnMappingEditor ParentEditor { get; private set; }
+        public MainWindow ParentWindow => ParentEditor.ParentDialog.MainWin;
+
+        public BoolFilterSettingsEditor(BoolFilterSettings settings, ColumnMappingEditor parent)
+        {
+            InitializeComponent();
+
+            this.Settings = settings;
+            this.ParentEditor = parent;
+
+            SetupControl();
+        }
+
+        private void SetupControl()
+        {
+            txtCriterium.Text = Application.LanguageHandler.AllText.Labels.T_FilterCriterium;
+            txtCompareValue1.Text = Application.LanguageHandler.AllText.Labels.T_CompareValue;
+
+            this.btnRef.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_ReferenceValue;
+            this.btnRef.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("link", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
+
+            var labels = Application.LanguageHandler.AllText.Labels;
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = labels.T_Yes, Tag = FilterCriteria.True });
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = labels.T_No, Tag = FilterCriteria.False });
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = labels.T_Null, Tag = FilterCriteria.Null });
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = labels.T_NotNull, Tag = FilterCriteria.NotNull });
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = labels.T_Reference, Tag = FilterCriteria.Reference });
+
+            if (this.Settings.Assignment is ReferenceAssignment ra)
+            {
+                this.tbRef.Tag = ra.Reference;
+                this.tbRef.Text = ra.Reference.ToString(ParentWindow.ProjectController.Project);
+            }
+
+            int i = 0;
+            foreach (ListBoxItem item in cbFilterCriteria.Items)
+            {
+                if (item.Tag is FilterCriteria fc && fc == this.Settings.Criteria)
+                {
+                    cbFilterCriteria.SelectedIndex = i;
+                    break;
+                }
+                i++;
+            }
+            cbFilterCriteria.IsTextEditable = false;
+            ShowValueInput();
+        }
+
+        private bool IsReferenceSelected => (cbFilterCriteria.SelectedItem as ComboBoxEditItem)?.Tag is FilterCriteria.Reference;
+
+        private void ShowValueInput()
+        {
+            bool refMode = IsReferenceSelected;
+            btnRef.IsEnabled = refMode;
+            tbRef.IsEnabled = refMode;
+        }
+
+        /// <summary>
+        /// The reference criterion keeps the picked reference; the other criteria need none, so
+        /// their assignment is cleared.
+        /// </summary>
+        public void UpdateSettings()
+        {
+            ComboBoxEditItem item = cbFilterCriteria.SelectedItem as ComboBoxEditItem;
+            this.Settings.Criteria = (FilterCriteria)item.Tag;
+
+            if (this.Settings.Criteria == FilterCriteria.Reference && tbRef.Tag is ItemReference reference)
+            {
+                this.Settings.Assignment = new ReferenceAssignment(reference, ParentWindow.ProjectController.Project);
+            }
+            else if (this.Settings.Criteria != FilterCriteria.Reference)
+            {
+                this.Settings.Assignment = null;
+            }
+
+            // Hands the edited object back to the parent editor's column mapping settings.
+            ParentEditor.Settings.FilterSettings = this.Settings;
+        }
+
+        private void cbFilterCriteria_SelectedIndexChanged(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                ShowValueInput();
+            }
+            catch (Exception ex)
+            {
+                ParentWindow.DisplayException(ex);
+            }
+        }
+
+        private void btnRef_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                // Only BoolDataObject items can be picked. Any current reference is passed to the
+                // dialog; on cancel it stays.
+                var dia = new ReferenceTreeDialog(ParentWindow, ParentEditor.ParentDialog.NodeHandler, typeof(BoolDataObject), tbRef.Tag as ItemReference);
+                if (dia.ShowDialog() == true)
+                {
+                    this.tbRef.Text = dia.Reference.ToString(ParentWindow.ProjectController.Project);
+                    this.tbRef.Tag = dia.Reference;
+                }
+            }
+            catch (Exception ex)
+            {
+                ParentWindow.DisplayException(ex);
+            }
+        }
+    }
+}

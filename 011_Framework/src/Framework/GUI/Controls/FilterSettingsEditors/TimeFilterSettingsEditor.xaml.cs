@@ -1,0 +1,199 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Controls;
+using ApplicationLogic;
+using ApplicationLogic.Assignments;
+using ApplicationLogic.DataObjects;
+using ApplicationLogic.DataObjects.ColumnMappingSettings.Filters;
+using auditAnalyzer;
+using DevExpress.Xpf.Editors;
+using Framework.GUI.Controls.DataObjectEditors;
+using Framework.GUI.Dialogs;
+using Application = ApplicationLogic.Application;
+using FilterCriteria = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.DateFilterSettings.FilterCriteria;
+
+namespace Framework.GUI.Controls.FilterSettingsEditors
+{
+    public partial class TimeFilterSettingsEditor : UserControl
+    {
+        /// <summary>
+        /// Edits a TimeFilterSettings in place. Only the criteria a time filter shows are offered
+        /// (no day, month or end of month). The compare time is typed as text in the current
+        /// culture's time format (e.g. 13:45:00). Which kind of assignment is saved depends on
+        /// tbRef.Tag, not on which toggle button is checked.
+        /// </summary>
+        public TimeFilterSettings Settings { get; private set; }
+        public ColumnMappingEditor ParentEditor { get; private set; }
+        public MainWindow ParentWindow => ParentEditor.ParentDialog.MainWin;
+
+        public TimeFilterSettingsEditor(TimeFilterSettings settings, ColumnMappingEditor parent)
+        {
+            InitializeComponent();
+
+            this.Settings = settings;
+            this.ParentEditor = parent;
+
+            SetupControl();
+        }
+
+        private static bool IsCriteriaWithoutValue(FilterCriteria criteria)
+        {
+            return criteria == FilterCriteria.Null || criteria == FilterCriteria.NotNull;
+        }
+
+        private void SetupControl()
+        {
+            txtCriterium.Text = Application.LanguageHandler.AllText.Labels.T_FilterCriterium;
+            txtCompareValue1.Text = Application.LanguageHandler.AllText.Labels.T_CompareValue;
+
+            this.btnVal.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_SetValue;
+            this.btnRef.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_ReferenceValue;
+
+            this.btnVal.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("keyboard", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
+            this.btnRef.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("link", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
+
+            var labels = Application.LanguageHandler.AllText.Labels;
+            AddCriteria(labels.T_Equals, FilterCriteria.Equal);
+            AddCriteria(labels.T_NotEquals, FilterCriteria.NotEqual);
+            AddCriteria(labels.T_Before, FilterCriteria.BeforeExclusive);
+            AddCriteria(labels.T_UpTo, FilterCriteria.BeforeIncusive);
+            AddCriteria(labels.T_After, FilterCriteria.AfterExclusive);
+            AddCriteria(labels.T_From, FilterCriteria.AfterInclusive);
+            AddCriteria(labels.T_Null, FilterCriteria.Null);
+            AddCriteria(labels.T_NotNull, FilterCriteria.NotNull);
+
+            // Restores the reference mode. The display text goes in tbRef.Text, and the reference
+            // itself is kept in tbRef.Tag for UpdateSettings.
+            if (this.Settings.Assignment is ReferenceAssignment ra)
+            {
+                this.tbRef.Tag = ra.Reference;
+                this.tbRef.Text = ra.Reference.ToString(ParentWindow.ProjectController.Project);
+                btnRef.IsChecked = true;
+            }
+            else
+            {
+                this.tbCompareValue.Text = this.Settings.CompareValue.ToString("T");
+                btnVal.IsChecked = true;
+            }
+
+            SelectItem(this.Settings.Criteria);
+            cbFilterCriteria.IsTextEditable = false;
+            ShowValueInput();
+        }
+
+        private void AddCriteria(string label, FilterCriteria criteria)
+        {
+            cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = label, Tag = criteria });
+        }
+
+        private void SelectItem(FilterCriteria criteria)
+        {
+            // Stays -1 if no item matches.
+            int selIndex = -1;
+            int i = 0;
+            foreach (ListBoxItem item in cbFilterCriteria.Items)
+            {
+                if (item.Tag is FilterCriteria fc && fc == criteria)
+                {
+                    selIndex = i;
+                    break;
+                }
+                i++;
+            }
+
+            cbFilterCriteria.SelectedIndex = selIndex;
+        }
+
+        private void ShowValueInput()
+        {
+            var criteria = (cbFilterCriteria.SelectedItem as ComboBoxEditItem)?.Tag as FilterCriteria?;
+            bool refMode = btnRef.IsChecked == true;
+
+            tbRef.Visibility = refMode ? Visibility.Visible : Visibility.Collapsed;
+            tbCompareValue.Visibility = refMode ? Visibility.Collapsed : Visibility.Visible;
+
+            bool enabled = !(criteria.HasValue && IsCriteriaWithoutValue(criteria.Value));
+            tbCompareValue.IsEnabled = enabled;
+            tbRef.IsEnabled = enabled;
+            btnRef.IsEnabled = enabled;
+            btnVal.IsEnabled = enabled;
+        }
+
+        /// <summary>
+        /// A typed time that does not parse throws, so the dialog shows the error instead of
+        /// storing a wrong time.
+        /// </summary>
+        public void UpdateSettings()
+        {
+            ComboBoxEditItem item = cbFilterCriteria.SelectedItem as ComboBoxEditItem;
+            this.Settings.Criteria = (FilterCriteria)item.Tag;
+
+            if (tbRef.Tag is ItemReference reference)
+            {
+                this.Settings.Assignment = new ReferenceAssignment(reference, ParentWindow.ProjectController.Project);
+            }
+            else if (!IsCriteriaWithoutValue(this.Settings.Criteria))
+            {
+                // Stored on the day after DateTime.MinValue, as TimeFilterSettings itself does.
+                var time = TimeSpan.Parse(tbCompareValue.Text.Trim(), CultureInfo.CurrentCulture);
+                this.Settings.Assignment = new ValueAssignment(new TimeDataObject(DateTime.MinValue.AddDays(1).Add(time)));
+            }
+
+            // Hands the edited object back to the parent editor's column mapping settings.
+            ParentEditor.Settings.FilterSettings = this.Settings;
+        }
+
+        private void cbFilterCriteria_SelectedIndexChanged(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                ShowValueInput();
+            }
+            catch (Exception ex)
+            {
+                ParentWindow.DisplayException(ex);
+            }
+        }
+
+        private void btnRef_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                btnRef.IsChecked = true;
+                btnVal.IsChecked = false;
+                ShowValueInput();
+
+                // Only TimeDataObject items can be picked. Any current reference is passed to the
+                // dialog.
+                var dia = new ReferenceTreeDialog(ParentWindow, ParentEditor.ParentDialog.NodeHandler, typeof(TimeDataObject), tbRef.Tag as ItemReference);
+                if (dia.ShowDialog() == true)
+                {
+                    this.tbRef.Text = dia.Reference.ToString(ParentWindow.ProjectController.Project);
+                    this.tbRef.Tag = dia.Reference;
+                }
+            }
+            catch (Exception ex)
+            {
+                ParentWindow.DisplayException(ex);
+            }
+        }
+
+        private void btnVal_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                btnRef.IsChecked = false;
+                btnVal.IsChecked = true;
+                // Clearing Tag is what makes UpdateSettings store a typed time.
+                this.tbRef.Text = null;
+                this.tbRef.Tag = null;
+                ShowValueInput();
+            }
+            catch (Exception ex)
+            {
+                ParentWindow.DisplayException(ex);
+            }
+        }
+    }
+}

@@ -1,0 +1,166 @@
+// Stand-in for DevExpress.Xpf.Core (DevExpress WPF): members and types the views and controls of 011 use
+// (toggle SimpleButton, record drag event data, the panel/drag controller bases of the layout control,
+// LayoutHelper.FindElement, GetRootParent). Compile-only; nothing draws like the real controls.
+using System.Windows;
+using System.Windows.Media;
+
+namespace DevExpress.Xpf.Core
+{
+    public enum ButtonKind
+    {
+        Simple,
+        Repeat,
+        Toggle
+    }
+
+    public partial class SimpleButton
+    {
+        public static readonly DependencyProperty ButtonKindProperty =
+            DependencyProperty.Register(nameof(ButtonKind), typeof(ButtonKind), typeof(SimpleButton), new PropertyMetadata(ButtonKind.Simple));
+
+        public ButtonKind ButtonKind
+        {
+            get => (ButtonKind)GetValue(ButtonKindProperty);
+            set => SetValue(ButtonKindProperty, value);
+        }
+
+        public static readonly DependencyProperty IsCheckedProperty =
+            DependencyProperty.Register(nameof(IsChecked), typeof(bool?), typeof(SimpleButton), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        public bool? IsChecked
+        {
+            get => (bool?)GetValue(IsCheckedProperty);
+            set => SetValue(IsCheckedProperty, value);
+        }
+
+        /// <summary>
+        /// A toggle button flips its checked state on each click, as the real one does.
+        /// </summary>
+        protected override void OnClick()
+        {
+            if (ButtonKind == ButtonKind.Toggle)
+                IsChecked = IsChecked != true;
+            base.OnClick();
+        }
+    }
+
+    /// <summary>
+    /// Raised when a grid or tree list starts dragging records.
+    /// </summary>
+    public partial class StartRecordDragEventArgs : RoutedEventArgs
+    {
+        public IDataObject Data { get; set; }
+
+        public DragDropEffects AllowedEffects { get; set; }
+    }
+
+    /// <summary>
+    /// Raised when a record drag of a grid or tree list ends.
+    /// </summary>
+    public partial class CompleteRecordDragDropEventArgs : RoutedEventArgs
+    {
+        public IDataObject Data { get; set; }
+
+        public DragDropEffects Effects { get; set; }
+    }
+
+    /// <summary>
+    /// A control that a controller drives.
+    /// </summary>
+    public partial interface IControl
+    {
+        FrameworkElement Control { get; }
+    }
+
+    /// <summary>
+    /// Base of the controllers that the layout panels create for themselves.
+    /// </summary>
+    public partial class Controller
+    {
+        public IControl IControl { get; }
+
+        public FrameworkElement Control => IControl?.Control;
+
+        public Controller(IControl control)
+        {
+            IControl = control;
+        }
+    }
+
+    public partial class PanelControllerBase : Controller
+    {
+        public PanelControllerBase(IControl control) : base(control) { }
+    }
+
+    /// <summary>
+    /// Moves one element of a panel with the mouse; the panel's controller creates it.
+    /// </summary>
+    public partial class DragAndDropController
+    {
+        public Controller Controller { get; }
+
+        public Point StartDragPoint { get; }
+
+        protected FrameworkElement DragControl { get; }
+
+        public DragAndDropController(Controller controller, Point startDragPoint, FrameworkElement dragControl)
+        {
+            Controller = controller;
+            StartDragPoint = startDragPoint;
+            DragControl = dragControl;
+        }
+
+        public virtual void DragAndDrop(Point p) { }
+
+        public virtual void EndDragAndDrop(bool accept) { }
+    }
+
+    public static partial class FrameworkElementExtensions
+    {
+        /// <summary>
+        /// The topmost visual or logical parent of the element (the window that holds it).
+        /// </summary>
+        public static FrameworkElement GetRootParent(this FrameworkElement element)
+        {
+            DependencyObject current = element;
+            FrameworkElement root = element;
+            while (current != null)
+            {
+                if (current is FrameworkElement fe)
+                    root = fe;
+                DependencyObject parent = current is Visual ? VisualTreeHelper.GetParent(current) : null;
+                current = parent ?? LogicalTreeHelper.GetParent(current);
+            }
+            return root;
+        }
+    }
+}
+
+namespace DevExpress.Xpf.Core.Native
+{
+    public static partial class LayoutHelper
+    {
+        /// <summary>
+        /// The first element in the visual tree below (and including) the root that the predicate accepts,
+        /// or null.
+        /// </summary>
+        public static FrameworkElement FindElement(FrameworkElement treeRoot, Predicate<FrameworkElement> predicate)
+        {
+            if (treeRoot == null)
+                return null;
+            if (predicate(treeRoot))
+                return treeRoot;
+            int count = VisualTreeHelper.GetChildrenCount(treeRoot);
+            for (int i = 0; i < count; i++)
+            {
+                if (VisualTreeHelper.GetChild(treeRoot, i) is FrameworkElement child)
+                {
+                    var found = FindElement(child, predicate);
+                    if (found != null)
+                        return found;
+                }
+            }
+            return null;
+        }
+    }
+}
