@@ -369,6 +369,7 @@ public partial class LanguageHandler
                 public string T2_McpRunThroughPackageClosed = "@Der KI-Client hat das Paket nach Schritt {0} von {1} beendet.";
                 public string T_McpRunThroughPackageUsedUp = "@Das freigegebene Paket ist aufgebraucht.";
                 public string T4_McpRunThroughPackageQuestion = "@{0} Die nächsten {1} Schritte des KI-Clients ohne Einzelrückfrage zulassen? Bisher: {2} Schritte in {3} Paketen.";
+                public string T2_TableSearchAllMatchesFound = "@{0:N0} Treffer in {1:N0} Zeilen gefunden.";
             }
         }
     }

@@ -1280,6 +1280,29 @@ namespace NordaRa.Handlers
                 public string T_TableLayoutEditorHidden = "@Ausgeblendet";
                 public string T_TableLayoutEditorFormat = "@Format";
                 public string T_TableLayoutEditorWidth = "@Breite";
+                public string T_CopyToClipboard = "@In Zwischenablage kopieren";
+                public string T_ResultColumnHide = "@Spalte(n) ausblenden";
+                public string T_ResultColumnBackgroundColor = "@Hintergrundfarbe";
+                public string T_ResultColumnFormat = "@Format";
+                public string T_ResultColumnDisplayName = "@Spaltenname";
+                public string T_ResultColumnResetWidth = "@Spaltenbreite zurücksetzen";
+                public string T_ResultColumnResetPosition = "@Spaltenposition zurücksetzen";
+                public string T_ResultColumnResetLayout = "@Spalten-Layout zurücksetzen";
+                public string T_TableLayoutCopy = "@Tabellen-Layout kopieren";
+                public string T_TableLayoutPaste = "@Tabellen-Layout einfügen";
+                public string T_TableLayoutPasteReplace = "@Tabellen-Layout einfügen (ersetzen)";
+                public string T_SearchModeContains = "@Enthält";
+                public string T_SearchModeWildcard = "@Platzhalter";
+                public string T_SearchModeRegex = "@Regulärer Ausdruck";
+                public string T_SearchModeCondition = "@Bedingung";
+                public string T_DataMode = "@Datenmodus";
+                public string T_GotoTableRow = "@Gehe zu Zeile:";
+                /// <summary>
+                /// {0} count, {1} sum, {2} minimum, {3} maximum, {4} mean of the selected numeric cells.
+                /// </summary>
+                public string T5_SelectedCellStatistics = "@Anzahl: {0:N0}   Summe: {1:N2}   Min: {2:N2}   Max: {3:N2}   Mittelwert: {4:N2}";
+                public string T_Column = "@Spalte";
+                public string T_Rows = "@Zeilen";
             }
         }
 

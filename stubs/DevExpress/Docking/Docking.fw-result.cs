@@ -1,42 +1,15 @@
-// Stand-in for DevExpress.Xpf.Docking (DevExpress WPF docking) as the result view uses it: layout items with
-// caption and Allow* options, layout groups holding items with a selected tab, the document group and the
+// Stand-in for DevExpress.Xpf.Docking (DevExpress WPF docking) as the result view uses it: Allow* options and
+// the selected tab of layout items, the selected item of layout groups, the document group and the
 // SelectedItemChanged event. Keeps state only; it does not draw or dock.
-using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
-using System.Windows.Media;
 using DevExpress.Xpf.Docking.Base;
 
 namespace DevExpress.Xpf.Docking
 {
-    [ContentProperty(nameof(LayoutRoot))]
-    public partial class DockLayoutManager
-    {
-        public LayoutGroup LayoutRoot { get; set; }
-    }
-
     public partial class BaseLayoutItem
     {
-        public static readonly DependencyProperty CaptionProperty =
-            DependencyProperty.Register(nameof(Caption), typeof(object), typeof(BaseLayoutItem), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty CaptionTemplateProperty =
-            DependencyProperty.Register(nameof(CaptionTemplate), typeof(DataTemplate), typeof(BaseLayoutItem), new PropertyMetadata(null));
-
-        public object Caption
-        {
-            get => GetValue(CaptionProperty);
-            set => SetValue(CaptionProperty, value);
-        }
-
-        public DataTemplate CaptionTemplate
-        {
-            get => (DataTemplate)GetValue(CaptionTemplateProperty);
-            set => SetValue(CaptionTemplateProperty, value);
-        }
-
-        public ImageSource CaptionImage { get; set; }
         public bool AllowClose { get; set; } = true;
         public bool AllowFloat { get; set; } = true;
         public bool AllowDrag { get; set; } = true;
@@ -57,56 +30,43 @@ namespace DevExpress.Xpf.Docking
         }
     }
 
-    public partial class BaseLayoutItemCollection : ObservableCollection<BaseLayoutItem>
-    {
-        private readonly LayoutGroup _owner;
-
-        public BaseLayoutItemCollection(LayoutGroup owner)
-        {
-            _owner = owner;
-        }
-
-        protected override void InsertItem(int index, BaseLayoutItem item)
-        {
-            if (item != null) item.OwnerGroup = _owner;
-            base.InsertItem(index, item);
-            if (_owner.SelectedItem == null && item != null) _owner.SelectedItem = item;
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            BaseLayoutItem item = this[index];
-            base.RemoveItem(index);
-            if (item != null) item.OwnerGroup = null;
-            if (_owner.SelectedItem == item)
-            {
-                _owner.SelectedItem = Count == 0 ? null : this[Math.Min(index, Count - 1)];
-            }
-        }
-
-        protected override void ClearItems()
-        {
-            foreach (BaseLayoutItem item in this)
-            {
-                if (item != null) item.OwnerGroup = null;
-            }
-            base.ClearItems();
-            _owner.SelectedItem = null;
-        }
-    }
-
-    [ContentProperty(nameof(Items))]
     public partial class LayoutGroup
     {
         private BaseLayoutItem _selectedItem;
 
         public LayoutGroup()
         {
-            Items = new BaseLayoutItemCollection(this);
+            Items.CollectionChanged += Items_CollectionChanged;
         }
 
-        public BaseLayoutItemCollection Items { get; }
-        public Orientation Orientation { get; set; }
+        /// <summary>Added items belong to this group (the first one is selected); removing the selected
+        /// item selects its neighbour.</summary>
+        private void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.OldItems != null)
+            {
+                foreach (BaseLayoutItem item in e.OldItems)
+                {
+                    if (item != null && item.OwnerGroup == this) item.OwnerGroup = null;
+                }
+                if (_selectedItem != null && e.OldItems.Contains(_selectedItem))
+                {
+                    SelectedItem = Items.Count == 0 ? null : Items[Math.Min(Math.Max(e.OldStartingIndex, 0), Items.Count - 1)];
+                }
+            }
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                SelectedItem = null;
+            }
+            if (e.NewItems != null)
+            {
+                foreach (BaseLayoutItem item in e.NewItems)
+                {
+                    if (item != null) item.OwnerGroup = this;
+                }
+                if (_selectedItem == null && Items.Count > 0) SelectedItem = Items[0];
+            }
+        }
 
         public event SelectedItemChangedEventHandler SelectedItemChanged;
 

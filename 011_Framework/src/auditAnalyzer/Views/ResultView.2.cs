@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
 using ApplicationLogic;
+using static ApplicationLogic.Application;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.Helper;
@@ -18,6 +19,7 @@ using DevExpress.Xpf.Docking;
 using Framework.GUI.ViewComponents;
 using Microsoft.Win32;
 using NordaRa;
+using LayoutHelper = DevExpress.Xpf.Core.Native.LayoutHelper;
 
 namespace auditAnalyzer.Views;
     public partial class ResultView : UserControl
@@ -129,7 +131,7 @@ namespace auditAnalyzer.Views;
     if (IsTempResult == false)
     {
      nodeHandler.ProcessLayoutInheritanceChainDownwards();
-     nodeHandler.UpdateProperty(nameof(BaseNodeHandler.LayoutIndicatorKeyAndSize));
+     nodeHandler.UpdateProperty(nameof(ExecutableNodeHandler.LayoutIndicatorKeyAndSize));
     }
    }
   else if (result is ChartResult chart)

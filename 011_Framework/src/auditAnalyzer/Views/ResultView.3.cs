@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Media;
-
+using static ApplicationLogic.Application;
 using ApplicationLogic.Apps.DataProviders;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
@@ -438,7 +438,7 @@ namespace auditAnalyzer.Views
             Logging.TraceEnterMethods();
             // If the app returns something that is not a FrameworkElement, the cast yields null
             // and the panel stays empty. Throws if Value is null.
-            FrameworkElement displayContent = nodeHandler.App.CallDisplayResultFunction(new CalculationDataProvider(nodeHandler, Project), displayResult.DataObject.Value.ToString()) as FrameworkElement;
+            FrameworkElement displayContent = nodeHandler.App.CallDisplayResultFunction(new CalculationDataProvider(nodeHandler, Project, null), displayResult.DataObject.Value.ToString()) as FrameworkElement;
             LayoutPanel layoutPanel = new LayoutPanel();
             layoutPanel.Caption = string.IsNullOrWhiteSpace(displayResult.DisplayName) ? displayResult.Name : displayResult.DisplayName;
             layoutPanel.Background = Brushes.White;

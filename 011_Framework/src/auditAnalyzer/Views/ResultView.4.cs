@@ -1,3 +1,4 @@
+using ApplicationLogic;
 using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.ChartData;
@@ -41,7 +42,7 @@ namespace auditAnalyzer.Views
         /// <summary>
         /// Creates a Chart-Result-Panel (LayoutPanel)
         /// </summary>
-        public async Task<DevExpress.Xpf.Docking.LayoutPanel> CreateChartResultAsync(ApplicationLogic.DataObjects.Results.ChartResult chartResult, ApplicationLogic.Tree.AppNodeHandler app, CancellationToken ct)
+        public async Task<DevExpress.Xpf.Docking.LayoutPanel> CreateChartResultAsync(ApplicationLogic.DataObjects.Results.ChartResult chartResult, ApplicationLogic.Tree.AppNodeHandler app, CancellationToken ct = default)
         {
             NordaRa.Logging.TraceEnterMethods();
 

@@ -362,18 +362,18 @@ namespace auditAnalyzer.Views
             if( SearchIsRegexMode() )
 			{
 				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.Regex;
-				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.RegularExpression;
+				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Regex;
 			}
 			else if( SearchIsWildcardMode() )
 			{
-				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.Wildcard;
-				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Like;
+				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.WildCard;
+				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.WildCard;
             }
 			else if( SearchIsWildcardContainsMode() )
 			{
 				// Wildcard-contains runs as a Normal search with the Contains criterion. If no
 				// mode matches, the settings keep their defaults.
-				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.Normal;
+				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.Contains;
 				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Contains;
             }
 			else if (SearchIsConditionMode())
@@ -390,7 +390,7 @@ namespace auditAnalyzer.Views
 				{
 					_searchSetupMarkup.CheckRegex();
 				}
-				else if (_searchSetupMarkup.Mode == FreeTextFilterSettings.SearchMode.Wildcard)
+				else if (_searchSetupMarkup.Mode == FreeTextFilterSettings.SearchMode.WildCard)
 				{
 					_searchSetupMarkup.CheckWildcard();
 				}

@@ -116,14 +116,13 @@ namespace auditAnalyzer.Views
             }
 
             // get as much information as possible from the database before being dispatched to the UI thread
-            BaseTable table = tableResult.Project.Database.GetTable(tableResult.TableName);
+            Table table = tableResult.Project.Database.GetTable(tableResult.TableName);
 
-            // An update reuses the last effective layout. A fresh build computes it off the UI
-            // thread from the nearest compatible parent that is a TableAppNodeHandler and not
-            // filtered.
+            // An update reuses the last effective layout. A fresh build computes the same effective
+            // layout off the UI thread.
             var tableLayout = isUpdate
                 ? LayoutHelper.GetEffectiveTableLayout(nodeHandler, tableResult) //when on update, use last used effective layout
-                : await Task.Run(() => TableLayoutDataObject.GetEffectiveLayoutFromOAObject(nodeHandler.GetFromCompatibleParent(p => p is TableAppNodeHandler tn && tn.IsFiltered == false), tableResult), ct);
+                : await Task.Run(() => LayoutHelper.GetEffectiveTableLayout(nodeHandler, tableResult), ct);
             //add ad-hoc conditional format definitions from data object layout
             tableLayout.ImportColumnLayoutConditionalFormatsAdHoc(tableResult.Layout);
             ct.ThrowIfCancellationRequested();

@@ -42,7 +42,7 @@ namespace Framework.GUI.ViewComponents
 
             _btnRestoreLayout = new SimpleButton
             {
-                Content = ApplicationLogic.Application.LanguageHandler.AllText.Labels.T_DefaultLayout,
+                Content = ApplicationLogic.Application.LanguageHandler.AllText.Properties.DisplayName.T_DefaultLayout,
                 Glyph = IconHandler.ImageSource("table-paint", IconHandler.ImageSizes.Smaller16),
                 HorizontalAlignment = HorizontalAlignment.Left,
                 Margin = new Thickness(2),
