@@ -100,8 +100,8 @@ namespace auditAnalyzer.Views
         }
 
         /// <summary>
-        /// Sets the tab caption template of a result panel: icon and caption; the tooltip names the
-        /// result and the node it comes from.
+        /// Sets the tab caption template of a result panel (the caption text is set by the caller);
+        /// the tooltip names the result and the node it comes from.
         /// </summary>
         private void GetResultCaptionTemplate(BaseResult result, AppNodeHandler nodeHandler, ref LayoutPanel layoutPanel)
         {
@@ -110,8 +110,6 @@ namespace auditAnalyzer.Views
                 return;
             }
             layoutPanel.CaptionTemplate = TryFindResource("resultCaptionTemplate") as DataTemplate;
-            string caption = string.IsNullOrWhiteSpace(result.DisplayName) ? result.Name : result.DisplayName;
-            layoutPanel.Caption = caption;
             string nodeName = nodeHandler?.DisplayName;
             layoutPanel.ToolTip = string.IsNullOrWhiteSpace(nodeName) ? result.Name : nodeName + ": " + result.Name;
         }
@@ -142,6 +140,7 @@ namespace auditAnalyzer.Views
                         tuple.Item2.SelectedResultIndex = idx;
                     }
                 }
+                dlcTableDataMode.IsChecked = tuple.Item1 is TableReferenceResult dataModeResult && dataModeResult.IsDataMode;
                 if (tuple.Item1 is TableReferenceResult tableResult && panel.Content is TableResultGrid)
                 {
                     // The search column choice is kept per table.

@@ -584,8 +584,10 @@ namespace auditAnalyzer.Views
                     ParentWindow.DisplayInfoMessage(ApplicationLogic.Application.LanguageHandler.AllText.Messages.Informations.T_SearchTableNoMoreMatchesFound);
                     return;
                 }
+                // The search ends here (no wait cursor comes back); the match is selected like a
+                // go-to-row target (one-based row number).
+                _searchActive = false;
                 ParentWindow.ResetCursor();
-                // The match is selected like a go-to-row target (one-based row number).
                 _gotoRowTpl = new Tuple<TableView?, GridColumn?, int>(view, columns[found.col], found.row + 1);
                 _timerGotoRow.IsEnabled = true;
                 _timerGotoRow.Start();

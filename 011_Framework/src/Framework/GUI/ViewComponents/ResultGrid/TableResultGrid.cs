@@ -15,8 +15,8 @@ using NordaRa;
 namespace Framework.GUI.ViewComponents
 {
     /// <summary>
-    /// Content of a table result tab: a bar with the button that pulls the parent's table layout
-    /// again, above the result grid.
+    /// Content of a table result tab: above the result grid, a button that goes back from the
+    /// table's own layout to the layout inherited from its parent (standard layout).
     /// </summary>
     public class TableResultGrid : Grid
     {
@@ -84,13 +84,14 @@ namespace Framework.GUI.ViewComponents
         }
 
         /// <summary>
-        /// The restore button shows while the result has own layout settings that a parent layout
-        /// could replace (never for temporary results).
+        /// The button shows while the table keeps its own layout instead of pulling its parent's
+        /// (a layout edit stops the pull, see TableReferenceResult.CheckLayoutChanged); never for
+        /// temporary results.
         /// </summary>
         public void ToggleLayoutButtonVisibility()
         {
             TableLayoutDataObject layout = _tableResult?.Layout;
-            bool hasOwnLayout = layout != null && layout.PullParentTableLayout
+            bool hasOwnLayout = layout != null && !layout.PullParentTableLayout
                 && (layout.HasColumnLayout || (layout.ColumnOrder?.Count ?? 0) > 0 || (layout.ColumnWidths?.Count ?? 0) > 0);
             _btnRestoreLayout.Visibility = !_isTempResult && hasOwnLayout ? Visibility.Visible : Visibility.Collapsed;
         }
@@ -100,9 +101,11 @@ namespace Framework.GUI.ViewComponents
             try
             {
                 Logging.TraceEnterMethods();
-                if (_gridControl.Tag is Tuple<BaseResult, AppNodeHandler> tuple)
+                if (_gridControl.Tag is Tuple<BaseResult, AppNodeHandler> tuple && _tableResult.Layout != null)
                 {
-                    // The restore itself happens in UpdateResultAsync (Do_RestoreLayout on the selected grid).
+                    // Pulling is switched on again; UpdateResultAsync then restores the layout
+                    // (Do_RestoreLayout) and the rebuild pulls the parent's layout.
+                    _tableResult.Layout.PullParentTableLayout = true;
                     await _resultView.UpdateResultAsync(_resultView.resultGroup.SelectedTabIndex, _tableResult, tuple.Item2, true, false);
                 }
                 Logging.TraceLeaveMethods();
