@@ -61,7 +61,13 @@ namespace ApplicationLogic.Tasks
         if (ContainsFrozenApp(NodeHandler)) {
           AppNodeHandler.TurnOffChildClearing();
         }
-        ExecuteBranch(NodeHandler, token);
+        ExecutionHeartbeat.BeginRun(NodeHandler.CountProgressSteps());
+        try {
+          ExecuteBranch(NodeHandler, token);
+        }
+        finally {
+          ExecutionHeartbeat.EndRun();
+        }
         RaiseFinishedEvent(new TaskEventArgs.TaskFinishedEventArgs(this));
         Logging.TraceLeaveMethods();
       }
@@ -130,7 +136,13 @@ namespace ApplicationLogic.Tasks
               CultureInfo.DefaultThreadCurrentCulture = _appCulture;
               Thread.CurrentThread.CurrentCulture = _appCulture;
             }
-            appHandler.Execute(this);
+            ExecutionHeartbeat.StepStarted(appHandler.LocalID);
+            try {
+              appHandler.Execute(this);
+            }
+            finally {
+              ExecutionHeartbeat.StepEnded();
+            }
           }
           catch (ValidationException exc) when (exc.Code == ValidationStatus.ValidationCode.ReferencedObjectMissing) {
             // Restore last valid culture info

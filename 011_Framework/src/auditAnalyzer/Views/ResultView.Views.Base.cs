@@ -1,37 +1,17 @@
 using ApplicationLogic;
-using ApplicationLogic.Actions;
-using ApplicationLogic.Actions.Base;
-using ApplicationLogic.Application;
-using ApplicationLogic.Application.LangResources.Keys;
-using ApplicationLogic.Application.LangResources.Labels.AppTree;
-using ApplicationLogic.Application.SetupData;
-using ApplicationLogic.Application.SetupData.UserData;
-using ApplicationLogic.Appslications.MacroLanguage;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.ColumnMappingSettings.Filters;
 using ApplicationLogic.DataObjects.Results;
-using ApplicationLogic.DataObjects.TableLayouts;
 using ApplicationLogic.DataTypes;
 using ApplicationLogic.DataTypes.DataObjects;
 using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.DatabaseWrapper.Columns;
-using ApplicationLogic.DatabaseWrapper.DumpWriters;
-using ApplicationLogic.DatabaseWrapper.Parameter;
-using ApplicationLogic.DatabaseWrapper.Schema;
-using ApplicationLogic.DatabaseWrapper.TempDBAccess;
-using ApplicationLogic.Extensions;
 using ApplicationLogic.Tasks;
 using ApplicationLogic.Tree;
-using auditAnalyzer.GUIComponents;
-using auditAnalyzer.Models;
-using auditAnalyzer.Utils;
-using DevExpress.Mvvm.Native;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.HitInfo;
 using Framework.GUI.Dialogs;
 using Framework.GUI.ViewComponents;
-using Framework.GUI.Windows;
 using NordaRa;
 using System;
 using System.Collections.Generic;
@@ -382,18 +362,18 @@ namespace auditAnalyzer.Views
             if( SearchIsRegexMode() )
 			{
 				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.Regex;
-				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.RegularExpression;
+				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Regex;
 			}
 			else if( SearchIsWildcardMode() )
 			{
-				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.Wildcard;
-				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Like;
+				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.WildCard;
+				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.WildCard;
             }
 			else if( SearchIsWildcardContainsMode() )
 			{
 				// Wildcard-contains runs as a Normal search with the Contains criterion. If no
 				// mode matches, the settings keep their defaults.
-				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.Normal;
+				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.Contains;
 				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Contains;
             }
 			else if (SearchIsConditionMode())
@@ -410,7 +390,7 @@ namespace auditAnalyzer.Views
 				{
 					_searchSetupMarkup.CheckRegex();
 				}
-				else if (_searchSetupMarkup.Mode == FreeTextFilterSettings.SearchMode.Wildcard)
+				else if (_searchSetupMarkup.Mode == FreeTextFilterSettings.SearchMode.WildCard)
 				{
 					_searchSetupMarkup.CheckWildcard();
 				}
