@@ -123,6 +123,15 @@ namespace ApplicationLogic.Apps
 
         public string Signature { get; set; }
 
+        /// <summary>
+        /// The signature as the property view shows it (row path "SignatureDisplay").
+        /// </summary>
+        [XmlIgnore]
+        public string SignatureDisplay
+        {
+            get { return Signature; }
+        }
+
         public BaseApp_LanguageHandler LanguageHandler { get; set; } = new BaseApp_LanguageHandler();
 
         /// <summary>

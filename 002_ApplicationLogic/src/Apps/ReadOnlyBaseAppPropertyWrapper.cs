@@ -25,6 +25,7 @@ namespace ApplicationLogic.Apps
         private string _keywords = string.Empty;
         private string _lic = string.Empty;
         private string _locLangIDs = string.Empty;
+        private string _signature = string.Empty;
 
         [Category("General"),
             LocalizedDisplayName("T_CurrDisplayName"),
@@ -116,6 +117,17 @@ namespace ApplicationLogic.Apps
             get { return _lic; }
         }
 
+        /// <summary>
+        /// The app's signature as shown (and copied) in the property view.
+        /// </summary>
+        [Category("License"),
+            LocalizedDisplayName("T_Signature"),
+            Localizable(false)]
+        public string SignatureDisplay
+        {
+            get { return _signature; }
+        }
+
         public ReadOnlyBaseAppPropertyWrapper(BaseApp app)
         {
             if (app != null)
@@ -137,6 +149,7 @@ namespace ApplicationLogic.Apps
                 this._keywords = keywordList.Count > 0 ? string.Join("\r\n", keywordList).Trim() : string.Empty;
                 this._lic = app.LicenseBinding;
                 this._locLangIDs = app.LocalizationLanguageIDs;
+                this._signature = app.Signature ?? string.Empty;
             }
         }
     }

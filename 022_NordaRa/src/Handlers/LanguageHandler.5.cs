@@ -189,6 +189,7 @@ namespace NordaRa.Handlers
                     /// For example, it renders as "Tabelle 'A' = 12 Zeilen".
                     /// </summary>
                     public string T2_ExportFilterCriteriaTxtResult = "@Tabelle '{0}' = {1} Zeilen";
+                    public string T_Signature = "@Signatur";
                 }
 
                 /// <summary>

@@ -1,6 +1,6 @@
 // Stand-in for DevExpress.Xpf.Core (DevExpress WPF): members and types the views and controls of 011 use
 // (toggle SimpleButton, record drag event data, the panel/drag controller bases of the layout control,
-// LayoutHelper.FindElement, GetRootParent). Compile-only; nothing draws like the real controls.
+// GetRootParent). Compile-only; nothing draws like the real controls.
 using System.Windows;
 using System.Windows.Media;
 
@@ -132,35 +132,6 @@ namespace DevExpress.Xpf.Core
                 current = parent ?? LogicalTreeHelper.GetParent(current);
             }
             return root;
-        }
-    }
-}
-
-namespace DevExpress.Xpf.Core.Native
-{
-    public static partial class LayoutHelper
-    {
-        /// <summary>
-        /// The first element in the visual tree below (and including) the root that the predicate accepts,
-        /// or null.
-        /// </summary>
-        public static FrameworkElement FindElement(FrameworkElement treeRoot, Predicate<FrameworkElement> predicate)
-        {
-            if (treeRoot == null)
-                return null;
-            if (predicate(treeRoot))
-                return treeRoot;
-            int count = VisualTreeHelper.GetChildrenCount(treeRoot);
-            for (int i = 0; i < count; i++)
-            {
-                if (VisualTreeHelper.GetChild(treeRoot, i) is FrameworkElement child)
-                {
-                    var found = FindElement(child, predicate);
-                    if (found != null)
-                        return found;
-                }
-            }
-            return null;
         }
     }
 }

@@ -40,14 +40,6 @@ namespace DevExpress.Xpf.Editors
 
         public IList Items { get; } = new ObservableCollection<object>();
 
-        public static readonly DependencyProperty IsTextEditableProperty =
-            DependencyProperty.Register(nameof(IsTextEditable), typeof(bool), typeof(ComboBoxEdit), new PropertyMetadata(true));
-
-        public bool IsTextEditable
-        {
-            get => (bool)GetValue(IsTextEditableProperty);
-            set => SetValue(IsTextEditableProperty, value);
-        }
 
         public static readonly DependencyProperty SelectedIndexProperty =
             DependencyProperty.Register(nameof(SelectedIndex), typeof(int), typeof(ComboBoxEdit),

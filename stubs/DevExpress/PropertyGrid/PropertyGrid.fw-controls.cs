@@ -11,15 +11,6 @@ namespace DevExpress.Xpf.PropertyGrid
     {
         public ObservableCollection<PropertyDefinitionBase> PropertyDefinitions { get; } = new ObservableCollection<PropertyDefinitionBase>();
 
-        public static readonly DependencyProperty SelectedObjectProperty =
-            DependencyProperty.Register(nameof(SelectedObject), typeof(object), typeof(PropertyGridControl));
-
-        public object SelectedObject
-        {
-            get => GetValue(SelectedObjectProperty);
-            set => SetValue(SelectedObjectProperty, value);
-        }
-
         public static readonly DependencyProperty ReadOnlyProperty =
             DependencyProperty.Register(nameof(ReadOnly), typeof(bool), typeof(PropertyGridControl));
 

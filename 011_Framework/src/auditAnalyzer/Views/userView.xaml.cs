@@ -56,11 +56,11 @@ namespace auditAnalyzer.Views
             {
                 switch (lang)
                 {
-                    case SourceCodeLanguage.Basic:
+                    case SourceCodeLanguage.VB:
                         // For example, a label of "Scripts" gives the caption "Scripts [VB]".
                         lopScripts.Caption = ApplicationLogic.Application.LanguageHandler.AllText.Labels.T_Scripts + string.Format(" [{0}]", "VB");
                         break;
-                    case SourceCodeLanguage.Csharp:
+                    case SourceCodeLanguage.CSharp:
                         lopScripts.Caption = ApplicationLogic.Application.LanguageHandler.AllText.Labels.T_Scripts + string.Format(" [{0}]", "CS");
                         break;
                     default:

@@ -108,8 +108,10 @@ namespace Framework.GUI.Controls
         {
             try
             {
-                // Create a new value assignment
-                ValueAssignment asv = new ValueAssignment(ParameterSignature, ParentDialog.ParentWindow.ProjectController.Project);
+                // Create a new value assignment (a copy of the default value, if any) and add it to the
+                // parameter, as the remove handler takes it out of the parameter again.
+                ValueAssignment asv = new ValueAssignment(ParameterSignature.DefaultValue?.Clone(), ParentDialog.ParentWindow.ProjectController.Project);
+                ParameterSignature.AddAssignment(asv);
                 AddAssignment(asv);
                 UpdateControl();
             }

@@ -134,9 +134,9 @@ namespace Framework.GUI.Dialogs
         /// The first values of the column (at most five are shown); a column that cannot be read
         /// gives no preview.
         /// </summary>
-        private static List<object> ReadPreviewValues(ApplicationLogic.DatabaseWrapper.Columns.BaseColumn column)
+        private static List<string> ReadPreviewValues(ApplicationLogic.DatabaseWrapper.Columns.BaseColumn column)
         {
-            var values = new List<object>();
+            var values = new List<string>();
             try
             {
                 column.StartReading();
@@ -144,7 +144,7 @@ namespace Framework.GUI.Dialogs
                 {
                     int count = Math.Min(5, column.Count());
                     for (int i = 0; i < count; i++)
-                        values.Add(column.GetValueAt(i));
+                        values.Add(column.GetValueAt(i)?.ToString());
                 }
                 finally
                 {

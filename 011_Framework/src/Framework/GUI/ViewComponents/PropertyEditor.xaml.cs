@@ -305,14 +305,15 @@ namespace Framework.GUI.ViewComponents
             var wrapper = this.propGrid.SelectedObject as ProjectPropertyWrapper;
             if (wrapper != null)
             {
-                using var folderDlg = new System.Windows.Forms.FolderBrowserDialog();
+                // WPF's own folder dialog (the WinForms one needs Windows Forms, which the program does not use).
+                var folderDlg = new Microsoft.Win32.OpenFolderDialog();
                 // The current folder is preselected only if it still exists after trimming.
                 // Otherwise the dialog opens at its own default.
                 if (!string.IsNullOrEmpty(wrapper.ProjectWorkingDirectory) && Directory.Exists(wrapper.ProjectWorkingDirectory.Trim()))
                 {
                     try
                     {
-                        folderDlg.SelectedPath = wrapper.ProjectWorkingDirectory.Trim();
+                        folderDlg.InitialDirectory = wrapper.ProjectWorkingDirectory.Trim();
                     }
                     catch
                     {
@@ -321,9 +322,9 @@ namespace Framework.GUI.ViewComponents
 
                 // Cancelling the dialog leaves the stored folder unchanged. On OK, the path is
                 // stored exactly as the dialog returns it.
-                if (folderDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                if (folderDlg.ShowDialog() == true)
                 {
-                    wrapper.ProjectWorkingDirectory = folderDlg.SelectedPath;
+                    wrapper.ProjectWorkingDirectory = folderDlg.FolderName;
                     this.propGrid.SelectedObject = null; // To view changes of parameters
                     SetGridContent(wrapper);
                 }
