@@ -32,5 +32,15 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             this.ParentEditor = parent;
         }
 
+        /// <summary>
+        /// ColumnMappingEditor.UpdateSettings calls this by reflection on every sub editor; without it
+        /// the call failed. The empty view has nothing to take over, so the settings are only handed
+        /// back to the parent editor's column mapping settings, as the other filter editors do.
+        /// </summary>
+        public void UpdateSettings()
+        {
+            ParentEditor.Settings.FilterSettings = this.Settings;
+        }
+
     }
 }
