@@ -1,6 +1,6 @@
 // Stand-in for DevExpress.Xpf.Grid (DevExpress WPF grid) as the result view uses it: GridControl with its
 // columns and rows, TableView with cell selection, GridColumn, GridCell, LightweightCellEditor and
-// GridColumnWidth. Compile-only in spirit: it keeps the values set on it and answers from them, it does not draw.
+// GridColumnWidth, HeaderContentControl. Compile-only in spirit: it keeps the values set on it and answers from them, it does not draw.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -214,20 +214,16 @@ namespace DevExpress.Xpf.Grid
             DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(GridColumn), new PropertyMetadata(true));
 
         public DataViewBase View { get; internal set; }
-        public object Header { get; set; }
         public object HeaderToolTip { get; set; }
         public ImageSource Image { get; set; }
         public System.Drawing.StringAlignment ImageAlignment { get; set; }
         public DataTemplate HeaderTemplate { get; set; }
-        public string FieldName { get; set; }
-        public bool ReadOnly { get; set; }
         public DefaultBoolean AllowEditing { get; set; }
         public DefaultBoolean AllowColumnFiltering { get; set; }
         public DefaultBoolean AllowGrouping { get; set; }
         public DefaultBoolean AllowSorting { get; set; }
         public DefaultBoolean AllowSearchPanel { get; set; }
         public Style CellStyle { get; set; }
-        public BaseEditSettings EditSettings { get; set; }
 
         public bool Visible
         {
@@ -241,7 +237,8 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(VisibleIndexProperty, value);
         }
 
-        public GridColumnWidth Width
+        /// <summary>Column width as the grid uses it (hides the plain double width of ColumnBase).</summary>
+        public new GridColumnWidth Width
         {
             get => (GridColumnWidth)GetValue(WidthProperty);
             set => SetValue(WidthProperty, value);
@@ -263,6 +260,10 @@ namespace DevExpress.Xpf.Grid
 
         public static implicit operator GridColumnWidth(double value) => new(value);
     }
+
+    /// <summary>Hosts a column header: shows the header content through the column's HeaderTemplate; its
+    /// DataContext is the column.</summary>
+    public partial class HeaderContentControl : ContentControl { }
 
     /// <summary>Light cell editor that shows a cell's display text.</summary>
     public partial class LightweightCellEditor : Control { }
