@@ -53,18 +53,18 @@ namespace DevExpress.Xpf.Editors
         }
 
         /// <summary>
-        /// The entry of Items at SelectedIndex; setting it selects that entry.
+        /// The entry at SelectedIndex (of ItemsSource when set, else of Items); setting it selects that entry.
         /// </summary>
         public object SelectedItem
         {
             get
             {
-                var list = Items.Cast<object>().ToList();
+                var list = (ItemsSource ?? Items).Cast<object>().ToList();
                 return SelectedIndex >= 0 && SelectedIndex < list.Count ? list[SelectedIndex] : null;
             }
             set
             {
-                var list = Items.Cast<object>().ToList();
+                var list = (ItemsSource ?? Items).Cast<object>().ToList();
                 SelectedIndex = list.IndexOf(value);
             }
         }

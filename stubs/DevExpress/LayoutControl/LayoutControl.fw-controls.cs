@@ -60,16 +60,12 @@ namespace DevExpress.Xpf.LayoutControl
             {
                 if (item is UIElement element)
                 {
-                    if (VisualTreeHelper_GetParentPanel(element) is Panel oldPanel)
+                    // An element moved from another lane leaves that panel first.
+                    if (System.Windows.Media.VisualTreeHelper.GetParent(element) is Panel oldPanel)
                         oldPanel.Children.Remove(element);
                     Children.Add(element);
                 }
             }
-        }
-
-        private static DependencyObject VisualTreeHelper_GetParentPanel(UIElement element)
-        {
-            return System.Windows.Media.VisualTreeHelper.GetParent(element);
         }
     }
 
