@@ -40,14 +40,6 @@ namespace DevExpress.Xpf.Editors
 
         public IList Items { get; } = new ObservableCollection<object>();
 
-        public static readonly DependencyProperty IsTextEditableProperty =
-            DependencyProperty.Register(nameof(IsTextEditable), typeof(bool), typeof(ComboBoxEdit), new PropertyMetadata(true));
-
-        public bool IsTextEditable
-        {
-            get => (bool)GetValue(IsTextEditableProperty);
-            set => SetValue(IsTextEditableProperty, value);
-        }
 
         public static readonly DependencyProperty SelectedIndexProperty =
             DependencyProperty.Register(nameof(SelectedIndex), typeof(int), typeof(ComboBoxEdit),
@@ -61,18 +53,18 @@ namespace DevExpress.Xpf.Editors
         }
 
         /// <summary>
-        /// The entry of Items at SelectedIndex; setting it selects that entry.
+        /// The entry at SelectedIndex (of ItemsSource when set, else of Items); setting it selects that entry.
         /// </summary>
         public object SelectedItem
         {
             get
             {
-                var list = Items.Cast<object>().ToList();
+                var list = (ItemsSource ?? Items).Cast<object>().ToList();
                 return SelectedIndex >= 0 && SelectedIndex < list.Count ? list[SelectedIndex] : null;
             }
             set
             {
-                var list = Items.Cast<object>().ToList();
+                var list = (ItemsSource ?? Items).Cast<object>().ToList();
                 SelectedIndex = list.IndexOf(value);
             }
         }
