@@ -1280,6 +1280,10 @@ namespace NordaRa.Handlers
                 public string T_TableLayoutEditorHidden = "@Ausgeblendet";
                 public string T_TableLayoutEditorFormat = "@Format";
                 public string T_TableLayoutEditorWidth = "@Breite";
+                public string T_LocalizationTableAddLanguage = "@Sprach-ID hinzufügen";
+                public string T_LocalizationTableRemoveLanguage = "@Sprach-ID entfernen";
+                public string T_LocalizationTableRemoveMessage = "@Message-ID entfernen";
+                public string T_LocalizationTableCopyFromDEV = "@Von [DEV] kopieren";
             }
         }
 

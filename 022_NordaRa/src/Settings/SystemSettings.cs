@@ -39,6 +39,11 @@ namespace NordaRa.Settings
         public string DorvitecForumUrl = "https://support.suite.example";
         public string GetUpdateSubPathURL = "/contentbroker/dorvitec/";
 
+        // DeepL translation of app texts (localization editor): address of the DeepL API server and the
+        // user's DeepL API key. The default address is this machine (the stand-in in stubs/DeepL).
+        public string DeepLServerUrl = "http://127.0.0.1:8086";
+        public string DeepLAuthKey = "";
+
         public string CustomDatabaseRootDir = @"%AppData%\hfp\openAnalyzerX\Temp\Data";
         public string InitialProjectRootDir = @"%AppData%\hfp\openAnalyzerX\Projects";
         public string BackupDir = @"%AppData%\hfp\openAnalyzerX\Backup";
