@@ -136,7 +136,8 @@ namespace GUIToolbox.Helper
                     {
                         // The third argument false keeps the FileStream open, since the using
                         // block above owns it.
-                        img = SKImage.FromBitmap(Conversion.ToImage(fs, pageNum, false, password, opt));
+                        // pageNum counts from 1 like the PdfPig pages of PDFTextExtractor; PDFtoImage counts from 0.
+                        img = SKImage.FromBitmap(Conversion.ToImage(fs, pageNum - 1, false, password, opt));
                         data = img.Encode(SKEncodedImageFormat.Png, 100);
                         ms = new MemoryStream();
                         data.SaveTo(ms);

@@ -318,6 +318,7 @@ namespace NordaRa.Handlers
 
                 // MCP, Schlagworte, Signatur, Bestandsliste, Hervorhebung, Schnappschuss
                 public string T_CustomerLegacyListDialog = "@Bestandsliste für Kunden";
+                public string T_ImportTableFromPDFDialog = "@Tabelle aus PDF kopieren";
             }
             /// <summary>
             /// Has no fields, so path lookup, search and substitution have nothing to visit in it.

@@ -16,7 +16,7 @@ using Framework.GUI.ContextMenu;
 using GUIToolbox.Helper.OCR;
 
 using ApplicationLogic.Helper;
-using ApplicationLogic.Application;
+using Application = ApplicationLogic.Application;
 
 using auditAnalyzer;
 
@@ -997,7 +997,7 @@ namespace Framework.GUI.Controls
             }
         }
 
-        private ContextMenu GenerateContextMenu(double pX, double pY)
+        private System.Windows.Controls.ContextMenu GenerateContextMenu(double pX, double pY)
         {
             // New
             ContextMenuBuilder cMenuBuild = new();
@@ -1081,7 +1081,7 @@ namespace Framework.GUI.Controls
 
             return cMenuBuild.BuildContextMenu();
         }
-        private ContextMenu GenerateContextMenu_Canvas(double pX, double pY)
+        private System.Windows.Controls.ContextMenu GenerateContextMenu_Canvas(double pX, double pY)
         {
             // New
             ContextMenuBuilder cMenuBuild = new();
