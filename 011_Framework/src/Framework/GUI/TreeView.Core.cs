@@ -139,7 +139,7 @@ namespace Framework.GUI
                 RootNodeHandler => "MenRoot",
                 _ => null
             };
-            if (key == null || TryFindResource(key) is not ContextMenu menu)
+            if (key == null || TryFindResource(key) is not System.Windows.Controls.ContextMenu menu)
             {
                 e.Handled = true;
                 return;
@@ -155,7 +155,7 @@ namespace Framework.GUI
         /// <summary>
         /// Enables the app menu items whose job the current mode and licences allow.
         /// </summary>
-        private void SetAppMenuState(ContextMenu menu, AppNodeHandler app)
+        private void SetAppMenuState(System.Windows.Controls.ContextMenu menu, AppNodeHandler app)
         {
             var application = ParentWindow.Application;
             bool developer = application != null && application.IsInDeveloperMode;
