@@ -61,6 +61,18 @@ namespace DevExpress.Xpf.Grid
     {
         public const int InvalidRowHandle = RowHandle.DataControlBase_InvalidRowHandle;
 
+        public TreeListControl()
+        {
+            // The view set in XAML learns its control once the control is initialised.
+            Initialized += (s, e) =>
+            {
+                if (View != null)
+                {
+                    View.DataControl = this;
+                }
+            };
+        }
+
         public static readonly DependencyProperty CurrentItemProperty =
             DependencyProperty.Register(nameof(CurrentItem), typeof(object), typeof(TreeListControl),
                 new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
