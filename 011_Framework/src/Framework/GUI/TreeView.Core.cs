@@ -47,8 +47,8 @@ namespace Framework.GUI
         }
 
         /// <summary>
-        /// Shows the tree of the current project (nothing without one) and expands the rows as the
-        /// nodes were saved.
+        /// Shows the tree of the current project (nothing without one); the rows open as the nodes
+        /// were saved (their Expanded state, see ExpandStateFieldName in the XAML).
         /// </summary>
         public void ShowProjectTree()
         {
@@ -56,20 +56,7 @@ namespace Framework.GUI
             treeListControl.ItemsSource = root == null ? null : new ObservableCollection<BaseNodeHandler> { root };
             if (root != null)
             {
-                RestoreExpandedRows(root);
                 SelectItem(root);
-            }
-        }
-
-        private void RestoreExpandedRows(BaseNodeHandler node)
-        {
-            if (node.Expanded)
-            {
-                ExpandRow(node);
-            }
-            foreach (BaseNodeHandler child in node.Children)
-            {
-                RestoreExpandedRows(child);
             }
         }
 
