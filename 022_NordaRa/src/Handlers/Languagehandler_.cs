@@ -1303,6 +1303,10 @@ namespace NordaRa.Handlers
                 public string T5_SelectedCellStatistics = "@Anzahl: {0:N0}   Summe: {1:N2}   Min: {2:N2}   Max: {3:N2}   Mittelwert: {4:N2}";
                 public string T_Column = "@Spalte";
                 public string T_Rows = "@Zeilen";
+                public string T_LocalizationTableAddLanguage = "@Sprach-ID hinzufügen";
+                public string T_LocalizationTableRemoveLanguage = "@Sprach-ID entfernen";
+                public string T_LocalizationTableRemoveMessage = "@Message-ID entfernen";
+                public string T_LocalizationTableCopyFromDEV = "@Von [DEV] kopieren";
             }
         }
 

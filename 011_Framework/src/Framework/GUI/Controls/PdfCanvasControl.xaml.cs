@@ -16,7 +16,7 @@ using Framework.GUI.ContextMenu;
 using GUIToolbox.Helper.OCR;
 
 using ApplicationLogic.Helper;
-using ApplicationLogic.Application;
+using Application = ApplicationLogic.Application;
 
 using auditAnalyzer;
 
