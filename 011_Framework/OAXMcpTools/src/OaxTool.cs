@@ -111,6 +111,46 @@ namespace OAXMcpTools
             };
         }
 
+        /// <summary>An object argument of texts (name to value); values that are no text are taken as written.</summary>
+        public IReadOnlyDictionary<string, string> Map(string name)
+        {
+            if (!TryGet(name, out var value))
+            {
+                return new Dictionary<string, string>();
+            }
+
+            if (value.ValueKind != JsonValueKind.Object)
+            {
+                throw new OaxArgumentException($"The argument '{name}' must be an object of names and values.");
+            }
+
+            return value.EnumerateObject().ToDictionary(
+                property => property.Name,
+                property => property.Value.ValueKind switch
+                {
+                    JsonValueKind.String => property.Value.GetString(),
+                    JsonValueKind.Null => null,
+                    _ => property.Value.GetRawText()
+                },
+                StringComparer.Ordinal);
+        }
+
+        /// <summary>A list argument of objects, each read as its own set of arguments.</summary>
+        public IReadOnlyList<OaxToolCall> Objects(string name)
+        {
+            if (!TryGet(name, out var value))
+            {
+                return Array.Empty<OaxToolCall>();
+            }
+
+            if (value.ValueKind != JsonValueKind.Array)
+            {
+                throw new OaxArgumentException($"The argument '{name}' must be a list.");
+            }
+
+            return value.EnumerateArray().Select(entry => new OaxToolCall(SessionId, entry)).ToList();
+        }
+
         public IReadOnlyList<string> Strings(string name)
         {
             if (!TryGet(name, out var value))
@@ -163,6 +203,15 @@ namespace OAXMcpTools
 
         public static (string Name, JsonObject Schema, bool Required) TextList(string name, string description, bool required = false) =>
             (name, new JsonObject { ["type"] = "array", ["items"] = new JsonObject { ["type"] = "string" }, ["description"] = description }, required);
+
+        public static (string Name, JsonObject Schema, bool Required) TextMap(string name, string description, bool required = false) =>
+            (name, new JsonObject { ["type"] = "object", ["additionalProperties"] = new JsonObject { ["type"] = "string" }, ["description"] = description }, required);
+
+        public static (string Name, JsonObject Schema, bool Required) ObjectList(string name, string description, bool required, params (string Name, JsonObject Schema, bool Required)[] itemProperties)
+        {
+            var item = JsonNode.Parse(Object(itemProperties).GetRawText());
+            return (name, new JsonObject { ["type"] = "array", ["items"] = item, ["description"] = description }, required);
+        }
 
         public static JsonElement Object(params (string Name, JsonObject Schema, bool Required)[] properties)
         {

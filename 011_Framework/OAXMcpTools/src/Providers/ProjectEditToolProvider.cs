@@ -33,6 +33,33 @@ namespace OAXMcpTools.Providers
             },
             new OaxTool
             {
+                Name = "oax_insert_branch",
+                Description = "Inserts a branch of new nodes (groups and installed apps) under a parent node in one step, after the user approved it. The nodes come in pre-order: the first is the root of the branch (parent -1), every other names the index of an earlier entry as its parent.",
+                DataClass = OaxDataClass.Structure,
+                ReadOnly = false,
+                InputSchema = OaxSchema.Object(
+                    OaxSchema.Text("parentId", "The node to insert the branch under.", required: true),
+                    OaxSchema.ObjectList("nodes", "The nodes of the branch in pre-order.", true,
+                        OaxSchema.Choice("type", "A group or an app.", new[] { "group", "app" }, required: true),
+                        OaxSchema.Text("appId", "For an app: the id from oax_get_catalogue or oax_find_apps."),
+                        OaxSchema.Text("name", "A name for the node."),
+                        OaxSchema.Number("parent", "Index of the parent entry in this list; -1 for the root of the branch.")),
+                    OaxSchema.Number("index", "Position among the parent's children; leave it out to append.")),
+                Run = InsertBranchAsync
+            },
+            new OaxTool
+            {
+                Name = "oax_set_parameters",
+                Description = "Sets parameter values of an app node, given as texts (numbers with a dot, dates as yyyy-MM-dd, times as HH:mm:ss, true/false), after the user approved it. The node's results are discarded. Passwords, confidential and hidden parameters cannot be set.",
+                DataClass = OaxDataClass.Structure,
+                ReadOnly = false,
+                InputSchema = OaxSchema.Object(
+                    OaxSchema.Text("nodeId", "The app node.", required: true),
+                    OaxSchema.TextMap("values", "Parameter names and their new values as text; an empty text removes the value.", required: true)),
+                Run = SetParametersAsync
+            },
+            new OaxTool
+            {
                 Name = "oax_rename_node",
                 Description = "Renames a node, after the user approved it. App nodes can only be renamed while their names are released.",
                 DataClass = OaxDataClass.Structure,
@@ -118,6 +145,150 @@ namespace OAXMcpTools.Providers
             return result is BaseNodeHandler inserted
                 ? new { applied = true, nodeId = await FreshIdAsync(inserted, ct).ConfigureAwait(false) }
                 : result;
+        }
+
+        private async Task<object> InsertBranchAsync(OaxToolCall call, CancellationToken ct)
+        {
+            RequireReleased(OaxDataClass.Structure);
+            RequireIdle();
+
+            var parentId = call.RequiredString("parentId");
+            var index = call.Int("index", -1);
+            var entries = call.Objects("nodes");
+
+            if (entries.Count == 0)
+            {
+                throw new OaxArgumentException("Give at least one node.");
+            }
+
+            await Context.GetAppStoreSnapshotAsync(ct).ConfigureAwait(false);
+            var apps = Context.IdHashes.CreateScope(null);
+
+            var nodes = entries.Select((entry, position) =>
+            {
+                var isGroup = entry.RequiredString("type") == "group";
+                string globalId = null;
+
+                if (!isGroup && !apps.TryGetAppGlobalId(entry.RequiredString("appId"), out globalId))
+                {
+                    throw new OaxArgumentException($"Node {position} names an app id that does not exist. Get current ids from oax_get_catalogue or oax_find_apps.");
+                }
+
+                return new OaxDescribedNode
+                {
+                    IsGroup = isGroup,
+                    GlobalId = globalId,
+                    DisplayName = entry.String("name"),
+                    ParentIndex = entry.Int("parent", -1)
+                };
+            }).ToList();
+
+            var result = await ApprovedChangeAsync(call,
+                new OaxApprovalSubject(OaxApprovalKind.InsertBranch, BranchNodeCount: nodes.Count),
+                parentId,
+                mutation => mutation.InsertBranch(new OaxInsertBranchRequest
+                {
+                    Parent = mutation.Access.Ids.Node(parentId),
+                    Nodes = nodes,
+                    Index = index
+                }), ct).ConfigureAwait(false);
+
+            if (result is not IReadOnlyList<BaseNodeHandler> built)
+            {
+                return result;
+            }
+
+            Context.InvalidateNodeRegister();
+            var ids = await Context.BuildFromProjectAsync(access => built.Select(access.Ids.NodeId).ToList(), ct).ConfigureAwait(false);
+
+            return new { applied = true, nodeIds = ids };
+        }
+
+        private async Task<object> SetParametersAsync(OaxToolCall call, CancellationToken ct)
+        {
+            RequireReleased(OaxDataClass.Structure);
+            RequireIdle();
+
+            var nodeId = call.RequiredString("nodeId");
+            var values = call.Map("values");
+
+            if (values.Count == 0)
+            {
+                throw new OaxArgumentException("Give at least one parameter value.");
+            }
+
+            // Every value is checked on a copy of its parameter first, so a value that does not fit
+            // fails the call before anything is asked or changed.
+            var affected = await Context.BuildFromProjectAsync(access =>
+            {
+                var node = access.Ids.Node(nodeId) as AppNodeHandler
+                    ?? throw new OaxArgumentException("Only app nodes have parameters.");
+
+                foreach (var (name, value) in values)
+                {
+                    var signature = Settable(node, name);
+
+                    if (!string.IsNullOrEmpty(value))
+                    {
+                        Assign(signature.Clone(false), value, access.Project);
+                    }
+                }
+
+                return node.App.Results.Count > 0 ? 1 : 0;
+            }, ct).ConfigureAwait(false);
+
+            var summary = values.Select(entry => string.IsNullOrEmpty(entry.Value)
+                    ? new OaxAssignmentSummary(entry.Key, null, OaxAssignmentDisplay.Removed)
+                    : new OaxAssignmentSummary(entry.Key, entry.Value))
+                .ToList();
+
+            return await ApprovedChangeAsync(call,
+                new OaxApprovalSubject(OaxApprovalKind.SetParameters,
+                    AffectedNodeCount: affected, ParameterCount: values.Count, Assignments: summary),
+                nodeId,
+                mutation =>
+                {
+                    var node = (AppNodeHandler)mutation.Access.Ids.Node(nodeId);
+
+                    foreach (var (name, value) in values)
+                    {
+                        var signature = Settable(node, name);
+                        signature.RemoveAllAssignments();
+
+                        if (!string.IsNullOrEmpty(value))
+                        {
+                            Assign(signature, value, mutation.Access.Project);
+                        }
+                    }
+
+                    return new { applied = true, nodeId, viewsUpdated = mutation.AfterParametersChanged(node) };
+                }, ct).ConfigureAwait(false);
+        }
+
+        private static ApplicationLogic.ParameterSignatures.BaseParameterSignature Settable(AppNodeHandler node, string name)
+        {
+            var signature = node.App.ParameterSignatures.FirstOrDefault(candidate => string.Equals(candidate?.Name, name, System.StringComparison.Ordinal))
+                ?? throw new OaxArgumentException($"The app of this node has no parameter '{name}'.");
+
+            if (signature is ApplicationLogic.ParameterSignatures.PasswordParameterSignature || signature.IsSensible || signature.IsHidden
+                || signature is not ApplicationLogic.ParameterSignatures.IAssignableFromString)
+            {
+                throw new OaxArgumentException($"The parameter '{name}' cannot be set through this tool; ask the user to set it.");
+            }
+
+            return signature;
+        }
+
+        private static void Assign(ApplicationLogic.ParameterSignatures.BaseParameterSignature signature, string value, ApplicationLogic.Project project)
+        {
+            try
+            {
+                ((ApplicationLogic.ParameterSignatures.IAssignableFromString)signature).AssignFromString(value, project, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (System.Exception ex) when (ex is System.FormatException or System.ArgumentException or System.OverflowException or ApplicationLogic.Exceptions.OAException)
+            {
+                throw new OaxArgumentException($"'{value}' is no valid value for the parameter '{signature.Name}': {ex.Message}");
+            }
         }
 
         private async Task<object> RenameNodeAsync(OaxToolCall call, CancellationToken ct)
