@@ -261,8 +261,7 @@ namespace OAXMcpTools
             }
 
             id = new OaxNodeId(external);
-            // The app's name, not the name the user gave the node: node names need their own release.
-            name = (_byId[external].Node as AppNodeHandler)?.App?.GlobalID;
+            name = _byId[external].Node.DisplayName;
             return true;
         }
 

@@ -22,16 +22,50 @@ namespace OAXMcpTools.Providers
                 {
                     var info = await Context.GetInstanceInfoAsync(ct).ConfigureAwait(false);
                     var activity = Context.GetActivity(out var reason);
+                    var run = Context.GetRunSigns();
+
+                    // The running node is named only to a paired session while node names are released;
+                    // during a run the project may not be readable at all, which counts as not released.
+                    if (run.CurrentStepName is not null
+                        && (!Context.IsSessionUnlocked(call.SessionId) || !await NodeNamesReleasedAsync(ct).ConfigureAwait(false)))
+                    {
+                        run = new OaxRunSigns
+                        {
+                            UiIdleMs = run.UiIdleMs,
+                            RunIdleMs = run.RunIdleMs,
+                            IsExecuting = run.IsExecuting,
+                            StepsRemaining = run.StepsRemaining,
+                            CurrentStepId = run.CurrentStepId,
+                            CurrentStepRunningMs = run.CurrentStepRunningMs
+                        };
+                    }
 
                     return new
                     {
                         instance = info,
                         activity,
                         activityHint = reason,
-                        run = Context.GetRunSigns()
+                        run
                     };
                 }
             }
         };
+
+        private async System.Threading.Tasks.Task<bool> NodeNamesReleasedAsync(System.Threading.CancellationToken ct)
+        {
+            if (!Context.IsServed(OaxDataClass.Structure) || !Context.GetConsentState(OaxDataClass.Structure).IsReleased)
+            {
+                return false;
+            }
+
+            try
+            {
+                return await Context.BuildFromProjectAsync(access => access.Has(OaxReleaseLevel.NodeNames), ct).ConfigureAwait(false);
+            }
+            catch (System.Exception ex) when (ex is OaxUnavailableException or System.TimeoutException)
+            {
+                return false;
+            }
+        }
     }
 }
