@@ -517,6 +517,23 @@ namespace ApplicationLogic.Tree
 
         #endregion IsTemplateNewer
 
+        #region SignatureHash
+
+        /// <summary>
+        /// SHA-256 (hex) of the app's signature: names the signed state of the app (e.g. for custom app reviews);
+        /// null for an app without signature.
+        /// </summary>
+        [XmlIgnore]
+        public string SignatureHash
+        {
+            get
+            {
+                return string.IsNullOrWhiteSpace(App?.Signature) ? null : Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(App.Signature)));
+            }
+        }
+
+        #endregion SignatureHash
+
         #region IsReleaseCandidate
 
         public bool IsReleaseCandidate { get; set; }

@@ -80,6 +80,8 @@ namespace auditAnalyzer
             {
                 DynamicSettings.Settings = Application.SessionSettings;
             }
+            // the reviews of custom apps are the user's
+            ApplicationLogic.Licensing.CustomAppReviews.Directory = Application.SystemSettings.ResolvedUserDir;
             InitializeComponent();
 
             UserView = new UserView(this);
@@ -538,8 +540,8 @@ namespace auditAnalyzer
             try
             {
                 Title = Texts.Dialogs.T_ApplicationName + " " + ApplicationLogic.Application.ApplicationVersion;
-                ApplicationModeNameUser = Texts.Labels.T_ChangeApplicationModeUser;
-                ApplicationModeNameDeveloper = Texts.Labels.T_ChangeApplicationModeDeveloper;
+                ApplicationModeNameUser = Texts.ToolTips.T_ChangeApplicationModeUser;
+                ApplicationModeNameDeveloper = Texts.ToolTips.T_ChangeApplicationModeDeveloper;
                 UpdateModeItems();
             }
             catch (Exception exception)

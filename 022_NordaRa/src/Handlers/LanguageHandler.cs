@@ -446,6 +446,7 @@ namespace NordaRa.Handlers
                     public string T1_KeywordsClear = "@Sollen alle {0} Schlagworte gelöscht werden?";
                     public string T2_KeywordsImportAdd = "@{0} Schlagworte aus der Zwischenablage hinzufügen?\r\n\r\n{1}";
                     public string T3_KeywordsImportReplace = "@Die {1} vorhandenen Schlagworte durch {0} Schlagworte aus der Zwischenablage ersetzen?\r\n\r\n{2}";
+                    public string T1_SnapshotRestore = "@Das Projekt auf den Schnappschuss vom {0} zurücksetzen?\r\n\r\nSeitdem vorgenommene Änderungen und die Ergebnisse gehen verloren.";
                 }
 
             }

@@ -1280,6 +1280,9 @@ namespace NordaRa.Handlers
                 public string T_TableLayoutEditorHidden = "@Ausgeblendet";
                 public string T_TableLayoutEditorFormat = "@Format";
                 public string T_TableLayoutEditorWidth = "@Breite";
+                public string T_SnapshotCaptured = "@Schnappschuss des Projekts erstellt.";
+                public string T_McpRunThroughEnd = "@Durchlauf-Modus beenden";
+                public string T_McpCoupledDisconnect = "@Verbindung zum gekoppelten KI-Client trennen";
             }
         }
 

@@ -378,7 +378,7 @@ namespace auditAnalyzer.Data
         public CancelableFunctionTask<List<string>> GetExportResultsTask()
         {
             List<ProjectResultExportSetupBase> setups = Project.ExportResults.Where(s => s != null).ToList();
-            return ExportResultWriter_BatchMode.GetTask(setups, Project, null, WriteChartPng, HeadlessFramework.ChartContainerFileExporter.Write);
+            return ExportResultWriter_BatchMode.GetTask(setups, Project, WriteChartPng, HeadlessFramework.ChartContainerFileExporter.Write);
         }
 
         /// <summary>
