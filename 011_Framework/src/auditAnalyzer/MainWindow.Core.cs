@@ -84,9 +84,10 @@ namespace auditAnalyzer
             ApplicationLogic.Licensing.CustomAppReviews.Directory = Application.SystemSettings.ResolvedUserDir;
             InitializeComponent();
 
+            ProjectController = new ProjectController(this);
             UserView = new UserView(this);
             userViewHost.Content = UserView;
-            ProjectController = new ProjectController(this, UserView);
+            ProjectController.CreateViews(UserView);
         }
 
         #region MCP flags
@@ -568,15 +569,15 @@ namespace auditAnalyzer
                     }
                 }
 
+                // the app store; the apps of the project are checked against it when it is read
+                _ = ProjectController.ReloadTemplatesAsync(Application.UserSettings.MaxTemplateLoadingTasks, true, true);
+
+                ProjectController.ShowProject();
+                AfterProjectChanged();
                 if (!string.IsNullOrWhiteSpace(StartupProjectFile))
                 {
                     OpenProject(StartupProjectFile);
                 }
-                else
-                {
-                    ProjectController.NewProject();
-                }
-                UpdateRibbonItems();
 
                 await RunStartJobsAsync();
             }

@@ -50,15 +50,27 @@ namespace auditAnalyzer.Data
         /// </summary>
         private string _savedProjectXml;
 
-        public ProjectController(MainWindow window, UserView userView)
+        /// <summary>
+        /// Starts with a new, empty project; the views follow with CreateViews (they read the controller's project
+        /// when they are built).
+        /// </summary>
+        public ProjectController(MainWindow window)
         {
             _window = window ?? throw new ArgumentNullException(nameof(window));
+            Project = new Project(window.Application);
+            _savedProjectXml = GetProjectXml();
+        }
 
-            TreeView = new Framework.GUI.TreeView(window);
-            ResultView = new ResultView(window);
-            PropertyEditor = new PropertyEditor(window);
-            ParamInfo = new ParameterInfoView(window);
-            TableLayoutStoreView = new TableLayoutStoreView(window);
+        /// <summary>
+        /// Builds the views of the project and puts them into the panels of the project view.
+        /// </summary>
+        public void CreateViews(UserView userView)
+        {
+            TreeView = new Framework.GUI.TreeView(_window);
+            ResultView = new ResultView(_window);
+            PropertyEditor = new PropertyEditor(_window);
+            ParamInfo = new ParameterInfoView(_window);
+            TableLayoutStoreView = new TableLayoutStoreView(_window);
 
             userView.lopTree.Content = TreeView;
             userView.lopResults.Content = ResultView;
@@ -76,15 +88,15 @@ namespace auditAnalyzer.Data
         /// </summary>
         public List<BaseApp> Apps { get; private set; } = new List<BaseApp>();
 
-        public Framework.GUI.TreeView TreeView { get; }
+        public Framework.GUI.TreeView TreeView { get; private set; }
 
-        public ResultView ResultView { get; }
+        public ResultView ResultView { get; private set; }
 
-        public PropertyEditor PropertyEditor { get; }
+        public PropertyEditor PropertyEditor { get; private set; }
 
-        public ParameterInfoView ParamInfo { get; }
+        public ParameterInfoView ParamInfo { get; private set; }
 
-        public TableLayoutStoreView TableLayoutStoreView { get; }
+        public TableLayoutStoreView TableLayoutStoreView { get; private set; }
 
         public bool TemplatesReloading { get; private set; }
 
@@ -154,6 +166,16 @@ namespace auditAnalyzer.Data
             CloseProject();
             Project = project;
             _savedProjectXml = GetProjectXml();
+            ShowProject();
+        }
+
+        /// <summary>
+        /// Shows the project in the views: tree, parameters, table layouts, the root node selected.
+        /// </summary>
+        public void ShowProject()
+        {
+            Project project = Project;
+            TreeView.ShowProjectTree();
             ParamInfo.BuildTree();
             TableLayoutStoreView.RefreshItemSource();
             SelectedNodeHandler = project.RootNode;
@@ -203,6 +225,8 @@ namespace auditAnalyzer.Data
             File.WriteAllText(tempFile, snapshotXml, Encoding.UTF8);
             try
             {
+                // the working database of the project is opened again by the restored one
+                CloseProject();
                 Project project = Project.Load(tempFile, _window.Application);
                 project.ProjectSaveFilePath = savePath;
                 string savedXml = _savedProjectXml;
