@@ -561,6 +561,7 @@ namespace auditAnalyzer
                 {
                     _McpServerController = new McpServerController(this);
                     _McpServerController.Start();
+                    McpPinLabel = Texts.Labels.T_McpPin;
                     InitialiseMcpStatusBadge();
                     UpdateMcpPinDisplay();
                     if (_McpServerController.PinGate != null)
