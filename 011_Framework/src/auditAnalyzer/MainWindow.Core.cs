@@ -543,11 +543,32 @@ namespace auditAnalyzer
                 Title = Texts.Dialogs.T_ApplicationName + " " + ApplicationLogic.Application.ApplicationVersion;
                 ApplicationModeNameUser = Texts.ToolTips.T_ChangeApplicationModeUser;
                 ApplicationModeNameDeveloper = Texts.ToolTips.T_ChangeApplicationModeDeveloper;
+                SetupRibbonToolTips();
                 UpdateModeItems();
             }
             catch (Exception exception)
             {
                 LogException(exception);
+            }
+        }
+
+        private void SetupRibbonToolTips()
+        {
+            var tips = Texts.ToolTips;
+            foreach ((FrameworkContentElement item, string tip) in new (FrameworkContentElement, string)[]
+                     {
+                         (btnNew, tips.T_New), (btnOpen, tips.T_Open), (btnSave, tips.T_Save), (btnSaveAs, tips.T_SaveAs),
+                         (btnLock, tips.T_LockProject), (btnUnLock, tips.T_UnLockProject), (btnExportAsVersion, tips.T_ExportForVersion),
+                         (btnWriteBatch, tips.T_ExportBatchFile), (btnArchive, tips.T_CreateArchive), (btnRun, tips.T_Run),
+                         (btnRunBranch, tips.T_RunBranch), (btnRunDebugger, tips.T_RunDebugger), (btnAssignParameters, tips.T_AssignParameters),
+                         (btnCopyElement, tips.T_Copy), (btnPasteElement, tips.T_Paste), (btnParameterDefine, tips.T_ParameterDefine),
+                         (btnAssemblyReferences, tips.T_AssemblyReferences), (btnColors, tips.T_Colors), (btnSettings, tips.T_Settings),
+                         (btnSaveApp, tips.T_ExportApp), (btnExtractApps, tips.T_ExtractAppsTree), (btnImportApp, tips.T_ImportApp),
+                         (btnRefresh, tips.T_Refresh), (btnExcelExport, tips.T_ExcelExport), (btnMaintenanceModeOff, tips.T_MaintenanceModeOff),
+                         (checkChangeModeUser, tips.T_CurrentApplicationModeUser), (checkChangeModeDev, tips.T_CurrentApplicationModeDeveloper)
+                     })
+            {
+                item.ToolTip = tip;
             }
         }
 
