@@ -1,5 +1,5 @@
 // Stand-in for DevExpress.Xpf.Bars and DevExpress.Xpf.Ribbon (DevExpress WPF bars and ribbon): the members the main
-// window (ribbon, popups, MyRibbonPagesItemsPanel) uses (Content and Glyph: Bars.fw-controls.cs). Compile-only: nothing draws like the real controls.
+// window (ribbon, popups, MyRibbonPagesItemsPanel) uses. Compile-only: nothing draws like the real controls.
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -23,6 +23,24 @@ namespace DevExpress.Xpf.Bars
 
     public partial class BarItem
     {
+        public static readonly DependencyProperty ContentProperty =
+            DependencyProperty.Register(nameof(Content), typeof(object), typeof(BarItem));
+
+        public object Content
+        {
+            get => GetValue(ContentProperty);
+            set => SetValue(ContentProperty, value);
+        }
+
+        public static readonly DependencyProperty GlyphProperty =
+            DependencyProperty.Register(nameof(Glyph), typeof(ImageSource), typeof(BarItem));
+
+        public ImageSource Glyph
+        {
+            get => (ImageSource)GetValue(GlyphProperty);
+            set => SetValue(GlyphProperty, value);
+        }
+
         public static readonly DependencyProperty LargeGlyphProperty =
             DependencyProperty.Register(nameof(LargeGlyph), typeof(ImageSource), typeof(BarItem));
 

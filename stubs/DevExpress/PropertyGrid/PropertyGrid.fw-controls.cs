@@ -20,6 +20,15 @@ namespace DevExpress.Xpf.PropertyGrid
             set => SetValue(ReadOnlyProperty, value);
         }
 
+        public static readonly DependencyProperty SelectedObjectProperty =
+            DependencyProperty.Register(nameof(SelectedObject), typeof(object), typeof(PropertyGridControl));
+
+        public object SelectedObject
+        {
+            get => GetValue(SelectedObjectProperty);
+            set => SetValue(SelectedObjectProperty, value);
+        }
+
         public static readonly DependencyProperty SelectedPropertyPathProperty =
             DependencyProperty.Register(nameof(SelectedPropertyPath), typeof(string), typeof(PropertyGridControl));
 
