@@ -1307,6 +1307,9 @@ namespace NordaRa.Handlers
                 public string T_LocalizationTableRemoveLanguage = "@Sprach-ID entfernen";
                 public string T_LocalizationTableRemoveMessage = "@Message-ID entfernen";
                 public string T_LocalizationTableCopyFromDEV = "@Von [DEV] kopieren";
+                public string T_SnapshotCaptured = "@Schnappschuss des Projekts erstellt.";
+                public string T_McpRunThroughEnd = "@Durchlauf-Modus beenden";
+                public string T_McpCoupledDisconnect = "@Verbindung zum gekoppelten KI-Client trennen";
             }
         }
 
