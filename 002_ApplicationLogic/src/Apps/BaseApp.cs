@@ -747,6 +747,108 @@ namespace ApplicationLogic.Apps
 
         #endregion
 
+        #region Signature
+
+        /// <summary>
+        /// The text the signature covers: the members marked [IncludeInSignature] (GlobalID, version, licence binding,
+        /// vendor, script sources, parameter signatures), one "path=value" line each, invariant culture. Inside a
+        /// member, a type with marked members gives those only, any other type its saved (public read/write, not
+        /// XmlIgnore) properties without [ExcludeFromSignature]; so the text is the same after a template is loaded.
+        /// </summary>
+        public string GetSignatureData()
+        {
+            var data = new System.Text.StringBuilder();
+            AppendSignatureData(data, GetType().Name, this, 0);
+            return data.ToString();
+        }
+
+        private static void AppendSignatureData(System.Text.StringBuilder data, string path, object value, int depth)
+        {
+            if (value == null || value is string || value is Type || value.GetType().IsPrimitive || value is Enum
+                || value is Guid || value is decimal || value is DateTime || value is byte[] || depth > 16)
+            {
+                string text = value switch
+                {
+                    null => string.Empty,
+                    Type type => type.FullName,
+                    DateTime date => date.ToString("o", System.Globalization.CultureInfo.InvariantCulture),
+                    byte[] bytes => Convert.ToBase64String(bytes),
+                    _ => Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)
+                };
+                data.Append(path).Append('=').Append(text).Append('\n');
+                return;
+            }
+
+            if (value is System.Collections.IEnumerable items)
+            {
+                int index = 0;
+                foreach (object item in items)
+                {
+                    AppendSignatureData(data, path + "[" + index++ + "]", item, depth + 1);
+                }
+                return;
+            }
+
+            Type valueType = value.GetType();
+            PropertyInfo[] properties = valueType.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.GetIndexParameters().Length == 0)
+                .OrderBy(p => p.Name, StringComparer.Ordinal)
+                .ToArray();
+            PropertyInfo[] marked = properties.Where(p => p.IsDefined(typeof(IncludeInSignatureAttribute), true)).ToArray();
+            data.Append(path).Append(':').Append(valueType.FullName).Append('\n');
+            foreach (PropertyInfo property in marked.Length > 0 ? marked : properties.Where(IsSavedUnexcludedProperty))
+            {
+                AppendSignatureData(data, path + "." + property.Name, property.GetValue(value), depth + 1);
+            }
+        }
+
+        private static bool IsSavedUnexcludedProperty(PropertyInfo property)
+        {
+            return property.GetGetMethod() != null && property.GetSetMethod() != null
+                && !property.IsDefined(typeof(XmlIgnoreAttribute), true)
+                && !property.IsDefined(typeof(ExcludeFromSignatureAttribute), true);
+        }
+
+        /// <summary>
+        /// Signs the app with the developer's loaded vendor key file (its private key; dorlaVik.VendorKey.CreateSignature,
+        /// which throws for a key without one). An app without vendor becomes the key's vendor's app first, so the
+        /// signature can be checked with that vendor's key (EnsureValidSignature).
+        /// </summary>
+        public void Sign(dorlaVik.VendorKey vendorKey)
+        {
+            ArgumentNullException.ThrowIfNull(vendorKey);
+            if (VendorInfo == null || VendorInfo.VendorGuid == Guid.Empty)
+            {
+                VendorInfo = new TemplateVendorInfo(vendorKey.Guid, vendorKey.Owner?.Company);
+            }
+            Signature = vendorKey.CreateSignature(GetSignatureData());
+        }
+
+        /// <summary>
+        /// Throws (T_WrongAppSignature) when the app belongs to a vendor whose key is known (a vendor certificate, or
+        /// the developer's own vendor key) and its signature does not verify with that key over GetSignatureData.
+        /// Apps without or of an unknown vendor are custom apps (see the custom app search) and have no key to check.
+        /// </summary>
+        public void EnsureValidSignature(Project project)
+        {
+            Guid vendor = VendorInfo?.VendorGuid ?? Guid.Empty;
+            TemplateLicenseHandler licenses = project?.Application?.TemplateLicenses;
+            if (vendor == Guid.Empty || licenses == null)
+            {
+                return;
+            }
+            if (!licenses.VendorCertificates.TryGetValue(vendor, out dorlaVik.VendorKey key) && licenses.VendorKeyContainer?.Guid == vendor)
+            {
+                key = licenses.VendorKeyContainer;
+            }
+            if (key != null && (string.IsNullOrWhiteSpace(Signature) || !key.VerifySignature(GetSignatureData(), Signature)))
+            {
+                throw new OAException(Application.LanguageHandler.AllText.Messages.Errors.T_WrongAppSignature);
+            }
+        }
+
+        #endregion
+
         #region Lifecycle
 
         /// <summary>
