@@ -22,6 +22,11 @@ namespace Database
         /// </summary>
         public int RowCount { get { if (ColumnCount == 0) { return 0; } return this.Columns[0].Count(); } }
 
+        /// <summary>
+        /// True when the data file of every column exists.
+        /// </summary>
+        public bool HasDataFiles() { return Columns.All(column => column.HasDataFile()); }
+
         internal Guid ID;
 
         /// <summary>

@@ -419,17 +419,25 @@ namespace ApplicationLogic.DatabaseWrapper {
 
 
         /// <summary>
+        /// The cached statistics of the column, if computed (CalcColumnStats); nothing is computed here.
+        /// </summary>
+        public bool TryGetColumnStatistics(Table table, BaseColumn column, out ColumnStatistics statistics) {
+            statistics = null;
+            return _StatisticsCache.TryGetValue(table.GetName(), out var columns) && columns.TryGetValue(column.GetName(), out statistics);
+        }
+
+        /// <summary>
         /// Always recomputes and overwrites the cached entry, so it can be used to refresh stale
         /// statistics.
         /// </summary>
         public void CalcColumnStats(Table table, BaseColumn column) {
-            var stats = new ColumnStatistics(column._Column.CalcStats());
+            var stats = new ColumnStatistics(column._Column.CalcStats(), column is TimeColumn);
             // The inner dictionary passed to GetOrAdd is allocated on every call, even when the
             // table already has one.
             _StatisticsCache.GetOrAdd(table.GetName(), new ConcurrentDictionary<string, ColumnStatistics>())[column.GetName()] = stats;
         }
         public void CalcColumnStats(string tableName, BaseColumn column) {
-            var stats = new ColumnStatistics(column._Column.CalcStats());
+            var stats = new ColumnStatistics(column._Column.CalcStats(), column is TimeColumn);
             _StatisticsCache.GetOrAdd(tableName, new ConcurrentDictionary<string, ColumnStatistics>())[column.GetName()] = stats;
 
         }

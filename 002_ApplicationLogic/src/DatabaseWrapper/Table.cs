@@ -48,6 +48,13 @@ namespace ApplicationLogic.DatabaseWrapper {
             return _Table.ColumnCount;
         }
 
+        /// <summary>
+        /// True when the data file of every column exists.
+        /// </summary>
+        public bool HasDataFiles() {
+            return _Table.HasDataFiles();
+        }
+
         public int GetRowCount() {
             return _Table.RowCount;
         }

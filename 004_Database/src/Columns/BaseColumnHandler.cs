@@ -133,6 +133,13 @@ public abstract class BaseColumnHandler {
 		return currentIndex;
 	}
 
+	/// <summary>
+	/// True when the column's data file exists (a column without data set, such as the index column, needs none).
+	/// </summary>
+	public bool HasDataFile() {
+		return DataSet == null || File.Exists(DataSet.GetDataLocation(ParentTable.Database));
+	}
+
 	public static BaseColumnHandler CreateColumnHandler(DatabaseHandler database, string psName, Type colHandlerType, bool isOriginal, DataSet data = null) {
 		// Requires every handler type to have a public (string, BaseIndexSet, DataSet)
 		// constructor; without one GetConstructor returns null and the call throws.

@@ -50,9 +50,31 @@ public sealed class ColumnStatistics
     public string SumValue = "--";
     public string CountNull = "--";
 
+    /// <summary>
+    /// Typed values over the rows read, set by TransformReduceAndSortData from the value counts; the
+    /// typed members stay null where the column has no such values (e.g. no numbers in a text column).
+    /// TypedCount below Count means the reading was cancelled and the typed values are incomplete.
+    /// </summary>
+    public long TypedCount;
+    public long TypedCountNull;
+    public long TypedCountDistinct;
+    public decimal? MinNumber;
+    public decimal? MaxNumber;
+    public decimal? SumNumber;
+    public decimal? AvgNumber;
+    public double? VariancePopulation;
+    public double? VarianceSample;
+    public DateTime? MinDateTime;
+    public DateTime? MaxDateTime;
+    public int? MinTextLength;
+    public int? MaxTextLength;
+    public long? CountFalse;
+    public long? CountTrue;
+
     public void TransformReduceAndSortData(Dictionary<object, int> data)
     {
         CountDistinct = data.Count;
+        CalcTypedValues(data);
 
         List<ColumnGroup> groups = new();
         List<ColumnGroup> groups2 = new();
@@ -105,6 +127,61 @@ public sealed class ColumnStatistics
         RestCount = rCounter;
         Groups = groups;
         GroupsCutoff = groups2;
+    }
+
+    private void CalcTypedValues(Dictionary<object, int> data)
+    {
+        long numberCount = 0;
+        foreach (var entry in data)
+        {
+            TypedCount += entry.Value;
+            switch (entry.Key)
+            {
+                case null:
+                case DBNull:
+                    TypedCountNull += entry.Value;
+                    continue;
+                case long or decimal:
+                    decimal number = Convert.ToDecimal(entry.Key);
+                    MinNumber = MinNumber.HasValue ? Math.Min(MinNumber.Value, number) : number;
+                    MaxNumber = MaxNumber.HasValue ? Math.Max(MaxNumber.Value, number) : number;
+                    SumNumber = (SumNumber ?? 0) + number * entry.Value;
+                    numberCount += entry.Value;
+                    break;
+                case DateTime date:
+                    MinDateTime = MinDateTime.HasValue && MinDateTime.Value <= date ? MinDateTime : date;
+                    MaxDateTime = MaxDateTime.HasValue && MaxDateTime.Value >= date ? MaxDateTime : date;
+                    break;
+                case string text:
+                    MinTextLength = Math.Min(MinTextLength ?? int.MaxValue, text.Length);
+                    MaxTextLength = Math.Max(MaxTextLength ?? 0, text.Length);
+                    break;
+                case bool flag:
+                    CountTrue = (CountTrue ?? 0) + (flag ? entry.Value : 0);
+                    CountFalse = (CountFalse ?? 0) + (flag ? 0 : entry.Value);
+                    break;
+            }
+            TypedCountDistinct++;
+        }
+
+        if (numberCount == 0)
+        {
+            return;
+        }
+        AvgNumber = SumNumber / numberCount;
+        // Sum of squared deviations from the mean, each distinct value weighted with its count.
+        double mean = (double)AvgNumber.Value;
+        double squares = 0;
+        foreach (var entry in data)
+        {
+            if (entry.Key is long or decimal)
+            {
+                double deviation = Convert.ToDouble(entry.Key) - mean;
+                squares += deviation * deviation * entry.Value;
+            }
+        }
+        VariancePopulation = squares / numberCount;
+        VarianceSample = numberCount > 1 ? squares / (numberCount - 1) : null;
     }
 }
 

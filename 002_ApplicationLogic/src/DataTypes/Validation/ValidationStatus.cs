@@ -17,6 +17,7 @@ namespace ApplicationLogic.DataTypes.Validation
             EmptyAssignment,
             ReferenceInvalid,
             ReferencedObjectMissing,
+            AppInWrongState,
         }
 
         public ValidationCode Code { get; }

@@ -124,9 +124,41 @@ namespace ApplicationLogic.DatabaseWrapper.Columns
             }
         }
 
-        internal ColumnStatistics(Database.Columns.ColumnStatistics stats)
+        /// <summary>
+        /// True when the typed values below cover every row (the reading was not cancelled).
+        /// </summary>
+        public bool TypedValuesComplete { get { return Stats != null && Stats.TypedCount == Stats.Count; } }
+        public long CountNullValue { get { return Stats?.TypedCountNull ?? 0; } }
+        /// <summary>
+        /// Distinct values without null.
+        /// </summary>
+        public long CountDistinctValue { get { return Stats?.TypedCountDistinct ?? 0; } }
+        public decimal? MinNumber { get { return Stats?.MinNumber; } }
+        public decimal? MaxNumber { get { return Stats?.MaxNumber; } }
+        public decimal? SumNumber { get { return Stats?.SumNumber; } }
+        public decimal? AvgNumber { get { return Stats?.AvgNumber; } }
+        public double? VariancePopulation { get { return Stats?.VariancePopulation; } }
+        public double? VarianceSample { get { return Stats?.VarianceSample; } }
+        public double? StdDevPopulation { get { return VariancePopulation.HasValue ? Math.Sqrt(VariancePopulation.Value) : null; } }
+        public double? StdDevSample { get { return VarianceSample.HasValue ? Math.Sqrt(VarianceSample.Value) : null; } }
+        /// <summary>
+        /// Date and time columns both hold DateTime values; _IsTime tells which pair they fill.
+        /// </summary>
+        public DateTime? MinDate { get { return _IsTime ? null : Stats?.MinDateTime; } }
+        public DateTime? MaxDate { get { return _IsTime ? null : Stats?.MaxDateTime; } }
+        public DateTime? MinTime { get { return _IsTime ? Stats?.MinDateTime : null; } }
+        public DateTime? MaxTime { get { return _IsTime ? Stats?.MaxDateTime : null; } }
+        public int? MinTextLength { get { return Stats?.MinTextLength; } }
+        public int? MaxTextLength { get { return Stats?.MaxTextLength; } }
+        public long? CountFalse { get { return Stats?.CountFalse; } }
+        public long? CountTrue { get { return Stats?.CountTrue; } }
+
+        private readonly bool _IsTime;
+
+        internal ColumnStatistics(Database.Columns.ColumnStatistics stats, bool isTime = false)
         {
             Stats = stats;
+            _IsTime = isTime;
         }
 
     }
