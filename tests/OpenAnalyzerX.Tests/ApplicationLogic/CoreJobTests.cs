@@ -309,4 +309,42 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
         var error = Assert.IsType<ExceptionDataObject>(Assert.Single(node.App.Results).DataObject);
         Assert.Equal(string.Format(global::ApplicationLogic.Application.LanguageHandler.AllText.Messages.Warnings.T1_ExecuteNotLicensed, "Licensed"), error.Exception.Message);
     }
+
+    [Fact]
+    public void ColumnStatisticsForMcpAreComputedFromTheColumnData()
+    {
+        Project project = _b.NewProject();
+        global::ApplicationLogic.DatabaseWrapper.DatabaseWrapper database = project.Database;
+        global::ApplicationLogic.DatabaseWrapper.Table table = database.CreateTable("stats_" + Guid.NewGuid().ToString("N"));
+        var inserter = table.GetDynamicInserter(true, CultureInfo.InvariantCulture, emptyAsNull: true);
+        inserter.SetHeaders(new List<string> { "Name", "Amount", "Date", "Flag" });
+        inserter.InsertRecord(new object[] { "A", "1.5", "2024-01-31", "true" });
+        inserter.InsertRecord(new object[] { "BB", "2.5", "2023-12-01", "false" });
+        inserter.InsertRecord(new object[] { "A", "", "2024-03-01", "true" });
+        inserter.InsertRecord(new object[] { "CCC", "5", "2024-02-29", "" });
+        inserter.FinishInserting();
+        var amount = table.GetColumn("Amount");
+
+        // Nothing computed yet: the MCP tool reports the column as not computed.
+        Assert.False(database.TryGetColumnStatistics(table, amount, out _));
+        foreach (var column in table.GetAllColumns())
+        {
+            database.CalcColumnStats(table, column);
+        }
+
+        Assert.True(table.HasDataFiles());
+        Assert.True(database.TryGetColumnStatistics(table, amount, out var numbers));
+        Assert.True(numbers.TypedValuesComplete);
+        Assert.Equal((4, 1L, 3L), (numbers.Count, numbers.CountNullValue, numbers.CountDistinctValue));
+        Assert.Equal((1.5m, 5m, 9m, 3m), (numbers.MinNumber, numbers.MaxNumber, numbers.SumNumber, numbers.AvgNumber));
+        Assert.Equal(6.5 / 3, numbers.VariancePopulation!.Value, 10);
+        Assert.Equal(Math.Sqrt(3.25), numbers.StdDevSample!.Value, 10);
+        Assert.True(database.TryGetColumnStatistics(table, table.GetColumn("Name"), out var texts));
+        Assert.Equal((1, 3, 3L), (texts.MinTextLength, texts.MaxTextLength, texts.CountDistinctValue));
+        Assert.Null(texts.MinNumber);
+        Assert.True(database.TryGetColumnStatistics(table, table.GetColumn("Date"), out var dates));
+        Assert.Equal((new DateTime(2023, 12, 1), new DateTime(2024, 3, 1)), (dates.MinDate, dates.MaxDate));
+        Assert.True(database.TryGetColumnStatistics(table, table.GetColumn("Flag"), out var flags));
+        Assert.Equal((2L, 1L, 1L), (flags.CountTrue, flags.CountFalse, flags.CountNullValue));
+    }
 }
