@@ -13,9 +13,9 @@ using Application = ApplicationLogic.Application;
 namespace Framework.GUI.Dialogs
 {
     /// <summary>
-    /// Fortschrittsdialog für eine abbrechbare Aufgabe: startet die Aufgabe beim Öffnen, zeigt ihre Meldungen
+    /// Fortschrittsdialog für eine Aufgabe: startet die Aufgabe beim Öffnen, zeigt ihre Meldungen
     /// und ihren Fortschritt und schließt sich, wenn sie endet. ShowDialog gibt true zurück, wenn die Aufgabe
-    /// ohne Fehler und ohne Abbruch endete.
+    /// ohne Fehler und ohne Abbruch endete. Nur abbrechbare Aufgaben (BaseCancelableTask) haben die Abbrechen-Schaltfläche.
     /// </summary>
     public class TaskDialog : ThemedWindow
     {
@@ -28,7 +28,7 @@ namespace Framework.GUI.Dialogs
 
         public MainWindow ParentWindow { get; private set; }
 
-        public BaseCancelableTask Task { get; private set; }
+        public BaseTask Task { get; private set; }
 
         /// <summary>
         /// True when the task reported a failure.
@@ -46,7 +46,7 @@ namespace Framework.GUI.Dialogs
         private readonly ProgressBar progressBar = new ProgressBar { Height = 18, Minimum = 0 };
         private readonly SimpleButton btnCancel = new SimpleButton { MinWidth = 90, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 10, 0, 0), IsCancel = true };
 
-        public TaskDialog(BaseCancelableTask task, string title, int steps, MainWindow parent)
+        public TaskDialog(BaseTask task, string title, int steps, MainWindow parent)
         {
             Task = task;
             ParentWindow = parent;
@@ -61,6 +61,7 @@ namespace Framework.GUI.Dialogs
             progressBar.Maximum = Math.Max(1, steps);
             btnCancel.Content = Application.LanguageHandler.AllText.Labels.T_Cancel;
             btnCancel.Click += btnCancel_Click;
+            btnCancel.Visibility = task is BaseCancelableTask ? Visibility.Visible : Visibility.Collapsed;
 
             StackPanel panel = new StackPanel { Margin = new Thickness(12) };
             panel.Children.Add(txtMessage);
@@ -74,7 +75,7 @@ namespace Framework.GUI.Dialogs
             task.AddProgressStepsEvent += Task_AddProgressStepsEvent;
             task.TaskFailedEvent += Task_TaskFailedEvent;
             task.TaskFinishedEvent += Task_TaskFinishedEvent;
-            task.TaskCanceledEvent += Task_TaskCanceledEvent;
+            if (task is BaseCancelableTask cancelable) cancelable.TaskCanceledEvent += Task_TaskCanceledEvent;
 
             Loaded += TaskDialog_Loaded;
             Closing += TaskDialog_Closing;
@@ -172,7 +173,7 @@ namespace Framework.GUI.Dialogs
             {
                 // The dialog stays open until the task reports its end.
                 btnCancel.IsEnabled = false;
-                Task.CancelTask();
+                (Task as BaseCancelableTask)?.CancelTask();
             }
             catch (Exception ex)
             {
@@ -186,7 +187,7 @@ namespace Framework.GUI.Dialogs
             if (!_ended)
             {
                 e.Cancel = true;
-                if (btnCancel.IsEnabled) btnCancel_Click(btnCancel, new RoutedEventArgs());
+                if (btnCancel.IsEnabled && Task is BaseCancelableTask) btnCancel_Click(btnCancel, new RoutedEventArgs());
             }
         }
 
@@ -197,7 +198,7 @@ namespace Framework.GUI.Dialogs
             Task.AddProgressStepsEvent -= Task_AddProgressStepsEvent;
             Task.TaskFailedEvent -= Task_TaskFailedEvent;
             Task.TaskFinishedEvent -= Task_TaskFinishedEvent;
-            Task.TaskCanceledEvent -= Task_TaskCanceledEvent;
+            if (Task is BaseCancelableTask cancelable) cancelable.TaskCanceledEvent -= Task_TaskCanceledEvent;
             if (_exception != null && ParentWindow != null)
                 ParentWindow.DisplayException(_exception);
         }
