@@ -78,6 +78,62 @@ namespace ApplicationLogic.Tree
             get { return null; }
         }
 
+        #region Highlight
+
+        /// <summary>
+        /// The markings of the project (Highlight, HighlightTarget, FocusHighlight) that lie on this node.
+        /// </summary>
+        private IEnumerable<NodeHighlight> OwnHighlights()
+        {
+            return new[] { Project?.Highlight, Project?.HighlightTarget, Project?.FocusHighlight }
+                .Where(h => h != null && ReferenceEquals(h.Node, this));
+        }
+
+        /// <summary>
+        /// Marked by the tree view's MarkHighlight (source or target), e.g. for an approval.
+        /// </summary>
+        [XmlIgnore]
+        public bool IsApprovalHighlighted => OwnHighlights().Any(h => h.Kind == NodeHighlightKind.Highlight);
+
+        /// <summary>
+        /// The node (or the collapsed branch it carries) is running.
+        /// </summary>
+        [XmlIgnore]
+        public bool IsRunHighlighted => OwnHighlights().Any(h => h.Kind == NodeHighlightKind.HighlightRunning);
+
+        [XmlIgnore]
+        public bool IsFocusHighlighted => OwnHighlights().Any(h => h.Kind == NodeHighlightKind.HighlightFocus);
+
+        /// <summary>
+        /// Icon of the highlight column: running before approval before focus; none without a marking.
+        /// </summary>
+        [XmlIgnore]
+        public Tuple<string, int> HighlightImageKeyAndSize
+        {
+            get
+            {
+                if (IsRunHighlighted) return new Tuple<string, int>("refresh", 16);
+                if (IsApprovalHighlighted) return new Tuple<string, int>("info", 16);
+                if (IsFocusHighlighted) return new Tuple<string, int>("field", 16);
+                return new Tuple<string, int>(string.Empty, 0);
+            }
+        }
+
+        /// <summary>
+        /// The reasons of the node's markings, one a line; null without one.
+        /// </summary>
+        [XmlIgnore]
+        public string HighlightTooltip
+        {
+            get
+            {
+                var reasons = OwnHighlights().Select(h => h.Reason).Where(r => !string.IsNullOrWhiteSpace(r)).Distinct().ToList();
+                return reasons.Count == 0 ? null : string.Join(Environment.NewLine, reasons);
+            }
+        }
+
+        #endregion
+
         protected BaseNodeHandler()
         {
         }
