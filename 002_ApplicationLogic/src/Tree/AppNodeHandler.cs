@@ -517,6 +517,38 @@ namespace ApplicationLogic.Tree
 
         #endregion IsTemplateNewer
 
+        #region ExpParameterPath
+
+        /// <summary>
+        /// The first assigned value of the app's file reference parameters, expanded like the scripts get it
+        /// (environment variables, repository placeholder, project folder); unexpanded when it cannot be resolved.
+        /// </summary>
+        [XmlIgnore]
+        public override string ExpParameterPath
+        {
+            get
+            {
+                string path = App?.ParameterSignatures.OfType<ParameterSignatures.FileReferenceParameterSignature>()
+                    .SelectMany(p => p.Assignments ?? new List<Assignments.BaseAssignment>())
+                    .Select(a => (a?.AssignedValue as FileReferenceDataObject)?.Value as string)
+                    .FirstOrDefault(v => !string.IsNullOrWhiteSpace(v));
+                if (path == null)
+                {
+                    return null;
+                }
+                try
+                {
+                    return new FileReferenceExpandedDataObject(Project) { Value = path }.Value as string;
+                }
+                catch (OAException)
+                {
+                    return path;
+                }
+            }
+        }
+
+        #endregion ExpParameterPath
+
         #region SignatureHash
 
         /// <summary>

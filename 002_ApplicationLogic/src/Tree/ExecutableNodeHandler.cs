@@ -55,6 +55,13 @@ namespace ApplicationLogic.Tree
         {
         }
 
+        /// <summary>
+        /// The expanded path (as the scripts get it) of the node's file parameter, which the tree shows when it
+        /// marks the node as running; null for nodes without one.
+        /// </summary>
+        [XmlIgnore]
+        public virtual string ExpParameterPath { get { return null; } }
+
         public virtual bool IsReleaseCandidateDisplay { get { return false; } }
         public virtual bool IsReleaseCandidate { get { return false; } }
         public virtual bool IsTemplateNewer { get { return false; } }

@@ -157,6 +157,18 @@ namespace auditAnalyzer.Data
             }
         }
 
+        /// <summary>
+        /// Shows the expanded file parameter path of the node the tree marks as running (ExpParameterPath) in the
+        /// status strip.
+        /// </summary>
+        public void ShowExpParameterPath(string path)
+        {
+            if (!string.IsNullOrWhiteSpace(path))
+            {
+                _window.ShowStatusInfo(path, "folder_open", StatusInfoPriority.Background, this, TimeSpan.FromSeconds(10));
+            }
+        }
+
         #endregion
 
         #region Project lifecycle
