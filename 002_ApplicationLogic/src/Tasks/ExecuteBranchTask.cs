@@ -56,7 +56,18 @@ namespace ApplicationLogic.Tasks
           }
         }
         Logging.TraceEnterMethods();
-        ExecuteBranch(NodeHandler, token);
+        // A frozen app in the branch keeps its results: apps then clear only themselves, not
+        // their descendants.
+        if (ContainsFrozenApp(NodeHandler)) {
+          AppNodeHandler.TurnOffChildClearing();
+        }
+        ExecutionHeartbeat.BeginRun(NodeHandler.CountProgressSteps());
+        try {
+          ExecuteBranch(NodeHandler, token);
+        }
+        finally {
+          ExecutionHeartbeat.EndRun();
+        }
         RaiseFinishedEvent(new TaskEventArgs.TaskFinishedEventArgs(this));
         Logging.TraceLeaveMethods();
       }
@@ -64,9 +75,13 @@ namespace ApplicationLogic.Tasks
         RaiseFailedEvent(new TaskEventArgs.TaskFailedEventArgs(this, exc));
       }
       finally {
+        AppNodeHandler.TurnOnChildClearing();
         Directory.SetCurrentDirectory(_saveDirectory);
       }
     }
+
+    private static bool ContainsFrozenApp(BaseNodeHandler node) =>
+        node is AppNodeHandler app ? app.IsThisOrChildFrozen() : node.Children.Any(ContainsFrozenApp);
 
     /// <summary>
     /// Recursive; NodeHandler is reassigned to each child before descending, so after the run it
@@ -121,7 +136,13 @@ namespace ApplicationLogic.Tasks
               CultureInfo.DefaultThreadCurrentCulture = _appCulture;
               Thread.CurrentThread.CurrentCulture = _appCulture;
             }
-            appHandler.Execute(this);
+            ExecutionHeartbeat.StepStarted(appHandler.LocalID);
+            try {
+              appHandler.Execute(this);
+            }
+            finally {
+              ExecutionHeartbeat.StepEnded();
+            }
           }
           catch (ValidationException exc) when (exc.Code == ValidationStatus.ValidationCode.ReferencedObjectMissing) {
             // Restore last valid culture info
@@ -151,10 +172,9 @@ namespace ApplicationLogic.Tasks
             }
           }
           if (nodeHandler is SwitchNodeHandler switchHandler) {
-            // A false switch stops the branch and raises Finished, and DoAction raises Finished
-            // again afterwards.
+            // A false switch skips its own children; DoAction raises Finished once the whole branch
+            // is done.
             if (!switchHandler.Evaluate(this)) {
-              RaiseFinishedEvent(new TaskEventArgs.TaskFinishedEventArgs(this));
               return;
             }
           }

@@ -2,28 +2,64 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
 using GUIToolbox.Handlers;
 
 namespace Framework.GUI.ContextMenu
 {
     /// <summary>
-    /// One entry of a context menu: text, icon (IconHandler name), shortcut text and the action it runs; an entry
-    /// without action can hold sub entries. Other kinds of entries derive from it and build their own control.
+    /// Collects menu entries and separators in order and builds a WPF context menu from them.
+    /// </summary>
+    public class ContextMenuBuilder
+    {
+        // A null entry stands for a separator.
+        private readonly List<ContextMenuItem> _Items = new List<ContextMenuItem>();
+
+        public void AddItem(ContextMenuItem item)
+        {
+            _Items.Add(item);
+        }
+
+        public void AddSeparator()
+        {
+            _Items.Add(null);
+        }
+
+        public System.Windows.Controls.ContextMenu BuildContextMenu()
+        {
+            var menu = new System.Windows.Controls.ContextMenu();
+            foreach (var item in _Items)
+            {
+                menu.Items.Add(item == null ? new Separator() : item.BuildMenuItem());
+            }
+            return menu;
+        }
+    }
+
+    /// <summary>
+    /// One menu entry: text, icon (name for the IconHandler), action on click, optional sub entries.
     /// </summary>
     public class ContextMenuItem
     {
         public string Header { get; set; }
+
         public string IconName { get; set; }
+
         public Action Action { get; set; }
-        public string InputGestureText { get; set; }
+
         public bool Enabled { get; set; } = true;
 
-        /// <summary>
-        /// Sub entries; null stands for a separator.
-        /// </summary>
-        public List<ContextMenuItem> SubItems { get; } = new List<ContextMenuItem>();
+        public string InputGestureText { get; set; }
 
-        public ContextMenuItem(string header, string iconName = null, Action action = null)
+        // A null entry stands for a separator.
+        protected List<ContextMenuItem> SubItems { get; } = new List<ContextMenuItem>();
+
+        public ContextMenuItem(string header) : this(header, null, null) { }
+
+        public ContextMenuItem(string header, string iconName) : this(header, iconName, null) { }
+
+        public ContextMenuItem(string header, string iconName, Action action)
         {
             Header = header;
             IconName = iconName;
@@ -40,48 +76,198 @@ namespace Framework.GUI.ContextMenu
             SubItems.Add(null);
         }
 
-        /// <summary>
-        /// The WPF menu entry with its sub entries.
-        /// </summary>
-        public virtual Control BuildMenuItem()
+        internal virtual MenuItem BuildMenuItem()
         {
-            MenuItem menuItem = new MenuItem { Header = Header, InputGestureText = InputGestureText ?? string.Empty, IsEnabled = Enabled };
-            if (!string.IsNullOrWhiteSpace(IconName))
+            var menuItem = new MenuItem
             {
-                var icon = IconHandler.ImageSource(IconName);
-                if (icon != null) menuItem.Icon = new Image { Source = icon, Width = 16, Height = 16 };
+                Header = Header,
+                IsEnabled = Enabled,
+                InputGestureText = InputGestureText,
+                Icon = CreateIcon(IconName),
+            };
+
+            foreach (var sub in SubItems)
+            {
+                menuItem.Items.Add(sub == null ? new Separator() : sub.BuildMenuItem());
             }
-            if (Action != null)
+
+            // Only entries without sub entries run an action; a parent just opens its sub menu.
+            if (SubItems.Count == 0 && Action != null)
+            {
                 menuItem.Click += (s, e) => Action();
-            foreach (ContextMenuItem subItem in SubItems)
-                menuItem.Items.Add(subItem == null ? new Separator() : subItem.BuildMenuItem());
+            }
+
+            return menuItem;
+        }
+
+        protected static Image CreateIcon(string iconName)
+        {
+            var source = IconHandler.ImageSource(iconName);
+            return source == null ? null : new Image { Source = source, Width = 16, Height = 16 };
+        }
+    }
+
+    /// <summary>
+    /// A menu entry holding a text box; Enter hands the text to the action and closes the menu.
+    /// </summary>
+    public class ContextMenuTextEditItem : ContextMenuItem
+    {
+        public string Text { get; set; }
+
+        public Action<string> TextAction { get; set; }
+
+        public ContextMenuTextEditItem(string iconName, string text, Action<string> textAction) : base(null, iconName)
+        {
+            Text = text;
+            TextAction = textAction;
+        }
+
+        internal override MenuItem BuildMenuItem()
+        {
+            var textBox = new TextBox { Text = Text, MinWidth = 150 };
+            var menuItem = new MenuItem
+            {
+                Header = textBox,
+                IsEnabled = Enabled,
+                Icon = CreateIcon(IconName),
+                StaysOpenOnClick = true,
+            };
+            textBox.KeyDown += (s, e) =>
+            {
+                if (e.Key == Key.Enter)
+                {
+                    e.Handled = true;
+                    TextAction?.Invoke(textBox.Text);
+                    CloseMenu(menuItem);
+                }
+            };
+            return menuItem;
+        }
+
+        internal static void CloseMenu(FrameworkElement element)
+        {
+            DependencyObject current = element;
+            while (current != null && current is not System.Windows.Controls.ContextMenu)
+            {
+                current = LogicalTreeHelper.GetParent(current) ?? VisualTreeHelper.GetParent(current);
+            }
+            if (current is System.Windows.Controls.ContextMenu menu)
+                menu.IsOpen = false;
+        }
+    }
+
+    /// <summary>
+    /// A menu entry holding an editable combo box with the current value; Enter or picking an entry
+    /// hands the value to the action.
+    /// </summary>
+    public class ContextMenuComboBoxItem : ContextMenuItem
+    {
+        public string Value { get; set; }
+
+        public List<string> Values { get; } = new List<string>();
+
+        public Action<string> ValueAction { get; set; }
+
+        public ContextMenuComboBoxItem(string iconName, string value, Action<string> valueAction) : base(null, iconName)
+        {
+            Value = value;
+            ValueAction = valueAction;
+        }
+
+        internal override MenuItem BuildMenuItem()
+        {
+            var comboBox = new ComboBox { IsEditable = true, MinWidth = 150 };
+            foreach (var v in Values)
+                comboBox.Items.Add(v);
+            comboBox.Text = Value;
+
+            var menuItem = new MenuItem
+            {
+                Header = comboBox,
+                IsEnabled = Enabled,
+                Icon = CreateIcon(IconName),
+                StaysOpenOnClick = true,
+            };
+            comboBox.KeyDown += (s, e) =>
+            {
+                if (e.Key == Key.Enter)
+                {
+                    e.Handled = true;
+                    ValueAction?.Invoke(comboBox.Text);
+                    ContextMenuTextEditItem.CloseMenu(menuItem);
+                }
+            };
+            comboBox.SelectionChanged += (s, e) =>
+            {
+                if (comboBox.SelectedItem is string selected)
+                {
+                    ValueAction?.Invoke(selected);
+                    ContextMenuTextEditItem.CloseMenu(menuItem);
+                }
+            };
             return menuItem;
         }
     }
 
     /// <summary>
-    /// Collects entries and separators and builds the WPF context menu from them.
+    /// A menu entry whose sub menu offers the colours of the selected palette plus transparent; picking one
+    /// hands the colour to the action.
     /// </summary>
-    public class ContextMenuBuilder
+    public class ContextMenuColorEditItem : ContextMenuItem
     {
-        private readonly List<ContextMenuItem> _items = new List<ContextMenuItem>();
+        public Color Color { get; set; }
 
-        public void AddItem(ContextMenuItem item)
+        public Action<Color> ColorAction { get; set; }
+
+        public ContextMenuColorEditItem(Color color, Action<Color> colorAction) : base(null, null)
         {
-            _items.Add(item);
+            Color = color;
+            ColorAction = colorAction;
         }
 
-        public void AddSeparator()
+        internal override MenuItem BuildMenuItem()
         {
-            _items.Add(null);
-        }
+            var menuItem = new MenuItem
+            {
+                Header = new Border
+                {
+                    Width = 60,
+                    Height = 14,
+                    BorderThickness = new Thickness(1),
+                    BorderBrush = Brushes.Gray,
+                    Background = new SolidColorBrush(Color),
+                },
+                IsEnabled = Enabled,
+            };
 
-        public System.Windows.Controls.ContextMenu BuildContextMenu()
-        {
-            System.Windows.Controls.ContextMenu menu = new System.Windows.Controls.ContextMenu();
-            foreach (ContextMenuItem item in _items)
-                menu.Items.Add(item == null ? new Separator() : item.BuildMenuItem());
-            return menu;
+            var colors = new List<Color> { Colors.Transparent };
+            var palette = new ColorHandler().GetSelectedPalette();
+            if (palette?.Colors != null)
+            {
+                var converter = new GUIToolbox.Converter.ColorContainerConverter();
+                foreach (var container in palette.Colors)
+                    colors.Add(converter.ColorFromContainer(container));
+            }
+
+            foreach (var c in colors)
+            {
+                var color = c;
+                var colorItem = new MenuItem
+                {
+                    Header = new Border
+                    {
+                        Width = 60,
+                        Height = 14,
+                        BorderThickness = new Thickness(color == Color ? 2 : 1),
+                        BorderBrush = color == Color ? Brushes.Black : Brushes.Gray,
+                        Background = new SolidColorBrush(color),
+                    },
+                };
+                colorItem.Click += (s, e) => ColorAction?.Invoke(color);
+                menuItem.Items.Add(colorItem);
+            }
+
+            return menuItem;
         }
     }
 }
