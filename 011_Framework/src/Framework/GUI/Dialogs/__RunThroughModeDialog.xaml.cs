@@ -143,7 +143,7 @@ namespace Framework.GUI.Dialogs
                 // Setting DialogResult closes the dialog and returns the value from ShowDialog.
                 DialogResult = true;
             }
-            catch (Exception ex) { _ = _parent.DisplayException(ex); }
+            catch (Exception ex) { _parent.DisplayException(ex); }
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -152,7 +152,7 @@ namespace Framework.GUI.Dialogs
             {
                 DialogResult = false;
             }
-            catch (Exception ex) { _ = _parent.DisplayException(ex); }
+            catch (Exception ex) { _parent.DisplayException(ex); }
         }
     }
 }
