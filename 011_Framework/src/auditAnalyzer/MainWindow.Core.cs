@@ -564,7 +564,7 @@ namespace auditAnalyzer
                          (btnCopyElement, tips.T_Copy), (btnPasteElement, tips.T_Paste), (btnParameterDefine, tips.T_ParameterDefine),
                          (btnAssemblyReferences, tips.T_AssemblyReferences), (btnColors, tips.T_Colors), (btnSettings, tips.T_Settings),
                          (btnSaveApp, tips.T_ExportApp), (btnExtractApps, tips.T_ExtractAppsTree), (btnImportApp, tips.T_ImportApp),
-                         (btnRefresh, tips.T_Refresh), (btnExcelExport, tips.T_ExcelExport), (btnMaintenanceModeOff, tips.T_MaintenanceModeOff),
+                         (btnRefresh, tips.T_Refresh), (btnExcelExport, tips.T_ExcelExport), (btnPdfImport, tips.T_PdfImport), (btnMaintenanceModeOff, tips.T_MaintenanceModeOff),
                          (checkChangeModeUser, tips.T_CurrentApplicationModeUser), (checkChangeModeDev, tips.T_CurrentApplicationModeDeveloper)
                      })
             {
