@@ -88,6 +88,11 @@ namespace auditAnalyzer
             UserView = new UserView(this);
             userViewHost.Content = UserView;
             ProjectController.CreateViews(UserView);
+
+            // signs of life of the UI thread for the MCP instance tool (ExecutionHeartbeat.UiIdleMs)
+            var uiBeat = new DispatcherTimer(DispatcherPriority.Background) { Interval = TimeSpan.FromMilliseconds(500) };
+            uiBeat.Tick += (_, _) => ApplicationLogic.Tasks.ExecutionHeartbeat.BeatUi();
+            uiBeat.Start();
         }
 
         #region MCP flags
