@@ -51,6 +51,8 @@ namespace ApplicationLogic.Licensing
         {
             _application = application;
             LoadVendorCertificates(vendorCertDir);
+            // the accepted certificates are the registered vendor keys (e.g. for signing customer legacy lists)
+            NordaRa.Licensing.VendorKeyRegistry.Register(VendorCertificates.Values);
             LoadVendorKey(vendorKeyFile);
             LoadLicenses(templateLicenseDir);
         }
