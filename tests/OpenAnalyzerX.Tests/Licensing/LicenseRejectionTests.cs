@@ -3,6 +3,7 @@ using dorlaVik;
 using NordaRa.Customizing;
 using NordaRa.GeneralTypes;
 using NordaRa.Handlers;
+using NordaRa.Licensing;
 using Xunit;
 
 namespace OpenAnalyzerX.Tests.Licensing;
@@ -110,5 +111,43 @@ public class LicenseRejectionTests : IDisposable
             new LicenseBindingString("MachineName", Environment.MachineName.ToLowerInvariant()));
         Assert.True(mine.CheckBindings());
         Assert.Empty(mine.BindingCheckErrors);
+    }
+
+    private string VendorKeyFile(Guid guid, string signature, string name)
+    {
+        // A key file as a vendor would hold it, but with a public key only (no key is made here).
+        string path = Path.Combine(_dir, name);
+        File.WriteAllText(path, $"<?xml version=\"1.0\"?><VendorKey><Guid>{guid}</Guid><Owner><Company>Fremd</Company></Owner>" +
+            "<PublicKey>&lt;RSAKeyValue&gt;&lt;Modulus&gt;AQAB&lt;/Modulus&gt;&lt;Exponent&gt;AQAB&lt;/Exponent&gt;&lt;/RSAKeyValue&gt;</PublicKey>" + signature + "</VendorKey>");
+        return path;
+    }
+
+    [Fact]
+    public void MasterKeyWithoutMakerSignedCertificateIsNotRegistered()
+    {
+        Guid guid = Guid.NewGuid();
+        // A certificate for the key whose maker's signature is forged: it is not registered.
+        VendorKeyRegistry.Register(new[] { VendorKey.Load(VendorKeyFile(guid, "<Signature>" + RandomSignature() + "</Signature>", "forged.vCert")) });
+        Assert.Empty(VendorKeyRegistry.LegacyKeys);
+
+        string keyFile = VendorKeyFile(guid, "", "master.vkey");
+        Assert.False(VendorKeyRegistry.IsRegisteredVendorKey(VendorKey.Load(keyFile)));
+        var ex = Assert.Throws<InvalidDataException>(() => LegacyListWriter.LoadMasterKey(keyFile, "master.vkey", VendorKeyRegistry.IsRegisteredVendorKey));
+        Assert.StartsWith("'master.vkey' ist kein registrierter Herstellerschlüssel", ex.Message);
+    }
+
+    [Fact]
+    public void LegacyListIsNotWrittenWithoutRegisteredKeyOrFolder()
+    {
+        VendorKeyRegistry.Register(null);
+        VendorKey key = VendorKey.Load(VendorKeyFile(Guid.NewGuid(), "", "master.vkey"));
+        string target = Path.Combine(_dir, "list.leg");
+        var entries = new List<AppSignatureEntry> { new AppSignatureEntry("App", "1.0", key.Guid, SignatureListFormat.NormalizeSignature(RandomSignature()).Signature) };
+
+        Assert.Throws<DirectoryNotFoundException>(() => LegacyListWriter.CheckTarget(Path.Combine(_dir, "missing", "list.leg")));
+        Assert.Throws<InvalidOperationException>(() => LegacyListWriter.Write(target, entries, VendorKeyRegistry.LegacyKeys, key,
+            LegacyListWriter.KeyNameOf("master.vkey", key), LegacyListMeta.Common("test", "OaxReviewed", "20260101000000")));
+        Assert.False(File.Exists(target));
+        Assert.Throws<InvalidDataException>(() => SignatureListFormat.NormalizeSignature("kein Base64!"));
     }
 }
