@@ -15,11 +15,6 @@ namespace NordaRa.Licensing
 
         public string this[string key]
         {
-            get
-            {
-                int i = _items.FindIndex(x => x.Key == key);
-                return i < 0 ? null : _items[i].Value;
-            }
             set
             {
                 if (string.IsNullOrEmpty(key) || key.IndexOfAny(new[] { '=', '\r', '\n' }) >= 0)
