@@ -50,6 +50,8 @@ namespace Framework.GUI.Dialogs
         /// Language codes last used for a DeepL translation (offered again in the DeepL dialog).
         /// </summary>
         private static string _lastDeepLFrom;
+        // language columns locked against editing in the grids
+        private readonly HashSet<string> _lockedColumns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public LocalizationTableDialog(MainWindow parent, AppNodeHandler nodeHandler)
         {
@@ -186,6 +188,9 @@ namespace Framework.GUI.Dialogs
             tools.Children.Add(ToolButton(labels.T_Clear, "eraser", btnClearColumn_Click));
             tools.Children.Add(ToolButton(labels.T_LocalizationTableCopyFromDEV, "copy", btnCopyFromDev_Click));
             tools.Children.Add(ToolButton(labels.T_LocalizationTableRequestDeepLColumn, "dictionary_open", btnDeepLColumn_Click));
+            tools.Children.Add(ToolButton(labels.T_LocalizationTableRequestDeepLCell, "dictionary_open", btnDeepLCell_Click));
+            tools.Children.Add(ToolButton(labels.T_LocalizationTableLockColumn, "lock", (s, e) => LockColumn(true)));
+            tools.Children.Add(ToolButton(labels.T_LocalizationTableUnlockColumn, "lock_open", (s, e) => LockColumn(false)));
             tools.Children.Add(ToolButton(labels.T_LocalizationTableAddMessage, "add", btnAddMessage_Click));
             tools.Children.Add(ToolButton(labels.T_LocalizationTableRemoveMessage, "delete", btnRemoveMessage_Click));
 
@@ -224,6 +229,7 @@ namespace Framework.GUI.Dialogs
                 textColumn.Width = e.PropertyName == IdColumn ? new DataGridLength(200) : new DataGridLength(1, DataGridLengthUnitType.Star);
                 textColumn.MinWidth = 80;
             }
+            e.Column.IsReadOnly = _lockedColumns.Contains(e.PropertyName);
             if (sender == dgItems && e.PropertyName == DevLanguage.ToUpper())
                 e.Column.Header = new TextBlock { Text = e.PropertyName, ToolTip = Application.LanguageHandler.AllText.ToolTips.T_LocalizationEditorTableDefaultColumn };
             if (e.PropertyName == IdColumn && sender == dgMessages)
@@ -356,20 +362,48 @@ namespace Framework.GUI.Dialogs
         /// <summary>
         /// Translates the DEV texts of the current table with DeepL into the chosen language column.
         /// </summary>
+        /// <summary>
+        /// Locks (read-only) or unlocks the column of the selected language in both tables.
+        /// </summary>
+        private void LockColumn(bool locked)
+        {
+            if (cbLanguage.SelectedItem is not string language) return;
+            if (locked) _lockedColumns.Add(language);
+            else _lockedColumns.Remove(language);
+            RefreshLanguageList(language);
+        }
+
         private void btnDeepLColumn_Click(object sender, RoutedEventArgs e)
+        {
+            RequestDeepL(CurrentTable.Rows.Cast<DataRow>(), cbLanguage.SelectedItem as string);
+        }
+
+        /// <summary>
+        /// The translation of the selected cell's DEV text into the cell's language column.
+        /// </summary>
+        private void btnDeepLCell_Click(object sender, RoutedEventArgs e)
+        {
+            DataGrid grid = tabTables.SelectedIndex == 1 ? dgMessages : dgItems;
+            string language = grid.CurrentCell.Column?.SortMemberPath;
+            if (grid.CurrentCell.Item is DataRowView view && LanguageColumns.Contains(language))
+            {
+                RequestDeepL(new[] { view.Row }, language);
+            }
+        }
+
+        private void RequestDeepL(IEnumerable<DataRow> sourceRows, string preselectedTarget)
         {
             try
             {
                 var texts = Application.LanguageHandler.AllText;
-                DataTable table = CurrentTable;
-                List<DataRow> rows = table.Rows.Cast<DataRow>().Where(r => !string.IsNullOrWhiteSpace(r[DevLanguage.ToUpper()] as string)).ToList();
+                List<DataRow> rows = sourceRows.Where(r => !string.IsNullOrWhiteSpace(r[DevLanguage.ToUpper()] as string)).ToList();
                 if (rows.Count == 0)
                 {
                     ParentWindow.DisplayErrorMessage(texts.Messages.Errors.T_LocalizationTableDeepLTranslationNoSourceTextItems, this);
                     return;
                 }
                 List<string> items = rows.Select(r => (string)r[DevLanguage.ToUpper()]).ToList();
-                DeepLTranslateDialog dlg = new DeepLTranslateDialog(items, _lastDeepLFrom, cbLanguage.SelectedItem as string, this);
+                DeepLTranslateDialog dlg = new DeepLTranslateDialog(items, _lastDeepLFrom, preselectedTarget, this);
                 if (dlg.ShowDialog() != true) return;
                 _lastDeepLFrom = dlg.ResultFrom;
                 string target = dlg.ResultTo;
