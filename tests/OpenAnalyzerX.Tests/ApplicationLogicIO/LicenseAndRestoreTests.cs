@@ -133,6 +133,21 @@ public class LicenseAndRestoreTests : IDisposable
     }
 
     [Fact]
+    public void CustomAppReviewIsKeptInTheUserFolderUntilUnmarked()
+    {
+        string dir = Path.Combine(_b.Root, "user");
+        CustomAppReviews.Directory = dir;
+        CustomAppReviews.Mark(new CustomAppReview("HASH1", "G1", "1.0", "tester", DateTime.UtcNow, "tree"));
+        CustomAppReviews.Directory = dir; // read again from the file
+        Assert.True(CustomAppReviews.TryGet("hash1", out CustomAppReview review));
+        Assert.Equal("G1", review.GlobalId);
+        Assert.True(CustomAppReviews.Unmark("HASH1"));
+        CustomAppReviews.Directory = dir;
+        Assert.False(CustomAppReviews.TryGet("HASH1", out _));
+        CustomAppReviews.Directory = null;
+    }
+
+    [Fact]
     public void FrozenTableResultIsBackedUpAndRestoredAfterReload()
     {
         var (project, node, tableName) = NodeWithTableResult();
