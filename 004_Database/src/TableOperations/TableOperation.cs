@@ -6,6 +6,12 @@ namespace Database.TableOperations
     /// </summary>
     public abstract class TableOperation
     {
+        /// <summary>
+        /// Joins the values of a multi-column key (joins, grouping); a control character, so values
+        /// of two columns never match across their border.
+        /// </summary>
+        protected const char KeySeparator = '\u001F';
+
         public TableHandler Table { get; protected set; }
 
         protected string[] SelectedColumns;

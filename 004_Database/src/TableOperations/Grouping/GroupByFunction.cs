@@ -112,7 +112,7 @@ namespace Database.TableOperations.Grouping
                             }
                         }
 
-                        string key = string.Join("\u001F", groupData);
+                        string key = string.Join(KeySeparator, groupData);
 
                         if (!Groups.ContainsKey(key))
                         {

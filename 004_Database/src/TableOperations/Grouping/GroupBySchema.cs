@@ -107,7 +107,7 @@ namespace Database.TableOperations.Grouping
                             groupData[groupIndex] = rawData[GroupColumnIndex[groupIndex]];
                         }
 
-                        string key = string.Join("\u001F", groupData);
+                        string key = string.Join(KeySeparator, groupData);
                         // Looks up or adds the group in one step. On a miss the reference points
                         // at a null default, which has to be replaced before the next lookup.
                         ref var entry = ref CollectionsMarshal.GetValueRefOrAddDefault(_Groups, key, out var exists);

@@ -37,10 +37,10 @@ namespace Database.TableOperations.Joins
                     object[] rowRight = right.GetNextRow();
 
                     // Key values are joined with a unit separator, so ("1","23") and ("12","3") differ.
-                    string key = string.Join("\u001F", rowRight);
+                    string key = string.Join(KeySeparator, rowRight);
                     // Right rows whose joined key is empty are never indexed, so they can never
                     // match a left row.
-                    if (key.AsSpan().ContainsAnyExcept('\u001F'))
+                    if (key.AsSpan().ContainsAnyExcept(KeySeparator))
                     {
                         if (hashTable.ContainsKey(key))
                         {
@@ -75,7 +75,7 @@ namespace Database.TableOperations.Joins
 
                     // A left row with an empty key finds nothing because empty keys were never
                     // added to the hash.
-                    string key = string.Join("\u001F", rowLeft);
+                    string key = string.Join(KeySeparator, rowLeft);
                     if (hashTable.ContainsKey(key))
                     {
                         List<int> rightIndices = hashTable[key];

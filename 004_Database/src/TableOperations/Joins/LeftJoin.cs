@@ -37,10 +37,10 @@ namespace Database.TableOperations.Joins
                     object[] rowRight = right.GetNextRow();
 
                     // Key values are joined with a unit separator, so "1"+"23" and "12"+"3" differ.
-                    string key = string.Join("\u001F", rowRight);
+                    string key = string.Join(KeySeparator, rowRight);
                     // Right rows with an empty joined key are never indexed. They cannot match and
                     // do not show up as right-side output.
-                    if (key.AsSpan().ContainsAnyExcept('\u001F'))
+                    if (key.AsSpan().ContainsAnyExcept(KeySeparator))
                     {
                         if (hashTable.ContainsKey(key))
                         {
@@ -73,7 +73,7 @@ namespace Database.TableOperations.Joins
                 {
                     object[] rowLeft = left.GetNextRow();
 
-                    string key = string.Join("\u001F", rowLeft);
+                    string key = string.Join(KeySeparator, rowLeft);
                     if (hashTable.ContainsKey(key))
                     {
                         List<int> rightIndices = hashTable[key];
