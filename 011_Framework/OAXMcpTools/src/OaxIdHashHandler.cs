@@ -119,22 +119,22 @@ namespace OAXMcpTools
             {
                 if (project.RootNode is not null)
                 {
-                    Walk(project.RootNode, null, 0, register);
+                    Walk(project.RootNode, register);
                 }
             }
 
             return register;
         }
 
-        private void Walk(BaseNodeHandler node, BaseNodeHandler parent, int depth, OaxNodeRegister register)
+        private void Walk(BaseNodeHandler node, OaxNodeRegister register)
         {
-            register.Add(ExternalIdOf(node), node, parent, depth, RawIdOf(node));
+            register.Add(ExternalIdOf(node), node, RawIdOf(node));
 
             foreach (var child in node.Children)
             {
                 if (child is not null)
                 {
-                    Walk(child, node, depth + 1, register);
+                    Walk(child, register);
                 }
             }
         }
@@ -198,10 +198,9 @@ namespace OAXMcpTools
     /// </summary>
     public sealed class OaxNodeRegister
     {
-        private readonly Dictionary<string, Entry> _byId = new(StringComparer.Ordinal);
+        private readonly Dictionary<string, BaseNodeHandler> _byId = new(StringComparer.Ordinal);
         private readonly Dictionary<BaseNodeHandler, string> _byNode = new(ReferenceEqualityComparer.Instance);
         private readonly Dictionary<string, string> _byRawId = new(StringComparer.Ordinal);
-        private readonly List<string> _order = new();
 
         public OaxNodeRegister(int version)
         {
@@ -210,16 +209,10 @@ namespace OAXMcpTools
 
         public int Version { get; }
 
-        public int Count => _order.Count;
-
-        /// <summary>The external ids in display order (pre-order).</summary>
-        public IReadOnlyList<string> Ids => _order;
-
-        internal void Add(string id, BaseNodeHandler node, BaseNodeHandler parent, int depth, string rawId)
+        internal void Add(string id, BaseNodeHandler node, string rawId)
         {
-            _byId[id] = new Entry(node, parent, depth);
+            _byId[id] = node;
             _byNode[node] = id;
-            _order.Add(id);
 
             if (rawId is not null)
             {
@@ -230,22 +223,13 @@ namespace OAXMcpTools
         public bool TryResolve(string id, out BaseNodeHandler node)
         {
             node = null;
-
-            if (string.IsNullOrEmpty(id) || !_byId.TryGetValue(id, out var entry))
-            {
-                return false;
-            }
-
-            node = entry.Node;
-            return true;
+            return !string.IsNullOrEmpty(id) && _byId.TryGetValue(id, out node);
         }
 
         public string IdOf(BaseNodeHandler node)
         {
             return node is not null && _byNode.TryGetValue(node, out var id) ? id : null;
         }
-
-        public int DepthOf(string id) => id is not null && _byId.TryGetValue(id, out var entry) ? entry.Depth : -1;
 
         /// <summary>
         /// The external id and the app of a node known by its raw id (the execution reports that).
@@ -261,11 +245,9 @@ namespace OAXMcpTools
             }
 
             id = new OaxNodeId(external);
-            name = _byId[external].Node.DisplayName;
+            name = _byId[external].DisplayName;
             return true;
         }
-
-        private readonly record struct Entry(BaseNodeHandler Node, BaseNodeHandler Parent, int Depth);
     }
 
     /// <summary>
@@ -283,8 +265,6 @@ namespace OAXMcpTools
             _apps = apps ?? new Dictionary<string, string>();
             _appsByExternalId = appsByExternalId ?? new Dictionary<string, string>();
         }
-
-        public OaxNodeRegister Nodes => _nodes;
 
         public string NodeId(BaseNodeHandler node) => _nodes?.IdOf(node);
 
