@@ -146,9 +146,9 @@ namespace OAXMcpTools
         int Packages);
 
     /// <summary>
-    /// How many steps of each kind the packages of the mode approved so far.
+    /// How many packages the mode approved so far and how many steps they covered.
     /// </summary>
-    public sealed record OaxRunThroughCounts(int Packages, int Steps, IReadOnlyDictionary<OaxApprovalKind, int> StepsByKind);
+    public sealed record OaxRunThroughCounts(int Packages, int Steps);
 
     // ------------------------------------------------------------------------------------------
     // Running, statistics, tables

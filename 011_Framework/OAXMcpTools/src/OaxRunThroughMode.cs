@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace OAXMcpTools
 {
@@ -23,7 +22,7 @@ namespace OAXMcpTools
         private int _packages;
         private bool _questionDue;
         private bool _closedByClient;
-        private readonly Dictionary<OaxApprovalKind, int> _stepsByKind = new();
+        private int _steps;
         private readonly Dictionary<string, (OaxRunThroughEndReason Reason, bool Repeated)> _notices = new(StringComparer.Ordinal);
 
         /// <summary>
@@ -48,7 +47,7 @@ namespace OAXMcpTools
                 _packages = 1;
                 _questionDue = false;
                 _closedByClient = false;
-                _stepsByKind.Clear();
+                _steps = 0;
                 _notices.Remove(sessionId);
                 return true;
             }
@@ -132,7 +131,7 @@ namespace OAXMcpTools
                 if (!_questionDue && _used < _packageSize)
                 {
                     _used++;
-                    Count(kind);
+                    _steps++;
                     return new OaxRunThroughDecision(OaxRunThroughVerdict.AutoApprove, _used, _packageSize, Generation: _generation);
                 }
 
@@ -182,7 +181,7 @@ namespace OAXMcpTools
                 _used = 1;
                 _questionDue = false;
                 _closedByClient = false;
-                Count(kind);
+                _steps++;
                 step = _used;
                 return true;
             }
@@ -230,7 +229,7 @@ namespace OAXMcpTools
         {
             lock (_gate)
             {
-                return new OaxRunThroughCounts(_packages, _stepsByKind.Values.Sum(), new Dictionary<OaxApprovalKind, int>(_stepsByKind));
+                return new OaxRunThroughCounts(_packages, _steps);
             }
         }
 
@@ -280,11 +279,6 @@ namespace OAXMcpTools
                     _notices[sessionId] = (notice.Reason, true);
                 }
             }
-        }
-
-        private void Count(OaxApprovalKind kind)
-        {
-            _stepsByKind[kind] = _stepsByKind.GetValueOrDefault(kind) + 1;
         }
     }
 }
