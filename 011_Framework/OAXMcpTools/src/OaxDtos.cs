@@ -35,7 +35,7 @@ namespace OAXMcpTools
         public bool IsReleased => State == "released";
     }
 
-    public sealed class OaxRunSigns
+    public sealed record OaxRunSigns
     {
         public long UiIdleMs { get; init; }
         public long RunIdleMs { get; init; }

@@ -29,15 +29,7 @@ namespace OAXMcpTools.Providers
                     if (run.CurrentStepName is not null
                         && (!Context.IsSessionUnlocked(call.SessionId) || !await NodeNamesReleasedAsync(ct).ConfigureAwait(false)))
                     {
-                        run = new OaxRunSigns
-                        {
-                            UiIdleMs = run.UiIdleMs,
-                            RunIdleMs = run.RunIdleMs,
-                            IsExecuting = run.IsExecuting,
-                            StepsRemaining = run.StepsRemaining,
-                            CurrentStepId = run.CurrentStepId,
-                            CurrentStepRunningMs = run.CurrentStepRunningMs
-                        };
+                        run = run with { CurrentStepName = null };
                     }
 
                     return new
