@@ -11,7 +11,6 @@ namespace OAXMcpTools
     /// </summary>
     public sealed class OaxMcpPinGate
     {
-        public const int PinLength = 5;
         public const int MaxAttempts = 5;
 
         private readonly object _gate = new();
