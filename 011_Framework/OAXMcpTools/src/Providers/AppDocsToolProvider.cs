@@ -46,7 +46,8 @@ namespace OAXMcpTools.Providers
                 Run = async (call, ct) =>
                 {
                     var library = Library();
-                    var ids = await AppIdsAsync(ct).ConfigureAwait(false);
+                    var apps = await Context.GetAppStoreSnapshotAsync(ct).ConfigureAwait(false);
+                    var ids = Context.IdHashes.CreateScope(Context.IdHashes.Nodes);
                     var appId = call.RequiredString("appId");
 
                     if (!ids.TryGetAppGlobalId(appId, out var globalId))
@@ -60,7 +61,6 @@ namespace OAXMcpTools.Providers
                             ? "This app has no curated documentation."
                             : $"This app has no extension '{extension}'.");
 
-                    var apps = await Context.GetAppStoreSnapshotAsync(ct).ConfigureAwait(false);
                     var installed = apps.FirstOrDefault(app => string.Equals(app?.GlobalID, globalId, StringComparison.OrdinalIgnoreCase));
                     var curated = Context.TryGetCuratedDocumentation(globalId, installed?.VersionString);
 
@@ -81,15 +81,6 @@ namespace OAXMcpTools.Providers
         {
             return Context.GetAppDocLibrary()
                 ?? throw new OaxUnavailableException("The app documentation is not installed in this instance.", "Go on with the app names and descriptions of oax_get_catalogue.");
-        }
-
-        /// <summary>
-        /// The app register is built from the store snapshot (and the documented profiles).
-        /// </summary>
-        private async System.Threading.Tasks.Task<OaxIdScope> AppIdsAsync(System.Threading.CancellationToken ct)
-        {
-            await Context.GetAppStoreSnapshotAsync(ct).ConfigureAwait(false);
-            return Context.IdHashes.CreateScope(Context.IdHashes.Nodes);
         }
     }
 }

@@ -46,6 +46,16 @@ namespace OAXMcpTools.Providers
         }
 
         /// <summary>
+        /// The app ids as of now: the app register is built from the store snapshot (and the
+        /// documented profiles).
+        /// </summary>
+        protected async Task<OaxIdScope> AppIdsAsync(CancellationToken ct)
+        {
+            await Context.GetAppStoreSnapshotAsync(ct).ConfigureAwait(false);
+            return Context.IdHashes.CreateScope(Context.IdHashes.Nodes);
+        }
+
+        /// <summary>
         /// The answer of a tool whose question the user did not approve: nothing happened.
         /// </summary>
         protected static object NotApproved(OaxApprovalState state) => new

@@ -106,9 +106,9 @@ namespace OAXMcpTools.Providers
             var name = call.String("name");
             var index = call.Int("index", -1);
 
-            await Context.GetAppStoreSnapshotAsync(ct).ConfigureAwait(false);
+            var apps = await AppIdsAsync(ct).ConfigureAwait(false);
 
-            if (!Context.IdHashes.CreateScope(null).TryGetAppGlobalId(appId, out var globalId))
+            if (!apps.TryGetAppGlobalId(appId, out var globalId))
             {
                 throw new OaxArgumentException($"There is no app '{appId}'. Get current ids from oax_get_catalogue or oax_find_apps.");
             }
@@ -161,8 +161,7 @@ namespace OAXMcpTools.Providers
                 throw new OaxArgumentException("Give at least one node.");
             }
 
-            await Context.GetAppStoreSnapshotAsync(ct).ConfigureAwait(false);
-            var apps = Context.IdHashes.CreateScope(null);
+            var apps = await AppIdsAsync(ct).ConfigureAwait(false);
 
             var nodes = entries.Select((entry, position) =>
             {
