@@ -62,7 +62,6 @@ namespace OAXMcpTools
 
         // App source and custom apps
         OaxAppSourceState GetAppSourceState();
-        bool IsAppSourceOffered();
         bool MayReadAppSource(BaseApp app);
         void BeginAppSourceRead(string sessionId, string contentHash, int stretches);
         bool TryTakeAppSourceStretch(string sessionId, string contentHash, string file, int offset);

@@ -246,8 +246,6 @@ public sealed class TestContext : IOaxMcpContext
 
     public OaxAppSourceState GetAppSourceState() => OaxAppSourceState.ModeNotOffered;
 
-    public bool IsAppSourceOffered() => false;
-
     public bool MayReadAppSource(BaseApp app) => false;
 
     public void BeginAppSourceRead(string sessionId, string contentHash, int stretches) { }
