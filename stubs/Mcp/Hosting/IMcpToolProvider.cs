@@ -12,13 +12,12 @@
 //
 // * context.SessionId names the calling session. It is the id the host gives to IMcpUserPrompt
 //   (prompts reach the client of that session), to SessionClosed and to DescribeClient /
-//   IsSessionViaService. context.Client describes the client ("name version"), ViaService tells whether
-//   it came through the MCP service.
+//   IsSessionViaService.
 // * arguments is always a JSON object (an empty one when the client sent none).
 // * ct is cancelled when the client cancels the request, the session ends or the host stops.
-// * The result carries one text content block (Text; JSON as text is fine), optionally
-//   StructuredContent (a JSON object), IsError, and for the activity display DataClass and Outcome
-//   (Ok, Failed, Denied). McpToolResult.Ok / Failed / Denied build the usual ones.
+// * The result carries one text content block (Text; JSON as text is fine), IsError, and for the
+//   activity display DataClass and Outcome (Ok, Failed, Denied). McpToolResult.Ok / Failed / Denied
+//   build them.
 // * Unknown tool names: return McpToolResult.Failed(...) (IsError) — the host does not check names.
 // * An exception thrown by CallToolAsync becomes an error result (Outcome Failed) with the exception
 //   message; OperationCanceledException while ct is cancelled ends the request as cancelled.
@@ -51,8 +50,6 @@ public sealed class McpToolDefinition
 {
     public required string Name { get; init; }
 
-    public string? Title { get; init; }
-
     public string? Description { get; init; }
 
     /// <summary>JSON schema of the arguments (an object schema). Default: no arguments.</summary>
@@ -66,12 +63,6 @@ public sealed class McpToolDefinition
 public sealed class McpToolCallContext
 {
     public required string SessionId { get; init; }
-
-    /// <summary>The client as it introduced itself ("name version"), or <c>null</c>.</summary>
-    public string? Client { get; init; }
-
-    /// <summary>Whether the session came through the MCP service.</summary>
-    public bool ViaService { get; init; }
 }
 
 /// <summary>The answer of one tool call.</summary>
@@ -79,9 +70,6 @@ public sealed class McpToolResult
 {
     /// <summary>Text content sent to the client (JSON as text is fine).</summary>
     public string Text { get; init; } = string.Empty;
-
-    /// <summary>Optional structured content (a JSON object) sent beside the text.</summary>
-    public JsonElement? StructuredContent { get; init; }
 
     /// <summary>Marks the result as a tool error for the client.</summary>
     public bool IsError { get; init; }
@@ -91,8 +79,8 @@ public sealed class McpToolResult
 
     public McpToolOutcome Outcome { get; init; } = McpToolOutcome.Ok;
 
-    public static McpToolResult Ok(string text, string? dataClass = null, JsonElement? structured = null) =>
-        new() { Text = text, DataClass = dataClass, StructuredContent = structured, Outcome = McpToolOutcome.Ok };
+    public static McpToolResult Ok(string text, string? dataClass = null) =>
+        new() { Text = text, DataClass = dataClass, Outcome = McpToolOutcome.Ok };
 
     public static McpToolResult Failed(string text, string? dataClass = null) =>
         new() { Text = text, DataClass = dataClass, IsError = true, Outcome = McpToolOutcome.Failed };

@@ -241,12 +241,7 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
         };
     }
 
-    private McpToolCallContext ContextOf(Session session) => new()
-    {
-        SessionId = session.Id,
-        Client = session.DescribeClient(),
-        ViaService = session.ViaService,
-    };
+    private static McpToolCallContext ContextOf(Session session) => new() { SessionId = session.Id };
 
     private ValueTask<ListToolsResult> ListToolsAsync(Session session)
     {
@@ -254,7 +249,7 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
         var tools = new List<Tool>(definitions.Count);
         foreach (McpToolDefinition definition in definitions)
         {
-            var tool = new Tool { Name = definition.Name, Title = definition.Title, Description = definition.Description };
+            var tool = new Tool { Name = definition.Name, Description = definition.Description };
             if (definition.InputSchema is JsonElement schema) tool.InputSchema = schema;
             if (definition.ReadOnly is bool readOnly) tool.Annotations = new ToolAnnotations { ReadOnlyHint = readOnly };
             tools.Add(tool);
@@ -299,10 +294,8 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
         {
             Content = [new TextContentBlock { Text = result.Text ?? string.Empty }],
             IsError = result.IsError,
-            StructuredContent = result.StructuredContent,
         };
-        long payloadBytes = Encoding.UTF8.GetByteCount(result.Text ?? string.Empty)
-            + (result.StructuredContent is JsonElement structured ? Encoding.UTF8.GetByteCount(structured.GetRawText()) : 0);
+        long payloadBytes = Encoding.UTF8.GetByteCount(result.Text ?? string.Empty);
         try
         {
             _options.ActivityObserver?.Invoke(new McpToolActivity
@@ -477,7 +470,7 @@ public sealed class McpServerHost : IMcpUserPrompt, IMcpCallQueue, IAsyncDisposa
                 Required = [prompt.FieldName],
             },
         };
-        (McpPromptOutcome outcome, ElicitResult? result) = await ElicitAsync(sessionId, request, prompt.Deadline, ct)
+        (McpPromptOutcome outcome, ElicitResult? result) = await ElicitAsync(sessionId, request, null, ct)
             .ConfigureAwait(false);
         if (outcome != McpPromptOutcome.Confirmed) return new McpPromptAnswer { Outcome = outcome };
 

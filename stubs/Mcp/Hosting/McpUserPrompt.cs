@@ -47,9 +47,6 @@ public sealed class McpTextPrompt
     public int? MinLength { get; init; }
 
     public int? MaxLength { get; init; }
-
-    /// <summary>How long the user has; <c>null</c>: no limit.</summary>
-    public TimeSpan? Deadline { get; init; }
 }
 
 /// <summary>A yes/no question.</summary>
