@@ -209,11 +209,13 @@ namespace OAXMcpTools
 
         public static (string Name, JsonObject Schema, bool Required) ObjectList(string name, string description, bool required, params (string Name, JsonObject Schema, bool Required)[] itemProperties)
         {
-            var item = JsonNode.Parse(Object(itemProperties).GetRawText());
-            return (name, new JsonObject { ["type"] = "array", ["items"] = item, ["description"] = description }, required);
+            return (name, new JsonObject { ["type"] = "array", ["items"] = ObjectNode(itemProperties), ["description"] = description }, required);
         }
 
-        public static JsonElement Object(params (string Name, JsonObject Schema, bool Required)[] properties)
+        public static JsonElement Object(params (string Name, JsonObject Schema, bool Required)[] properties) =>
+            JsonSerializer.SerializeToElement(ObjectNode(properties));
+
+        private static JsonObject ObjectNode((string Name, JsonObject Schema, bool Required)[] properties)
         {
             var props = new JsonObject();
             var required = new JsonArray();
@@ -235,7 +237,7 @@ namespace OAXMcpTools
                 root["required"] = required;
             }
 
-            return JsonSerializer.SerializeToElement(root);
+            return root;
         }
     }
 }
