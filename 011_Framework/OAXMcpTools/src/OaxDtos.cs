@@ -35,7 +35,7 @@ namespace OAXMcpTools
         public bool IsReleased => State == "released";
     }
 
-    public sealed class OaxRunSigns
+    public sealed record OaxRunSigns
     {
         public long UiIdleMs { get; init; }
         public long RunIdleMs { get; init; }
@@ -146,9 +146,9 @@ namespace OAXMcpTools
         int Packages);
 
     /// <summary>
-    /// How many steps of each kind the packages of the mode approved so far.
+    /// How many packages the mode approved so far and how many steps they covered.
     /// </summary>
-    public sealed record OaxRunThroughCounts(int Packages, int Steps, IReadOnlyDictionary<OaxApprovalKind, int> StepsByKind);
+    public sealed record OaxRunThroughCounts(int Packages, int Steps);
 
     // ------------------------------------------------------------------------------------------
     // Running, statistics, tables
