@@ -560,7 +560,7 @@ namespace ApplicationLogic.Tree
         {
             get
             {
-                return string.IsNullOrWhiteSpace(App?.Signature) ? null : Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(App.Signature)));
+                return string.IsNullOrWhiteSpace(App?.Signature) ? null : StringHelper.GetSHA256String(App.Signature);
             }
         }
 
