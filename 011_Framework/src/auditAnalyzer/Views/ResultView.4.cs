@@ -157,7 +157,7 @@ namespace auditAnalyzer.Views
             int maxPiePoints = ParentWindow.Application.UserSettings.ChartMaxPiePoints;
             for (int i = 0; i < count; i++)
             {
-                if (!IsPieType(visibleLayouts[i])) continue;
+                if (!SeriesAndChartTypeMapper.IsPieType(visibleLayouts[i])) continue;
                 // A result that is not an ICollection counts as 0 points and so always passes. A
                 // count equal to the maximum is allowed.
                 int pointCount = (preloadedData[i] as System.Collections.ICollection)?.Count ?? 0;

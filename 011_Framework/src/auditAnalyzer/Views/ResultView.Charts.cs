@@ -58,15 +58,6 @@ namespace auditAnalyzer.Views
         }
 
         /// <summary>
-        /// Pie-like series (pie, donut, nested donut, funnel) have a point limit.
-        /// </summary>
-        private static bool IsPieType(DataSeriesLayoutDataObject layout)
-        {
-            return layout != null && (layout.SeriesType == SeriesTypes.Pie || layout.SeriesType == SeriesTypes.Donut
-                || layout.SeriesType == SeriesTypes.NestedDonut || layout.SeriesType == SeriesTypes.Funnel);
-        }
-
-        /// <summary>
         /// Row limit of one series: point clouds read all rows (they are reduced afterwards), the
         /// others the chart's preview limit.
         /// </summary>
