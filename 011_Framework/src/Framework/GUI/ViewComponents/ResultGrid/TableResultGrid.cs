@@ -22,7 +22,6 @@ namespace Framework.GUI.ViewComponents
     {
         private readonly GridControl _gridControl;
         private readonly TableReferenceResult _tableResult;
-        private readonly Project _project;
         private readonly MainWindow _parentWindow;
         private readonly ResultView _resultView;
         private readonly bool _isTempResult;
@@ -32,7 +31,6 @@ namespace Framework.GUI.ViewComponents
         {
             _gridControl = gridControl;
             _tableResult = tableResult;
-            _project = project;
             _parentWindow = parentWindow;
             _resultView = resultView;
             _isTempResult = isTempResult;
