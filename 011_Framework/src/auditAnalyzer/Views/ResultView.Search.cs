@@ -432,7 +432,7 @@ namespace auditAnalyzer.Views
                 {
                     return;
                 }
-                List<string> colNames = GetSearchColumnsInOrder(grid, setup);
+                List<string> colNames = GetSearchColumnsInOrder(grid, setup).Select(c => ((BaseColumn)c.Tag).GetName()).ToList();
                 Project project = tableResult.Project ?? Project;
                 int maxRows = ParentWindow.Application.UserSettings.TableSearchMaxDataRows;
                 _searchActive = true;
@@ -493,17 +493,23 @@ namespace auditAnalyzer.Views
         }
 
         /// <summary>
-        /// Names of the columns to search, in the grid's visible order: the chosen columns, or all
-        /// visible columns when none is chosen.
+        /// The columns to search, in the grid's visible order: the chosen columns, or all visible
+        /// columns when none is chosen.
         /// </summary>
-        private static List<string> GetSearchColumnsInOrder(GridControl grid, FreeTextFilterSettings setup)
+        private static List<GridColumn> GetSearchColumnsInOrder(GridControl grid, FreeTextFilterSettings setup)
         {
             return grid.Columns
-                .Where(c => c.Visible && c.Tag is BaseColumn)
+                .Where(c => c.Visible && c.Tag is BaseColumn dbCol && IsSearchColumn(setup, dbCol.GetName()))
                 .OrderBy(c => c.VisibleIndex)
-                .Select(c => ((BaseColumn)c.Tag).GetName())
-                .Where(n => setup.ColumnNamesTableSearch == null || setup.ColumnNamesTableSearch.Count == 0 || setup.ColumnNamesTableSearch.Contains(n))
                 .ToList();
+        }
+
+        /// <summary>
+        /// True when the column is chosen for the search, or when no column is chosen.
+        /// </summary>
+        private static bool IsSearchColumn(FreeTextFilterSettings setup, string columnName)
+        {
+            return setup.ColumnNamesTableSearch == null || setup.ColumnNamesTableSearch.Count == 0 || setup.ColumnNamesTableSearch.Contains(columnName);
         }
 
         private Task FindAndSelectCell_DOWN(GridCell startCell, FreeTextFilterSettings setup)
@@ -532,11 +538,7 @@ namespace auditAnalyzer.Views
                     _searchActive = false;
                     return;
                 }
-                List<GridColumn> columns = grid.Columns
-                    .Where(c => c.Visible && c.Tag is BaseColumn)
-                    .OrderBy(c => c.VisibleIndex)
-                    .Where(c => setup.ColumnNamesTableSearch == null || setup.ColumnNamesTableSearch.Count == 0 || setup.ColumnNamesTableSearch.Contains(((BaseColumn)c.Tag).GetName()))
-                    .ToList<GridColumn>();
+                List<GridColumn> columns = GetSearchColumnsInOrder(grid, setup);
                 List<string> colNames = columns.Select(c => ((BaseColumn)c.Tag).GetName()).ToList();
                 int startColPos = columns.IndexOf(startCell.Column);
                 Project project = tableResult.Project ?? Project;
@@ -728,11 +730,8 @@ namespace auditAnalyzer.Views
             setup.IsAutoSearchMatch = true;
             foreach (GridColumn col in gridCtrl.Columns)
             {
-                if (col is not GridColumnEx colEx || colEx.ColumnLayout == null || col.Tag is not BaseColumn dbCol)
-                {
-                    continue;
-                }
-                if (setup.ColumnNamesTableSearch != null && setup.ColumnNamesTableSearch.Count > 0 && !setup.ColumnNamesTableSearch.Contains(dbCol.GetName()))
+                if (col is not GridColumnEx colEx || colEx.ColumnLayout == null || col.Tag is not BaseColumn dbCol
+                    || !IsSearchColumn(setup, dbCol.GetName()))
                 {
                     continue;
                 }
