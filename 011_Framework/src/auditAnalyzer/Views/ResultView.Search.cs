@@ -131,6 +131,25 @@ namespace auditAnalyzer.Views
                 ParentWindow.DisplayErrorMessage(errors.T_TableFreeTextSearchEmptyPattern);
                 return null;
             }
+            FreeTextFilterSettings setup = CreateSearchSetup();
+            try
+            {
+                CheckSearchPattern(setup);
+            }
+            catch (Exception ex)
+            {
+                ParentWindow.DisplayErrorMessage(string.Format(errors.T2_SearchPatternCheckFailed, setup.Pattern, ex.Message));
+                return null;
+            }
+            return setup;
+        }
+
+        /// <summary>
+        /// Search settings from the search bar: pattern, chosen columns, case and the mode of the
+        /// mode box (not yet checked, see CheckSearchPattern).
+        /// </summary>
+        private FreeTextFilterSettings CreateSearchSetup()
+        {
             var setup = new FreeTextFilterSettings();
             setup.ColumnNamesTableSearch = GetTableSearchColumnNames();
             setup.Pattern = txtSearchPattern.Text;
@@ -145,37 +164,38 @@ namespace auditAnalyzer.Views
                 setup.Mode = FreeTextFilterSettings.SearchMode.WildCard;
                 setup.Criterion = TextFilterSettings.FilterCriteria.WildCard;
             }
+            else if (SearchIsWildcardContainsMode())
+            {
+                // Wildcard-contains runs as a Normal search with the Contains criterion. If no
+                // mode matches, the settings keep their defaults.
+                setup.Mode = FreeTextFilterSettings.SearchMode.Contains;
+                setup.Criterion = TextFilterSettings.FilterCriteria.Contains;
+            }
             else if (SearchIsConditionMode())
             {
                 setup.Mode = FreeTextFilterSettings.SearchMode.Condition;
                 setup.Criterion = TextFilterSettings.FilterCriteria.Condition;
             }
-            else
-            {
-                setup.Mode = FreeTextFilterSettings.SearchMode.Contains;
-                setup.Criterion = TextFilterSettings.FilterCriteria.Contains;
-            }
-            try
-            {
-                if (setup.Mode == FreeTextFilterSettings.SearchMode.Regex)
-                {
-                    setup.CheckRegex();
-                }
-                else if (setup.Mode == FreeTextFilterSettings.SearchMode.WildCard)
-                {
-                    setup.CheckWildcard();
-                }
-                else if (setup.Mode == FreeTextFilterSettings.SearchMode.Condition)
-                {
-                    setup.CheckCondition();
-                }
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayErrorMessage(string.Format(errors.T2_SearchPatternCheckFailed, setup.Pattern, ex.Message));
-                return null;
-            }
             return setup;
+        }
+
+        /// <summary>
+        /// Only regex, wildcard and condition patterns are validated; an invalid one throws.
+        /// </summary>
+        private static void CheckSearchPattern(FreeTextFilterSettings setup)
+        {
+            if (setup.Mode == FreeTextFilterSettings.SearchMode.Regex)
+            {
+                setup.CheckRegex();
+            }
+            else if (setup.Mode == FreeTextFilterSettings.SearchMode.WildCard)
+            {
+                setup.CheckWildcard();
+            }
+            else if (setup.Mode == FreeTextFilterSettings.SearchMode.Condition)
+            {
+                setup.CheckCondition();
+            }
         }
 
         /// <summary>

@@ -354,50 +354,13 @@ namespace auditAnalyzer.Views
 				return;
 			}
 
-			_searchSetupMarkup = new FreeTextFilterSettings();
-			_searchSetupMarkup.ColumnNamesTableSearch = GetTableSearchColumnNames();
-			_searchSetupMarkup.Pattern = txtSearchPattern.Text;
-			_searchSetupMarkup.IgnoreCase = !btnCaseSensitive.IsChecked.GetValueOrDefault( false );
-
-            if( SearchIsRegexMode() )
-			{
-				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.Regex;
-				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Regex;
-			}
-			else if( SearchIsWildcardMode() )
-			{
-				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.WildCard;
-				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.WildCard;
-            }
-			else if( SearchIsWildcardContainsMode() )
-			{
-				// Wildcard-contains runs as a Normal search with the Contains criterion. If no
-				// mode matches, the settings keep their defaults.
-				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.Contains;
-				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Contains;
-            }
-			else if (SearchIsConditionMode())
-			{
-				_searchSetupMarkup.Mode = FreeTextFilterSettings.SearchMode.Condition;
-				_searchSetupMarkup.Criterion = ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Condition;
-			}
+			_searchSetupMarkup = CreateSearchSetup();
 
             try
 			{
 				// Only regex, wildcard and condition patterns are validated. A failure here ends
 				// in the catch below.
-				if (_searchSetupMarkup.Mode == FreeTextFilterSettings.SearchMode.Regex)
-				{
-					_searchSetupMarkup.CheckRegex();
-				}
-				else if (_searchSetupMarkup.Mode == FreeTextFilterSettings.SearchMode.WildCard)
-				{
-					_searchSetupMarkup.CheckWildcard();
-				}
-				else if (_searchSetupMarkup.Mode == FreeTextFilterSettings.SearchMode.Condition)
-				{
-					_searchSetupMarkup.CheckCondition();
-				}
+				CheckSearchPattern(_searchSetupMarkup);
 			}
 			catch
 			{
