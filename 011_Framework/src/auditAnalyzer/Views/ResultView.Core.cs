@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using ApplicationLogic;
 using ApplicationLogic.DatabaseWrapper;
-using ApplicationLogic.DatabaseWrapper.TableUtility;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.DataTypes.DataObjects.Layouts;
@@ -326,29 +325,10 @@ namespace auditAnalyzer.Views
                 Table table = project.Database.GetTable(tableName);
                 int rowCount = table.GetRowCount();
                 int end = Math.Min(rowCount, skip + take);
-                List<string> colNames = table.GetColumnNames();
-                var rows = new List<object>(Math.Max(0, end - skip));
-                ColumnConnector connector = table.GetColumnConnector(colNames);
-                try
-                {
-                    connector.StartReading();
-                    for (int i = skip; i < end; i++)
-                    {
-                        ct.ThrowIfCancellationRequested();
-                        object[] values = connector.GetRowAt(i);
-                        var row = new Dictionary<string, object>(colNames.Count);
-                        for (int c = 0; c < colNames.Count; c++)
-                        {
-                            row[colNames[c]] = values[c];
-                        }
-                        rows.Add(row);
-                    }
-                }
-                finally
-                {
-                    connector.FinishReading();
-                }
-                return new FetchRowsResult(rows.ToArray(), end < rowCount);
+                // Table.Preview reads the block under the table's read lock (the source fetches in
+                // parallel); each row it gives is a dictionary from column name to value.
+                object[] rows = end > skip ? table.Preview(skip, end) : Array.Empty<object>();
+                return new FetchRowsResult(rows, end < rowCount);
             }, ct);
         }
 
