@@ -131,6 +131,25 @@ namespace auditAnalyzer.Views
                 ParentWindow.DisplayErrorMessage(errors.T_TableFreeTextSearchEmptyPattern);
                 return null;
             }
+            FreeTextFilterSettings setup = CreateSearchSetup();
+            try
+            {
+                CheckSearchPattern(setup);
+            }
+            catch (Exception ex)
+            {
+                ParentWindow.DisplayErrorMessage(string.Format(errors.T2_SearchPatternCheckFailed, setup.Pattern, ex.Message));
+                return null;
+            }
+            return setup;
+        }
+
+        /// <summary>
+        /// Search settings from the search bar: pattern, chosen columns, case and the mode of the
+        /// mode box (not yet checked, see CheckSearchPattern).
+        /// </summary>
+        private FreeTextFilterSettings CreateSearchSetup()
+        {
             var setup = new FreeTextFilterSettings();
             setup.ColumnNamesTableSearch = GetTableSearchColumnNames();
             setup.Pattern = txtSearchPattern.Text;
@@ -145,37 +164,38 @@ namespace auditAnalyzer.Views
                 setup.Mode = FreeTextFilterSettings.SearchMode.WildCard;
                 setup.Criterion = TextFilterSettings.FilterCriteria.WildCard;
             }
+            else if (SearchIsWildcardContainsMode())
+            {
+                // Wildcard-contains runs as a Normal search with the Contains criterion. If no
+                // mode matches, the settings keep their defaults.
+                setup.Mode = FreeTextFilterSettings.SearchMode.Contains;
+                setup.Criterion = TextFilterSettings.FilterCriteria.Contains;
+            }
             else if (SearchIsConditionMode())
             {
                 setup.Mode = FreeTextFilterSettings.SearchMode.Condition;
                 setup.Criterion = TextFilterSettings.FilterCriteria.Condition;
             }
-            else
-            {
-                setup.Mode = FreeTextFilterSettings.SearchMode.Contains;
-                setup.Criterion = TextFilterSettings.FilterCriteria.Contains;
-            }
-            try
-            {
-                if (setup.Mode == FreeTextFilterSettings.SearchMode.Regex)
-                {
-                    setup.CheckRegex();
-                }
-                else if (setup.Mode == FreeTextFilterSettings.SearchMode.WildCard)
-                {
-                    setup.CheckWildcard();
-                }
-                else if (setup.Mode == FreeTextFilterSettings.SearchMode.Condition)
-                {
-                    setup.CheckCondition();
-                }
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayErrorMessage(string.Format(errors.T2_SearchPatternCheckFailed, setup.Pattern, ex.Message));
-                return null;
-            }
             return setup;
+        }
+
+        /// <summary>
+        /// Only regex, wildcard and condition patterns are validated; an invalid one throws.
+        /// </summary>
+        private static void CheckSearchPattern(FreeTextFilterSettings setup)
+        {
+            if (setup.Mode == FreeTextFilterSettings.SearchMode.Regex)
+            {
+                setup.CheckRegex();
+            }
+            else if (setup.Mode == FreeTextFilterSettings.SearchMode.WildCard)
+            {
+                setup.CheckWildcard();
+            }
+            else if (setup.Mode == FreeTextFilterSettings.SearchMode.Condition)
+            {
+                setup.CheckCondition();
+            }
         }
 
         /// <summary>
@@ -432,7 +452,7 @@ namespace auditAnalyzer.Views
                 {
                     return;
                 }
-                List<string> colNames = GetSearchColumnsInOrder(grid, setup);
+                List<string> colNames = GetSearchColumnsInOrder(grid, setup).Select(c => ((BaseColumn)c.Tag).GetName()).ToList();
                 Project project = tableResult.Project ?? Project;
                 int maxRows = ParentWindow.Application.UserSettings.TableSearchMaxDataRows;
                 _searchActive = true;
@@ -493,17 +513,23 @@ namespace auditAnalyzer.Views
         }
 
         /// <summary>
-        /// Names of the columns to search, in the grid's visible order: the chosen columns, or all
-        /// visible columns when none is chosen.
+        /// The columns to search, in the grid's visible order: the chosen columns, or all visible
+        /// columns when none is chosen.
         /// </summary>
-        private static List<string> GetSearchColumnsInOrder(GridControl grid, FreeTextFilterSettings setup)
+        private static List<GridColumn> GetSearchColumnsInOrder(GridControl grid, FreeTextFilterSettings setup)
         {
             return grid.Columns
-                .Where(c => c.Visible && c.Tag is BaseColumn)
+                .Where(c => c.Visible && c.Tag is BaseColumn dbCol && IsSearchColumn(setup, dbCol.GetName()))
                 .OrderBy(c => c.VisibleIndex)
-                .Select(c => ((BaseColumn)c.Tag).GetName())
-                .Where(n => setup.ColumnNamesTableSearch == null || setup.ColumnNamesTableSearch.Count == 0 || setup.ColumnNamesTableSearch.Contains(n))
                 .ToList();
+        }
+
+        /// <summary>
+        /// True when the column is chosen for the search, or when no column is chosen.
+        /// </summary>
+        private static bool IsSearchColumn(FreeTextFilterSettings setup, string columnName)
+        {
+            return setup.ColumnNamesTableSearch == null || setup.ColumnNamesTableSearch.Count == 0 || setup.ColumnNamesTableSearch.Contains(columnName);
         }
 
         private Task FindAndSelectCell_DOWN(GridCell startCell, FreeTextFilterSettings setup)
@@ -532,11 +558,7 @@ namespace auditAnalyzer.Views
                     _searchActive = false;
                     return;
                 }
-                List<GridColumn> columns = grid.Columns
-                    .Where(c => c.Visible && c.Tag is BaseColumn)
-                    .OrderBy(c => c.VisibleIndex)
-                    .Where(c => setup.ColumnNamesTableSearch == null || setup.ColumnNamesTableSearch.Count == 0 || setup.ColumnNamesTableSearch.Contains(((BaseColumn)c.Tag).GetName()))
-                    .ToList<GridColumn>();
+                List<GridColumn> columns = GetSearchColumnsInOrder(grid, setup);
                 List<string> colNames = columns.Select(c => ((BaseColumn)c.Tag).GetName()).ToList();
                 int startColPos = columns.IndexOf(startCell.Column);
                 Project project = tableResult.Project ?? Project;
@@ -728,11 +750,8 @@ namespace auditAnalyzer.Views
             setup.IsAutoSearchMatch = true;
             foreach (GridColumn col in gridCtrl.Columns)
             {
-                if (col is not GridColumnEx colEx || colEx.ColumnLayout == null || col.Tag is not BaseColumn dbCol)
-                {
-                    continue;
-                }
-                if (setup.ColumnNamesTableSearch != null && setup.ColumnNamesTableSearch.Count > 0 && !setup.ColumnNamesTableSearch.Contains(dbCol.GetName()))
+                if (col is not GridColumnEx colEx || colEx.ColumnLayout == null || col.Tag is not BaseColumn dbCol
+                    || !IsSearchColumn(setup, dbCol.GetName()))
                 {
                     continue;
                 }
