@@ -607,14 +607,7 @@ public partial class TreeView : UserControl
 
         // Before/After describe the dragged node's position *relative to the target*, which is
         // necessarily among the parent's children. Into has the target itself as the parent.
-        var newParent = position == NodeMovePosition.Into
-            ? target
-            : target.ParentHandler as ExecutableNodeHandler;
-
-        if (newParent == null)
-        {
-            throw new ArgumentException("Before and After need a target that has a parent; the project root has none.", nameof(position));
-        }
+        var newParent = GetNewParent(target, position);
 
         if (position != NodeMovePosition.Into && !newParent.Children.Contains(target))
         {
@@ -629,15 +622,7 @@ public partial class TreeView : UserControl
         // C]. C is at index 1, A is inserted at 2, and the result is [B, C, A].
         node.ParentHandler.Children.Remove(node);
 
-        if (position == NodeMovePosition.Into)
-        {
-            newParent.AddChild(node);
-        }
-        else
-        {
-            var targetIndex = newParent.Children.IndexOf(target);
-            newParent.AddChildAt(node, position == NodeMovePosition.After ? targetIndex + 1 : targetIndex);
-        }
+        AddAtPosition(newParent, node, target, position);
 
         ParentWindow.ProjectController.UpdateResults(true);
         ParentWindow.ProjectController.ParamInfo.UpdateTree();
