@@ -1,9 +1,6 @@
-using System.Xml.Serialization;
 using ApplicationLogic;
 using ApplicationLogic.Helper;
-using NLog.Config;
 using NordaRa.Handlers;
-using NordaRa.Settings;
 
 namespace HeadlessFramework
 {
@@ -12,9 +9,8 @@ namespace HeadlessFramework
     /// </summary>
     public static class Program
     {
-        public const string SystemConfigFileName = "SystemConfig.xml";
-        public const string UserConfigFileName = "UserConfig_v1_5.xml";
-        public const string NLogConfigFileName = "NLog.config";
+        public const string SystemConfigFileName = ProgramStart.SystemConfigFileName;
+        public const string NLogConfigFileName = ProgramStart.NLogConfigFileName;
 
         public static int Main(string[] args)
         {
@@ -49,25 +45,7 @@ namespace HeadlessFramework
             Application application = new Application();
             try
             {
-                // relative folders of the settings lie below the program folder
-                Directory.SetCurrentDirectory(applicationDir);
-                string systemConfigPath = Path.Combine(applicationDir, SystemConfigFileName);
-                SystemSettings systemSettings = ReadXml<SystemSettings>(systemConfigPath);
-                systemSettings.SetMainAppVersion(typeof(Program).Assembly.GetName().Version);
-
-                string userConfigPath = Path.Combine(systemSettings.ResolvedUserDir, UserConfigFileName);
-                UserSettings userSettings = File.Exists(userConfigPath) ? ReadXml<UserSettings>(userConfigPath) : new UserSettings();
-
-                string language = string.IsNullOrWhiteSpace(userSettings.LanguageFile) ? systemSettings.DefaultLanguageFile : userSettings.LanguageFile;
-                string languagePath = Path.Combine(applicationDir, systemSettings.RepositorySubDir, Application.LanguageSubDir, language + ".xml");
-                if (File.Exists(languagePath))
-                {
-                    lang = Application.LoadLanguage(languagePath, language);
-                }
-
-                NLog.LogManager.Configuration = new XmlLoggingConfiguration(Path.Combine(applicationDir, NLogConfigFileName));
-
-                application.InitApplication(applicationDir, systemConfigPath, systemSettings, userSettings, lang);
+                ProgramStart.InitApplication(application, applicationDir, typeof(Program).Assembly.GetName().Version, lang);
             }
             catch (Exception e)
             {
@@ -83,12 +61,6 @@ namespace HeadlessFramework
             }
 
             return CommandRunner.Run(application, arguments);
-        }
-
-        private static T ReadXml<T>(string path)
-        {
-            using StreamReader reader = new StreamReader(path, System.Text.Encoding.UTF8);
-            return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
         }
 
         internal static void PrintHelp(LanguageHandler lang)
