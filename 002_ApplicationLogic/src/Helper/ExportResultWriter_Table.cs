@@ -175,7 +175,7 @@ namespace ApplicationLogic.Helper
         /// <param name="targetFile"></param>
         /// <param name="task"></param>
         /// <returns>The written file if it exists, null otherwise</returns>
-        static string WriteTableFile_Text(TableReferenceResult tblRes, Project project, string targetFile, NonCancelableFunctionTask<string> task, out int rowsWritten, out int colsWritten)
+        public static string WriteTableFile_Text(TableReferenceResult tblRes, Project project, string targetFile, NonCancelableFunctionTask<string> task, out int rowsWritten, out int colsWritten)
         {
             // Reads PropRef before anything else, so a missing reference throws before the
             // existing target file is deleted.

@@ -473,7 +473,7 @@ namespace auditAnalyzer.Data
                         if (result is TableReferenceResult table)
                         {
                             string file = Path.Combine(tempDir, MakeFileName($"{node.LocalID}_{result.Name}") + ".csv");
-                            WriteTableCsv(table, file);
+                            ExportResultWriter_Table.WriteTableFile_Text(table, Project, file, null, out _, out _);
                             report.AppendLine("  " + result.Name + " -> " + Path.GetFileName(file));
                         }
                     }
@@ -488,20 +488,6 @@ namespace auditAnalyzer.Data
             finally
             {
                 Directory.Delete(tempDir, true);
-            }
-        }
-
-        /// <summary>
-        /// A table with its layout as semicolon-separated text (as the table export writes it).
-        /// </summary>
-        private void WriteTableCsv(TableReferenceResult table, string targetFile)
-        {
-            using LayoutedTableReader reader = new LayoutedTableReader(table.PropRef.GetReferencedNode(Project), table);
-            using ApplicationLogic.IOWrapper.Writer.CSVWriter writer = new ApplicationLogic.IOWrapper.Writer.CSVWriter(targetFile, ";", Encoding.UTF8, System.Globalization.CultureInfo.CurrentCulture);
-            writer.WriteHeader(reader.GetHeaders());
-            for (int i = 0; i < reader.RowCount(); i++)
-            {
-                writer.WriteRecord(reader.GetNextRecord());
             }
         }
 
