@@ -649,14 +649,19 @@ namespace auditAnalyzer.Data
             try
             {
                 var settings = _window.Application.SystemSettings;
-                List<string> files = new List<string>();
-                foreach (string dir in new[] { settings.ResolvedProgramTemplateDir, settings.ResolvedTemplateDir })
+                // the folders are searched off the window's thread (the start calls this from Loaded)
+                List<string> files = await Task.Run(() =>
                 {
-                    if (!string.IsNullOrWhiteSpace(dir) && Directory.Exists(dir))
+                    List<string> found = new List<string>();
+                    foreach (string dir in new[] { settings.ResolvedProgramTemplateDir, settings.ResolvedTemplateDir })
                     {
-                        files.AddRange(Directory.GetFiles(dir, "*" + ApplicationLogic.Application.TemplateFileExtension, SearchOption.AllDirectories));
+                        if (!string.IsNullOrWhiteSpace(dir) && Directory.Exists(dir))
+                        {
+                            found.AddRange(Directory.GetFiles(dir, "*" + ApplicationLogic.Application.TemplateFileExtension, SearchOption.AllDirectories));
+                        }
                     }
-                }
+                    return found;
+                });
 
                 List<string> errors = new List<string>();
                 List<BaseApp> loaded = new List<BaseApp>();
