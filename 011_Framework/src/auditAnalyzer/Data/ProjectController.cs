@@ -473,7 +473,7 @@ namespace auditAnalyzer.Data
                         if (result is TableReferenceResult table)
                         {
                             string file = Path.Combine(tempDir, MakeFileName($"{node.LocalID}_{result.Name}") + ".csv");
-                            WriteTableCsv(table, file);
+                            ExportResultWriter_Table.WriteTableFile_Text(table, Project, file, null, out _, out _);
                             report.AppendLine("  " + result.Name + " -> " + Path.GetFileName(file));
                         }
                     }
@@ -488,20 +488,6 @@ namespace auditAnalyzer.Data
             finally
             {
                 Directory.Delete(tempDir, true);
-            }
-        }
-
-        /// <summary>
-        /// A table with its layout as semicolon-separated text (as the table export writes it).
-        /// </summary>
-        private void WriteTableCsv(TableReferenceResult table, string targetFile)
-        {
-            using LayoutedTableReader reader = new LayoutedTableReader(table.PropRef.GetReferencedNode(Project), table);
-            using ApplicationLogic.IOWrapper.Writer.CSVWriter writer = new ApplicationLogic.IOWrapper.Writer.CSVWriter(targetFile, ";", Encoding.UTF8, System.Globalization.CultureInfo.CurrentCulture);
-            writer.WriteHeader(reader.GetHeaders());
-            for (int i = 0; i < reader.RowCount(); i++)
-            {
-                writer.WriteRecord(reader.GetNextRecord());
             }
         }
 
@@ -663,14 +649,19 @@ namespace auditAnalyzer.Data
             try
             {
                 var settings = _window.Application.SystemSettings;
-                List<string> files = new List<string>();
-                foreach (string dir in new[] { settings.ResolvedProgramTemplateDir, settings.ResolvedTemplateDir })
+                // the folders are searched off the window's thread (the start calls this from Loaded)
+                List<string> files = await Task.Run(() =>
                 {
-                    if (!string.IsNullOrWhiteSpace(dir) && Directory.Exists(dir))
+                    List<string> found = new List<string>();
+                    foreach (string dir in new[] { settings.ResolvedProgramTemplateDir, settings.ResolvedTemplateDir })
                     {
-                        files.AddRange(Directory.GetFiles(dir, "*" + ApplicationLogic.Application.TemplateFileExtension, SearchOption.AllDirectories));
+                        if (!string.IsNullOrWhiteSpace(dir) && Directory.Exists(dir))
+                        {
+                            found.AddRange(Directory.GetFiles(dir, "*" + ApplicationLogic.Application.TemplateFileExtension, SearchOption.AllDirectories));
+                        }
                     }
-                }
+                    return found;
+                });
 
                 List<string> errors = new List<string>();
                 List<BaseApp> loaded = new List<BaseApp>();
