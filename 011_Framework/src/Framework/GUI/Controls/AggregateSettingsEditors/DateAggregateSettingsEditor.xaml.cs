@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates;
-using DevExpress.Xpf.Editors;
 using Application = ApplicationLogic.Application;
 
 namespace Framework.GUI.Controls.AggregateSettingsEditors
@@ -33,23 +32,7 @@ namespace Framework.GUI.Controls.AggregateSettingsEditors
                 ? new[] { DateAggregateSettings.AggregateTypes.Earliest, DateAggregateSettings.AggregateTypes.Latest, DateAggregateSettings.AggregateTypes.Count, DateAggregateSettings.AggregateTypes.CountNull, DateAggregateSettings.AggregateTypes.CountNotNull }
                 : (DateAggregateSettings.AggregateTypes[])Enum.GetValues(typeof(DateAggregateSettings.AggregateTypes));
 
-            foreach (var aggregate in aggregates)
-            {
-                cbAggregate.Items.Add(new ComboBoxEditItem() { Content = new DateAggregateSettings(aggregate).GetSettingsDisplayString(), Tag = aggregate });
-            }
-
-            // Preselects the stored aggregate; an unknown value leaves no selection.
-            int i = 0;
-            foreach (ComboBoxEditItem item in cbAggregate.Items)
-            {
-                if (item.Tag is DateAggregateSettings.AggregateTypes aggregate && aggregate == Settings.Aggregate)
-                {
-                    cbAggregate.SelectedIndex = i;
-                    break;
-                }
-                i++;
-            }
-            cbAggregate.IsTextEditable = false;
+            ComboBoxEditTags.Fill(cbAggregate, aggregates, a => new DateAggregateSettings(a).GetSettingsDisplayString(), Settings.Aggregate);
         }
 
         /// <summary>
@@ -57,10 +40,7 @@ namespace Framework.GUI.Controls.AggregateSettingsEditors
         /// </summary>
         public void UpdateSettings()
         {
-            if (cbAggregate.SelectedItem is ComboBoxEditItem item)
-            {
-                this.Settings.Aggregate = (DateAggregateSettings.AggregateTypes)item.Tag;
-            }
+            this.Settings.Aggregate = ComboBoxEditTags.Chosen(cbAggregate, this.Settings.Aggregate);
         }
     }
 }

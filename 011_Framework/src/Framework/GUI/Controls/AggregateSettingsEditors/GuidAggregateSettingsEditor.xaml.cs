@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using ApplicationLogic.DataObjects.ColumnMappingSettings.Aggregates;
-using DevExpress.Xpf.Editors;
 using Application = ApplicationLogic.Application;
 
 namespace Framework.GUI.Controls.AggregateSettingsEditors
@@ -29,23 +28,7 @@ namespace Framework.GUI.Controls.AggregateSettingsEditors
 
             var aggregates = (GuidAggregateSettings.AggregateTypes[])Enum.GetValues(typeof(GuidAggregateSettings.AggregateTypes));
 
-            foreach (var aggregate in aggregates)
-            {
-                cbAggregate.Items.Add(new ComboBoxEditItem() { Content = new GuidAggregateSettings(aggregate).GetSettingsDisplayString(), Tag = aggregate });
-            }
-
-            // Preselects the stored aggregate; an unknown value leaves no selection.
-            int i = 0;
-            foreach (ComboBoxEditItem item in cbAggregate.Items)
-            {
-                if (item.Tag is GuidAggregateSettings.AggregateTypes aggregate && aggregate == Settings.Aggregate)
-                {
-                    cbAggregate.SelectedIndex = i;
-                    break;
-                }
-                i++;
-            }
-            cbAggregate.IsTextEditable = false;
+            ComboBoxEditTags.Fill(cbAggregate, aggregates, a => new GuidAggregateSettings(a).GetSettingsDisplayString(), Settings.Aggregate);
         }
 
         /// <summary>
@@ -53,10 +36,7 @@ namespace Framework.GUI.Controls.AggregateSettingsEditors
         /// </summary>
         public void UpdateSettings()
         {
-            if (cbAggregate.SelectedItem is ComboBoxEditItem item)
-            {
-                this.Settings.Aggregate = (GuidAggregateSettings.AggregateTypes)item.Tag;
-            }
+            this.Settings.Aggregate = ComboBoxEditTags.Chosen(cbAggregate, this.Settings.Aggregate);
         }
     }
 }
