@@ -55,16 +55,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
                 this.tbRef.Text = ra.Reference.ToString(ParentWindow.ProjectController.Project);
             }
 
-            int i = 0;
-            foreach (ListBoxItem item in cbFilterCriteria.Items)
-            {
-                if (item.Tag is FilterCriteria fc && fc == this.Settings.Criteria)
-                {
-                    cbFilterCriteria.SelectedIndex = i;
-                    break;
-                }
-                i++;
-            }
+            ComboBoxEditTags.Select(cbFilterCriteria, this.Settings.Criteria);
             cbFilterCriteria.IsTextEditable = false;
             ShowValueInput();
         }

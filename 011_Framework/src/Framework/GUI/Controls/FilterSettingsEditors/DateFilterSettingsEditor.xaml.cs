@@ -88,7 +88,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
                 btnVal.IsChecked = true;
             }
 
-            SelectItem(this.Settings.Criteria);
+            ComboBoxEditTags.Select(cbFilterCriteria, this.Settings.Criteria);
             cbFilterCriteria.IsTextEditable = false;
             ShowValueInput();
         }
@@ -96,24 +96,6 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
         private void AddCriteria(string label, FilterCriteria criteria)
         {
             cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = label, Tag = criteria });
-        }
-
-        private void SelectItem(FilterCriteria criteria)
-        {
-            // Stays -1 if no item matches.
-            int selIndex = -1;
-            int i = 0;
-            foreach (ListBoxItem item in cbFilterCriteria.Items)
-            {
-                if (item.Tag is FilterCriteria fc && fc == criteria)
-                {
-                    selIndex = i;
-                    break;
-                }
-                i++;
-            }
-
-            cbFilterCriteria.SelectedIndex = selIndex;
         }
 
         private FilterCriteria? SelectedCriteria => (cbFilterCriteria.SelectedItem as ComboBoxEditItem)?.Tag as FilterCriteria?;

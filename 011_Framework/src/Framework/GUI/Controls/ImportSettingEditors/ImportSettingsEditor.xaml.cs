@@ -41,16 +41,7 @@ namespace Framework.GUI.Controls.ImportSettingEditors
             cbDataType.Items.Add(new ComboBoxEditItem() { Content = Application.LanguageHandler.AllText.Labels.T_Time, Tag = DataType.Time });
             cbDataType.Items.Add(new ComboBoxEditItem() { Content = "GUID", Tag = DataType.Guid });
 
-            int i = 0;
-            foreach (ComboBoxEditItem item in cbDataType.Items)
-            {
-                if ((DataType)item.Tag == Settings.DestinationType)
-                {
-                    cbDataType.SelectedIndex = i;
-                    break;
-                }
-                i++;
-            }
+            ComboBoxEditTags.Select(cbDataType, Settings.DestinationType);
             cbDataType.IsTextEditable = false;
 
             tbDataFormat.Text = Settings.DataFormat;
@@ -71,10 +62,7 @@ namespace Framework.GUI.Controls.ImportSettingEditors
         /// </summary>
         public void UpdateSettings()
         {
-            if (cbDataType.SelectedItem is ComboBoxEditItem item)
-            {
-                this.Settings.DestinationType = (DataType)item.Tag;
-            }
+            this.Settings.DestinationType = ComboBoxEditTags.Chosen(cbDataType, this.Settings.DestinationType);
 
             this.Settings.DataFormat = string.IsNullOrWhiteSpace(tbDataFormat.Text) ? null : tbDataFormat.Text.Trim();
         }

@@ -41,10 +41,7 @@ namespace Framework.GUI.Controls.SortSettingsEditors
         /// </summary>
         public void UpdateSettings()
         {
-            if (cbSortMode.SelectedItem is ComboBoxEditItem item)
-            {
-                this.Settings.Mode = (SortSettings.SortMode)item.Tag;
-            }
+            this.Settings.Mode = ComboBoxEditTags.Chosen(cbSortMode, this.Settings.Mode);
 
             ParentEditor.Settings.SortSettings = this.Settings;
         }
