@@ -23,11 +23,9 @@ namespace Framework.GUI.Dialogs
             var labels = Application.LanguageHandler.AllText.Labels;
             Editor = editor;
             ParentDialog = parentDialog;
-            Owner = parentDialog;
-            ShowInTaskbar = false;
+            DialogSetup.Place(this, parentDialog);
             Width = 480;
             SizeToContent = SizeToContent.Height;
-            WindowStartupLocation = parentDialog != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
             Title = Application.LanguageHandler.AllText.Dialogs.T_AssignmentEditorDialog + " - " + editor.ParameterSignature.DisplayName;
             Icon = IconHandler.ImageSource("tool_pencil");
 

@@ -35,11 +35,9 @@ namespace Framework.GUI.Dialogs
             ParentWindow = parent;
             NodeHandler = nodeHandler;
             Result = result;
-            Owner = parent;
-            ShowInTaskbar = false;
+            DialogSetup.Place(this, parent);
             Width = 900;
             Height = 600;
-            WindowStartupLocation = parent != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
             Title = Application.LanguageHandler.AllText.Dialogs.T_FunctionResultDialog + (nodeHandler == null ? string.Empty : " - " + nodeHandler.DisplayName);
             Icon = IconHandler.ImageSource("table");
 

@@ -58,11 +58,9 @@ namespace Framework.GUI.Dialogs
             var labels = Application.LanguageHandler.AllText.Labels;
             ParentWindow = parent;
             NodeHandler = nodeHandler;
-            Owner = parent;
-            ShowInTaskbar = false;
+            DialogSetup.Place(this, parent);
             Width = 1000;
             Height = 650;
-            WindowStartupLocation = parent != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
             Title = Application.LanguageHandler.AllText.Dialogs.T_LocalizationTableDialog + " - " + nodeHandler.DisplayName;
             Icon = IconHandler.ImageSource("dictionary_open");
 
@@ -194,12 +192,7 @@ namespace Framework.GUI.Dialogs
             tools.Children.Add(ToolButton(labels.T_LocalizationTableAddMessage, "add", btnAddMessage_Click));
             tools.Children.Add(ToolButton(labels.T_LocalizationTableRemoveMessage, "delete", btnRemoveMessage_Click));
 
-            SimpleButton btnOK = new SimpleButton { Content = labels.T_OK, MinWidth = 80, IsDefault = true };
-            SimpleButton btnCancel = new SimpleButton { Content = labels.T_Cancel, MinWidth = 80, IsCancel = true, Margin = new Thickness(6, 0, 0, 0) };
-            btnOK.Click += btnOK_Click;
-            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 10, 0, 0) };
-            buttons.Children.Add(btnOK);
-            buttons.Children.Add(btnCancel);
+            StackPanel buttons = DialogSetup.OkCancelButtons(btnOK_Click, out _);
 
             TextBlock header = new TextBlock { Text = labels.T_LocalizationTableEditorHeader, FontWeight = FontWeights.Bold, FontSize = 14, Margin = new Thickness(0, 0, 0, 8) };
             DockPanel panel = new DockPanel { Margin = new Thickness(10) };

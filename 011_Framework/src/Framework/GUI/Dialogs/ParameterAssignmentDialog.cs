@@ -36,23 +36,15 @@ namespace Framework.GUI.Dialogs
 
         public ParameterAssignmentDialog(MainWindow parent, AppNodeHandler nodeHandler)
         {
-            var labels = Application.LanguageHandler.AllText.Labels;
             ParentWindow = parent;
             NodeHandler = nodeHandler;
-            Owner = parent;
-            ShowInTaskbar = false;
+            DialogSetup.Place(this, parent);
             Width = 640;
             Height = 700;
-            WindowStartupLocation = parent != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
             Title = Application.LanguageHandler.AllText.Dialogs.T_ParameterAssignmentDialog + " - " + nodeHandler.DisplayName;
             Icon = IconHandler.ImageSource("keyboard");
 
-            SimpleButton btnOK = new SimpleButton { Content = labels.T_OK, MinWidth = 80, IsDefault = true };
-            SimpleButton btnCancel = new SimpleButton { Content = labels.T_Cancel, MinWidth = 80, IsCancel = true, Margin = new Thickness(6, 0, 0, 0) };
-            btnOK.Click += btnOK_Click;
-            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 10, 0, 0) };
-            buttons.Children.Add(btnOK);
-            buttons.Children.Add(btnCancel);
+            StackPanel buttons = DialogSetup.OkCancelButtons(btnOK_Click, out _);
 
             DockPanel panel = new DockPanel { Margin = new Thickness(10) };
             DockPanel.SetDock(buttons, Dock.Bottom);

@@ -40,23 +40,17 @@ namespace Framework.GUI.Dialogs
             ParentWindow = parent;
             NodeHandler = nodeHandler;
             DataObjectType = dataObjectType;
-            Owner = parent;
-            ShowInTaskbar = false;
+            DialogSetup.Place(this, parent);
             Width = 480;
             Height = 560;
-            WindowStartupLocation = parent != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
             Title = Application.LanguageHandler.AllText.Dialogs.T_ReferenceTreeDialog;
             Icon = IconHandler.ImageSource("link");
 
-            btnOK = new SimpleButton { Content = labels.T_OK, MinWidth = 80, IsDefault = true, IsEnabled = false };
-            SimpleButton btnCancel = new SimpleButton { Content = labels.T_Cancel, MinWidth = 80, IsCancel = true, Margin = new Thickness(6, 0, 0, 0) };
-            btnOK.Click += btnOK_Click;
+            StackPanel buttons = DialogSetup.OkCancelButtons(btnOK_Click, out btnOK);
+            btnOK.IsEnabled = false;
             tvReferences.SelectedItemChanged += (s, e) => btnOK.IsEnabled = (tvReferences.SelectedItem as TreeViewItem)?.Tag is ItemReference;
             tvReferences.MouseDoubleClick += (s, e) => { if (btnOK.IsEnabled) btnOK_Click(btnOK, new RoutedEventArgs()); };
 
-            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 10, 0, 0) };
-            buttons.Children.Add(btnOK);
-            buttons.Children.Add(btnCancel);
             DockPanel panel = new DockPanel { Margin = new Thickness(10) };
             TextBlock header = new TextBlock { Text = labels.T_SelectReference, FontWeight = FontWeights.Bold, Margin = new Thickness(0, 0, 0, 6) };
             DockPanel.SetDock(header, Dock.Top);

@@ -30,13 +30,13 @@ namespace Framework.GUI.Dialogs
             var labels = Application.LanguageHandler.AllText.Labels;
             ParentWindow = parent;
             Mode = mode;
-            Owner = parent;
-            ShowInTaskbar = false;
+            DialogSetup.Place(this, parent);
             ResizeMode = ResizeMode.NoResize;
             SizeToContent = SizeToContent.WidthAndHeight;
             Title = (mode == AddRenameDialogMode.Rename ? labels.T_Rename : labels.T_Add) + (string.IsNullOrWhiteSpace(itemTypeName) ? string.Empty : ": " + itemTypeName);
             Icon = IconHandler.ImageSource(mode == AddRenameDialogMode.Rename ? "tool_pencil" : "add");
 
+            // Opens under the placement target instead of centred.
             if (placementTarget != null && placementTarget.IsVisible)
             {
                 Point pos = placementTarget.PointToScreen(new Point(0, placementTarget.ActualHeight));
@@ -44,21 +44,11 @@ namespace Framework.GUI.Dialogs
                 Left = pos.X;
                 Top = pos.Y;
             }
-            else
-            {
-                WindowStartupLocation = parent != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
-            }
 
             tbName.Text = value ?? string.Empty;
-            SimpleButton btnOK = new SimpleButton { Content = labels.T_OK, MinWidth = 80, IsDefault = true };
-            SimpleButton btnCancel = new SimpleButton { Content = labels.T_Cancel, MinWidth = 80, IsCancel = true, Margin = new Thickness(6, 0, 0, 0) };
+            StackPanel buttons = DialogSetup.OkCancelButtons(btnOK_Click, out SimpleButton btnOK);
             btnOK.IsEnabled = !string.IsNullOrWhiteSpace(tbName.Text);
             tbName.TextChanged += (s, e) => btnOK.IsEnabled = !string.IsNullOrWhiteSpace(tbName.Text);
-            btnOK.Click += btnOK_Click;
-
-            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 10, 0, 0) };
-            buttons.Children.Add(btnOK);
-            buttons.Children.Add(btnCancel);
             StackPanel panel = new StackPanel { Margin = new Thickness(10) };
             panel.Children.Add(new TextBlock { Text = labels.T_Name + ":" });
             panel.Children.Add(tbName);

@@ -54,11 +54,9 @@ namespace Framework.GUI.Dialogs
             Result = result;
             NodeHandler = nodeHandler;
             ParentWindow = parent;
-            Owner = parent;
-            ShowInTaskbar = false;
+            DialogSetup.Place(this, parent);
             Width = 800;
             Height = 600;
-            WindowStartupLocation = parent != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
             Title = Application.LanguageHandler.AllText.Dialogs.T_TableLayoutEditorDialog + " - " + result.DisplayName;
             Icon = IconHandler.ImageSource("table-paint");
 
@@ -94,12 +92,7 @@ namespace Framework.GUI.Dialogs
             dgColumns.Columns.Add(new DataGridTextColumn { Header = labels.T_TableLayoutEditorWidth, Binding = new Binding(nameof(ColumnLayoutRow.Width)), Width = 80 });
             dgColumns.ItemsSource = _rows;
 
-            SimpleButton btnOK = new SimpleButton { Content = labels.T_OK, MinWidth = 80, IsDefault = true };
-            SimpleButton btnCancel = new SimpleButton { Content = labels.T_Cancel, MinWidth = 80, IsCancel = true, Margin = new Thickness(6, 0, 0, 0) };
-            btnOK.Click += btnOK_Click;
-            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 10, 0, 0) };
-            buttons.Children.Add(btnOK);
-            buttons.Children.Add(btnCancel);
+            StackPanel buttons = DialogSetup.OkCancelButtons(btnOK_Click, out _);
 
             StackPanel top = new StackPanel();
             top.Children.Add(new TextBlock { Text = labels.T_TableDisplayName + ":" });

@@ -50,13 +50,11 @@ namespace Framework.GUI.Dialogs
         {
             Task = task;
             ParentWindow = parent;
-            Owner = parent;
+            DialogSetup.Place(this, parent);
             Title = title;
             Width = 480;
             SizeToContent = SizeToContent.Height;
             ResizeMode = ResizeMode.NoResize;
-            WindowStartupLocation = parent != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
-            ShowInTaskbar = false;
 
             progressBar.Maximum = Math.Max(1, steps);
             btnCancel.Content = Application.LanguageHandler.AllText.Labels.T_Cancel;

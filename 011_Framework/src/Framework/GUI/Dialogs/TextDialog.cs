@@ -32,12 +32,10 @@ namespace Framework.GUI.Dialogs
         public TextDialog(string text, Window owner, string title = null, string iconName = null, MainWindow parentWindow = null)
         {
             ParentWindow = parentWindow ?? owner as MainWindow;
-            Owner = owner;
+            DialogSetup.Place(this, owner);
             Title = string.IsNullOrWhiteSpace(title) ? Application.LanguageHandler.AllText.Dialogs.T_ApplicationName : title;
             Width = 700;
             Height = 500;
-            WindowStartupLocation = owner != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
-            ShowInTaskbar = false;
             if (!string.IsNullOrWhiteSpace(iconName))
                 Icon = IconHandler.ImageSource(iconName);
 
