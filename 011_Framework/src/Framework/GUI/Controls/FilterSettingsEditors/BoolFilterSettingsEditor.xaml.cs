@@ -51,8 +51,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
             if (this.Settings.Assignment is ReferenceAssignment ra)
             {
-                this.tbRef.Tag = ra.Reference;
-                this.tbRef.Text = ra.Reference.ToString(ParentWindow.ProjectController.Project);
+                FilterReferenceBox.Show(tbRef, ra.Reference, ParentEditor);
             }
 
             ComboBoxEditTags.Select(cbFilterCriteria, this.Settings.Criteria);
@@ -109,12 +108,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             {
                 // Only BoolDataObject items can be picked. Any current reference is passed to the
                 // dialog; on cancel it stays.
-                var dia = new ReferenceTreeDialog(ParentWindow, ParentEditor.ParentDialog.NodeHandler, typeof(BoolDataObject), tbRef.Tag as ItemReference);
-                if (dia.ShowDialog() == true)
-                {
-                    this.tbRef.Text = dia.Reference.ToString(ParentWindow.ProjectController.Project);
-                    this.tbRef.Tag = dia.Reference;
-                }
+                FilterReferenceBox.Pick(tbRef, ParentEditor, typeof(BoolDataObject));
             }
             catch (Exception ex)
             {

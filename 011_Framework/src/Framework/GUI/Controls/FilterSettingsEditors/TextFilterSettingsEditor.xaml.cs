@@ -90,12 +90,10 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             chkCaseSensitive.IsChecked = this.Settings.CaseSensitive;
             chkTrimText.IsChecked = this.Settings.TrimText;
 
-            // Restores the reference mode. The display text goes in tbRef.Text, and the reference
-            // itself is kept in tbRef.Tag for UpdateSettings.
+            // Restores the reference mode.
             if (this.Settings.Assignment is ReferenceAssignment ra)
             {
-                this.tbRef.Tag = ra.Reference;
-                this.tbRef.Text = ra.Reference.ToString(ParentWindow.ProjectController.Project);
+                FilterReferenceBox.Show(tbRef, ra.Reference, ParentEditor);
                 btnRef.IsChecked = true;
             }
             else
@@ -192,14 +190,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
                 // passed to the dialog.
                 var criteria = SelectedCriteria;
                 Type dataType = criteria.HasValue && IsLengthCriteria(criteria.Value) ? typeof(NumberDataObject) : typeof(TextDataObject);
-                var dia = new ReferenceTreeDialog(ParentWindow, ParentEditor.ParentDialog.NodeHandler, dataType, tbRef.Tag as ItemReference);
-                // On cancel, Tag and Text keep the earlier reference, or stay empty if there was
-                // none.
-                if (dia.ShowDialog() == true)
-                {
-                    this.tbRef.Text = dia.Reference.ToString(ParentWindow.ProjectController.Project);
-                    this.tbRef.Tag = dia.Reference;
-                }
+                FilterReferenceBox.Pick(tbRef, ParentEditor, dataType);
             }
             catch (Exception ex)
             {

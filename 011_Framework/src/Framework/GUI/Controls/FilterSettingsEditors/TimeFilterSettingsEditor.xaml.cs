@@ -63,12 +63,10 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             AddCriteria(labels.T_Null, FilterCriteria.Null);
             AddCriteria(labels.T_NotNull, FilterCriteria.NotNull);
 
-            // Restores the reference mode. The display text goes in tbRef.Text, and the reference
-            // itself is kept in tbRef.Tag for UpdateSettings.
+            // Restores the reference mode.
             if (this.Settings.Assignment is ReferenceAssignment ra)
             {
-                this.tbRef.Tag = ra.Reference;
-                this.tbRef.Text = ra.Reference.ToString(ParentWindow.ProjectController.Project);
+                FilterReferenceBox.Show(tbRef, ra.Reference, ParentEditor);
                 btnRef.IsChecked = true;
             }
             else
@@ -148,12 +146,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
                 // Only TimeDataObject items can be picked. Any current reference is passed to the
                 // dialog.
-                var dia = new ReferenceTreeDialog(ParentWindow, ParentEditor.ParentDialog.NodeHandler, typeof(TimeDataObject), tbRef.Tag as ItemReference);
-                if (dia.ShowDialog() == true)
-                {
-                    this.tbRef.Text = dia.Reference.ToString(ParentWindow.ProjectController.Project);
-                    this.tbRef.Tag = dia.Reference;
-                }
+                FilterReferenceBox.Pick(tbRef, ParentEditor, typeof(TimeDataObject));
             }
             catch (Exception ex)
             {
