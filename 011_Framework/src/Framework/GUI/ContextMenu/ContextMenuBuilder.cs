@@ -229,14 +229,7 @@ namespace Framework.GUI.ContextMenu
         {
             var menuItem = new MenuItem
             {
-                Header = new Border
-                {
-                    Width = 60,
-                    Height = 14,
-                    BorderThickness = new Thickness(1),
-                    BorderBrush = Brushes.Gray,
-                    Background = new SolidColorBrush(Color),
-                },
+                Header = Swatch(Color, false),
                 IsEnabled = Enabled,
             };
 
@@ -254,20 +247,28 @@ namespace Framework.GUI.ContextMenu
                 var color = c;
                 var colorItem = new MenuItem
                 {
-                    Header = new Border
-                    {
-                        Width = 60,
-                        Height = 14,
-                        BorderThickness = new Thickness(color == Color ? 2 : 1),
-                        BorderBrush = color == Color ? Brushes.Black : Brushes.Gray,
-                        Background = new SolidColorBrush(color),
-                    },
+                    Header = Swatch(color, color == Color),
                 };
                 colorItem.Click += (s, e) => ColorAction?.Invoke(color);
                 menuItem.Items.Add(colorItem);
             }
 
             return menuItem;
+        }
+
+        /// <summary>
+        /// A colour field of the menu; the current colour has a thicker black frame.
+        /// </summary>
+        private static Border Swatch(Color color, bool current)
+        {
+            return new Border
+            {
+                Width = 60,
+                Height = 14,
+                BorderThickness = new Thickness(current ? 2 : 1),
+                BorderBrush = current ? Brushes.Black : Brushes.Gray,
+                Background = new SolidColorBrush(color),
+            };
         }
     }
 }
