@@ -123,11 +123,7 @@ namespace Framework.GUI.Controls
             panelReference.Visibility = reference ? Visibility.Visible : Visibility.Collapsed;
             if (_setup) return;
             // The other kind of assignment starts empty.
-            if (reference && !(Assignment is ReferenceAssignment))
-            {
-                ReplaceAssignment(null);
-            }
-            else if (!reference && Assignment is ReferenceAssignment)
+            if (reference != (Assignment is ReferenceAssignment))
             {
                 ReplaceAssignment(null);
             }
