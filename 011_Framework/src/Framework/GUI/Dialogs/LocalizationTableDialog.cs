@@ -107,20 +107,24 @@ namespace Framework.GUI.Dialogs
         private static void Fill(DataTable table, Dictionary<string, NordaRa.GeneralTypes.SerializableDictionary<string, string>> dictionary,
             Dictionary<string, NordaRa.GeneralTypes.SerializableDictionary<string, string>> devTexts, List<string> languages)
         {
+            NordaRa.GeneralTypes.SerializableDictionary<string, string> devDict = null, storedDev = null;
+            devTexts?.TryGetValue(DevLanguage, out devDict);
+            dictionary?.TryGetValue(DevLanguage, out storedDev);
+
             SortedSet<string> keys = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
             if (dictionary != null)
                 foreach (var language in dictionary.Values.Where(v => v != null)) keys.UnionWith(language.Keys);
-            if (devTexts != null && devTexts.TryGetValue(DevLanguage, out var devKeys) && devKeys != null)
-                keys.UnionWith(devKeys.Keys);
+            if (devDict != null)
+                keys.UnionWith(devDict.Keys);
 
             foreach (string key in keys)
             {
                 DataRow row = table.NewRow();
                 row[IdColumn] = key;
                 string dev = null;
-                if (devTexts != null && devTexts.TryGetValue(DevLanguage, out var devDict) && devDict != null && devDict.ContainsKey(key))
+                if (devDict != null && devDict.ContainsKey(key))
                     dev = devDict[key];
-                else if (dictionary != null && dictionary.TryGetValue(DevLanguage, out var storedDev) && storedDev != null && storedDev.ContainsKey(key))
+                else if (storedDev != null && storedDev.ContainsKey(key))
                     dev = storedDev[key];
                 row[DevLanguage.ToUpper()] = dev ?? string.Empty;
                 foreach (string language in languages)
