@@ -58,11 +58,9 @@ namespace Framework.GUI.Dialogs
             var labels = Application.LanguageHandler.AllText.Labels;
             ParentWindow = parent;
             NodeHandler = nodeHandler;
-            Owner = parent;
-            ShowInTaskbar = false;
+            DialogSetup.Place(this, parent);
             Width = 1000;
             Height = 650;
-            WindowStartupLocation = parent != null ? WindowStartupLocation.CenterOwner : WindowStartupLocation.CenterScreen;
             Title = Application.LanguageHandler.AllText.Dialogs.T_LocalizationTableDialog + " - " + nodeHandler.DisplayName;
             Icon = IconHandler.ImageSource("dictionary_open");
 
@@ -109,20 +107,24 @@ namespace Framework.GUI.Dialogs
         private static void Fill(DataTable table, Dictionary<string, NordaRa.GeneralTypes.SerializableDictionary<string, string>> dictionary,
             Dictionary<string, NordaRa.GeneralTypes.SerializableDictionary<string, string>> devTexts, List<string> languages)
         {
+            NordaRa.GeneralTypes.SerializableDictionary<string, string> devDict = null, storedDev = null;
+            devTexts?.TryGetValue(DevLanguage, out devDict);
+            dictionary?.TryGetValue(DevLanguage, out storedDev);
+
             SortedSet<string> keys = new SortedSet<string>(StringComparer.OrdinalIgnoreCase);
             if (dictionary != null)
                 foreach (var language in dictionary.Values.Where(v => v != null)) keys.UnionWith(language.Keys);
-            if (devTexts != null && devTexts.TryGetValue(DevLanguage, out var devKeys) && devKeys != null)
-                keys.UnionWith(devKeys.Keys);
+            if (devDict != null)
+                keys.UnionWith(devDict.Keys);
 
             foreach (string key in keys)
             {
                 DataRow row = table.NewRow();
                 row[IdColumn] = key;
                 string dev = null;
-                if (devTexts != null && devTexts.TryGetValue(DevLanguage, out var devDict) && devDict != null && devDict.ContainsKey(key))
+                if (devDict != null && devDict.ContainsKey(key))
                     dev = devDict[key];
-                else if (dictionary != null && dictionary.TryGetValue(DevLanguage, out var storedDev) && storedDev != null && storedDev.ContainsKey(key))
+                else if (storedDev != null && storedDev.ContainsKey(key))
                     dev = storedDev[key];
                 row[DevLanguage.ToUpper()] = dev ?? string.Empty;
                 foreach (string language in languages)
@@ -194,12 +196,7 @@ namespace Framework.GUI.Dialogs
             tools.Children.Add(ToolButton(labels.T_LocalizationTableAddMessage, "add", btnAddMessage_Click));
             tools.Children.Add(ToolButton(labels.T_LocalizationTableRemoveMessage, "delete", btnRemoveMessage_Click));
 
-            SimpleButton btnOK = new SimpleButton { Content = labels.T_OK, MinWidth = 80, IsDefault = true };
-            SimpleButton btnCancel = new SimpleButton { Content = labels.T_Cancel, MinWidth = 80, IsCancel = true, Margin = new Thickness(6, 0, 0, 0) };
-            btnOK.Click += btnOK_Click;
-            StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 10, 0, 0) };
-            buttons.Children.Add(btnOK);
-            buttons.Children.Add(btnCancel);
+            StackPanel buttons = DialogSetup.OkCancelButtons(btnOK_Click, out _);
 
             TextBlock header = new TextBlock { Text = labels.T_LocalizationTableEditorHeader, FontWeight = FontWeights.Bold, FontSize = 14, Margin = new Thickness(0, 0, 0, 8) };
             DockPanel panel = new DockPanel { Margin = new Thickness(10) };

@@ -51,20 +51,10 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
             if (this.Settings.Assignment is ReferenceAssignment ra)
             {
-                this.tbRef.Tag = ra.Reference;
-                this.tbRef.Text = ra.Reference.ToString(ParentWindow.ProjectController.Project);
+                FilterReferenceBox.Show(tbRef, ra.Reference, ParentEditor);
             }
 
-            int i = 0;
-            foreach (ListBoxItem item in cbFilterCriteria.Items)
-            {
-                if (item.Tag is FilterCriteria fc && fc == this.Settings.Criteria)
-                {
-                    cbFilterCriteria.SelectedIndex = i;
-                    break;
-                }
-                i++;
-            }
+            ComboBoxEditTags.Select(cbFilterCriteria, this.Settings.Criteria);
             cbFilterCriteria.IsTextEditable = false;
             ShowValueInput();
         }
@@ -118,12 +108,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             {
                 // Only BoolDataObject items can be picked. Any current reference is passed to the
                 // dialog; on cancel it stays.
-                var dia = new ReferenceTreeDialog(ParentWindow, ParentEditor.ParentDialog.NodeHandler, typeof(BoolDataObject), tbRef.Tag as ItemReference);
-                if (dia.ShowDialog() == true)
-                {
-                    this.tbRef.Text = dia.Reference.ToString(ParentWindow.ProjectController.Project);
-                    this.tbRef.Tag = dia.Reference;
-                }
+                FilterReferenceBox.Pick(tbRef, ParentEditor, typeof(BoolDataObject));
             }
             catch (Exception ex)
             {

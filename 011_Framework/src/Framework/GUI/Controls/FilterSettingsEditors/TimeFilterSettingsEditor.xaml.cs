@@ -63,12 +63,10 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             AddCriteria(labels.T_Null, FilterCriteria.Null);
             AddCriteria(labels.T_NotNull, FilterCriteria.NotNull);
 
-            // Restores the reference mode. The display text goes in tbRef.Text, and the reference
-            // itself is kept in tbRef.Tag for UpdateSettings.
+            // Restores the reference mode.
             if (this.Settings.Assignment is ReferenceAssignment ra)
             {
-                this.tbRef.Tag = ra.Reference;
-                this.tbRef.Text = ra.Reference.ToString(ParentWindow.ProjectController.Project);
+                FilterReferenceBox.Show(tbRef, ra.Reference, ParentEditor);
                 btnRef.IsChecked = true;
             }
             else
@@ -77,7 +75,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
                 btnVal.IsChecked = true;
             }
 
-            SelectItem(this.Settings.Criteria);
+            ComboBoxEditTags.Select(cbFilterCriteria, this.Settings.Criteria);
             cbFilterCriteria.IsTextEditable = false;
             ShowValueInput();
         }
@@ -85,24 +83,6 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
         private void AddCriteria(string label, FilterCriteria criteria)
         {
             cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = label, Tag = criteria });
-        }
-
-        private void SelectItem(FilterCriteria criteria)
-        {
-            // Stays -1 if no item matches.
-            int selIndex = -1;
-            int i = 0;
-            foreach (ListBoxItem item in cbFilterCriteria.Items)
-            {
-                if (item.Tag is FilterCriteria fc && fc == criteria)
-                {
-                    selIndex = i;
-                    break;
-                }
-                i++;
-            }
-
-            cbFilterCriteria.SelectedIndex = selIndex;
         }
 
         private void ShowValueInput()
@@ -166,12 +146,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
                 // Only TimeDataObject items can be picked. Any current reference is passed to the
                 // dialog.
-                var dia = new ReferenceTreeDialog(ParentWindow, ParentEditor.ParentDialog.NodeHandler, typeof(TimeDataObject), tbRef.Tag as ItemReference);
-                if (dia.ShowDialog() == true)
-                {
-                    this.tbRef.Text = dia.Reference.ToString(ParentWindow.ProjectController.Project);
-                    this.tbRef.Tag = dia.Reference;
-                }
+                FilterReferenceBox.Pick(tbRef, ParentEditor, typeof(TimeDataObject));
             }
             catch (Exception ex)
             {
