@@ -45,29 +45,14 @@ namespace DevExpress.Xpf.Grid
         public ClipboardCopyMode ClipboardCopyMode { get; set; }
         public bool ShowLoadingPanel { get; set; }
 
-        private int _dataUpdateLevel;
+        public void BeginDataUpdate() { }
 
-        public void BeginDataUpdate() => _dataUpdateLevel++;
+        public void EndDataUpdate() { }
 
-        public void EndDataUpdate()
-        {
-            if (_dataUpdateLevel > 0) _dataUpdateLevel--;
-        }
-
-        /// <summary>Rows the control holds: an IList source, or the rows a row source has fetched.</summary>
-        protected IList GetRowList()
-        {
-            if (ItemsSource is IList list) return list;
-            if (ItemsSource is Data.InfiniteAsyncSource source) return source.LoadedRows;
-            return Array.Empty<object>();
-        }
-
-        public int VisibleRowCount => GetRowList().Count;
-
+        /// <summary>The row of an IList source (a row source such as InfiniteAsyncSource holds no rows here).</summary>
         public object GetRow(int rowHandle)
         {
-            IList rows = GetRowList();
-            return rowHandle >= 0 && rowHandle < rows.Count ? rows[rowHandle] : null;
+            return ItemsSource is IList rows && rowHandle >= 0 && rowHandle < rows.Count ? rows[rowHandle] : null;
         }
 
         public void RefreshData()
@@ -86,12 +71,8 @@ namespace DevExpress.Xpf.Grid
 
     public partial class GridColumnCollection : ObservableCollection<GridColumn>
     {
-        private int _updateLevel;
-        public void BeginUpdate() => _updateLevel++;
-        public void EndUpdate()
-        {
-            if (_updateLevel > 0) _updateLevel--;
-        }
+        public void BeginUpdate() { }
+        public void EndUpdate() { }
     }
 
     public partial class GridControl
@@ -141,14 +122,7 @@ namespace DevExpress.Xpf.Grid
         public DataControlBase DataControl { get; internal set; }
         public event GridMenuEventHandler ShowGridMenu;
 
-        public int FocusedRowHandle { get; set; }
-
-        protected void OnShowGridMenu(GridMenuEventArgs e) => ShowGridMenu?.Invoke(this, e);
-
-        public void ScrollIntoView(int rowHandle)
-        {
-            FocusedRowHandle = rowHandle;
-        }
+        public void ScrollIntoView(int rowHandle) { }
     }
 
     public partial class TableView
@@ -170,12 +144,6 @@ namespace DevExpress.Xpf.Grid
             if (column == null) return;
             _selectedCells.RemoveAll(c => c.RowHandle == rowHandle && c.Column == column);
             _selectedCells.Add(new GridCell(rowHandle, column, Grid));
-            FocusedRowHandle = rowHandle;
-        }
-
-        public void UnselectCell(int rowHandle, GridColumn column)
-        {
-            _selectedCells.RemoveAll(c => c.RowHandle == rowHandle && c.Column == column);
         }
 
         internal void ClearSelectedCells() => _selectedCells.Clear();
@@ -256,7 +224,6 @@ namespace DevExpress.Xpf.Grid
         }
 
         public double Value { get; }
-        public bool IsAuto => double.IsNaN(Value);
 
         public static implicit operator GridColumnWidth(double value) => new(value);
     }
@@ -268,18 +235,7 @@ namespace DevExpress.Xpf.Grid
     /// <summary>Light cell editor that shows a cell's display text.</summary>
     public partial class LightweightCellEditor : Control { }
 
-    public enum GridMenuType
-    {
-        Column,
-        RowCell,
-        GroupPanel,
-        TotalSummary
-    }
-
     public delegate void GridMenuEventHandler(object sender, GridMenuEventArgs e);
 
-    public partial class GridMenuEventArgs : RoutedEventArgs
-    {
-        public GridMenuType MenuType { get; set; }
-    }
+    public partial class GridMenuEventArgs : RoutedEventArgs { }
 }
