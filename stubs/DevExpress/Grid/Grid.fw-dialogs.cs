@@ -1,5 +1,5 @@
 // Stand-in for DevExpress.Xpf.Grid (DevExpress WPF tree list): members the dialogs of 011 set in XAML and code
-// (TreeListControl View/Columns/ItemsSource, TreeListView display options, column FieldName/Header/Width/
+// (TreeListControl View/Columns, TreeListView display options, column FieldName/Header/Width/
 // ReadOnly/EditSettings/CellTemplate). Compile-only; nothing draws like the real tree list.
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -12,16 +12,20 @@ namespace DevExpress.Xpf.Grid
     [ContentProperty(nameof(Columns))]
     public partial class TreeListControl
     {
-        public static readonly DependencyProperty ItemsSourceProperty =
-            DependencyProperty.Register(nameof(ItemsSource), typeof(object), typeof(TreeListControl));
+        private TreeListView _view;
 
-        public object ItemsSource
+        /// <summary>
+        /// The view; it learns its control when set.
+        /// </summary>
+        public TreeListView View
         {
-            get => GetValue(ItemsSourceProperty);
-            set => SetValue(ItemsSourceProperty, value);
+            get => _view;
+            set
+            {
+                _view = value;
+                if (_view != null) _view.DataControl = this;
+            }
         }
-
-        public TreeListView View { get; set; }
 
         public ObservableCollection<TreeListColumn> Columns { get; } = new ObservableCollection<TreeListColumn>();
     }

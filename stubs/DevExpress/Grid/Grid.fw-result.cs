@@ -39,7 +39,6 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(ItemsSourceProperty, value);
         }
 
-        public object CurrentItem { get; set; }
         public ColumnBase CurrentColumn { get; set; }
         public MultiSelectMode SelectionMode { get; set; }
         public ClipboardCopyMode ClipboardCopyMode { get; set; }
@@ -66,6 +65,18 @@ namespace DevExpress.Xpf.Grid
             {
                 view.ClearSelectedCells();
             }
+        }
+    }
+
+    public partial class ColumnBase
+    {
+        public static readonly DependencyProperty VisibleProperty =
+            DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(ColumnBase), new PropertyMetadata(true));
+
+        public bool Visible
+        {
+            get => (bool)GetValue(VisibleProperty);
+            set => SetValue(VisibleProperty, value);
         }
     }
 
@@ -178,9 +189,6 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty VisibleIndexProperty =
             DependencyProperty.Register(nameof(VisibleIndex), typeof(int), typeof(GridColumn), new PropertyMetadata(-1));
 
-        public static readonly DependencyProperty VisibleProperty =
-            DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(GridColumn), new PropertyMetadata(true));
-
         public DataViewBase View { get; internal set; }
         public object HeaderToolTip { get; set; }
         public ImageSource Image { get; set; }
@@ -192,12 +200,6 @@ namespace DevExpress.Xpf.Grid
         public DefaultBoolean AllowSorting { get; set; }
         public DefaultBoolean AllowSearchPanel { get; set; }
         public Style CellStyle { get; set; }
-
-        public bool Visible
-        {
-            get => (bool)GetValue(VisibleProperty);
-            set => SetValue(VisibleProperty, value);
-        }
 
         public int VisibleIndex
         {

@@ -1,7 +1,8 @@
 // Stand-in for DevExpress.Xpf.Grid (DevExpress WPF tree list): the members of TreeListControl, TreeListView,
 // TreeListColumn and TreeListNode that the project tree (011 Framework.GUI.TreeView) and its XAML use beyond those
-// of Grid.fw-dialogs.cs / Grid.fw-result.cs, plus RowHandle, EditGridCellData and CurrentItemChangedEventArgs. Plain: the rows are the flattened tree of ItemsSource (children read from
-// TreeListView.ChildNodesPath); nothing draws.
+// of Grid.fw-dialogs.cs / Grid.fw-result.cs, plus RowHandle, EditGridCellData and CurrentItemChangedEventArgs, and
+// the CurrentItem of DataControlBase with its CurrentItemChanged event. Plain: the rows are the flattened tree of
+// ItemsSource (children read from TreeListView.ChildNodesPath); nothing draws.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Reflection;
@@ -57,41 +58,32 @@ namespace DevExpress.Xpf.Grid
         }
     }
 
-    public partial class TreeListControl
+    public partial class DataControlBase
     {
-        public const int InvalidRowHandle = RowHandle.DataControlBase_InvalidRowHandle;
-
-        public TreeListControl()
-        {
-            // The view set in XAML learns its control once the control is initialised.
-            Initialized += (s, e) =>
-            {
-                if (View != null)
-                {
-                    View.DataControl = this;
-                }
-            };
-        }
-
         public static readonly DependencyProperty CurrentItemProperty =
-            DependencyProperty.Register(nameof(CurrentItem), typeof(object), typeof(TreeListControl),
+            DependencyProperty.Register(nameof(CurrentItem), typeof(object), typeof(DataControlBase),
                 new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                    (d, e) => ((TreeListControl)d).CurrentItemChanged?.Invoke(d, new CurrentItemChangedEventArgs(e.OldValue, e.NewValue))));
+                    (d, e) => ((DataControlBase)d).CurrentItemChanged?.Invoke(d, new CurrentItemChangedEventArgs(e.OldValue, e.NewValue))));
 
         public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
-
-        public static readonly DependencyProperty SelectedItemProperty =
-            DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(TreeListControl),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         /// <summary>
         /// The focused row's item; a change raises CurrentItemChanged.
         /// </summary>
-        public new object CurrentItem
+        public object CurrentItem
         {
             get => GetValue(CurrentItemProperty);
             set => SetValue(CurrentItemProperty, value);
         }
+    }
+
+    public partial class TreeListControl
+    {
+        public const int InvalidRowHandle = RowHandle.DataControlBase_InvalidRowHandle;
+
+        public static readonly DependencyProperty SelectedItemProperty =
+            DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(TreeListControl),
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public object SelectedItem
         {
@@ -104,10 +96,6 @@ namespace DevExpress.Xpf.Grid
         /// </summary>
         internal List<TreeListNode> BuildNodes()
         {
-            if (View != null)
-            {
-                View.DataControl = this;
-            }
             var nodes = new List<TreeListNode>();
             if (ItemsSource is IEnumerable roots)
             {
@@ -277,20 +265,11 @@ namespace DevExpress.Xpf.Grid
 
     public partial class TreeListColumn
     {
-        public static readonly DependencyProperty VisibleProperty =
-            DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(TreeListColumn), new PropertyMetadata(true));
-
         public static readonly DependencyProperty AllowEditingProperty =
             DependencyProperty.Register(nameof(AllowEditing), typeof(bool), typeof(TreeListColumn), new PropertyMetadata(true));
 
         public static readonly DependencyProperty CellTemplateSelectorProperty =
             DependencyProperty.Register(nameof(CellTemplateSelector), typeof(DataTemplateSelector), typeof(TreeListColumn));
-
-        public bool Visible
-        {
-            get => (bool)GetValue(VisibleProperty);
-            set => SetValue(VisibleProperty, value);
-        }
 
         public bool AllowEditing
         {
