@@ -51,14 +51,6 @@ namespace DevExpress.Xpf.Bars
         }
 
         public event ItemClickEventHandler ItemClick;
-
-        /// <summary>
-        /// Raises ItemClick as a click on the item would.
-        /// </summary>
-        public void PerformClick()
-        {
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this));
-        }
     }
 
     public partial class BarCheckItem
@@ -90,11 +82,6 @@ namespace DevExpress.Xpf.Bars
         /// Raised when the sub menu opens.
         /// </summary>
         public event System.EventHandler Popup;
-
-        public void RaisePopup()
-        {
-            Popup?.Invoke(this, System.EventArgs.Empty);
-        }
     }
 }
 

@@ -99,14 +99,11 @@ namespace DevExpress.Xpf.Core
     {
         public Controller Controller { get; }
 
-        public Point StartDragPoint { get; }
-
         protected FrameworkElement DragControl { get; }
 
         public DragAndDropController(Controller controller, Point startDragPoint, FrameworkElement dragControl)
         {
             Controller = controller;
-            StartDragPoint = startDragPoint;
             DragControl = dragControl;
         }
 

@@ -221,14 +221,6 @@ namespace DevExpress.Xpf.Grid
 
         public event EventHandler<DevExpress.Xpf.Core.DragRecordOverEventArgs> DragRecordOver;
 
-        /// <summary>
-        /// Raises DragRecordOver, as the real view does while records are dragged over a row.
-        /// </summary>
-        public void RaiseDragRecordOver(DevExpress.Xpf.Core.DragRecordOverEventArgs e)
-        {
-            DragRecordOver?.Invoke(this, e);
-        }
-
         public TreeListNode GetNodeByContent(object content)
         {
             return (DataControl as TreeListControl)?.BuildNodes().FirstOrDefault(n => ReferenceEquals(n.Content, content));
