@@ -133,6 +133,15 @@ namespace DevExpress.Xpf.Grid
         public DataControlBase DataControl { get; internal set; }
         public event GridMenuEventHandler ShowGridMenu;
 
+        public static readonly DependencyProperty ShowIndicatorProperty =
+            DependencyProperty.Register(nameof(ShowIndicator), typeof(bool), typeof(DataViewBase), new PropertyMetadata(true));
+
+        public bool ShowIndicator
+        {
+            get => (bool)GetValue(ShowIndicatorProperty);
+            set => SetValue(ShowIndicatorProperty, value);
+        }
+
         public void ScrollIntoView(int rowHandle) { }
     }
 
@@ -143,7 +152,6 @@ namespace DevExpress.Xpf.Grid
         public GridControl Grid => DataControl as GridControl;
         public bool AllowMoveColumnToDropArea { get; set; } = true;
         public bool ShowGroupPanel { get; set; } = true;
-        public bool ShowIndicator { get; set; } = true;
         public bool ShowHorizontalLines { get; set; } = true;
         public double RowMinHeight { get; set; }
 

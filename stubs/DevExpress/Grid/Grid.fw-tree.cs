@@ -177,9 +177,6 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty AllowDragDropProperty =
             DependencyProperty.Register(nameof(AllowDragDrop), typeof(bool), typeof(TreeListView));
 
-        public static readonly DependencyProperty ShowIndicatorProperty =
-            DependencyProperty.Register(nameof(ShowIndicator), typeof(bool), typeof(TreeListView), new PropertyMetadata(true));
-
         public static readonly DependencyProperty ExpandStateFieldNameProperty =
             DependencyProperty.Register(nameof(ExpandStateFieldName), typeof(string), typeof(TreeListView));
 
@@ -202,12 +199,6 @@ namespace DevExpress.Xpf.Grid
         {
             get => (bool)GetValue(AllowDragDropProperty);
             set => SetValue(AllowDragDropProperty, value);
-        }
-
-        public bool ShowIndicator
-        {
-            get => (bool)GetValue(ShowIndicatorProperty);
-            set => SetValue(ShowIndicatorProperty, value);
         }
 
         /// <summary>
