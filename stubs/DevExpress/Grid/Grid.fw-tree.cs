@@ -309,10 +309,6 @@ namespace DevExpress.Xpf.Grid
             return property != null && property.PropertyType == typeof(bool) && property.CanWrite ? property : null;
         }
 
-        public TreeListNode()
-        {
-        }
-
         internal TreeListNode(object content, int rowHandle, TreeListNode parent, string expandStateFieldName)
         {
             Content = content;
