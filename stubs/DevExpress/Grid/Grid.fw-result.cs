@@ -1,6 +1,7 @@
-// Stand-in for DevExpress.Xpf.Grid (DevExpress WPF grid) as the result view uses it: GridControl with its
-// columns and rows, TableView with cell selection, GridColumn, GridCell, LightweightCellEditor and
-// GridColumnWidth, HeaderContentControl. Compile-only in spirit: it keeps the values set on it and answers from them, it does not draw.
+// Stand-in for DevExpress.Xpf.Grid (DevExpress WPF grid) as the result view uses it: the data control and view
+// bases (ItemsSource, rows, ShowIndicator, ShowGridMenu), GridControl with its columns, TableView with cell selection,
+// the column's Visible, GridColumn, GridCell, LightweightCellEditor and GridColumnWidth, HeaderContentControl.
+// Compile-only in spirit: it keeps the values set on it and answers from them, it does not draw.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
