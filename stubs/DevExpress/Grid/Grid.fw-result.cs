@@ -1,6 +1,7 @@
-// Stand-in for DevExpress.Xpf.Grid (DevExpress WPF grid) as the result view uses it: GridControl with its
-// columns and rows, TableView with cell selection, GridColumn, GridCell, LightweightCellEditor and
-// GridColumnWidth, HeaderContentControl. Compile-only in spirit: it keeps the values set on it and answers from them, it does not draw.
+// Stand-in for DevExpress.Xpf.Grid (DevExpress WPF grid) as the result view uses it: the data control and view
+// bases (ItemsSource, rows, ShowIndicator, ShowGridMenu), GridControl with its columns, TableView with cell selection,
+// the column's Visible, GridColumn, GridCell, LightweightCellEditor and GridColumnWidth, HeaderContentControl.
+// Compile-only in spirit: it keeps the values set on it and answers from them, it does not draw.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -39,35 +40,19 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(ItemsSourceProperty, value);
         }
 
-        public object CurrentItem { get; set; }
         public ColumnBase CurrentColumn { get; set; }
         public MultiSelectMode SelectionMode { get; set; }
         public ClipboardCopyMode ClipboardCopyMode { get; set; }
         public bool ShowLoadingPanel { get; set; }
 
-        private int _dataUpdateLevel;
+        public void BeginDataUpdate() { }
 
-        public void BeginDataUpdate() => _dataUpdateLevel++;
+        public void EndDataUpdate() { }
 
-        public void EndDataUpdate()
-        {
-            if (_dataUpdateLevel > 0) _dataUpdateLevel--;
-        }
-
-        /// <summary>Rows the control holds: an IList source, or the rows a row source has fetched.</summary>
-        protected IList GetRowList()
-        {
-            if (ItemsSource is IList list) return list;
-            if (ItemsSource is Data.InfiniteAsyncSource source) return source.LoadedRows;
-            return Array.Empty<object>();
-        }
-
-        public int VisibleRowCount => GetRowList().Count;
-
+        /// <summary>The row of an IList source (a row source such as InfiniteAsyncSource holds no rows here).</summary>
         public object GetRow(int rowHandle)
         {
-            IList rows = GetRowList();
-            return rowHandle >= 0 && rowHandle < rows.Count ? rows[rowHandle] : null;
+            return ItemsSource is IList rows && rowHandle >= 0 && rowHandle < rows.Count ? rows[rowHandle] : null;
         }
 
         public void RefreshData()
@@ -84,14 +69,22 @@ namespace DevExpress.Xpf.Grid
         }
     }
 
+    public partial class ColumnBase
+    {
+        public static readonly DependencyProperty VisibleProperty =
+            DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(ColumnBase), new PropertyMetadata(true));
+
+        public bool Visible
+        {
+            get => (bool)GetValue(VisibleProperty);
+            set => SetValue(VisibleProperty, value);
+        }
+    }
+
     public partial class GridColumnCollection : ObservableCollection<GridColumn>
     {
-        private int _updateLevel;
-        public void BeginUpdate() => _updateLevel++;
-        public void EndUpdate()
-        {
-            if (_updateLevel > 0) _updateLevel--;
-        }
+        public void BeginUpdate() { }
+        public void EndUpdate() { }
     }
 
     public partial class GridControl
@@ -141,14 +134,16 @@ namespace DevExpress.Xpf.Grid
         public DataControlBase DataControl { get; internal set; }
         public event GridMenuEventHandler ShowGridMenu;
 
-        public int FocusedRowHandle { get; set; }
+        public static readonly DependencyProperty ShowIndicatorProperty =
+            DependencyProperty.Register(nameof(ShowIndicator), typeof(bool), typeof(DataViewBase), new PropertyMetadata(true));
 
-        protected void OnShowGridMenu(GridMenuEventArgs e) => ShowGridMenu?.Invoke(this, e);
-
-        public void ScrollIntoView(int rowHandle)
+        public bool ShowIndicator
         {
-            FocusedRowHandle = rowHandle;
+            get => (bool)GetValue(ShowIndicatorProperty);
+            set => SetValue(ShowIndicatorProperty, value);
         }
+
+        public void ScrollIntoView(int rowHandle) { }
     }
 
     public partial class TableView
@@ -158,7 +153,6 @@ namespace DevExpress.Xpf.Grid
         public GridControl Grid => DataControl as GridControl;
         public bool AllowMoveColumnToDropArea { get; set; } = true;
         public bool ShowGroupPanel { get; set; } = true;
-        public bool ShowIndicator { get; set; } = true;
         public bool ShowHorizontalLines { get; set; } = true;
         public double RowMinHeight { get; set; }
 
@@ -170,12 +164,6 @@ namespace DevExpress.Xpf.Grid
             if (column == null) return;
             _selectedCells.RemoveAll(c => c.RowHandle == rowHandle && c.Column == column);
             _selectedCells.Add(new GridCell(rowHandle, column, Grid));
-            FocusedRowHandle = rowHandle;
-        }
-
-        public void UnselectCell(int rowHandle, GridColumn column)
-        {
-            _selectedCells.RemoveAll(c => c.RowHandle == rowHandle && c.Column == column);
         }
 
         internal void ClearSelectedCells() => _selectedCells.Clear();
@@ -210,9 +198,6 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty VisibleIndexProperty =
             DependencyProperty.Register(nameof(VisibleIndex), typeof(int), typeof(GridColumn), new PropertyMetadata(-1));
 
-        public static readonly DependencyProperty VisibleProperty =
-            DependencyProperty.Register(nameof(Visible), typeof(bool), typeof(GridColumn), new PropertyMetadata(true));
-
         public DataViewBase View { get; internal set; }
         public object HeaderToolTip { get; set; }
         public ImageSource Image { get; set; }
@@ -224,12 +209,6 @@ namespace DevExpress.Xpf.Grid
         public DefaultBoolean AllowSorting { get; set; }
         public DefaultBoolean AllowSearchPanel { get; set; }
         public Style CellStyle { get; set; }
-
-        public bool Visible
-        {
-            get => (bool)GetValue(VisibleProperty);
-            set => SetValue(VisibleProperty, value);
-        }
 
         public int VisibleIndex
         {
@@ -256,7 +235,6 @@ namespace DevExpress.Xpf.Grid
         }
 
         public double Value { get; }
-        public bool IsAuto => double.IsNaN(Value);
 
         public static implicit operator GridColumnWidth(double value) => new(value);
     }
@@ -268,18 +246,7 @@ namespace DevExpress.Xpf.Grid
     /// <summary>Light cell editor that shows a cell's display text.</summary>
     public partial class LightweightCellEditor : Control { }
 
-    public enum GridMenuType
-    {
-        Column,
-        RowCell,
-        GroupPanel,
-        TotalSummary
-    }
-
     public delegate void GridMenuEventHandler(object sender, GridMenuEventArgs e);
 
-    public partial class GridMenuEventArgs : RoutedEventArgs
-    {
-        public GridMenuType MenuType { get; set; }
-    }
+    public partial class GridMenuEventArgs : RoutedEventArgs { }
 }
