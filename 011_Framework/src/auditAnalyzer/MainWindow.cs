@@ -81,6 +81,13 @@ namespace auditAnalyzer
             _McpServerController.SelectionEnded -= McpSelection_Ended;
             _McpServerController.SelectionEnded += McpSelection_Ended;
 
+            // Pairing and releasing the line change the coupled badge without a status change.
+            if (_McpServerController.PinGate != null)
+            {
+                _McpServerController.PinGate.Changed -= McpStatus_Changed;
+                _McpServerController.PinGate.Changed += McpStatus_Changed;
+            }
+
             UpdateMcpStatusBadge();
             UpdateMcpActivityToolTip();
         }
@@ -236,6 +243,7 @@ namespace auditAnalyzer
             McpStatusVisible = status.IsRunning || status.Faulted;
             McpActivityVisible = status.IsRunning;
             UpdateMcpInstanceIdDisplay(status);
+            UpdateMcpCoupledBadge(status);
 
             // This runs before the faulted and stopped branches return, so pending selections are
             // cleared whenever the server is not registered at the service, whatever else its
@@ -288,6 +296,21 @@ namespace auditAnalyzer
                 }
             }
             McpStatusToolTip = BuildMcpStatusToolTip(status);
+        }
+
+        /// <summary>
+        /// The coupled badge shows only while a client holds the line: in the service colours when
+        /// it came through the service, otherwise in the direct colours, with the client's name as
+        /// tooltip.
+        /// </summary>
+        private void UpdateMcpCoupledBadge(McpAccessStatus status)
+        {
+            string client = status.IsRunning ? _McpServerController?.CoupledClient : null;
+            statusMcpCoupled.Visibility = client is null ? Visibility.Collapsed : Visibility.Visible;
+            bool viaService = _McpServerController?.CoupledViaService == true;
+            statusMcpCoupled.Background = viaService ? McpCoupledServiceFill : McpCoupledDirectFill;
+            statusMcpCoupled.BorderBrush = viaService ? McpCoupledServiceBorder : McpCoupledDirectBorder;
+            McpCoupledToolTip = client ?? string.Empty;
         }
 
         private static string BuildMcpFaultedToolTip()

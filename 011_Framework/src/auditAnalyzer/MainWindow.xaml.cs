@@ -78,6 +78,8 @@ namespace auditAnalyzer
       btnMcpLevelStatisticValues.ItemClick += btnMcpReleaseLevel_ItemClick;
       btnMcpLevelExecution.ItemClick += btnMcpReleaseLevel_ItemClick;
       btnMcpRunThrough.ItemClick += btnMcpRunThrough_ItemClick;
+      // The PIN item of the drop-down copies the PIN like the copy button of the status bar.
+      btnMcpPinMenuCopy.ItemClick += btnMcpPinCopy_Click;
 
       // group "Apps"
       btnSaveApp.ItemClick += btnSaveApp_ItemClick;

@@ -17,6 +17,8 @@ namespace DevExpress.Xpf.Bars
 
     public partial class BarItemSeparator : BarItem { }
 
+    public partial class BarStaticItem : BarItem { }
+
     public partial class PopupControlContainer : ContentControl { }
 
     public partial class PopupMenu : ContextMenu { }

@@ -715,7 +715,8 @@ internal sealed class McpServerController
 
     /// <summary>
     /// Republishes the instance descriptor after a project change (the shown title). Called
-    /// from the main window on project open/new/unload; a no-op while the server is off.
+    /// from the main window on project open/new/unload and after saving; a no-op while the server
+    /// is off.
     /// </summary>
     public void RefreshDescriptor()
     {
