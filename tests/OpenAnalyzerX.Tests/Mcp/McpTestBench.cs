@@ -66,6 +66,8 @@ public sealed class McpTestBench : IAsyncDisposable
         Host.Start();
     }
 
+    public string WriteFile(string name, string content) => _builder.WriteFile(name, content);
+
     public async Task<McpClient> ConnectAsync()
     {
         var pipe = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
@@ -222,6 +224,12 @@ public sealed class TestContext : IOaxMcpContext
         {
             Access = access,
             AfterNodeRenamed = _ => true,
+            AfterParametersChanged = node =>
+            {
+                node.ClearResults();
+                node.ClearProperties();
+                return true;
+            },
         }), ct);
 
     public async Task<OaxApprovalState> AskForApprovalAsync(string sessionId, OaxApprovalSubject subject,
@@ -230,7 +238,7 @@ public sealed class TestContext : IOaxMcpContext
     {
         var target = await BuildFromProjectAsync(access => resolveTarget(access)?.DisplayName, ct);
         var answer = await _prompt().AskForConfirmationAsync(sessionId,
-            new McpConfirmationPrompt { Message = $"{subject.Kind} '{target}' {subject.NewName}?", Deadline = TimeSpan.FromSeconds(30) }, ct);
+            new McpConfirmationPrompt { Message = $"'{target}' {subject}", Deadline = TimeSpan.FromSeconds(30) }, ct);
 
         return answer.Outcome switch
         {

@@ -1,8 +1,15 @@
 using System.Text.Json;
+using ApplicationLogic.Apps;
+using ApplicationLogic.DataObjects;
+using ApplicationLogic.DataObjects.ColumnMappingSettings.Filters;
+using ApplicationLogic.DataTypes.DataObjects.ColumnMappingSettings.Sort;
+using ApplicationLogic.ParameterSignatures;
+using ApplicationLogic.Scripting.ScriptTemplates;
 using ApplicationLogic.Tree;
 using Framework.Handlers;
 using NordaRa.Settings;
 using OAXMcpTools;
+using OpenAnalyzerX.Tests.ApplicationLogic;
 using Xunit;
 
 namespace OpenAnalyzerX.Tests.Mcp;
@@ -136,6 +143,124 @@ public class McpToolTests
         Assert.Equal("Neu", group.DisplayName);
         Assert.Equal(2, bench.Questions.Count);
         Assert.Contains("Neu", bench.Questions[1]);
+    }
+
+    /// <summary>
+    /// An Import app under the root that has read a 5-row CSV (result "Table": Name, Amount), with
+    /// the given further parameters, and a paired client.
+    /// </summary>
+    private static async Task<(ModelContextProtocol.Client.McpClient Client, AppNodeHandler Import)> ImportedAsync(McpTestBench bench, params BaseParameterSignature[] parameters)
+    {
+        string csv = bench.WriteFile("in.csv", "Name;Amount\nA;5\nB;20\nC;11\nD;2\nE;7\n");
+        var file = new TextParameterSignature("file", 1) { MaxAssignments = 1 };
+        var import = TestProjectBuilder.AddApp(bench.Project, bench.Project.RootNode, TestProjectBuilder.CreateApp<ImportApp>(
+            bench.Project, "Import", CoreJobTests.ImportSource, SourceCodeLanguage.CSharp, parameters.Prepend(file).ToArray()));
+        ((TextParameterSignature)import.App.GetParameterSignature("file")).AssignFromString(csv, bench.Project);
+        Assert.Null(TestProjectBuilder.Run(import.GetExecuteTask()));
+        Assert.Equal(BaseApp.Status.Executed, import.App.ExecutionStatus);
+
+        var client = await bench.ConnectAsync();
+        await McpTestBench.CallAsync(client, "oax_pair_session", Args(("pin", bench.PinGate.Pin)));
+        return (client, import);
+    }
+
+    private static ColumnMappingParameterSignature Mapping(string name) =>
+        new(name, 2, ColumnMappingParameterSignature.AllowedColumnTypes.All) { MaxAssignments = 1, IsOptional = true };
+
+    private static Dictionary<string, object> Column(params (string Name, object Value)[] values) => Args(values);
+
+    /// <summary>
+    /// Declines, then accepts the mapping change; returns the parameter's mapping after the accept.
+    /// </summary>
+    private static async Task<ColumnMappingDataObject> DeclineThenAcceptAsync(McpTestBench bench, ModelContextProtocol.Client.McpClient client,
+        AppNodeHandler node, Dictionary<string, object> arguments)
+    {
+        var signature = node.App.GetParameterSignature((string)arguments["mappingParameter"]);
+        bench.Answer = "decline";
+        var (_, declined) = await McpTestBench.CallAsync(client, "oax_set_parameters", arguments);
+        Assert.Contains("\"approval\":\"declined\"", declined);
+        Assert.False(signature.IsAssigned);
+
+        bench.Answer = "accept";
+        var (isError, applied) = await McpTestBench.CallAsync(client, "oax_set_parameters", arguments);
+        Assert.False(isError, applied);
+        Assert.Contains("\"applied\":true", applied);
+        return Assert.IsType<ColumnMappingDataObject>(Assert.Single(signature.Assignments).DataObject);
+    }
+
+    [Fact]
+    public async Task Rerunning_an_executed_app_names_the_node_losing_its_results()
+    {
+        await using var bench = new McpTestBench("ProjectStructure; Execution");
+        var (client, import) = await ImportedAsync(bench);
+        string importId = IdOf((await McpTestBench.CallAsync(client, "oax_get_project_tree")).Text, "Import");
+
+        bench.Answer = "decline";
+        var (_, declined) = await McpTestBench.CallAsync(client, "oax_run_node", Args(("nodeId", importId)));
+
+        Assert.Contains("\"approval\":\"declined\"", declined);
+        Assert.Contains("ExecuteNodesLosingResults = 1,", Assert.Single(bench.Questions));
+        Assert.NotEmpty(import.App.Results);
+    }
+
+    [Fact]
+    public async Task Filter_is_asked_as_a_filter_and_set_only_on_accept()
+    {
+        await using var bench = new McpTestBench("ProjectStructure");
+        var signature = Mapping("filter");
+        signature.CanFilter = true;
+        var (client, _) = await ImportedAsync(bench);
+        var node = TestProjectBuilder.AddApp(bench.Project, bench.Project.RootNode, TestProjectBuilder.CreateApp<CalculationApp>(bench.Project, "Auswahl", "", SourceCodeLanguage.CSharp, signature));
+        string tree = (await McpTestBench.CallAsync(client, "oax_get_project_tree")).Text;
+
+        var mapping = await DeclineThenAcceptAsync(bench, client, node, Args(("nodeId", IdOf(tree, "Auswahl")), ("mappingParameter", "filter"),
+            ("sourceNodeId", IdOf(tree, "Import")), ("sourceResult", "Table"),
+            ("columns", new[] { Column(("columnName", "Name"), ("condition", "Equal"), ("compareValue", "B")), Column(("columnName", "Name"), ("condition", "Equal"), ("compareValue", "D"), ("lane", 1)) })));
+
+        Assert.Contains("Kind = SetFilter,", bench.Questions[0]);
+        Assert.Contains("ConditionCount = 2, LaneCount = 2,", bench.Questions[0]);
+        Assert.Equal("Table", mapping.Reference.ItemID);
+        Assert.Equal(new[] { "Name" }, mapping.ColumnNames);
+        Assert.Equal(new[] { false, true, false, true }, new[] { "A", "B", "C", "D" }.Select(name => mapping.CombinedFilterFunction(new object[] { name })));
+    }
+
+    [Fact]
+    public async Task Column_mapping_is_asked_with_its_mode_and_set_only_on_accept()
+    {
+        await using var bench = new McpTestBench("ProjectStructure");
+        var signature = Mapping("order");
+        signature.CanSort = true;
+        var (client, _) = await ImportedAsync(bench);
+        var node = TestProjectBuilder.AddApp(bench.Project, bench.Project.RootNode, TestProjectBuilder.CreateApp<CalculationApp>(bench.Project, "Sortieren", "", SourceCodeLanguage.CSharp, signature));
+        string tree = (await McpTestBench.CallAsync(client, "oax_get_project_tree")).Text;
+
+        var mapping = await DeclineThenAcceptAsync(bench, client, node, Args(("nodeId", IdOf(tree, "Sortieren")), ("mappingParameter", "order"),
+            ("sourceNodeId", IdOf(tree, "Import")), ("sourceResult", "Table"),
+            ("columns", new[] { Column(("columnName", "Amount"), ("sortMode", "Descending")), Column(("columnName", "Name")) })));
+
+        Assert.Contains("Kind = SetColumnMapping,", bench.Questions[0]);
+        Assert.Contains("MappingMode = sort, MappingParameterName = order, MappingColumnsAdded = 2, MappingColumnsRemoved = 0,", bench.Questions[0]);
+        Assert.Equal(new[] { ("Amount", SortSettings.SortMode.Descending), ("Name", SortSettings.SortMode.Ascending) },
+            mapping.SortSetup.Select(sort => (sort.ColumnName, sort.Mode)));
+    }
+
+    [Fact]
+    public async Task Import_mapping_is_asked_with_the_nodes_losing_results_and_set_only_on_accept()
+    {
+        await using var bench = new McpTestBench("ProjectStructure");
+        var signature = Mapping("columns");
+        signature.IsImportMapping = true;
+        var (client, import) = await ImportedAsync(bench, signature);
+        string tree = (await McpTestBench.CallAsync(client, "oax_get_project_tree")).Text;
+
+        var mapping = await DeclineThenAcceptAsync(bench, client, import, Args(("nodeId", IdOf(tree, "Import")), ("mappingParameter", "columns"),
+            ("columns", new[] { Column(("columnName", "Amount"), ("sourceColumnPosition", 1), ("destColumnName", "Betrag"), ("destType", "RealNumber")) })));
+
+        Assert.Contains("Kind = SetImportMapping, TargetName = , AffectedNodeCount = 1,", bench.Questions[0]);
+        Assert.Contains("ImportColumnsChanged = 1, ImportColumnCount = 1, ImportColumnsRemoved = 0, ImportSchemaChanged = True,", bench.Questions[0]);
+        Assert.True(mapping.IsBasedOnImportMapping);
+        Assert.Equal(new object[] { "5" }, mapping.GetImportValueMappingFunction(false)(new object[] { "A", "5" }));
+        Assert.Empty(import.App.Results);
     }
 
     [Fact]

@@ -87,6 +87,22 @@ namespace OAXMcpTools.Providers
             return await Context.MutateProjectAsync(change, ct).ConfigureAwait(false);
         }
 
+        /// <summary>
+        /// The app nodes of the subtree, the node included, that hold results: clearing the node's
+        /// results (a run, a parameter change) clears theirs too.
+        /// </summary>
+        protected static int AppNodesHoldingResults(BaseNodeHandler node)
+        {
+            var count = node is AppNodeHandler app && app.App?.Results?.Count > 0 ? 1 : 0;
+
+            foreach (var child in node.Children)
+            {
+                count += AppNodesHoldingResults(child);
+            }
+
+            return count;
+        }
+
         public static string NodeType(BaseNodeHandler node)
         {
             return node switch

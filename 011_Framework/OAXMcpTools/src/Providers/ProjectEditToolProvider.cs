@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -10,7 +11,7 @@ namespace OAXMcpTools.Providers
     /// Changes to the project tree. Every change is put to the user as a question first and done
     /// only after a "yes".
     /// </summary>
-    public sealed class ProjectEditToolProvider : OaxProviderBase
+    public sealed partial class ProjectEditToolProvider : OaxProviderBase
     {
         public ProjectEditToolProvider(IOaxMcpContext context) : base(context)
         {
@@ -50,12 +51,27 @@ namespace OAXMcpTools.Providers
             new OaxTool
             {
                 Name = "oax_set_parameters",
-                Description = "Sets parameter values of an app node, given as texts (numbers with a dot, dates as yyyy-MM-dd, times as HH:mm:ss, true/false), after the user approved it. The node's results are discarded. Passwords, confidential and hidden parameters cannot be set.",
+                Description = "Sets parameter values of an app node, given as texts (numbers with a dot, dates as yyyy-MM-dd, times as HH:mm:ss, true/false), or the columns of one column mapping parameter (its filter, column selection, sort, aggregation or import mapping, in the mode oax_get_node names), after the user approved it. The results of the node and the nodes below it are discarded. Passwords, confidential and hidden parameters cannot be set.",
                 DataClass = OaxDataClass.Structure,
                 ReadOnly = false,
                 InputSchema = OaxSchema.Object(
                     OaxSchema.Text("nodeId", "The app node.", required: true),
-                    OaxSchema.TextMap("values", "Parameter names and their new values as text; an empty text removes the value.", required: true)),
+                    OaxSchema.TextMap("values", "Parameter names and their new values as text; an empty text removes the value."),
+                    OaxSchema.Text("mappingParameter", "Instead of values: the column mapping parameter whose columns are replaced by 'columns'."),
+                    OaxSchema.Text("sourceNodeId", "Filter and column mappings: the node whose table result the mapping reads; leave it out to keep the current one."),
+                    OaxSchema.Text("sourceResult", "With sourceNodeId: the name of the table result."),
+                    OaxSchema.ObjectList("columns", "The new columns of the mapping, in order; names, conditions and modes as oax_get_node lists them.", false,
+                        OaxSchema.Text("columnName", "The column of the source table (import mapping: of the file).", required: true),
+                        OaxSchema.Number("lane", "Filter: the row of conditions it belongs to (conditions of a row must all hold, one row must hold); default 0."),
+                        OaxSchema.Text("condition", "Filter: the condition, e.g. Equal, Contains, Greater."),
+                        OaxSchema.Text("compareValue", "Filter: the value to compare with, as text."),
+                        OaxSchema.Text("options", "Text filter: caseSensitive and/or trimText, comma separated."),
+                        OaxSchema.Text("aggregate", "Aggregation: the aggregate, e.g. Sum, Count."),
+                        OaxSchema.Text("sortMode", "Sort: Ascending or Descending."),
+                        OaxSchema.Number("sourceColumnPosition", "Import mapping: position of the column in the file (from 0)."),
+                        OaxSchema.Text("destColumnName", "Import mapping: the name of the imported column."),
+                        OaxSchema.Choice("destType", "Import mapping: the type of the imported column.", Enum.GetNames<Database.DatabaseDataModel.DataType>()),
+                        OaxSchema.Text("destFormat", "Import mapping: the format of the values (e.g. of dates)."))),
                 Run = SetParametersAsync
             },
             new OaxTool
@@ -210,6 +226,14 @@ namespace OAXMcpTools.Providers
 
             var nodeId = call.RequiredString("nodeId");
             var values = call.Map("values");
+            var mappingParameter = call.String("mappingParameter");
+
+            if (!string.IsNullOrEmpty(mappingParameter))
+            {
+                return values.Count == 0
+                    ? await SetMappingAsync(call, nodeId, mappingParameter, ct).ConfigureAwait(false)
+                    : throw new OaxArgumentException("Set the values and the mapping in two calls.");
+            }
 
             if (values.Count == 0)
             {
@@ -233,7 +257,7 @@ namespace OAXMcpTools.Providers
                     }
                 }
 
-                return node.App.Results.Count > 0 ? 1 : 0;
+                return AppNodesHoldingResults(node);
             }, ct).ConfigureAwait(false);
 
             var summary = values.Select(entry => string.IsNullOrEmpty(entry.Value)
@@ -347,7 +371,7 @@ namespace OAXMcpTools.Providers
                     throw new OaxArgumentException("Only group and app nodes can be moved or copied, and only to a group, app or root node.");
                 }
 
-                return HasResults(node);
+                return AppNodesHoldingResults(node) > 0;
             }, ct).ConfigureAwait(false);
 
             var subject = new OaxApprovalSubject(
@@ -390,16 +414,6 @@ namespace OAXMcpTools.Providers
         {
             Context.InvalidateNodeRegister();
             return await Context.BuildFromProjectAsync(access => access.Ids.NodeId(node), ct).ConfigureAwait(false);
-        }
-
-        private static bool HasResults(BaseNodeHandler node)
-        {
-            if (node is AppNodeHandler app && app.App?.Results?.Count > 0)
-            {
-                return true;
-            }
-
-            return node.Children.Any(HasResults);
         }
     }
 }

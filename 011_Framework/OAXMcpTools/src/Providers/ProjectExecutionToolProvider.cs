@@ -36,7 +36,7 @@ namespace OAXMcpTools.Providers
                     var runDependencies = call.Bool("runDependencies", false);
                     var keepResults = call.Bool("keepResults", true);
 
-                    var nodesToRun = await Context.BuildFromProjectAsync(access =>
+                    var (nodesToRun, losingResults, skipped) = await Context.BuildFromProjectAsync(access =>
                     {
                         if (!access.Has(OaxReleaseLevel.Execution))
                         {
@@ -46,13 +46,26 @@ namespace OAXMcpTools.Providers
                         var node = access.Ids.Node(nodeId) as ExecutableNodeHandler
                             ?? throw new OaxArgumentException("This node does not run. Pick a node whose type is 'app', 'switch', 'group' or 'root'.");
 
-                        return branch ? node.CountNodes() : 1;
+                        // A single run clears the results of the app and its subtree (a frozen app
+                        // keeps them, a group runs nothing); a branch run that keeps results skips
+                        // the executed apps, the same ones the tree skips.
+                        var holding = AppNodesHoldingResults(node);
+
+                        if (!branch)
+                        {
+                            return (1, node is AppNodeHandler app && !app.App.IsFrozen ? holding : 0, 0);
+                        }
+
+                        var executed = keepResults ? CountExecutedApps(node) : 0;
+                        return (node.CountNodes(), holding - executed, executed);
                     }, ct).ConfigureAwait(false);
 
                     var approval = await Context.AskForApprovalAsync(call.SessionId,
                         new OaxApprovalSubject(
                             branch ? OaxApprovalKind.ExecuteBranch : OaxApprovalKind.ExecuteNode,
                             ExecuteRunsDependencies: runDependencies,
+                            ExecuteNodesLosingResults: losingResults,
+                            ExecuteNodesSkipped: skipped,
                             ExecuteNodesToRun: nodesToRun,
                             ExecuteDiscardsResults: !keepResults),
                         access => access.Ids.Node(nodeId), ct).ConfigureAwait(false);
@@ -76,5 +89,22 @@ namespace OAXMcpTools.Providers
                 }
             }
         };
+
+        /// <summary>
+        /// The apps of the branch a run that keeps results skips: executed, not frozen, with table
+        /// results (the ones TreeView.RunBranch asks about before it sets SkipExecutedApps).
+        /// </summary>
+        private static int CountExecutedApps(BaseNodeHandler node)
+        {
+            var count = node is AppNodeHandler app && !app.App.IsFrozen
+                && app.App.ExecutionStatus == ApplicationLogic.Apps.BaseApp.Status.Executed && app.App.HasTableResults ? 1 : 0;
+
+            foreach (var child in node.Children)
+            {
+                count += CountExecutedApps(child);
+            }
+
+            return count;
+        }
     }
 }
