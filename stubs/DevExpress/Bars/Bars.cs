@@ -2,6 +2,7 @@
 // types; members as the callers use them are added in partial files beside this one.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 
 namespace DevExpress.Xpf.Bars
 {
@@ -19,7 +20,7 @@ namespace DevExpress.Xpf.Bars
 
     public partial class PopupControlContainer : ContentControl { }
 
-    public partial class PopupMenu : ContextMenu { }
+    public partial class PopupMenu : Popup { }
 }
 
 namespace DevExpress.Xpf.Ribbon

@@ -71,6 +71,11 @@ namespace DevExpress.Xpf.Bars
         /// The popup opened by the arrow part (e.g. a PopupMenu).
         /// </summary>
         public object PopupControl { get; set; }
+
+        /// <summary>
+        /// The face and the arrow act as one: a click on the face opens the PopupControl, too.
+        /// </summary>
+        public bool ActAsDropDown { get; set; }
     }
 
     [ContentProperty(nameof(Items))]
@@ -82,6 +87,12 @@ namespace DevExpress.Xpf.Bars
         /// Raised when the sub menu opens.
         /// </summary>
         public event System.EventHandler Popup;
+    }
+
+    [ContentProperty(nameof(Items))]
+    public partial class PopupMenu
+    {
+        public Collection<object> Items { get; } = new Collection<object>();
     }
 }
 
