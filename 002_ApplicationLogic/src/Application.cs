@@ -214,6 +214,11 @@ namespace ApplicationLogic
         public FeatureSettings FeatureSettings { get; private set; }
         public SessionSettings SessionSettings { get; private set; }
 
+        /// <summary>
+        /// File of the session settings in the user folder.
+        /// </summary>
+        public const string SessionSettingsFileName = "SessionSettings.xml";
+
         public static LanguageHandler LanguageHandler { get; private set; }
         [XmlIgnore] public static LanguageHandler LanguageHandlerOrg { get; private set; }
         public ApplicationLicenseHandler ApplicationLicense { get; private set; }
@@ -546,6 +551,22 @@ namespace ApplicationLogic
                 CustDBFolderHistory = new CustomDBFolderHistoryHandler();
             }
 
+            // The values the dialogs keep between sessions (their bounds, the saved proxy credentials, encrypted);
+            // an unreadable file starts an empty store.
+            try
+            {
+                string sessionFile = Path.Combine(SystemSettings.ResolvedUserDir, SessionSettingsFileName);
+                if (File.Exists(sessionFile))
+                {
+                    SessionSettings = XMLFunctions.StringToObject(File.ReadAllText(sessionFile), typeof(SessionSettings)) as SessionSettings;
+                }
+            }
+            catch
+            {
+                // ignore
+            }
+            SessionSettings ??= new SessionSettings();
+
             // Needs CustDBFolderHistory, which is always set at this point, because it picks the
             // folders to delete from that history.
             CleanupCustomDBFolders();
@@ -863,6 +884,7 @@ namespace ApplicationLogic
             SaveAppHistory();
             SaveCustomDBFolderHistory();
             SaveResourcePools();
+            SaveSessionSettings();
 
             return true;
         }
@@ -1004,6 +1026,15 @@ namespace ApplicationLogic
                     streamWriter.Close();
                     streamWriter = null;
                 }
+            }
+        }
+
+        public void SaveSessionSettings()
+        {
+            XmlSerializer xmlSerializer = new XmlSerializer(typeof(SessionSettings));
+            using (StreamWriter streamWriter = new StreamWriter(Path.Combine(SystemSettings.ResolvedUserDir, SessionSettingsFileName), false, System.Text.Encoding.UTF8))
+            {
+                xmlSerializer.Serialize(streamWriter, SessionSettings);
             }
         }
 

@@ -76,6 +76,7 @@ namespace auditAnalyzer
         {
             Application = application ?? throw new ArgumentNullException(nameof(application));
             // the dialogs keep their bounds and the proxy credentials in the session settings of the application
+            // (read at the start, saved when the window closes)
             if (Application.SessionSettings != null)
             {
                 DynamicSettings.Settings = Application.SessionSettings;
@@ -637,6 +638,8 @@ namespace auditAnalyzer
             {
                 _McpServerController?.Stop();
                 ProjectController.CloseProject();
+                // the user settings and the session settings (dialog bounds, saved proxy credentials) for the next start
+                Application.SaveUserSettings();
                 Application.Save();
             }
             catch (Exception exception)

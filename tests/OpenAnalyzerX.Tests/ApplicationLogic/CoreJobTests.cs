@@ -347,4 +347,18 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
         Assert.True(database.TryGetColumnStatistics(table, table.GetColumn("Flag"), out var flags));
         Assert.Equal((2L, 1L, 1L), (flags.CountTrue, flags.CountFalse, flags.CountNullValue));
     }
+
+    [Fact]
+    public void SessionSettingsAreSavedAndReadAtTheNextStart()
+    {
+        _b.Application.SessionSettings.SetStringValue("PX", "encrypted");
+        _b.Application.Save();
+
+        var next = new global::ApplicationLogic.Application();
+        string appDir = Path.Combine(_b.Root, "app");
+        Assert.Throws<global::ApplicationLogic.Exceptions.NoLicenseException>(() => next.InitApplication(appDir, Path.Combine(appDir, "SystemConfig.xml"),
+            _b.Application.SystemSettings, new NordaRa.Settings.UserSettings(), new NordaRa.Handlers.LanguageHandler()));
+
+        Assert.Equal("encrypted", next.SessionSettings.GetStringValue("PX", null));
+    }
 }
