@@ -578,12 +578,21 @@ namespace auditAnalyzer
             }
         }
 
+        /// <summary>
+        /// Layout, MCP server, project and start jobs each fail on their own, so the start jobs always run.
+        /// </summary>
         private async void ThemedWindow_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
                 UserView.RestoreLayout();
-
+            }
+            catch (Exception exception)
+            {
+                DisplayException(exception);
+            }
+            try
+            {
                 if (IsMcpEnabled)
                 {
                     _McpServerController = new McpServerController(this);
@@ -596,7 +605,13 @@ namespace auditAnalyzer
                         _McpServerController.PinGate.Changed += (_, _) => Dispatcher.BeginInvoke(new Action(UpdateMcpPinDisplay));
                     }
                 }
-
+            }
+            catch (Exception exception)
+            {
+                DisplayException(exception);
+            }
+            try
+            {
                 // the app store; the apps of the project are checked against it when it is read
                 _ = ProjectController.ReloadTemplatesAsync(Application.UserSettings.MaxTemplateLoadingTasks, true, true);
 
@@ -606,7 +621,13 @@ namespace auditAnalyzer
                 {
                     OpenProject(StartupProjectFile);
                 }
-
+            }
+            catch (Exception exception)
+            {
+                DisplayException(exception);
+            }
+            try
+            {
                 await RunStartJobsAsync();
             }
             catch (Exception exception)
