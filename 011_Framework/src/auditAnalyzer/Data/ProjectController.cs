@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -213,16 +214,31 @@ namespace auditAnalyzer.Data
         }
 
         /// <summary>
-        /// Loads a project file; a locked project asks for its password first.
+        /// Loads a project file; a locked project asks for its password first. Loading opens the project's working
+        /// database (exclusively): the open project of the same file is closed first (a new one follows when the
+        /// file then does not open), a refused project lets go of its database again.
         /// </summary>
         public bool OpenProject(string path, Func<string> askPassword)
         {
-            Project project = Project.Load(path, _window.Application);
-            if (IsLocked(project) && !CheckPassword(project, askPassword()))
+            if (!string.IsNullOrWhiteSpace(Project?.ProjectSaveFilePath) && string.Equals(Path.GetFullPath(path), Path.GetFullPath(Project.ProjectSaveFilePath), StringComparison.OrdinalIgnoreCase))
             {
-                throw new OAException(ApplicationLogic.Application.LanguageHandler.AllText.Messages.Errors.T_ProjectLockedInvalidPassword, 100);
+                CloseProject();
             }
-            SetProject(project);
+            try
+            {
+                Project project = Project.Load(path, _window.Application);
+                if (IsLocked(project) && !CheckPassword(project, askPassword()))
+                {
+                    project.Database?.Close();
+                    throw new OAException(ApplicationLogic.Application.LanguageHandler.AllText.Messages.Errors.T_ProjectLockedInvalidPassword, 100);
+                }
+                SetProject(project);
+            }
+            catch when (Project == null)
+            {
+                NewProject();
+                throw;
+            }
             return true;
         }
 
@@ -399,7 +415,8 @@ namespace auditAnalyzer.Data
             }
             try
             {
-                File.WriteAllText(targetPath, "@echo off\r\n" + GetBatchCommand() + "\r\nexit /b %ERRORLEVEL%\r\n", Encoding.Default);
+                // cmd reads a start file in the OEM code page of the console
+                File.WriteAllText(targetPath, "@echo off\r\n" + GetBatchCommand() + "\r\nexit /b %ERRORLEVEL%\r\n", Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage));
             }
             catch (Exception exception)
             {
