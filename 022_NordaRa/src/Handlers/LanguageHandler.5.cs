@@ -111,6 +111,7 @@ namespace NordaRa.Handlers
                     public string T_LocalizationComplete = "@Lokalisierung vollständig?";
                     public string T_TutorialUrl = "@Video Tutorial";
 
+                    public string T_Parameters = "@Parameter";
                     public string T_Text = "@Text";
                     public string T_ProgressSteps = "@Anzahl Arbeitsschritte";
                     public string T_ElementDescription = "@Elementbeschreibung";
