@@ -145,11 +145,7 @@ public abstract class ProjectResultExportSetupBase
         {
             return null;
         }
-        foreach (char c in Path.GetInvalidFileNameChars())
-        {
-            name = name.Replace(c, '_');
-        }
-        return Path.Combine(folder, name + GetExtension());
+        return Path.Combine(folder, StringHelper.CleanFileName(name) + GetExtension());
     }
 
     /// <summary>

@@ -297,5 +297,22 @@ namespace ApplicationLogic.Helper
 			}
 			return input;
 		}
+
+		/// <summary>
+		/// The name as a file name: characters a file name must not hold become '_', blanks at the ends go; an empty
+		/// name gives "openAnalyzerX".
+		/// </summary>
+		public static string CleanFileName(string name)
+		{
+			if (string.IsNullOrWhiteSpace(name))
+			{
+				return "openAnalyzerX";
+			}
+			foreach (char c in Path.GetInvalidFileNameChars())
+			{
+				name = name.Replace(c, '_');
+			}
+			return name.Trim();
+		}
 	}
 }

@@ -358,12 +358,6 @@ namespace auditAnalyzer
         #region Proxy and update check
 
         /// <summary>
-        /// Web features of the settings (the user's override when enabled).
-        /// </summary>
-        private bool IsWebFeaturesEnabled =>
-            Application.UserSettings.EnableSystemSettingsOverride ? Application.UserSettings.OverrideEnableWebfeatures : Application.SystemSettings.EnableWebfeatures;
-
-        /// <summary>
         /// A hint for a failed proxy or update server request, read from the status in the result message of the
         /// proxy check; empty when there is none. isUpdateNotifier: a timeout points at the update server instead of
         /// the proxy.
@@ -517,7 +511,8 @@ namespace auditAnalyzer
                 DisplayInfoMessage(string.Join("\r\n\r\n", ApplicationLogic.Application.InitLicenseErrors));
             }
 
-            if (!IsWebFeaturesEnabled)
+            // InitApplication has put the user's override into the system settings
+            if (!Application.SystemSettings.EnableWebfeatures)
             {
                 return;
             }

@@ -282,6 +282,16 @@ public class IOJobTests : IDisposable
     }
 
     [Fact]
+    public void ExportFileNameLosesTheCharactersAFileNameMustNotHold()
+    {
+        var (project, node) = ProjectWithTableResult();
+        var setup = TableSetup(node, ProjectResultExportSetupTableType.CSV);
+        setup.CustomExportTarget_Name = "Q1/2024";
+
+        Assert.Equal(Path.Combine(_b.Root, "out", "Q1_2024.csv"), setup.GetResolvedTargetFilePath(project, node.App.Results[0]));
+    }
+
+    [Fact]
     public void FilterCriteriaReportIsWrittenAsHtml()
     {
         Project project = _b.NewProject();

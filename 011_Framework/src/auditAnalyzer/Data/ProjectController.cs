@@ -489,7 +489,7 @@ namespace auditAnalyzer.Data
                     {
                         if (result is TableReferenceResult table)
                         {
-                            string file = Path.Combine(tempDir, MakeFileName($"{node.LocalID}_{result.Name}") + ".csv");
+                            string file = Path.Combine(tempDir, StringHelper.CleanFileName($"{node.LocalID}_{result.Name}") + ".csv");
                             ExportResultWriter_Table.WriteTableFile_Text(table, Project, file, null, out _, out _);
                             report.AppendLine("  " + result.Name + " -> " + Path.GetFileName(file));
                         }
@@ -506,15 +506,6 @@ namespace auditAnalyzer.Data
             {
                 Directory.Delete(tempDir, true);
             }
-        }
-
-        private static string MakeFileName(string name)
-        {
-            foreach (char c in Path.GetInvalidFileNameChars())
-            {
-                name = name.Replace(c, '_');
-            }
-            return name;
         }
 
         #endregion
@@ -560,7 +551,7 @@ namespace auditAnalyzer.Data
 
             string templateDir = _window.Application.SystemSettings.ResolvedTemplateDir;
             Directory.CreateDirectory(templateDir);
-            string target = Path.Combine(templateDir, MakeFileName(template.GlobalID) + ApplicationLogic.Application.TemplateFileExtension);
+            string target = Path.Combine(templateDir, StringHelper.CleanFileName(template.GlobalID) + ApplicationLogic.Application.TemplateFileExtension);
             if (!string.Equals(Path.GetFullPath(path), Path.GetFullPath(target), StringComparison.OrdinalIgnoreCase))
             {
                 File.Copy(path, target, true);
@@ -596,7 +587,7 @@ namespace auditAnalyzer.Data
                 {
                     continue;
                 }
-                SaveTemplateFile(node.App, Path.Combine(folder, MakeFileName(node.App.GlobalID + "_" + node.App.VersionString) + ApplicationLogic.Application.TemplateFileExtension));
+                SaveTemplateFile(node.App, Path.Combine(folder, StringHelper.CleanFileName(node.App.GlobalID + "_" + node.App.VersionString) + ApplicationLogic.Application.TemplateFileExtension));
                 count++;
             }
             return count;
