@@ -76,6 +76,7 @@ namespace auditAnalyzer
         {
             Application = application ?? throw new ArgumentNullException(nameof(application));
             // the dialogs keep their bounds and the proxy credentials in the session settings of the application
+            // (read at the start, saved when the window closes)
             if (Application.SessionSettings != null)
             {
                 DynamicSettings.Settings = Application.SessionSettings;
@@ -357,12 +358,6 @@ namespace auditAnalyzer
         #region Proxy and update check
 
         /// <summary>
-        /// Web features of the settings (the user's override when enabled).
-        /// </summary>
-        private bool IsWebFeaturesEnabled =>
-            Application.UserSettings.EnableSystemSettingsOverride ? Application.UserSettings.OverrideEnableWebfeatures : Application.SystemSettings.EnableWebfeatures;
-
-        /// <summary>
         /// A hint for a failed proxy or update server request, read from the status in the result message of the
         /// proxy check; empty when there is none. isUpdateNotifier: a timeout points at the update server instead of
         /// the proxy.
@@ -516,7 +511,8 @@ namespace auditAnalyzer
                 DisplayInfoMessage(string.Join("\r\n\r\n", ApplicationLogic.Application.InitLicenseErrors));
             }
 
-            if (!IsWebFeaturesEnabled)
+            // InitApplication has put the user's override into the system settings
+            if (!Application.SystemSettings.EnableWebfeatures)
             {
                 return;
             }
@@ -577,12 +573,21 @@ namespace auditAnalyzer
             }
         }
 
+        /// <summary>
+        /// Layout, MCP server, project and start jobs each fail on their own, so the start jobs always run.
+        /// </summary>
         private async void ThemedWindow_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
                 UserView.RestoreLayout();
-
+            }
+            catch (Exception exception)
+            {
+                DisplayException(exception);
+            }
+            try
+            {
                 if (IsMcpEnabled)
                 {
                     _McpServerController = new McpServerController(this);
@@ -595,7 +600,13 @@ namespace auditAnalyzer
                         _McpServerController.PinGate.Changed += (_, _) => Dispatcher.BeginInvoke(new Action(UpdateMcpPinDisplay));
                     }
                 }
-
+            }
+            catch (Exception exception)
+            {
+                DisplayException(exception);
+            }
+            try
+            {
                 // the app store; the apps of the project are checked against it when it is read
                 _ = ProjectController.ReloadTemplatesAsync(Application.UserSettings.MaxTemplateLoadingTasks, true, true);
 
@@ -605,7 +616,13 @@ namespace auditAnalyzer
                 {
                     OpenProject(StartupProjectFile);
                 }
-
+            }
+            catch (Exception exception)
+            {
+                DisplayException(exception);
+            }
+            try
+            {
                 await RunStartJobsAsync();
             }
             catch (Exception exception)
@@ -637,6 +654,8 @@ namespace auditAnalyzer
             {
                 _McpServerController?.Stop();
                 ProjectController.CloseProject();
+                // the user settings and the session settings (dialog bounds, saved proxy credentials) for the next start
+                Application.SaveUserSettings();
                 Application.Save();
             }
             catch (Exception exception)
