@@ -113,6 +113,10 @@ namespace auditAnalyzer.Data
                 {
                     PropertyEditor.SetGridContent(appNode.App);
                 }
+                else if (value is RootNodeHandler)
+                {
+                    PropertyEditor.SetGridContent(new ProjectPropertyWrapper(Project));
+                }
                 else
                 {
                     PropertyEditor.SetGridContentEmpty();
