@@ -2,7 +2,7 @@
 // localization editor of openAnalyzerX (LocalizationTableDialog). It runs on this machine only (HttpListener on
 // 127.0.0.1) and does not translate: each text comes back as "[<target_lang>] <text>", the source language as sent
 // (or "DE" when the request leaves it to detection, which this stand-in cannot do). Not DeepL's server.
-// Run: dotnet run --project stubs/DeepL -- [port]   (default 8086; SystemSettings.DeepLServerUrl points at it)
+// Run: dotnet run --project stubs/DeepL -- [port]   (default 8086; for tries set SystemSettings.DeepLServerUrl to http://127.0.0.1:8086)
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -40,8 +40,8 @@ namespace NordaRa.Settings
         public string GetUpdateSubPathURL = "/contentbroker/dorvitec/";
 
         // DeepL translation of app texts (localization editor): address of the DeepL API server and the
-        // user's DeepL API key. The default address is this machine (the stand-in in stubs/DeepL).
-        public string DeepLServerUrl = "http://127.0.0.1:8086";
+        // user's DeepL API key. Empty address: the DeepL client picks DeepL's server from the key.
+        public string DeepLServerUrl = "";
         public string DeepLAuthKey = "";
 
         public string CustomDatabaseRootDir = @"%AppData%\hfp\openAnalyzerX\Temp\Data";

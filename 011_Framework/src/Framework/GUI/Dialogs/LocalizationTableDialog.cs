@@ -432,14 +432,14 @@ namespace Framework.GUI.Dialogs
         }
 
         /// <summary>
-        /// Asks the DeepL API (SystemSettings.DeepLServerUrl, key DeepLAuthKey) for the translations, in the
+        /// Asks the DeepL API (SystemSettings.DeepLServerUrl, empty: DeepL's server for the key DeepLAuthKey) for the translations, in the
         /// order of the texts. DeepL wants a regional variant for English and Portuguese as target.
         /// </summary>
         private TextResult[] Translate(List<string> items, string from, string to, System.Threading.CancellationToken token)
         {
             var settings = ParentWindow.Application.SystemSettings;
             string target = to.ToUpper() switch { "EN" => "EN-GB", "PT" => "PT-PT", _ => to.ToUpper() };
-            using Translator translator = new Translator(settings.DeepLAuthKey, new TranslatorOptions { ServerUrl = settings.DeepLServerUrl });
+            using Translator translator = new Translator(settings.DeepLAuthKey, new TranslatorOptions { ServerUrl = string.IsNullOrWhiteSpace(settings.DeepLServerUrl) ? null : settings.DeepLServerUrl });
             return translator.TranslateTextAsync(items, string.IsNullOrWhiteSpace(from) ? null : from.ToUpper(), target, null, token).GetAwaiter().GetResult();
         }
 
