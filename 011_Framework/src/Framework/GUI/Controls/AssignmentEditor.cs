@@ -193,10 +193,13 @@ namespace Framework.GUI.Controls
         }
 
         /// <summary>
-        /// Puts newAssignment in the place of the edited one in the signature (null removes it).
+        /// Puts newAssignment in the place of the edited one in the signature (null removes it; an array
+        /// element keeps its place with an empty assignment of the kind shown).
         /// </summary>
         private void ReplaceAssignment(BaseAssignment newAssignment)
         {
+            if (newAssignment == null && IsArrayElement)
+                newAssignment = rbReference.IsChecked == true ? new ReferenceAssignment(null, Project) : new ValueAssignment(null, Project);
             int index = Assignment == null ? -1 : ParameterSignature.Assignments.IndexOf(Assignment);
             if (index >= 0)
             {
