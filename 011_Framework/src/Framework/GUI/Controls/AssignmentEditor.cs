@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ApplicationLogic;
 using ApplicationLogic.Assignments;
+using ApplicationLogic.DataObjects;
 using ApplicationLogic.ParameterSignatures;
 using ApplicationLogic.Tree;
 using DevExpress.Xpf.Accordion;
@@ -17,8 +18,9 @@ namespace Framework.GUI.Controls
 {
     /// <summary>
     /// Editor für eine Zuordnung eines Parameters: ein eingegebener Wert (für Parameter, deren Wert sich aus Text
-    /// lesen lässt) oder eine Referenz auf einen Parameter bzw. ein Ergebnis eines anderen Bausteins. Die
-    /// Zuordnung wird in der Parameter-Signatur ersetzt, sobald sie sich ändert.
+    /// lesen lässt; bei einer Spaltenauswahl der ColumnMappingEditorDialog) oder eine Referenz auf einen
+    /// Parameter bzw. ein Ergebnis eines anderen Bausteins. Die Zuordnung wird in der Parameter-Signatur
+    /// ersetzt, sobald sie sich ändert.
     /// </summary>
     public class AssignmentEditor : UserControl
     {
@@ -44,6 +46,7 @@ namespace Framework.GUI.Controls
         private readonly TextBox tbReference = new TextBox { IsReadOnly = true, Margin = new Thickness(0, 4, 6, 0) };
         private readonly SimpleButton btnSelectReference = new SimpleButton { Content = "...", MinWidth = 30, Margin = new Thickness(0, 4, 0, 0) };
         private readonly DockPanel panelReference = new DockPanel();
+        private readonly SimpleButton btnColumnMapping = new SimpleButton { HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(0, 4, 0, 0) };
         private readonly TextBlock txtStatus = new TextBlock { Foreground = System.Windows.Media.Brushes.Firebrick, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(0, 2, 0, 0) };
         private bool _setup = true;
 
@@ -87,12 +90,17 @@ namespace Framework.GUI.Controls
             tbValue.LostFocus += (s, e) => CommitValue();
             tbValue.KeyUp += (s, e) => { if (e.Key == System.Windows.Input.Key.Enter) CommitValue(); };
 
-            // A value can be typed only for parameters whose value is read from text; a parameter that
-            // must be referenced offers only the reference.
-            bool canType = ParameterSignature is IAssignableFromString && !ParameterSignature.MustBeReferenced && !(IsArrayElement && ParameterSignature.ListItemsMustBeReferenced);
+            // A value can be typed only for parameters whose value is read from text (a column mapping is
+            // set in its dialog); a parameter that must be referenced offers only the reference.
+            bool isMapping = ParameterSignature is ColumnMappingParameterSignature;
+            bool canType = (isMapping || ParameterSignature is IAssignableFromString) && !ParameterSignature.MustBeReferenced && !(IsArrayElement && ParameterSignature.ListItemsMustBeReferenced);
             bool canReference = ParameterSignature.CanBeReferenced || ParameterSignature.MustBeReferenced || ParameterSignature.ListItemsMustBeReferenced;
             rbValue.IsEnabled = canType;
             rbReference.IsEnabled = canReference;
+            tbValue.IsReadOnly = isMapping;
+            btnColumnMapping.Content = text.Dialogs.T_ColumnMappingEditorDialog;
+            btnColumnMapping.Glyph = IconHandler.ImageSource("table_field");
+            btnColumnMapping.Click += btnColumnMapping_Click;
 
             StackPanel modes = new StackPanel { Orientation = Orientation.Horizontal };
             modes.Children.Add(btnRemoveAssignment);
@@ -106,6 +114,7 @@ namespace Framework.GUI.Controls
             StackPanel panel = new StackPanel { Margin = new Thickness(0, 2, 0, 2) };
             panel.Children.Add(modes);
             panel.Children.Add(tbValue);
+            if (isMapping) panel.Children.Add(btnColumnMapping);
             panel.Children.Add(panelReference);
             panel.Children.Add(txtStatus);
             Content = panel;
@@ -121,6 +130,7 @@ namespace Framework.GUI.Controls
         {
             tbValue.Visibility = reference ? Visibility.Collapsed : Visibility.Visible;
             panelReference.Visibility = reference ? Visibility.Visible : Visibility.Collapsed;
+            btnColumnMapping.Visibility = tbValue.Visibility;
             if (_setup) return;
             // The other kind of assignment starts empty.
             if (reference != (Assignment is ReferenceAssignment))
@@ -158,7 +168,7 @@ namespace Framework.GUI.Controls
         {
             try
             {
-                if (rbReference.IsChecked == true) return;
+                if (rbReference.IsChecked == true || tbValue.IsReadOnly) return;
                 string text = tbValue.Text;
                 if (string.IsNullOrEmpty(text))
                 {
@@ -227,6 +237,36 @@ namespace Framework.GUI.Controls
                         reference.Reference = dlg.Reference;
                     else
                         ReplaceAssignment(new ReferenceAssignment(dlg.Reference, Project));
+                    ShowAssignment();
+                    ParentDialog?.EditValueChanged(ParameterSignature);
+                }
+            }
+            catch (Exception ex)
+            {
+                ParentDialog?.ParentWindow?.DisplayException(ex);
+            }
+        }
+
+        /// <summary>
+        /// Opens the column selection on the assignment's mapping, or on a new mapping of a table picked among
+        /// the results; the confirmed mapping becomes the assignment.
+        /// </summary>
+        private void btnColumnMapping_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                ColumnMappingDataObject mapping = (Assignment as ValueAssignment)?.DataObject as ColumnMappingDataObject;
+                if (mapping == null)
+                {
+                    ReferenceTreeDialog tables = new ReferenceTreeDialog(ParentDialog?.ParentWindow, NodeHandler, typeof(TableReferenceDataObject), null);
+                    if (tables.ShowDialog() != true) return;
+                    mapping = new ColumnMappingDataObject(Project, tables.Reference as PropertyReference);
+                }
+                ColumnMappingEditorDialog dlg = new ColumnMappingEditorDialog(ParentDialog?.ParentWindow, NodeHandler, (ColumnMappingParameterSignature)ParameterSignature, mapping);
+                if (dlg.ShowDialog() == true)
+                {
+                    if (Assignment?.DataObject != mapping || !ParameterSignature.Assignments.Contains(Assignment))
+                        ReplaceAssignment(new ValueAssignment(mapping, Project));
                     ShowAssignment();
                     ParentDialog?.EditValueChanged(ParameterSignature);
                 }
