@@ -198,4 +198,21 @@ public class PdfTableImportTests : IDisposable
         int colCount = 0;
         Assert.Empty(new PDFTextToTable(null).GetTableDataFromWordDict(ref colCount, extractor.GetTextRowDict(page, 5)));
     }
+
+    [Fact]
+    public void TextMode_RowSeparators_JoinTheLinesBetweenThem()
+    {
+        string pdf = WriteLines(
+            (760, "Konto  Bezeichnung    Betrag"),
+            (745, "4711   Kasse und      1 234,50"),
+            (735, "       Bank"),
+            (715, "4712   Bank           99,00"));
+        var setup = new PDFTextToTableSetup { tableArea = new PdfRectangle(40, 700, 300, 780) };
+        setup.AddRowSeparatorValue(842 - 755, 842);
+        setup.AddRowSeparatorValue(842 - 728, 842);
+
+        Assert.Equal(
+            new[] { new[] { "Konto Bezeichnung Betrag" }, new[] { "4711 Kasse und 1 234,50 Bank" }, new[] { "4712 Bank 99,00" } },
+            Table(pdf, setup, tableMode: false));
+    }
 }
