@@ -1277,9 +1277,6 @@ namespace NordaRa.Handlers
                 public string T_McpRunThroughAgentic = "@Im Durchlauf-Modus arbeitet der KI-Client die freigegebenen Schritte ohne einzelne Rückfrage ab.";
                 public string T_McpRunThroughWaysOut = "@Der Modus endet mit dem Paket, über die Statusleiste oder beim Schließen des Projekts.";
                 public string T_McpRunThroughSwitchOn = "@Einschalten";
-                public string T_TableLayoutEditorHidden = "@Ausgeblendet";
-                public string T_TableLayoutEditorFormat = "@Format";
-                public string T_TableLayoutEditorWidth = "@Breite";
                 public string T_CopyToClipboard = "@In Zwischenablage kopieren";
                 public string T_ResultColumnHide = "@Spalte(n) ausblenden";
                 public string T_ResultColumnBackgroundColor = "@Hintergrundfarbe";

@@ -58,16 +58,7 @@ namespace Framework.GUI.Dialogs
             SimpleButton btnClose = new SimpleButton { Content = labels.T_Close, MinWidth = 90, IsCancel = true, IsDefault = true, HorizontalAlignment = HorizontalAlignment.Right, Margin = new Thickness(0, 8, 0, 0) };
             btnClose.Click += (s, e) => Close();
 
-            DockPanel panel = new DockPanel { Margin = new Thickness(10) };
-            DockPanel.SetDock(header, Dock.Top);
-            DockPanel.SetDock(btnClose, Dock.Bottom);
-            panel.Children.Add(header);
-            panel.Children.Add(btnClose);
-            panel.Children.Add(body);
-            Content = panel;
-
-            DynamicSettings.RestoreDialogSettings(this);
-            Closing += (s, e) => DynamicSettings.SetDialogSettings(this);
+            DialogSetup.Layout(this, header, btnClose, body);
         }
 
         /// <summary>

@@ -52,14 +52,7 @@ namespace Framework.GUI.Dialogs
             buttons.Children.Add(btnCopy);
             buttons.Children.Add(btnClose);
 
-            DockPanel panel = new DockPanel { Margin = new Thickness(10) };
-            DockPanel.SetDock(buttons, Dock.Bottom);
-            panel.Children.Add(buttons);
-            panel.Children.Add(tbText);
-            Content = panel;
-
-            DynamicSettings.RestoreDialogSettings(this);
-            Closing += (s, e) => DynamicSettings.SetDialogSettings(this);
+            DialogSetup.Layout(this, null, buttons, tbText);
         }
 
         /// <summary>

@@ -36,11 +36,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
         private void SetupControl()
         {
-            txtCriterium.Text = Application.LanguageHandler.AllText.Labels.T_FilterCriterium;
-            txtCompareValue1.Text = Application.LanguageHandler.AllText.Labels.T_CompareValue;
-
-            this.btnRef.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_ReferenceValue;
-            this.btnRef.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("link", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
+            FilterReferenceBox.Setup(txtCriterium, txtCompareValue1, null, btnRef);
 
             var labels = Application.LanguageHandler.AllText.Labels;
             cbFilterCriteria.Items.Add(new ComboBoxEditItem() { Content = labels.T_Yes, Tag = FilterCriteria.True });
@@ -92,28 +88,14 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
         private void cbFilterCriteria_SelectedIndexChanged(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                ShowValueInput();
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayException(ex);
-            }
+            FilterReferenceBox.Handle(ParentEditor, ShowValueInput);
         }
 
         private void btnRef_Click(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                // Only BoolDataObject items can be picked. Any current reference is passed to the
-                // dialog; on cancel it stays.
-                FilterReferenceBox.Pick(tbRef, ParentEditor, typeof(BoolDataObject));
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayException(ex);
-            }
+            // Only BoolDataObject items can be picked. Any current reference is passed to the dialog; on
+            // cancel it stays.
+            FilterReferenceBox.Handle(ParentEditor, () => FilterReferenceBox.Pick(tbRef, ParentEditor, typeof(BoolDataObject)));
         }
     }
 }

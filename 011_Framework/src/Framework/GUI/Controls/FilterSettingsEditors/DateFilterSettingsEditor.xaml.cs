@@ -47,14 +47,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
         private void SetupControl()
         {
-            txtCriterium.Text = Application.LanguageHandler.AllText.Labels.T_FilterCriterium;
-            txtCompareValue1.Text = Application.LanguageHandler.AllText.Labels.T_CompareValue;
-
-            this.btnVal.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_SetValue;
-            this.btnRef.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_ReferenceValue;
-
-            this.btnVal.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("keyboard", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
-            this.btnRef.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("link", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
+            FilterReferenceBox.Setup(txtCriterium, txtCompareValue1, btnVal, btnRef);
 
             var labels = Application.LanguageHandler.AllText.Labels;
             AddCriteria(labels.T_Equals, FilterCriteria.Equal);
@@ -70,20 +63,14 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             AddCriteria(labels.T_Null, FilterCriteria.Null);
             AddCriteria(labels.T_NotNull, FilterCriteria.NotNull);
 
-            // Restores the reference mode.
-            if (this.Settings.Assignment is ReferenceAssignment ra)
-            {
-                FilterReferenceBox.Show(tbRef, ra.Reference, ParentEditor);
-                btnRef.IsChecked = true;
-            }
-            else
+            // Restores the reference mode, else the value.
+            if (!FilterReferenceBox.Restore(tbRef, this.Settings.Assignment, btnVal, btnRef, ParentEditor))
             {
                 // The number is read only for number criteria: a date compare value is no number.
                 if (IsNumberCriteria(this.Settings.Criteria))
                     this.seCompareNumber.EditValue = this.Settings.CompareNumber;
                 else if (this.Settings.Assignment?.FirstAssignedDataObject?.Value != null)
                     this.dpCompareValue.SelectedDate = this.Settings.CompareValue;
-                btnVal.IsChecked = true;
             }
 
             ComboBoxEditTags.Select(cbFilterCriteria, this.Settings.Criteria);
@@ -146,51 +133,20 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
         private void cbFilterCriteria_SelectedIndexChanged(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                ShowValueInput();
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayException(ex);
-            }
+            FilterReferenceBox.Handle(ParentEditor, ShowValueInput);
         }
 
         private void btnRef_Click(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                btnRef.IsChecked = true;
-                btnVal.IsChecked = false;
-                ShowValueInput();
-
-                // Number criteria pick a number, the others a date. Any current reference is
-                // passed to the dialog.
-                var criteria = SelectedCriteria;
-                Type dataType = criteria.HasValue && IsNumberCriteria(criteria.Value) ? typeof(NumberDataObject) : typeof(DateDataObject);
-                FilterReferenceBox.Pick(tbRef, ParentEditor, dataType);
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayException(ex);
-            }
+            // Number criteria pick a number, the others a date. Any current reference is passed to the dialog.
+            var criteria = SelectedCriteria;
+            Type dataType = criteria.HasValue && IsNumberCriteria(criteria.Value) ? typeof(NumberDataObject) : typeof(DateDataObject);
+            FilterReferenceBox.Handle(ParentEditor, () => FilterReferenceBox.ReferenceMode(tbRef, btnVal, btnRef, ShowValueInput, ParentEditor, dataType));
         }
 
         private void btnVal_Click(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                btnRef.IsChecked = false;
-                btnVal.IsChecked = true;
-                // Clearing Tag is what makes UpdateSettings store a typed value.
-                this.tbRef.Text = null;
-                this.tbRef.Tag = null;
-                ShowValueInput();
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayException(ex);
-            }
+            FilterReferenceBox.Handle(ParentEditor, () => FilterReferenceBox.ValueMode(tbRef, btnVal, btnRef, ShowValueInput));
         }
     }
 }

@@ -50,16 +50,9 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
         private void SetupControl()
         {
-            txtCriterium.Text = Application.LanguageHandler.AllText.Labels.T_FilterCriterium;
-            txtCompareValue1.Text = Application.LanguageHandler.AllText.Labels.T_CompareValue;
+            FilterReferenceBox.Setup(txtCriterium, txtCompareValue1, btnVal, btnRef);
             chkCaseSensitive.Content = Application.LanguageHandler.AllText.Labels.T_CaseSensitve;
             chkTrimText.Content = Application.LanguageHandler.AllText.Labels.T_TrimText;
-
-            this.btnVal.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_SetValue;
-            this.btnRef.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_ReferenceValue;
-
-            this.btnVal.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("keyboard", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
-            this.btnRef.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("link", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
 
             // WildCard and Condition have no filter function in TextFilterSettings and are not offered.
             var labels = Application.LanguageHandler.AllText.Labels;
@@ -90,20 +83,14 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             chkCaseSensitive.IsChecked = this.Settings.CaseSensitive;
             chkTrimText.IsChecked = this.Settings.TrimText;
 
-            // Restores the reference mode.
-            if (this.Settings.Assignment is ReferenceAssignment ra)
-            {
-                FilterReferenceBox.Show(tbRef, ra.Reference, ParentEditor);
-                btnRef.IsChecked = true;
-            }
-            else
+            // Restores the reference mode, else the value.
+            if (!FilterReferenceBox.Restore(tbRef, this.Settings.Assignment, btnVal, btnRef, ParentEditor))
             {
                 // The length is read only for length criteria: a text compare value is no number.
                 if (IsLengthCriteria(this.Settings.Criteria))
                     this.seCompareLength.EditValue = this.Settings.CompareLength;
                 else
                     this.tbCompareValue.Text = this.Settings.CompareValue;
-                btnVal.IsChecked = true;
             }
 
             ComboBoxEditTags.Select(cbFilterCriteria, this.Settings.Criteria);
@@ -168,51 +155,20 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
         private void cbFilterCriteria_SelectedIndexChanged(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                ShowValueInput();
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayException(ex);
-            }
+            FilterReferenceBox.Handle(ParentEditor, ShowValueInput);
         }
 
         private void btnRef_Click(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                btnRef.IsChecked = true;
-                btnVal.IsChecked = false;
-                ShowValueInput();
-
-                // Length criteria pick a number, the others a text. Any current reference is
-                // passed to the dialog.
-                var criteria = SelectedCriteria;
-                Type dataType = criteria.HasValue && IsLengthCriteria(criteria.Value) ? typeof(NumberDataObject) : typeof(TextDataObject);
-                FilterReferenceBox.Pick(tbRef, ParentEditor, dataType);
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayException(ex);
-            }
+            // Length criteria pick a number, the others a text. Any current reference is passed to the dialog.
+            var criteria = SelectedCriteria;
+            Type dataType = criteria.HasValue && IsLengthCriteria(criteria.Value) ? typeof(NumberDataObject) : typeof(TextDataObject);
+            FilterReferenceBox.Handle(ParentEditor, () => FilterReferenceBox.ReferenceMode(tbRef, btnVal, btnRef, ShowValueInput, ParentEditor, dataType));
         }
 
         private void btnVal_Click(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                btnRef.IsChecked = false;
-                btnVal.IsChecked = true;
-                // Clearing Tag is what makes UpdateSettings store a typed value.
-                this.tbRef.Text = null;
-                this.tbRef.Tag = null;
-                ShowValueInput();
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayException(ex);
-            }
+            FilterReferenceBox.Handle(ParentEditor, () => FilterReferenceBox.ValueMode(tbRef, btnVal, btnRef, ShowValueInput));
         }
     }
 }

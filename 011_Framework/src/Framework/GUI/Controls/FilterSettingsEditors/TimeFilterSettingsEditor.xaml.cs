@@ -44,14 +44,7 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
         private void SetupControl()
         {
-            txtCriterium.Text = Application.LanguageHandler.AllText.Labels.T_FilterCriterium;
-            txtCompareValue1.Text = Application.LanguageHandler.AllText.Labels.T_CompareValue;
-
-            this.btnVal.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_SetValue;
-            this.btnRef.ToolTip = Application.LanguageHandler.AllText.ToolTips.T_ReferenceValue;
-
-            this.btnVal.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("keyboard", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
-            this.btnRef.Glyph = GUIToolbox.Handlers.IconHandler.ImageSource("link", GUIToolbox.Handlers.IconHandler.ImageSizes.Small);
+            FilterReferenceBox.Setup(txtCriterium, txtCompareValue1, btnVal, btnRef);
 
             var labels = Application.LanguageHandler.AllText.Labels;
             AddCriteria(labels.T_Equals, FilterCriteria.Equal);
@@ -63,17 +56,9 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
             AddCriteria(labels.T_Null, FilterCriteria.Null);
             AddCriteria(labels.T_NotNull, FilterCriteria.NotNull);
 
-            // Restores the reference mode.
-            if (this.Settings.Assignment is ReferenceAssignment ra)
-            {
-                FilterReferenceBox.Show(tbRef, ra.Reference, ParentEditor);
-                btnRef.IsChecked = true;
-            }
-            else
-            {
+            // Restores the reference mode, else the value.
+            if (!FilterReferenceBox.Restore(tbRef, this.Settings.Assignment, btnVal, btnRef, ParentEditor))
                 this.tbCompareValue.Text = this.Settings.CompareValue.ToString("T");
-                btnVal.IsChecked = true;
-            }
 
             ComboBoxEditTags.Select(cbFilterCriteria, this.Settings.Criteria);
             cbFilterCriteria.IsTextEditable = false;
@@ -126,49 +111,18 @@ namespace Framework.GUI.Controls.FilterSettingsEditors
 
         private void cbFilterCriteria_SelectedIndexChanged(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                ShowValueInput();
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayException(ex);
-            }
+            FilterReferenceBox.Handle(ParentEditor, ShowValueInput);
         }
 
         private void btnRef_Click(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                btnRef.IsChecked = true;
-                btnVal.IsChecked = false;
-                ShowValueInput();
-
-                // Only TimeDataObject items can be picked. Any current reference is passed to the
-                // dialog.
-                FilterReferenceBox.Pick(tbRef, ParentEditor, typeof(TimeDataObject));
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayException(ex);
-            }
+            // Only TimeDataObject items can be picked. Any current reference is passed to the dialog.
+            FilterReferenceBox.Handle(ParentEditor, () => FilterReferenceBox.ReferenceMode(tbRef, btnVal, btnRef, ShowValueInput, ParentEditor, typeof(TimeDataObject)));
         }
 
         private void btnVal_Click(object sender, RoutedEventArgs e)
         {
-            try
-            {
-                btnRef.IsChecked = false;
-                btnVal.IsChecked = true;
-                // Clearing Tag is what makes UpdateSettings store a typed time.
-                this.tbRef.Text = null;
-                this.tbRef.Tag = null;
-                ShowValueInput();
-            }
-            catch (Exception ex)
-            {
-                ParentWindow.DisplayException(ex);
-            }
+            FilterReferenceBox.Handle(ParentEditor, () => FilterReferenceBox.ValueMode(tbRef, btnVal, btnRef, ShowValueInput));
         }
     }
 }
