@@ -25,7 +25,7 @@ namespace DevExpress.Xpf.Data
 
     public partial class FetchRowsAsyncEventArgs : EventArgs
     {
-        public FetchRowsAsyncEventArgs(int skip, int take, CancellationToken token)
+        public FetchRowsAsyncEventArgs(int skip, int? take, CancellationToken token)
         {
             Skip = skip;
             Take = take;
@@ -33,7 +33,7 @@ namespace DevExpress.Xpf.Data
         }
 
         public int Skip { get; }
-        public int Take { get; }
+        public int? Take { get; }
         public CancellationToken CancellationToken { get; }
         public Task<FetchRowsResult> Result { get; set; }
     }

@@ -303,6 +303,9 @@ namespace auditAnalyzer.Views
 
         #region ####################### Table rows ##############################
 
+        // Rows per scroll fetch (the source asks without a count).
+        private const int FetchRowsBlockSize = 200;
+
         /// <summary>
         /// Row source of a table grid: reads the requested block of rows from the result's table.
         /// Each row is a dictionary from column name to value (DynamicPropertyDescriptor).
@@ -318,13 +321,14 @@ namespace auditAnalyzer.Views
             Project project = tableResult.Project ?? Project;
             string tableName = tableResult.TableName;
             int skip = e.Skip;
-            int take = e.Take;
+            // Take is null while scrolling (the next block) and int.MaxValue on ReloadRows.
+            int take = e.Take ?? FetchRowsBlockSize;
             CancellationToken ct = e.CancellationToken;
             e.Result = Task.Run(() =>
             {
                 Table table = project.Database.GetTable(tableName);
                 int rowCount = table.GetRowCount();
-                int end = Math.Min(rowCount, skip + take);
+                int end = (int)Math.Min(rowCount, (long)skip + take);
                 // Table.Preview reads the block under the table's read lock (the source fetches in
                 // parallel); each row it gives is a dictionary from column name to value.
                 object[] rows = end > skip ? table.Preview(skip, end) : Array.Empty<object>();
