@@ -42,7 +42,11 @@ namespace DevExpress.Xpf.Data
     {
         public FetchMode FetchMode { get; set; }
         public PropertyDescriptorCollection CustomProperties { get; set; }
+        public int Count { get; }
+        public bool AreRowsFetching { get; }
         public event EventHandler<FetchRowsAsyncEventArgs> FetchRows;
+
+        public void FetchMoreRows() { }
 
         public void Dispose() { }
     }

@@ -321,8 +321,9 @@ namespace auditAnalyzer.Views
             Project project = tableResult.Project ?? Project;
             string tableName = tableResult.TableName;
             int skip = e.Skip;
-            // Take is null while scrolling (the next block) and int.MaxValue on ReloadRows.
-            int take = e.Take ?? FetchRowsBlockSize;
+            // Take is null while scrolling (the next block, up to a pending go-to-row target) and
+            // int.MaxValue on ReloadRows.
+            int take = e.Take ?? Math.Max(FetchRowsBlockSize, _fetchRowsUpTo - skip);
             CancellationToken ct = e.CancellationToken;
             e.Result = Task.Run(() =>
             {

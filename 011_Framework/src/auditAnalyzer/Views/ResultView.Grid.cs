@@ -89,10 +89,8 @@ namespace auditAnalyzer.Views
                 }
                 // A double click on a header text starts renaming the column (TextBoxLostFocusEv stores it).
                 if (e.ClickCount == 2 && !IsTempResult && FindParent<TextBox>(e.OriginalSource as DependencyObject) is TextBox textBox
-                    && FindHeaderColumn(textBox) is GridColumn column && sender is TableView view && view.Grid != null)
+                    && FindHeaderColumn(textBox) is GridColumn)
                 {
-                    _lastHeaderTBFocused = textBox;
-                    _lastHeaderTBFocusedIdx = view.Grid.Columns.IndexOf(column);
                     textBox.Focusable = true;
                     textBox.Focus();
                     textBox.SelectAll();
@@ -257,7 +255,10 @@ namespace auditAnalyzer.Views
         {
             var labels = ApplicationLogic.Application.LanguageHandler.AllText.Labels;
             var menu = new ContextMenu();
-            List<GridColumn> columns = GetSelectedColumns(view);
+            // The column items act on the right-clicked header's column, else on the selected cells' columns.
+            GridColumn? headerColumn = _lastDBColumnNameByHeaderClicked == null ? null
+                : view.Grid.Columns.FirstOrDefault(c => (c.Tag as BaseColumn)?.GetName() == _lastDBColumnNameByHeaderClicked);
+            List<GridColumn> columns = headerColumn != null ? new List<GridColumn>() { headerColumn } : GetSelectedColumns(view);
 
             AddMenuItem(menu, labels.T_CopyToClipboard, () => CopySelectedCellsToClipboard(view));
 
@@ -284,7 +285,8 @@ namespace auditAnalyzer.Views
                 menu.Items.Add(colorItem);
 
                 var formatItem = new MenuItem() { Header = labels.T_ResultColumnFormat };
-                formatItem.Items.Add(CreateMenuTextBox(GetCurrentColumnFormatString() ?? string.Empty, async text =>
+                string currFormat = headerColumn != null ? (headerColumn as GridColumnEx)?.EffectiveDataFormat : GetCurrentColumnFormatString();
+                formatItem.Items.Add(CreateMenuTextBox(currFormat ?? string.Empty, async text =>
                 {
                     menu.IsOpen = false;
                     await SetColumnFormat(tableResult, columns, text, handler);

@@ -62,13 +62,14 @@ namespace auditAnalyzer.Views
         private DateTime _searchStart = DateTime.MinValue;
         private readonly int _showSearchDialogAfterMilliSecs = 1000;
         private Tuple<GridCell?, FreeTextFilterSettings?> _searchTpl = new Tuple<GridCell?, FreeTextFilterSettings?>(null, null);
-        private Tuple<int, GridColumn?> _searchSelTpl = new Tuple<int, GridColumn?>(-1, null);
+        // True when the search starts at the first cell and that cell is searched too.
+        private bool _searchIncludeStartCell;
         private Tuple<TableView?, GridColumn?, int> _gotoRowTpl = new Tuple<TableView?, GridColumn?, int>(null, null, -1);
+        // Rows the next scroll fetch reads at least (go-to-row target not fetched yet), 0 = none.
+        private int _fetchRowsUpTo;
         private ColumnWidthChangedEventArgs? _eColResize;
         // Search column choice per table name.
         private readonly Dictionary<string, ObservableCollection<TableSearchColumnItem>> _searchColsListDict = new Dictionary<string, ObservableCollection<TableSearchColumnItem>>();
-        private TextBox? _lastHeaderTBFocused;
-        private int _lastHeaderTBFocusedIdx = -1;
         private string? _lastDBColumnNameByHeaderClicked;
 
         private void InitTimers()
@@ -121,10 +122,15 @@ namespace auditAnalyzer.Views
 
         /// <summary>
         /// Search settings from the search bar; null with a message when the pattern is empty or
-        /// invalid, or when no column is to be searched.
+        /// invalid. A hidden search bar is opened instead (null).
         /// </summary>
         private FreeTextFilterSettings? GetSearchSetup()
         {
+            if (gridSearchBar.Visibility != Visibility.Visible)
+            {
+                ShowSearchTableBar(string.Empty);
+                return null;
+            }
             var errors = ApplicationLogic.Application.LanguageHandler.AllText.Messages.Errors;
             if (string.IsNullOrEmpty(txtSearchPattern.Text))
             {
@@ -298,19 +304,7 @@ namespace auditAnalyzer.Views
                 if (e.Key == Key.Enter || e.Key == Key.Return)
                 {
                     e.Handled = true;
-                    if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
-                    {
-                        Do_SearchTableAll();
-                    }
-                    else if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
-                    {
-                        GridSelectFirstCell();
-                        Do_SearchDown();
-                    }
-                    else
-                    {
-                        Do_SearchDown();
-                    }
+                    SearchByModifierKeys(Do_SearchTableAll);
                 }
                 else if (e.Key == Key.Escape)
                 {
@@ -392,10 +386,54 @@ namespace auditAnalyzer.Views
         }
 
         /// <summary>
-        /// Starts a search from the selected cell (the first cell when none is selected); the
-        /// search itself runs from timer_SearchTick.
+        /// Searches down from the first cell, that cell included (Ctrl+Enter, Ctrl+F3).
         /// </summary>
-        private void StartSearch(TableResultSearchDirection direction)
+        private void SearchDownFromFirstCell()
+        {
+            GridSelectFirstCell();
+            StartSearch(TableResultSearchDirection.Down, true);
+        }
+
+        /// <summary>
+        /// Enter in the search bar and F3 in the grid: Shift runs <paramref name="shiftSearch"/>,
+        /// Ctrl searches down from the first cell, otherwise down from the selected cell.
+        /// </summary>
+        private void SearchByModifierKeys(Action shiftSearch)
+        {
+            if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
+            {
+                shiftSearch();
+            }
+            else if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
+            {
+                SearchDownFromFirstCell();
+            }
+            else
+            {
+                Do_SearchDown();
+            }
+        }
+
+        /// <summary>
+        /// Runs a search on the thread pool in the window's culture: pool threads have the process
+        /// default, which each app run sets to the project's culture, while the search bar is seeded
+        /// and the matches are marked in the window's culture.
+        /// </summary>
+        private static Task<T> RunInWindowCulture<T>(Func<T> search)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            return Task.Run(() =>
+            {
+                CultureInfo.CurrentCulture = culture;
+                return search();
+            });
+        }
+
+        /// <summary>
+        /// Starts a search from the selected cell (from the first cell, that cell included, when
+        /// none is selected); the search itself runs from timer_SearchTick.
+        /// </summary>
+        private void StartSearch(TableResultSearchDirection direction, bool includeStartCell = false)
         {
             if (_searchActive)
             {
@@ -406,11 +444,6 @@ namespace auditAnalyzer.Views
             {
                 return;
             }
-            if (gridSearchBar.Visibility != Visibility.Visible)
-            {
-                ShowSearchTableBar(string.Empty);
-                return;
-            }
             FreeTextFilterSettings setup = GetSearchSetup();
             if (setup == null)
             {
@@ -418,9 +451,11 @@ namespace auditAnalyzer.Views
             }
             _searchSetup = setup;
             _searchDirection = direction;
+            _searchIncludeStartCell = includeStartCell;
             if (view.GetSelectedCells().Count == 0)
             {
                 GridSelectFirstCell();
+                _searchIncludeStartCell = true;
             }
             _searchTpl = new Tuple<GridCell?, FreeTextFilterSettings?>(null, null);
             _searchActive = true;
@@ -442,11 +477,6 @@ namespace auditAnalyzer.Views
                 {
                     return;
                 }
-                if (gridSearchBar.Visibility != Visibility.Visible)
-                {
-                    ShowSearchTableBar(string.Empty);
-                    return;
-                }
                 FreeTextFilterSettings setup = GetSearchSetup();
                 if (setup == null)
                 {
@@ -459,7 +489,7 @@ namespace auditAnalyzer.Views
                 _searchStart = DateTime.Now;
                 _timerSearchDialog.IsEnabled = true;
                 _timerSearchDialog.Start();
-                (int matches, int rows) = await Task.Run(() => CountMatches(project, tableResult.TableName, colNames, setup, maxRows));
+                (int matches, int rows) = await RunInWindowCulture(() => CountMatches(project, tableResult.TableName, colNames, setup, maxRows));
                 bool wasStopped = !_searchActive;
                 _searchActive = false;
                 ParentWindow.ResetCursor();
@@ -543,9 +573,10 @@ namespace auditAnalyzer.Views
         }
 
         /// <summary>
-        /// Searches the table from the cell after (or before) the start cell, row by row in the
-        /// grid's column order, and selects the first match through timer_GotoRowTick. Clearing
-        /// _searchActive stops the search.
+        /// Searches the first TableSearchMaxDataRows rows of the table from the cell after (or
+        /// before) the start cell, or from the start cell itself when _searchIncludeStartCell, row by
+        /// row in the grid's column order, and selects the first match through timer_GotoRowTick.
+        /// Clearing _searchActive stops the search.
         /// </summary>
         private async Task FindAndSelectCell(GridCell startCell, FreeTextFilterSettings setup, TableResultSearchDirection direction)
         {
@@ -563,20 +594,24 @@ namespace auditAnalyzer.Views
                 int startColPos = columns.IndexOf(startCell.Column);
                 Project project = tableResult.Project ?? Project;
                 int startRow = startCell.RowHandle;
+                bool includeStartCell = _searchIncludeStartCell;
+                int maxRows = ParentWindow.Application.UserSettings.TableSearchMaxDataRows;
 
-                (int row, int col) found = await Task.Run(() =>
+                (int row, int col) found = await RunInWindowCulture(() =>
                 {
                     Table table = project.Database.GetTable(tableResult.TableName);
-                    int rowCount = table.GetRowCount();
+                    int rowCount = Math.Min(table.GetRowCount(), maxRows > 0 ? maxRows : int.MaxValue);
                     ColumnConnector connector = table.GetColumnConnector(colNames);
                     try
                     {
                         connector.StartReading();
                         int step = direction == TableResultSearchDirection.Down ? 1 : -1;
-                        for (int r = startRow; r >= 0 && r < rowCount && _searchActive; r += step)
+                        // Upward from below the searched rows starts at their last row.
+                        int firstRow = step < 0 && startRow >= rowCount ? rowCount - 1 : startRow;
+                        for (int r = firstRow; r >= 0 && r < rowCount && _searchActive; r += step)
                         {
                             object[] values = connector.GetRowAt(r);
-                            int c = r == startRow ? startColPos + step : (step > 0 ? 0 : values.Length - 1);
+                            int c = r == startRow ? (includeStartCell ? Math.Max(startColPos, 0) : startColPos + step) : (step > 0 ? 0 : values.Length - 1);
                             for (; c >= 0 && c < values.Length; c += step)
                             {
                                 object v = values[c];
@@ -606,9 +641,8 @@ namespace auditAnalyzer.Views
                     ParentWindow.DisplayInfoMessage(ApplicationLogic.Application.LanguageHandler.AllText.Messages.Informations.T_SearchTableNoMoreMatchesFound);
                     return;
                 }
-                // The search ends here (no wait cursor comes back); the match is selected like a
-                // go-to-row target (one-based row number).
-                _searchActive = false;
+                // The match is selected like a go-to-row target (one-based row number);
+                // timer_GotoRowTick fetches up to its row and then ends the search.
                 ParentWindow.ResetCursor();
                 _gotoRowTpl = new Tuple<TableView?, GridColumn?, int>(view, columns[found.col], found.row + 1);
                 _timerGotoRow.IsEnabled = true;

@@ -8,6 +8,7 @@ using ApplicationLogic.DatabaseWrapper;
 using ApplicationLogic.DatabaseWrapper.Columns;
 using ApplicationLogic.Tasks;
 using ApplicationLogic.Tree;
+using DevExpress.Xpf.Data;
 using DevExpress.Xpf.Docking;
 using DevExpress.Xpf.Grid;
 using Framework.GUI.Dialogs;
@@ -138,19 +139,7 @@ namespace auditAnalyzer.Views
 							((UIElement)tableView).Focus();
 							// Shift searches upward, and Ctrl restarts downward from the first
 							// cell. Otherwise the search goes downward from the current cell.
-							if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
-							{
-								Do_SearchUp();
-							}
-							else if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
-							{
-								GridSelectFirstCell();
-								Do_SearchDown();
-							}
-							else
-							{
-								Do_SearchDown();
-							}
+							SearchByModifierKeys(Do_SearchUp);
 						}
 						else
 						{
@@ -176,8 +165,7 @@ namespace auditAnalyzer.Views
 						else if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
 						{
 							// select first field
-							GridSelectFirstCell();
-							Do_SearchDown();
+							SearchDownFromFirstCell();
 						}
 					}
 				}
@@ -401,6 +389,27 @@ namespace auditAnalyzer.Views
 			_timerGotoRow.Stop();
 			_timerGotoRow.IsEnabled = false;
 
+			// The row source holds only the rows fetched so far: the rows up to the target are
+			// fetched first (in one fetch, see fetchRowsHandler), checked again on the next tick.
+			if (_gotoRowTpl.Item1?.Grid?.ItemsSource is InfiniteAsyncSource source && source.Count < _gotoRowTpl.Item3)
+			{
+				if (_searchActive)
+				{
+					_fetchRowsUpTo = _gotoRowTpl.Item3;
+					if (!source.AreRowsFetching)
+					{
+						source.FetchMoreRows();
+					}
+					_timerGotoRow.Start();
+					return;
+				}
+				// Stopped (Esc) before the row arrived: nothing is selected.
+				_fetchRowsUpTo = 0;
+				_gotoRowTpl = new Tuple<TableView?, GridColumn?, int>(null, null, -1);
+				return;
+			}
+			_fetchRowsUpTo = 0;
+
 			try
 			{
                 _gotoRowTpl.Item1.Grid.UnselectAll();
@@ -420,6 +429,7 @@ namespace auditAnalyzer.Views
 			}
 
 			_searchActive = false;
+			ParentWindow.ResetCursor();
 			// Reset so a finished target is never reused; -1 marks that no row is pending.
 			_gotoRowTpl = new Tuple<TableView?, GridColumn?, int>(null, null, -1);
  		}
@@ -451,14 +461,6 @@ namespace auditAnalyzer.Views
 								GridCell? selectedCell = null;
 								try
 								{
-									// A pending start position is applied once and then cleared,
-									// so later ticks continue from the current selection.
-									if( _searchSelTpl.Item1 >= 0 && _searchSelTpl.Item2 != null )
-									{
-										view.SelectCell(_searchSelTpl.Item1, _searchSelTpl.Item2);
-                                        _searchSelTpl = new Tuple<int, GridColumn?>( -1, null );
-                                    }
-
 									selectedCell = view.GetSelectedCells().Last();
 								}
 								catch

@@ -404,10 +404,7 @@ namespace auditAnalyzer.Views
                         }
                     }
 
-                    // The focus tracking is reset even when no column was found, and the header
-                    // text box stops taking focus.
-                    _lastHeaderTBFocused = null;
-                    _lastHeaderTBFocusedIdx = -1;
+                    // The header text box stops taking focus, even when no column was found.
                     textBox.Focusable = false;
                     Logging.TraceLeaveMethods();
                 }
