@@ -385,7 +385,17 @@ public class DevExpressChartRenderer : IChartRenderer
                 HorizontalAlignment = System.Windows.HorizontalAlignment.Center
             };
 
-        switch (template.Legend.Position)
+        ApplyLegendPosition(legend, template.Legend.Position);
+        chart.Legends.Add(legend);
+    }
+
+    /// <summary>
+    /// Places the legend (outside positions beside the diagram, the others in a corner inside it);
+    /// the result view's charts use it too.
+    /// </summary>
+    internal static void ApplyLegendPosition(Legend legend, LegendPosition position)
+    {
+        switch (position)
         {
             case LegendPosition.TopOutside:
                 legend.HorizontalPosition = HorizontalPosition.Center;
@@ -427,8 +437,6 @@ public class DevExpressChartRenderer : IChartRenderer
                 legend.VerticalPosition = VerticalPosition.Top;
                 break;
         }
-
-        chart.Legends.Add(legend);
     }
 
     // -------------------------------------------------------------------------

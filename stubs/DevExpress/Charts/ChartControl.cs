@@ -1,6 +1,7 @@
 // Stand-in for DevExpress.Xpf.Charts.ChartControl (DevExpress WPF Charts): compile-only, holds the chart
-// elements the callers set and read back; it does not draw.
+// elements the callers set and read back; it does not draw, so a hit test finds no series point.
 using System.Collections.ObjectModel;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace DevExpress.Xpf.Charts
@@ -14,6 +15,18 @@ namespace DevExpress.Xpf.Charts
         public Diagram Diagram { get; set; }
         public PaletteBase Palette { get; set; }
         public CrosshairOptions CrosshairOptions { get; set; }
+
+        public ChartHitInfo CalcHitInfo(Point point) => new ChartHitInfo();
+    }
+
+    public class ChartHitInfo
+    {
+        public SeriesPoint SeriesPoint { get; }
+    }
+
+    public class SeriesPoint
+    {
+        public object Tag { get; set; }
     }
 
     public class TitleCollection : ObservableCollection<Title> { }

@@ -124,6 +124,40 @@ namespace DevExpress.Xpf.Charts
 
     public class AreaStepFullStackedSeries2D : AreaFullStackedSeries2D { }
 
+    // Ranges, bubbles, financial, box plot (several values per point)
+    public class RangeAreaSeries2D : XYSeries2D
+    {
+        public string Value2DataMember { get; set; }
+    }
+
+    public abstract class RangeBarSeries2D : BarSeries2D
+    {
+        public string Value2DataMember { get; set; }
+    }
+
+    public class RangeBarSideBySideSeries2D : RangeBarSeries2D { }
+
+    public class RangeBarOverlappedSeries2D : RangeBarSeries2D { }
+
+    public class BubbleSeries2D : MarkerSeries2D
+    {
+        public string WeightDataMember { get; set; }
+    }
+
+    public abstract class FinancialSeries2D : XYSeries2D
+    {
+        public string OpenValueDataMember { get; set; }
+        public string HighValueDataMember { get; set; }
+        public string LowValueDataMember { get; set; }
+        public string CloseValueDataMember { get; set; }
+    }
+
+    public class StockSeries2D : FinancialSeries2D { }
+
+    public class CandleStickSeries2D : FinancialSeries2D { }
+
+    public class BoxPlotSeries2D : XYSeries2D { }
+
     // Pie, donut, funnel
     public abstract class PieSeries : Series { }
 

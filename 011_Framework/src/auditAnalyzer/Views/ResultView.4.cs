@@ -136,7 +136,7 @@ namespace auditAnalyzer.Views
                     {
                         BaseDataSeries series = visibleDataSeries[i];
                         int limit = effectiveLimits[i];
-                        IEnumerable loaded = LoadSeriesData(series, capturedProject, capturedReference, limit, visibleLayouts[i].GroupHandler, ct);
+                        IEnumerable loaded = LoadSeriesData(series, capturedProject, capturedReference, limit, ct);
                         preloadedData[i] = loaded;
                         // Cache raw rows for future tab/window switches
                         System.Collections.ICollection coll = loaded as System.Collections.ICollection;
@@ -145,7 +145,7 @@ namespace auditAnalyzer.Views
                         if (coll != null && coll.Count >= 0)
                             _seriesRawDataCache[cacheKey] = loaded;
                     }
-                    // Point clouds are reduced to what the canvas can show; the cache keeps the raw rows.
+                    // Series that need it are reduced to what the canvas can show; the cache keeps the raw rows.
                     if (NeedsPixelDeduplication(visibleLayouts[i]))
                         preloadedData[i] = DeduplicatePoints(preloadedData[i], canvasW, canvasH);
                 }
@@ -255,7 +255,7 @@ namespace auditAnalyzer.Views
                     ? new DevExpress.Xpf.Charts.LegendTitle(){Content = layout.LegendTitle, HorizontalAlignment = System.Windows.HorizontalAlignment.Center, FontFamily = new System.Windows.Media.FontFamily("Tahoma")}
                     : null;
                 Legend legend = new DevExpress.Xpf.Charts.Legend() {Title = legendTitle, Visible = layout.ShowLegend};
-                ApplyLegendPosition(legend, layout.LegendPosition);
+                lanvaRix.Engine.Renderer.DevExpressChartRenderer.ApplyLegendPosition(legend, Enum.Parse<lanvaRix.Template.Settings.LegendPosition>(layout.LegendPosition.ToString()));
                 chart.Legends.Add(legend);
                 chart.EndInit();
             }

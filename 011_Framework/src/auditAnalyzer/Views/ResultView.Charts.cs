@@ -24,12 +24,18 @@ namespace auditAnalyzer.Views
 {
     /// <summary>
     /// Point of a chart series as the chart binds it: argument (the single label value, else the
-    /// joined label text) and value.
+    /// joined label text), value (the point's group value), the values of two- and four-value
+    /// points and the labels (drill-down).
     /// </summary>
     public class ResultChartPoint
     {
         public object Argument { get; set; }
         public double? Value { get; set; }
+        public double? Value1 { get; set; }
+        public double? Value2 { get; set; }
+        public double? Value3 { get; set; }
+        public double? Value4 { get; set; }
+        public List<object> Labels { get; set; }
     }
 
     /// <summary>
@@ -40,12 +46,12 @@ namespace auditAnalyzer.Views
         #region ####################### Series types ##############################
 
         /// <summary>
-        /// Point clouds (points, scatter lines) are drawn from all rows and reduced to what the
-        /// canvas can show; they cannot be mixed with other series types in one chart.
+        /// Point, bar, line and area series (SeriesAndChartTypeMapper) are drawn from all rows and
+        /// reduced to what the canvas can show; they cannot be mixed with other series types in one chart.
         /// </summary>
         private static bool NeedsPixelDeduplication(DataSeriesLayoutDataObject layout)
         {
-            return layout != null && (layout.SeriesType == SeriesTypes.Point || layout.SeriesType == SeriesTypes.ScatterLine);
+            return layout != null && SeriesAndChartTypeMapper.NeedsPixelDeduplication(layout);
         }
 
         /// <summary>
@@ -58,8 +64,8 @@ namespace auditAnalyzer.Views
         }
 
         /// <summary>
-        /// Row limit of one series: point clouds read all rows (they are reduced afterwards), the
-        /// others the chart's preview limit.
+        /// Row limit of one series: series that are reduced (NeedsPixelDeduplication) read all rows,
+        /// the others the chart's preview limit.
         /// </summary>
         private static int GetEffectivePreviewLimit(DataSeriesLayoutDataObject layout, int chartLimit)
         {
@@ -71,16 +77,15 @@ namespace auditAnalyzer.Views
         #region ####################### Data ##############################
 
         /// <summary>
-        /// Reads up to <paramref name="limit"/> points of a series from the referenced table,
-        /// grouped by the series layout's groups.
+        /// Reads up to <paramref name="limit"/> points of a series from the referenced table.
         /// </summary>
-        private static IEnumerable LoadSeriesData(BaseDataSeries series, Project project, PropertyReference reference, int limit, DataPointGroupHandler grouper, CancellationToken ct)
+        private static IEnumerable LoadSeriesData(BaseDataSeries series, Project project, PropertyReference reference, int limit, CancellationToken ct)
         {
             return series switch
             {
-                SingleValueDataSeries s1 => s1.GetSeriesPoints(project, reference, limit, grouper, ct).ToList(),
-                DoubleValueDataSeries s2 => s2.GetSeriesPoints(project, reference, limit, grouper, ct).ToList(),
-                FourValueDataSeries s4 => s4.GetSeriesPoints(project, reference, limit, grouper, ct).ToList(),
+                SingleValueDataSeries s1 => s1.GetSeriesPoints(project, reference, limit, null, ct).ToList(),
+                DoubleValueDataSeries s2 => s2.GetSeriesPoints(project, reference, limit, null, ct).ToList(),
+                FourValueDataSeries s4 => s4.GetSeriesPoints(project, reference, limit, null, ct).ToList(),
                 _ => new List<BaseDataPoint>()
             };
         }
@@ -104,7 +109,20 @@ namespace auditAnalyzer.Views
                 if (o is BaseDataPoint p)
                 {
                     object arg = p.Labels != null && p.Labels.Count == 1 && p.Labels[0] != null && p.Labels[0] != DBNull.Value ? p.Labels[0] : p.LabelText;
-                    result.Add(new ResultChartPoint() { Argument = arg, Value = p.GroupValue });
+                    var point = new ResultChartPoint() { Argument = arg, Value = p.GroupValue, Labels = p.Labels };
+                    if (p is DoubleValueDataPoint d)
+                    {
+                        point.Value1 = d.Value1;
+                        point.Value2 = d.Value2;
+                    }
+                    else if (p is FourValueDataPoint f)
+                    {
+                        point.Value1 = f.Value1;
+                        point.Value2 = f.Value2;
+                        point.Value3 = f.Value3;
+                        point.Value4 = f.Value4;
+                    }
+                    result.Add(point);
                 }
                 else if (o is ResultChartPoint cp)
                 {
@@ -265,6 +283,13 @@ namespace auditAnalyzer.Views
                 SeriesTypes.ScatterLine => new LineScatterSeries2D(),
                 SeriesTypes.Point => new PointSeries2D(),
                 SeriesTypes.Waterfall => new WaterfallSeries2D(),
+                SeriesTypes.RangeArea => new RangeAreaSeries2D(),
+                SeriesTypes.SideBySideRangeBar => new RangeBarSideBySideSeries2D(),
+                SeriesTypes.OverlappedRangeBar => new RangeBarOverlappedSeries2D(),
+                SeriesTypes.Bubble => new BubbleSeries2D(),
+                SeriesTypes.Stock => new StockSeries2D(),
+                SeriesTypes.CandleStick => new CandleStickSeries2D(),
+                SeriesTypes.Boxplot => new BoxPlotSeries2D(),
                 _ => new LineSeries2D()
             };
             series.DisplayName = string.IsNullOrWhiteSpace(layout.SeriesDisplayName) ? dataSeries.Name : layout.SeriesDisplayName;
@@ -274,62 +299,38 @@ namespace auditAnalyzer.Views
             {
                 xySeries.Brush = new SolidColorBrush(new GUIToolbox.Converter.ColorContainerConverter().ColorFromContainer(layout.SeriesColor));
             }
-            IEnumerable data = preloaded ?? LoadSeriesData(dataSeries, project, reference, limit, layout.GroupHandler, CancellationToken.None);
+            IEnumerable data = preloaded ?? LoadSeriesData(dataSeries, project, reference, limit, CancellationToken.None);
             series.DataSource = ToChartPoints(data);
             series.ArgumentDataMember = nameof(ResultChartPoint.Argument);
             series.ValueDataMember = nameof(ResultChartPoint.Value);
-            return series;
-        }
-
-        /// <summary>
-        /// Places the legend as the layout says (outside positions beside the diagram, the others
-        /// in a corner inside it).
-        /// </summary>
-        private static void ApplyLegendPosition(Legend legend, ChartLegendPosition position)
-        {
-            switch (position)
+            // Series with several values per point bind them in the order
+            // SeriesAndChartTypeMapper.GetSeriesValueNames names them (Boxplot names none).
+            switch (series)
             {
-                case ChartLegendPosition.TopOutside:
-                    legend.HorizontalPosition = HorizontalPosition.Center;
-                    legend.VerticalPosition = VerticalPosition.TopOutside;
-                    legend.Orientation = Orientation.Horizontal;
+                case RangeAreaSeries2D rangeArea:
+                    // minimum, maximum
+                    rangeArea.ValueDataMember = nameof(ResultChartPoint.Value1);
+                    rangeArea.Value2DataMember = nameof(ResultChartPoint.Value2);
                     break;
-                case ChartLegendPosition.BottomOutside:
-                    legend.HorizontalPosition = HorizontalPosition.Center;
-                    legend.VerticalPosition = VerticalPosition.BottomOutside;
-                    legend.Orientation = Orientation.Horizontal;
+                case RangeBarSeries2D rangeBar:
+                    // minimum, maximum
+                    rangeBar.ValueDataMember = nameof(ResultChartPoint.Value1);
+                    rangeBar.Value2DataMember = nameof(ResultChartPoint.Value2);
                     break;
-                case ChartLegendPosition.LeftOutside:
-                    legend.HorizontalPosition = HorizontalPosition.LeftOutside;
-                    legend.VerticalPosition = VerticalPosition.Top;
-                    legend.Orientation = Orientation.Vertical;
+                case BubbleSeries2D bubble:
+                    // value, bubble size
+                    bubble.ValueDataMember = nameof(ResultChartPoint.Value1);
+                    bubble.WeightDataMember = nameof(ResultChartPoint.Value2);
                     break;
-                case ChartLegendPosition.RightOutside:
-                    legend.HorizontalPosition = HorizontalPosition.RightOutside;
-                    legend.VerticalPosition = VerticalPosition.Top;
-                    legend.Orientation = Orientation.Vertical;
-                    break;
-                case ChartLegendPosition.LeftTop:
-                    legend.HorizontalPosition = HorizontalPosition.Left;
-                    legend.VerticalPosition = VerticalPosition.Top;
-                    legend.Orientation = Orientation.Vertical;
-                    break;
-                case ChartLegendPosition.LeftBottom:
-                    legend.HorizontalPosition = HorizontalPosition.Left;
-                    legend.VerticalPosition = VerticalPosition.Bottom;
-                    legend.Orientation = Orientation.Vertical;
-                    break;
-                case ChartLegendPosition.RightTop:
-                    legend.HorizontalPosition = HorizontalPosition.Right;
-                    legend.VerticalPosition = VerticalPosition.Top;
-                    legend.Orientation = Orientation.Vertical;
-                    break;
-                case ChartLegendPosition.RightBottom:
-                    legend.HorizontalPosition = HorizontalPosition.Right;
-                    legend.VerticalPosition = VerticalPosition.Bottom;
-                    legend.Orientation = Orientation.Vertical;
+                case FinancialSeries2D financial:
+                    // minimum, maximum, opening price, closing price
+                    financial.LowValueDataMember = nameof(ResultChartPoint.Value1);
+                    financial.HighValueDataMember = nameof(ResultChartPoint.Value2);
+                    financial.OpenValueDataMember = nameof(ResultChartPoint.Value3);
+                    financial.CloseValueDataMember = nameof(ResultChartPoint.Value4);
                     break;
             }
+            return series;
         }
 
         /// <summary>
@@ -413,16 +414,20 @@ namespace auditAnalyzer.Views
         }
 
         /// <summary>
-        /// Double click on a chart calls the result's drill-down function.
+        /// Double click on a chart point calls the result's drill-down function with the point's
+        /// labels (its argument when it has none).
         /// </summary>
         private void chart_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             try
             {
                 if (sender is ChartControl chart && chart.Tag is Tuple<BaseResult, AppNodeHandler> tuple
-                    && !string.IsNullOrEmpty(tuple.Item1.FunctionName) && tuple.Item2 != null)
+                    && !string.IsNullOrEmpty(tuple.Item1.FunctionName) && tuple.Item2 != null
+                    && chart.CalcHitInfo(e.GetPosition(chart))?.SeriesPoint?.Tag is ResultChartPoint point)
                 {
-                    tuple.Item2.RaiseScriptFunctionEvent(new ScriptFunctionEventArgs(tuple.Item2.LocalID, tuple.Item1.FunctionName, new List<object>()));
+                    var drilldown = new DrilldownParameterContainer(tuple.Item1.FunctionName,
+                        point.Labels != null && point.Labels.Count > 0 ? new List<object>(point.Labels) : new List<object>() { point.Argument });
+                    tuple.Item2.RaiseScriptFunctionEvent(new ScriptFunctionEventArgs(tuple.Item2.LocalID, drilldown.FunctionName, drilldown.Parameters));
                 }
             }
             catch (Exception ex)
