@@ -130,7 +130,7 @@ namespace DevExpress.Xpf.Charts
         public string Value2DataMember { get; set; }
     }
 
-    public abstract class RangeBarSeries2D : BarSeries2D
+    public abstract class RangeBarSeries2D : XYSeries2D
     {
         public string Value2DataMember { get; set; }
     }
