@@ -106,8 +106,7 @@ namespace DevExpress.Xpf.Ribbon
     public partial class RibbonControl
     {
         public static readonly DependencyProperty SelectedPageProperty =
-            DependencyProperty.Register(nameof(SelectedPage), typeof(RibbonPage), typeof(RibbonControl),
-                new PropertyMetadata(null, (d, e) => ((RibbonControl)d).OnSelectedPageChanged(e)));
+            DependencyProperty.Register(nameof(SelectedPage), typeof(RibbonPage), typeof(RibbonControl));
 
         public ObservableCollection<RibbonPage> Pages { get; } = new ObservableCollection<RibbonPage>();
 
@@ -118,19 +117,6 @@ namespace DevExpress.Xpf.Ribbon
         }
 
         public event RibbonPropertyChangedEventHandler SelectedPageChanged;
-
-        private void OnSelectedPageChanged(DependencyPropertyChangedEventArgs e)
-        {
-            if (e.OldValue is RibbonPage oldPage)
-            {
-                oldPage.IsSelected = false;
-            }
-            if (e.NewValue is RibbonPage newPage)
-            {
-                newPage.IsSelected = true;
-            }
-            SelectedPageChanged?.Invoke(this, new RibbonPropertyChangedEventArgs(e.OldValue, e.NewValue));
-        }
     }
 
     [ContentProperty(nameof(Groups))]

@@ -2,7 +2,6 @@
 // (toggle SimpleButton, record drag event data, the panel/drag controller bases of the layout control,
 // GetRootParent). Compile-only; nothing draws like the real controls.
 using System.Windows;
-using System.Windows.Media;
 
 namespace DevExpress.Xpf.Core
 {
@@ -31,16 +30,6 @@ namespace DevExpress.Xpf.Core
         {
             get => (bool?)GetValue(IsCheckedProperty);
             set => SetValue(IsCheckedProperty, value);
-        }
-
-        /// <summary>
-        /// A toggle button flips its checked state on each click, as the real one does.
-        /// </summary>
-        protected override void OnClick()
-        {
-            if (ButtonKind == ButtonKind.Toggle)
-                IsChecked = IsChecked != true;
-            base.OnClick();
         }
     }
 
@@ -114,21 +103,9 @@ namespace DevExpress.Xpf.Core
 
     public static partial class FrameworkElementExtensions
     {
-        /// <summary>
-        /// The topmost visual or logical parent of the element (the window that holds it).
-        /// </summary>
         public static FrameworkElement GetRootParent(this FrameworkElement element)
         {
-            DependencyObject current = element;
-            FrameworkElement root = element;
-            while (current != null)
-            {
-                if (current is FrameworkElement fe)
-                    root = fe;
-                DependencyObject parent = current is Visual ? VisualTreeHelper.GetParent(current) : null;
-                current = parent ?? LogicalTreeHelper.GetParent(current);
-            }
-            return root;
+            return null;
         }
     }
 }

@@ -43,8 +43,7 @@ namespace DevExpress.Xpf.Editors
 
         public static readonly DependencyProperty SelectedIndexProperty =
             DependencyProperty.Register(nameof(SelectedIndex), typeof(int), typeof(ComboBoxEdit),
-                new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                    (d, e) => ((ComboBoxEdit)d).RaiseEvent(new RoutedEventArgs(SelectedIndexChangedEvent, d))));
+                new FrameworkPropertyMetadata(-1, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public int SelectedIndex
         {
@@ -52,34 +51,12 @@ namespace DevExpress.Xpf.Editors
             set => SetValue(SelectedIndexProperty, value);
         }
 
-        /// <summary>
-        /// The entry at SelectedIndex (of ItemsSource when set, else of Items); setting it selects that entry.
-        /// </summary>
-        public object SelectedItem
-        {
-            get
-            {
-                var list = (ItemsSource ?? Items).Cast<object>().ToList();
-                return SelectedIndex >= 0 && SelectedIndex < list.Count ? list[SelectedIndex] : null;
-            }
-            set
-            {
-                var list = (ItemsSource ?? Items).Cast<object>().ToList();
-                SelectedIndex = list.IndexOf(value);
-            }
-        }
+        public object SelectedItem { get; set; }
     }
 
     public partial class SpinEdit
     {
-        /// <summary>
-        /// The edit value as a number (0 when empty).
-        /// </summary>
-        public decimal Value
-        {
-            get => EditValue == null ? 0m : Convert.ToDecimal(EditValue);
-            set => EditValue = value;
-        }
+        public decimal Value { get; set; }
     }
 
     /// <summary>
@@ -137,18 +114,6 @@ namespace DevExpress.XtraEditors.DXErrorProvider
     public enum ErrorType
     {
         None,
-        Default,
-        Information,
-        Warning,
-        Critical,
-        User1,
-        User2,
-        User3,
-        User4,
-        User5,
-        User6,
-        User7,
-        User8,
-        User9
+        Warning
     }
 }

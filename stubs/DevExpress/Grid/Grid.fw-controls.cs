@@ -23,25 +23,22 @@ namespace DevExpress.Xpf.Grid
 
     public partial class TreeListView
     {
-        /// <summary>
-        /// The top-level nodes (built from the control's items).
-        /// </summary>
-        public List<TreeListNode> Nodes => (DataControl as TreeListControl)?.BuildNodes().Where(n => n.ParentNode == null).ToList() ?? new List<TreeListNode>();
+        public List<TreeListNode> Nodes { get; } = new List<TreeListNode>();
 
         public void BestFitColumns() { }
 
-        /// <summary>
-        /// What lies at the point; the stand-in draws no rows, so a current item counts as the row hit.
-        /// </summary>
         public TreeListViewHitInfo CalcHitInfo(Point point)
         {
-            return new TreeListViewHitInfo(DataControl?.CurrentItem != null ? TreeListViewHitTest.Row : TreeListViewHitTest.None);
+            return new TreeListViewHitInfo(TreeListViewHitTest.None);
         }
     }
 
     public partial class TreeListNode
     {
-        public TreeListNode(object content) : this(content, -1, null, null) { }
+        public TreeListNode(object content)
+        {
+            Content = content;
+        }
     }
 
     public partial class TreeListViewHitInfo
@@ -60,11 +57,6 @@ namespace DevExpress.Xpf.Grid.TreeList
     public enum TreeListViewHitTest
     {
         None,
-        Row,
-        RowIndicator,
-        ColumnHeader,
-        ColumnHeaderPanel,
-        ExpandButton,
-        NodeImage
+        Row
     }
 }

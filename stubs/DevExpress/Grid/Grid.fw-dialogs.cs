@@ -12,20 +12,7 @@ namespace DevExpress.Xpf.Grid
     [ContentProperty(nameof(Columns))]
     public partial class TreeListControl
     {
-        private TreeListView _view;
-
-        /// <summary>
-        /// The view; it learns its control when set.
-        /// </summary>
-        public TreeListView View
-        {
-            get => _view;
-            set
-            {
-                _view = value;
-                if (_view != null) _view.DataControl = this;
-            }
-        }
+        public TreeListView View { get; set; }
 
         public ObservableCollection<TreeListColumn> Columns { get; } = new ObservableCollection<TreeListColumn>();
     }

@@ -1,10 +1,8 @@
 // Stand-in for DevExpress.Xpf.Grid (DevExpress WPF grid) as the result view uses it: the data control and view
 // bases (ItemsSource, rows, ShowIndicator, ShowGridMenu), GridControl with its columns, TableView with cell selection,
 // the column's Visible, GridColumn, GridCell, LightweightCellEditor and GridColumnWidth, HeaderContentControl.
-// Compile-only in spirit: it keeps the values set on it and answers from them, it does not draw.
-using System.Collections;
+// Compile-only: it holds no rows or selection and does not draw.
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -15,18 +13,12 @@ namespace DevExpress.Xpf.Grid
 {
     public enum MultiSelectMode
     {
-        None,
-        Row,
-        MultipleRow,
         Cell
     }
 
     public enum ClipboardCopyMode
     {
-        None,
-        Default,
-        IncludeHeader,
-        ExcludeHeader
+        IncludeHeader
     }
 
     public partial class DataControlBase
@@ -49,24 +41,14 @@ namespace DevExpress.Xpf.Grid
 
         public void EndDataUpdate() { }
 
-        /// <summary>The row of an IList source (a row source such as InfiniteAsyncSource holds no rows here).</summary>
         public object GetRow(int rowHandle)
         {
-            return ItemsSource is IList rows && rowHandle >= 0 && rowHandle < rows.Count ? rows[rowHandle] : null;
+            return null;
         }
 
-        public void RefreshData()
-        {
-            InvalidateVisual();
-        }
+        public void RefreshData() { }
 
-        public void UnselectAll()
-        {
-            if (this is GridControl grid && grid.View is TableView view)
-            {
-                view.ClearSelectedCells();
-            }
-        }
+        public void UnselectAll() { }
     }
 
     public partial class ColumnBase
@@ -89,49 +71,19 @@ namespace DevExpress.Xpf.Grid
 
     public partial class GridControl
     {
-        private DataViewBase _view;
+        public GridColumnCollection Columns { get; } = new GridColumnCollection();
 
-        public GridControl()
-        {
-            Columns = new GridColumnCollection();
-            Columns.CollectionChanged += (s, e) =>
-            {
-                if (e.NewItems != null)
-                {
-                    foreach (GridColumn col in e.NewItems) col.View = _view;
-                }
-            };
-        }
+        public DataViewBase View { get; set; }
 
-        public GridColumnCollection Columns { get; }
-
-        public DataViewBase View
-        {
-            get => _view;
-            set
-            {
-                _view = value;
-                if (_view != null) _view.DataControl = this;
-                foreach (GridColumn col in Columns) col.View = _view;
-            }
-        }
-
-        /// <summary>Value of one cell: the row's property named by the column's FieldName.</summary>
         public object GetCellValue(int rowHandle, GridColumn column)
         {
-            object row = GetRow(rowHandle);
-            if (row == null || column == null) return null;
-            PropertyDescriptorCollection props = ItemsSource is ITypedList typed
-                ? typed.GetItemProperties(null)
-                : TypeDescriptor.GetProperties(row);
-            PropertyDescriptor prop = props.Find(column.FieldName, false);
-            return prop?.GetValue(row);
+            return null;
         }
     }
 
     public partial class DataViewBase
     {
-        public DataControlBase DataControl { get; internal set; }
+        public DataControlBase DataControl { get; }
         public event GridMenuEventHandler ShowGridMenu;
 
         public static readonly DependencyProperty ShowIndicatorProperty =
@@ -148,40 +100,23 @@ namespace DevExpress.Xpf.Grid
 
     public partial class TableView
     {
-        private readonly List<GridCell> _selectedCells = new();
-
         public GridControl Grid => DataControl as GridControl;
         public bool AllowMoveColumnToDropArea { get; set; } = true;
         public bool ShowGroupPanel { get; set; } = true;
         public bool ShowHorizontalLines { get; set; } = true;
         public double RowMinHeight { get; set; }
 
-        /// <summary>Selected cells in the order they were selected.</summary>
-        public IList<GridCell> GetSelectedCells() => _selectedCells.ToList();
+        public IList<GridCell> GetSelectedCells() => new List<GridCell>();
 
-        public void SelectCell(int rowHandle, GridColumn column)
-        {
-            if (column == null) return;
-            _selectedCells.RemoveAll(c => c.RowHandle == rowHandle && c.Column == column);
-            _selectedCells.Add(new GridCell(rowHandle, column, Grid));
-        }
-
-        internal void ClearSelectedCells() => _selectedCells.Clear();
+        public void SelectCell(int rowHandle, GridColumn column) { }
     }
 
-    /// <summary>One selected cell; value and row are read from the grid when the cell is taken.</summary>
     public partial class GridCell
     {
         public GridCell(int rowHandle, GridColumn column)
         {
             RowHandle = rowHandle;
             Column = column;
-        }
-
-        internal GridCell(int rowHandle, GridColumn column, GridControl grid) : this(rowHandle, column)
-        {
-            Row = grid?.GetRow(rowHandle);
-            Value = grid?.GetCellValue(rowHandle, column);
         }
 
         public int RowHandle { get; }
@@ -198,7 +133,7 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty VisibleIndexProperty =
             DependencyProperty.Register(nameof(VisibleIndex), typeof(int), typeof(GridColumn), new PropertyMetadata(-1));
 
-        public DataViewBase View { get; internal set; }
+        public DataViewBase View { get; }
         public object HeaderToolTip { get; set; }
         public ImageSource Image { get; set; }
         public System.Drawing.StringAlignment ImageAlignment { get; set; }

@@ -1,18 +1,15 @@
 // Stand-in for DevExpress.Xpf.Grid (DevExpress WPF tree list): the members of TreeListControl, TreeListView,
 // TreeListColumn and TreeListNode that the project tree (011 Framework.GUI.TreeView) and its XAML use beyond those
 // of Grid.fw-dialogs.cs / Grid.fw-result.cs, plus RowHandle, EditGridCellData and CurrentItemChangedEventArgs, and
-// the CurrentItem of DataControlBase with its CurrentItemChanged event. Plain: the rows are the flattened tree of
-// ItemsSource (children read from TreeListView.ChildNodesPath); nothing draws.
-using System.Collections;
-using System.Collections.ObjectModel;
-using System.Reflection;
+// the CurrentItem of DataControlBase with its CurrentItemChanged event. Compile-only: it finds no rows and
+// nothing draws.
 using System.Windows;
 using System.Windows.Controls;
 
 namespace DevExpress.Xpf.Grid
 {
     /// <summary>
-    /// The handle of a row as the tree list hands it out (the row index of the flattened tree).
+    /// The handle of a row as the tree list hands it out.
     /// </summary>
     public partial class RowHandle
     {
@@ -62,14 +59,10 @@ namespace DevExpress.Xpf.Grid
     {
         public static readonly DependencyProperty CurrentItemProperty =
             DependencyProperty.Register(nameof(CurrentItem), typeof(object), typeof(DataControlBase),
-                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
-                    (d, e) => ((DataControlBase)d).CurrentItemChanged?.Invoke(d, new CurrentItemChangedEventArgs(e.OldValue, e.NewValue))));
+                new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
 
-        /// <summary>
-        /// The focused row's item; a change raises CurrentItemChanged.
-        /// </summary>
         public object CurrentItem
         {
             get => GetValue(CurrentItemProperty);
@@ -91,74 +84,19 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(SelectedItemProperty, value);
         }
 
-        /// <summary>
-        /// The rows in display order: every item of ItemsSource followed by its children.
-        /// </summary>
-        internal List<TreeListNode> BuildNodes()
-        {
-            var nodes = new List<TreeListNode>();
-            if (ItemsSource is IEnumerable roots)
-            {
-                foreach (var item in roots)
-                {
-                    AddNode(nodes, item, null);
-                }
-            }
-            return nodes;
-        }
-
-        private void AddNode(List<TreeListNode> nodes, object item, TreeListNode parent)
-        {
-            var node = new TreeListNode(item, nodes.Count, parent, View?.ExpandStateFieldName);
-            parent?.Nodes.Add(node);
-            nodes.Add(node);
-
-            var path = View?.ChildNodesPath;
-            if (item == null || string.IsNullOrEmpty(path))
-            {
-                return;
-            }
-            if (item.GetType().GetProperty(path, BindingFlags.Public | BindingFlags.Instance)?.GetValue(item) is IEnumerable children)
-            {
-                foreach (var child in children)
-                {
-                    AddNode(nodes, child, node);
-                }
-            }
-        }
-
         public int FindRow(object item)
         {
-            var node = BuildNodes().FirstOrDefault(n => ReferenceEquals(n.Content, item));
-            return node?.RowHandle ?? InvalidRowHandle;
-        }
-
-        public new object GetRow(int rowHandle)
-        {
-            var nodes = BuildNodes();
-            return rowHandle >= 0 && rowHandle < nodes.Count ? nodes[rowHandle].Content : null;
+            return InvalidRowHandle;
         }
 
         public TreeListNode GetNodeByRowHandle(RowHandle rowHandle)
         {
-            var nodes = BuildNodes();
-            int index = rowHandle;
-            return index >= 0 && index < nodes.Count ? nodes[index] : null;
+            return null;
         }
 
-        /// <summary>
-        /// The row a (menu or mouse) event belongs to: the row whose item is the data context of the
-        /// element that raised it; null when there is none.
-        /// </summary>
         public RowHandle GetRowHandleByMouseEventArgs(RoutedEventArgs e)
         {
-            var item = (e?.OriginalSource as FrameworkElement)?.DataContext ?? (e?.Source as FrameworkElement)?.DataContext;
-            if (item == null)
-            {
-                return null;
-            }
-            int row = FindRow(item);
-            return row == InvalidRowHandle ? null : new RowHandle(row);
+            return null;
         }
 
         public void RefreshRow(int rowHandle)
@@ -214,31 +152,11 @@ namespace DevExpress.Xpf.Grid
 
         public TreeListNode GetNodeByContent(object content)
         {
-            return (DataControl as TreeListControl)?.BuildNodes().FirstOrDefault(n => ReferenceEquals(n.Content, content));
+            return null;
         }
 
-        /// <summary>
-        /// Removes the row's item from the child collection of its parent (or from ItemsSource).
-        /// </summary>
         public void DeleteNode(int rowHandle, bool updateFocusedRow)
         {
-            var control = DataControl as TreeListControl;
-            var node = control?.GetNodeByRowHandle(new RowHandle(rowHandle));
-            if (node == null)
-            {
-                return;
-            }
-            IList owner = node.ParentNode == null
-                ? control.ItemsSource as IList
-                : node.ParentNode.Content?.GetType().GetProperty(ChildNodesPath ?? string.Empty)?.GetValue(node.ParentNode.Content) as IList;
-            if (owner != null && !owner.IsReadOnly && owner.Contains(node.Content))
-            {
-                owner.Remove(node.Content);
-            }
-            if (updateFocusedRow && ReferenceEquals(control.CurrentItem, node.Content))
-            {
-                control.CurrentItem = node.ParentNode?.Content;
-            }
         }
 
         public void ScrollIntoView(object item)
@@ -277,44 +195,6 @@ namespace DevExpress.Xpf.Grid
 
         public List<TreeListNode> Nodes { get; } = new List<TreeListNode>();
 
-        private bool _isExpanded;
-
-        private readonly string _expandStateFieldName;
-
-        /// <summary>
-        /// Kept in the item's ExpandStateFieldName property when the view names one (the rows are
-        /// rebuilt from the items).
-        /// </summary>
-        public bool IsExpanded
-        {
-            get
-            {
-                var property = ExpandStateProperty();
-                return property != null ? property.GetValue(Content) is true : _isExpanded;
-            }
-            set
-            {
-                _isExpanded = value;
-                ExpandStateProperty()?.SetValue(Content, value);
-            }
-        }
-
-        private PropertyInfo ExpandStateProperty()
-        {
-            if (Content == null || string.IsNullOrEmpty(_expandStateFieldName))
-            {
-                return null;
-            }
-            var property = Content.GetType().GetProperty(_expandStateFieldName, BindingFlags.Public | BindingFlags.Instance);
-            return property != null && property.PropertyType == typeof(bool) && property.CanWrite ? property : null;
-        }
-
-        internal TreeListNode(object content, int rowHandle, TreeListNode parent, string expandStateFieldName)
-        {
-            Content = content;
-            RowHandle = rowHandle;
-            ParentNode = parent;
-            _expandStateFieldName = expandStateFieldName;
-        }
+        public bool IsExpanded { get; set; }
     }
 }
