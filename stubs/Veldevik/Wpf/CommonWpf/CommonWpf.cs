@@ -1,9 +1,8 @@
 // Stand-in for the Veldevik core WPF helpers (Veldevik.Common.Wpf; editor core, not in this commit): called members
-// only. Small helpers do the plain thing their names say; nothing here runs on Linux.
+// only, no behaviour: calling a helper throws.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -53,11 +52,7 @@ namespace Veldevik.Common.Wpf
 
     public static class DeviceTransformUtility
     {
-        public static Point TransformToDevice(Point point, Visual visual)
-        {
-            var source = PresentationSource.FromVisual(visual);
-            return source?.CompositionTarget != null ? source.CompositionTarget.TransformToDevice.Transform(point) : point;
-        }
+        public static Point TransformToDevice(Point point, Visual visual) => throw StandIn.NotAvailable();
     }
 
     public static class SystemMenuDropAlignmentFixer
@@ -69,98 +64,52 @@ namespace Veldevik.Common.Wpf
 
     public static class TreeViewUtility
     {
-        public static TreeViewItem GetItemAtMouseCursor(TreeView treeView) =>
-            ItemsControlUtility.GetItemAtPoint<TreeViewItem>(treeView, Mouse.GetPosition(treeView));
+        public static TreeViewItem GetItemAtMouseCursor(TreeView treeView) => throw StandIn.NotAvailable();
     }
 
     public static class ItemsControlUtility
     {
-        public static T GetItemAtPoint<T>(ItemsControl control, Point point) where T : DependencyObject
-        {
-            DependencyObject element = control.InputHitTest(point) as DependencyObject;
-            while (element != null && element is not T)
-                element = VisualTreeHelper.GetParent(element);
-            return element as T;
-        }
+        public static T GetItemAtPoint<T>(ItemsControl control, Point point) where T : DependencyObject => throw StandIn.NotAvailable();
     }
 
     public static class ImageUtility
     {
-        public static BitmapImage LoadBitmap(Stream stream)
-        {
-            if (stream == null)
-                return null;
-            var image = new BitmapImage();
-            image.BeginInit();
-            image.CacheOption = BitmapCacheOption.OnLoad;
-            image.StreamSource = stream;
-            image.EndInit();
-            return image;
-        }
+        public static BitmapImage LoadBitmap(Stream stream) => throw StandIn.NotAvailable();
 
-        public static ImageSource FromSystemDrawingImage(System.Drawing.Image image)
-        {
-            if (image == null)
-                return null;
-            var stream = new MemoryStream();
-            image.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-            stream.Position = 0;
-            return LoadBitmap(stream);
-        }
+        public static ImageSource FromSystemDrawingImage(System.Drawing.Image image) => throw StandIn.NotAvailable();
 
-        public static ImageSource SystemDrawingBitmapToWpf(System.Drawing.Image image) => FromSystemDrawingImage(image);
+        public static ImageSource SystemDrawingBitmapToWpf(System.Drawing.Image image) => throw StandIn.NotAvailable();
 
-        public static ImageSource FromSystemDrawingIcon(System.Drawing.Icon icon, int width, int height)
-        {
-            using var sized = new System.Drawing.Icon(icon, width, height);
-            using var bitmap = sized.ToBitmap();
-            return FromSystemDrawingImage(bitmap);
-        }
+        public static ImageSource FromSystemDrawingIcon(System.Drawing.Icon icon, int width, int height) => throw StandIn.NotAvailable();
     }
 
     public static class ScaledImageLoader
     {
-        public static ImageSource GetImage(Type type, string resourcePrefix, string imageName) =>
-            ImageUtility.LoadBitmap(type.Assembly.GetManifestResourceStream(resourcePrefix + imageName + ".png"));
+        public static ImageSource GetImage(Type type, string resourcePrefix, string imageName) => throw StandIn.NotAvailable();
     }
 
     public static class ColorHelper
     {
-        public static Color FromRgb(int rgb) => Color.FromRgb((byte)((rgb >> 16) & 0xFF), (byte)((rgb >> 8) & 0xFF), (byte)(rgb & 0xFF));
+        public static Color FromRgb(int rgb) => throw StandIn.NotAvailable();
     }
 
     public static class RectExtensions
     {
-        public static Rect InflatedWithPadding(this Rect rect, Thickness padding) =>
-            new Rect(rect.X - padding.Left, rect.Y - padding.Top, rect.Width + padding.Left + padding.Right, rect.Height + padding.Top + padding.Bottom);
+        public static Rect InflatedWithPadding(this Rect rect, Thickness padding) => throw StandIn.NotAvailable();
 
-        public static Rect WithLocation(this Rect rect, Point location) => new Rect(location, rect.Size);
+        public static Rect WithLocation(this Rect rect, Point location) => throw StandIn.NotAvailable();
 
-        public static Rect Inflated(this Rect rect, double size)
-        {
-            if (!rect.IsEmpty)
-                rect.Inflate(size, size);
-            return rect;
-        }
+        public static Rect Inflated(this Rect rect, double size) => throw StandIn.NotAvailable();
     }
 
     public static class ThicknessExtensions
     {
-        public static double Horizontal(this Thickness thickness) => thickness.Left + thickness.Right;
+        public static double Horizontal(this Thickness thickness) => throw StandIn.NotAvailable();
     }
 
     public static class KeyboardUtility
     {
-        /// <summary>Sends a press of <paramref name="key"/> to the element that has the keyboard focus.</summary>
-        public static void SendKey(Key key)
-        {
-            var target = Keyboard.FocusedElement;
-            var source = target is Visual visual ? PresentationSource.FromVisual(visual) : Keyboard.PrimaryDevice.ActiveSource;
-            if (target == null || source == null)
-                return;
-            // The keyboard device raises KeyDown after an unhandled PreviewKeyDown, as for a real press.
-            InputManager.Current.ProcessInput(new KeyEventArgs(Keyboard.PrimaryDevice, source, 0, key) { RoutedEvent = Keyboard.PreviewKeyDownEvent });
-        }
+        public static void SendKey(Key key) => throw StandIn.NotAvailable();
     }
 }
 
@@ -168,32 +117,26 @@ namespace Veldevik.Common
 {
     public static class DisplayScaling
     {
-        public static double DpiScale => 1.0;
+        public static double DpiScale => throw StandIn.NotAvailable();
 
-        public static int AutoScale(int value) => value;
+        public static int AutoScale(int value) => throw StandIn.NotAvailable();
     }
 
     public static class Check
     {
-        public static Exception GetEnumValueNotSupportedException(object value) =>
-            new NotSupportedException($"Enum value '{value}' is not supported.");
+        public static Exception GetEnumValueNotSupportedException(object value) => throw StandIn.NotAvailable();
     }
 
     public class AlphaImageList : IDisposable
     {
         public AlphaImageList(IList<System.Drawing.Image> images)
         {
-            Images = images;
         }
 
         public IList<System.Drawing.Image> Images { get; }
 
         public void Dispose()
         {
-            foreach (var image in Images)
-                image?.Dispose();
-            if (!Images.IsReadOnly)
-                Images.Clear();
         }
     }
 
@@ -201,7 +144,6 @@ namespace Veldevik.Common
     {
         public DisplayScaledAlphaImages(Func<AlphaImageList> loadNormal, Func<AlphaImageList> loadHighDpi)
         {
-            Images = loadNormal();
         }
 
         public AlphaImageList Images { get; }
@@ -211,7 +153,6 @@ namespace Veldevik.Common
     {
         public DisplayScaledImages(Func<System.Windows.Forms.ImageList> loadNormal, Func<System.Windows.Forms.ImageList> loadHighDpi)
         {
-            Images = loadNormal();
         }
 
         public System.Windows.Forms.ImageList Images { get; }
@@ -221,8 +162,6 @@ namespace Veldevik.Common
     {
         public PropertyChangeNotifier(System.Windows.DependencyObject source, DependencyProperty property)
         {
-            var descriptor = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(property, source.GetType());
-            descriptor?.AddValueChanged(source, (s, e) => ValueChanged?.Invoke(this, EventArgs.Empty));
         }
 
         public event EventHandler ValueChanged;
@@ -230,8 +169,7 @@ namespace Veldevik.Common
 
     public static class DrawingExtensions
     {
-        public static System.Drawing.Rectangle DeflatedWithPadding(this System.Drawing.Rectangle r, System.Windows.Forms.Padding p) =>
-            new System.Drawing.Rectangle(r.X + p.Left, r.Y + p.Top, r.Width - p.Horizontal, r.Height - p.Vertical);
+        public static System.Drawing.Rectangle DeflatedWithPadding(this System.Drawing.Rectangle r, System.Windows.Forms.Padding p) => throw StandIn.NotAvailable();
     }
 
 
@@ -246,7 +184,6 @@ namespace Veldevik.Common
     {
         public DisplayScaledImage(Func<System.Drawing.Image> loadNormal, Func<System.Drawing.Image> loadHighDpi)
         {
-            Image = loadNormal();
         }
 
         public System.Drawing.Image Image { get; }

@@ -87,21 +87,9 @@ namespace Veldevik.Common
 
     public static class HashCodeHelper
     {
-        public static int CombineHashCodes(IEnumerable<int> hashCodes)
-        {
-            var hash = new HashCode();
-            foreach (int h in hashCodes)
-                hash.Add(h);
-            return hash.ToHashCode();
-        }
+        public static int CombineHashCodes(IEnumerable<int> hashCodes) => throw StandIn.NotAvailable();
 
-        public static int CombineHashCodesForObjects(IEnumerable<object> objects)
-        {
-            var hash = new HashCode();
-            foreach (object o in objects)
-                hash.Add(o);
-            return hash.ToHashCode();
-        }
+        public static int CombineHashCodesForObjects(IEnumerable<object> objects) => throw StandIn.NotAvailable();
     }
 }
 
@@ -109,10 +97,6 @@ namespace Veldevik.Common.Wpf
 {
     public static class VisualTreeUtility
     {
-        public static IEnumerable<DependencyObject> EnumerateParents(DependencyObject element)
-        {
-            for (var p = VisualTreeHelper.GetParent(element); p != null; p = VisualTreeHelper.GetParent(p))
-                yield return p;
-        }
+        public static IEnumerable<DependencyObject> EnumerateParents(DependencyObject element) => throw StandIn.NotAvailable();
     }
 }
