@@ -148,14 +148,11 @@ namespace Veldevik.Syntax.CodeCompletion
         public CodeCompletionCategory(string name, string internalName, string displayName, int imageIndex)
         {
             Name = name;
-            InternalName = internalName;
             DisplayName = displayName;
             ImageIndex = imageIndex;
         }
 
         public string Name { get; }
-
-        public string InternalName { get; }
 
         public string DisplayName { get; }
 

@@ -175,13 +175,10 @@ namespace Veldevik.Syntax
     {
         public SyntaxParserEventArgs(bool semantic, bool syntax, int first, int last)
         {
-            Semantic = semantic;
             Syntax = syntax;
             First = first;
             Last = last;
         }
-
-        public bool Semantic { get; }
 
         public bool Syntax { get; }
 
@@ -213,8 +210,6 @@ namespace Veldevik.Syntax
             StartPosition = startPos;
             EndPosition = endPos;
             Error = error;
-            HasFixes = hasFixes;
-            HasRefactors = hasRefactors;
         }
 
         public Point Position { get; }
@@ -224,10 +219,6 @@ namespace Veldevik.Syntax
         public Point EndPosition { get; }
 
         public ISyntaxError Error { get; }
-
-        public bool HasFixes { get; }
-
-        public bool HasRefactors { get; }
     }
 
     /// <summary>Thrown to leave a parse that was stopped.</summary>

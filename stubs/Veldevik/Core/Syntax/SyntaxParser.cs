@@ -52,8 +52,7 @@ namespace Veldevik.Syntax
 
     /// <summary>
     /// Base of the syntax parsers: holds the text lines, file name, options, trigger characters and
-    /// styles, creates the completion repository and hands results to listeners of <see cref="Notification"/>.
-    /// The parsing itself is done by the derived parser.
+    /// styles and creates the completion repository. The parsing itself is done by the derived parser.
     /// </summary>
     public class SyntaxParser : ISyntaxParser, IDisposable
     {
@@ -76,12 +75,6 @@ namespace Veldevik.Syntax
             ResetAutoIndentChars();
             ResetParseInterval();
         }
-
-        /// <summary>Raised with the results the parser hands to the editor (parse done, references, code actions, completion).</summary>
-        public event EventHandler<EventArgs> Notification;
-
-        /// <summary>Raised when a full parse of the text is done.</summary>
-        public event EventHandler TextParsed;
 
         public virtual string FileName
         {
@@ -430,12 +423,10 @@ namespace Veldevik.Syntax
 
         protected virtual void Notify(EventArgs e)
         {
-            Notification?.Invoke(this, e);
         }
 
         protected virtual void OnTextParsed()
         {
-            TextParsed?.Invoke(this, EventArgs.Empty);
         }
     }
 }
