@@ -1,6 +1,7 @@
 // Stand-in for DevExpress.Xpf.Docking (DevExpress WPF docking) as the result view uses it: Allow* options and
 // the selected tab of layout items, the selected item of layout groups, the document group and the
 // SelectedItemChanged event. Keeps state only; it does not draw or dock.
+using System.Windows;
 using DevExpress.Xpf.Docking.Base;
 
 namespace DevExpress.Xpf.Docking
@@ -34,7 +35,7 @@ namespace DevExpress.Xpf.Docking.Base
 {
     public delegate void SelectedItemChangedEventHandler(object sender, SelectedItemChangedEventArgs ea);
 
-    public partial class SelectedItemChangedEventArgs : EventArgs
+    public partial class SelectedItemChangedEventArgs : RoutedEventArgs
     {
         public SelectedItemChangedEventArgs(BaseLayoutItem item, BaseLayoutItem oldItem)
         {

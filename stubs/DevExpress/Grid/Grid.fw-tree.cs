@@ -1,8 +1,8 @@
 // Stand-in for DevExpress.Xpf.Grid (DevExpress WPF tree list): the members of TreeListControl, TreeListView,
 // TreeListColumn and TreeListNode that the project tree (011 Framework.GUI.TreeView) and its XAML use beyond those
 // of Grid.fw-dialogs.cs / Grid.fw-result.cs, plus RowHandle, EditGridCellData and CurrentItemChangedEventArgs, and
-// the CurrentItem of DataControlBase with its CurrentItemChanged event. Compile-only: it finds no rows and
-// nothing draws.
+// the CurrentItem of DataControlBase with its CurrentItemChanged event, FindRow and RefreshRow. Compile-only: it
+// finds no rows and nothing draws.
 using System.Windows;
 using System.Windows.Controls;
 
@@ -42,13 +42,15 @@ namespace DevExpress.Xpf.Grid
         public object Row { get; set; }
     }
 
-    public partial class CurrentItemChangedEventArgs : EventArgs
+    public delegate void CurrentItemChangedEventHandler(object sender, CurrentItemChangedEventArgs e);
+
+    public partial class CurrentItemChangedEventArgs : RoutedEventArgs
     {
         public object OldItem { get; }
 
         public object NewItem { get; }
 
-        public CurrentItemChangedEventArgs(object oldItem, object newItem)
+        public CurrentItemChangedEventArgs(DataControlBase source, object oldItem, object newItem)
         {
             OldItem = oldItem;
             NewItem = newItem;
@@ -61,19 +63,28 @@ namespace DevExpress.Xpf.Grid
             DependencyProperty.Register(nameof(CurrentItem), typeof(object), typeof(DataControlBase),
                 new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
-        public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
+        public event CurrentItemChangedEventHandler CurrentItemChanged;
 
         public object CurrentItem
         {
             get => GetValue(CurrentItemProperty);
             set => SetValue(CurrentItemProperty, value);
         }
+
+        public const int InvalidRowHandle = RowHandle.DataControlBase_InvalidRowHandle;
+
+        public int FindRow(object value)
+        {
+            return InvalidRowHandle;
+        }
+
+        public void RefreshRow(int rowHandle)
+        {
+        }
     }
 
     public partial class TreeListControl
     {
-        public const int InvalidRowHandle = RowHandle.DataControlBase_InvalidRowHandle;
-
         public static readonly DependencyProperty SelectedItemProperty =
             DependencyProperty.Register(nameof(SelectedItem), typeof(object), typeof(TreeListControl),
                 new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
@@ -84,11 +95,6 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(SelectedItemProperty, value);
         }
 
-        public int FindRow(object item)
-        {
-            return InvalidRowHandle;
-        }
-
         public TreeListNode GetNodeByRowHandle(RowHandle rowHandle)
         {
             return null;
@@ -97,10 +103,6 @@ namespace DevExpress.Xpf.Grid
         public RowHandle GetRowHandleByMouseEventArgs(RoutedEventArgs e)
         {
             return null;
-        }
-
-        public void RefreshRow(int rowHandle)
-        {
         }
     }
 
@@ -155,7 +157,7 @@ namespace DevExpress.Xpf.Grid
             return null;
         }
 
-        public void DeleteNode(int rowHandle, bool updateFocusedRow)
+        public void DeleteNode(int rowHandle, bool deleteChildren)
         {
         }
 
