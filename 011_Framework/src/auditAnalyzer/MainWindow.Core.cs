@@ -333,10 +333,9 @@ namespace auditAnalyzer
         }
 
         /// <summary>
-        /// Shows the project view with the given node selected. The view key names the view the caller wants;
-        /// only the project view (UserView) exists.
+        /// Shows the project view (the only view there is) with the given node selected.
         /// </summary>
-        public void SetView(string viewKey, BaseNodeHandler node)
+        public void SetView(BaseNodeHandler node)
         {
             userViewHost.Content = UserView;
             if (node is ExecutableNodeHandler executable)

@@ -1,5 +1,6 @@
 // Stand-in for the drag-and-drop event data of DevExpress.Xpf.Core (DevExpress WPF) that the project tree
-// (011 Framework.GUI.TreeView) reads: DragRecordOverEventArgs and RecordDragDropData. Plain data holders.
+// (011 Framework.GUI.TreeView) reads: DragRecordOverEventArgs, DropRecordEventArgs, DropPosition and RecordDragDropData.
+// Plain data holders.
 using System.Windows;
 
 namespace DevExpress.Xpf.Core
@@ -20,6 +21,37 @@ namespace DevExpress.Xpf.Core
             Data = data;
             TargetRecord = targetRecord;
         }
+    }
+
+    /// <summary>
+    /// Raised when records are dropped on a row of a grid or tree list.
+    /// </summary>
+    public sealed partial class DropRecordEventArgs : RoutedEventArgs
+    {
+        public IDataObject Data { get; }
+
+        public object TargetRecord { get; }
+
+        public DropPosition DropPosition { get; set; }
+
+        public DragDropEffects Effects { get; set; }
+
+        public DropRecordEventArgs(IDataObject data, object targetRecord)
+        {
+            Data = data;
+            TargetRecord = targetRecord;
+        }
+    }
+
+    /// <summary>
+    /// Where dropped records are placed relative to the target record.
+    /// </summary>
+    public enum DropPosition
+    {
+        Append,
+        Before,
+        After,
+        Inside
     }
 
     /// <summary>

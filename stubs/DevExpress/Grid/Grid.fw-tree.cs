@@ -212,6 +212,8 @@ namespace DevExpress.Xpf.Grid
 
         public event EventHandler<DevExpress.Xpf.Core.DragRecordOverEventArgs> DragRecordOver;
 
+        public event EventHandler<DevExpress.Xpf.Core.DropRecordEventArgs> DropRecord;
+
         public TreeListNode GetNodeByContent(object content)
         {
             return (DataControl as TreeListControl)?.BuildNodes().FirstOrDefault(n => ReferenceEquals(n.Content, content));

@@ -563,6 +563,45 @@ public partial class TreeView : UserControl
     }
 
     /// <summary>
+    /// A dropped node moves before, after or into the target node (a drag that copies adds a copy
+    /// of its branch there). Handled, so the tree list does not move the record on its own.
+    /// </summary>
+    private void treeListView_DropRecord(object sender, DevExpress.Xpf.Core.DropRecordEventArgs e)
+    {
+        e.Handled = true;
+        try
+        {
+            if (e.TargetRecord is not ExecutableNodeHandler target
+                || e.Data.GetData(typeof(DevExpress.Xpf.Core.RecordDragDropData)) is not DevExpress.Xpf.Core.RecordDragDropData data
+                || data.Records.Length == 0 || data.Records[0] is not ExecutableNodeHandler node || ReferenceEquals(node, target))
+            {
+                return;
+            }
+
+            NodeMovePosition position = e.DropPosition switch
+            {
+                DevExpress.Xpf.Core.DropPosition.Before => NodeMovePosition.Before,
+                DevExpress.Xpf.Core.DropPosition.After => NodeMovePosition.After,
+                _ => NodeMovePosition.Into
+            };
+
+            if (e.Effects == DragDropEffects.Copy)
+            {
+                SelectItem(CopyNodeTo(node, target, position, true));
+            }
+            else
+            {
+                MoveNodeTo(node, target, position);
+                SelectItem(node);
+            }
+        }
+        catch (Exception ex)
+        {
+            ParentWindow.DisplayException(ex);
+        }
+    }
+
+    /// <summary>
     /// Must run while the node is still under its old parent, since references are switched
     /// relative to the new parent before detaching. Properties and results are cleared because they
     /// depend on the node's place in the tree.

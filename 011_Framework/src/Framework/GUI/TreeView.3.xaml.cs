@@ -298,7 +298,7 @@ namespace Framework.GUI {
                 try {
                     // The view switch gets the clicked app handler as its context. Any error is
                     // reported rather than thrown out of the menu handler.
-                    ParentWindow.SetView(OpenObjectSchemeVM.AppAnalysisKey, handle);
+                    ParentWindow.SetView(handle);
                 } catch (Exception ex) {
                     ParentWindow.DisplayException(ex);
                 }

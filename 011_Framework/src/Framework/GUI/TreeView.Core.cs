@@ -301,12 +301,4 @@ namespace Framework.GUI
             return result;
         }
     }
-
-    /// <summary>
-    /// Keys of the views the main window shows for an app (MainWindow.SetView).
-    /// </summary>
-    public static class OpenObjectSchemeVM
-    {
-        public const string AppAnalysisKey = "AppAnalysis";
-    }
 }
