@@ -517,14 +517,16 @@ namespace ApplicationLogic.ParameterSignatures
 
 		/// <summary>
 		/// Finds dependency hierarchy including the entire dependency chain along nodes and parameters in the project structure.
-		/// Please note that the method may run into a cyclic dependency situation.
+		/// A reference back onto the chain being followed (a cycle) is not followed again.
 		/// </summary>
 		/// <param name="project"> The ProjectData of the installation project. </param>
 		/// <param name="dependencies"> A reference to a list for restoring the dependencies. </param>
 		/// <param name="counter"> The current dependendency depth, starting by zero. </param>
-		public void FindDependencies(Project project, in List<(int, AppNodeHandler)> dependencies, int counter)
+		/// <param name="path"> The nodes of the chain being followed (null at the start). </param>
+		public void FindDependencies(Project project, in List<(int, AppNodeHandler)> dependencies, int counter, HashSet<AppNodeHandler> path = null)
 		{
 			NordaRa.Logging.TraceEnterMethods();
+			path ??= new HashSet<AppNodeHandler>();
 
 			foreach (var assignment in Assignments)
 			{
@@ -553,6 +555,11 @@ namespace ApplicationLogic.ParameterSignatures
 						{
 							// the referenced node
 							var node = reference.GetReferencedNode(project);
+							// A missing node has nothing to run; one already on the chain would never end.
+							if (node == null || path.Contains(node))
+							{
+								continue;
+							}
 
 							// check for an existing dependency
 							var stored = dependencies.Find(x => x.Item2.LocalID == node.LocalID);
@@ -580,12 +587,13 @@ namespace ApplicationLogic.ParameterSignatures
 							}
 
 							// finds all parameters of this node that references other nodes by objects
+							path.Add(node);
 							foreach (var param in node.App.ParameterSignatures)
 							{
-								// Recurses with depth + 1. There is no visited check, so a cycle
-								// of references never ends.
-								param.FindDependencies(project, in dependencies, counter + 1);
+								// Recurses with depth + 1.
+								param.FindDependencies(project, in dependencies, counter + 1, path);
 							}
+							path.Remove(node);
 						}
 					}
 				}

@@ -205,6 +205,21 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
     }
 
     [Fact]
+    public void PredecessorSearchEndsAtACycleOfReferences()
+    {
+        Project project = _b.NewProject();
+        AppNodeHandler a = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "A", CalcSource(""), SourceCodeLanguage.CSharp, TextParam("in")));
+        AppNodeHandler b = AddApp(project, a, CreateApp<CalculationApp>(project, "B", CalcSource(""), SourceCodeLanguage.CSharp, TextParam("in")));
+        a.App.GetParameterSignature("in").AssignPropertyReference(b.LocalID, "Out", project);
+        b.App.GetParameterSignature("in").AssignPropertyReference(a.LocalID, "Out", project);
+
+        var dependencies = new List<(int, AppNodeHandler)>();
+        b.App.GetParameterSignature("in").FindDependencies(project, in dependencies, 0);
+
+        Assert.Equal(new[] { a, b }, dependencies.Select(d => d.Item2));
+    }
+
+    [Fact]
     public void TestCompileAndCodeSearchTasksCoverTheBranch()
     {
         Project project = _b.NewProject();
