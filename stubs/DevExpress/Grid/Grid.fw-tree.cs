@@ -152,6 +152,8 @@ namespace DevExpress.Xpf.Grid
 
         public event EventHandler<DevExpress.Xpf.Core.DragRecordOverEventArgs> DragRecordOver;
 
+        public event EventHandler<DevExpress.Xpf.Core.DropRecordEventArgs> DropRecord;
+
         public TreeListNode GetNodeByContent(object content)
         {
             return null;
