@@ -1,5 +1,6 @@
 using ApplicationLogic;
 using ApplicationLogic.Apps;
+using ApplicationLogic.Exceptions;
 using ApplicationLogic.ParameterSignatures;
 using ApplicationLogic.Tree;
 using Xunit;
@@ -92,6 +93,7 @@ public class ProjectFileTests : IDisposable
         project.Save(path);
         File.WriteAllText(path, File.ReadAllText(path).Replace("<Version>1.2</Version>", "<Version>2.0</Version>"));
 
-        Assert.ThrowsAny<Exception>(() => Project.Load(path, _b.Application));
+        var ex = Assert.Throws<OAException>(() => Project.Load(path, _b.Application));
+        Assert.Equal(string.Format(global::ApplicationLogic.Application.LanguageHandler.AllText.Messages.Errors.T2_ConverterFromToDoesNotExist, "2.0", Project.ProjectVersion), ex.Message);
     }
 }

@@ -52,6 +52,8 @@ public class LicenseRejectionTests : IDisposable
         LicenseFile lic = NewLicense();
         lic.Signature = RandomSignature();
         string path = Write(lic);
+        // The maker's key is there, so the refusal below comes from the signature check.
+        Assert.False(string.IsNullOrEmpty(DLLCustomPart.PublicVendorKey));
 
         // The file reads back as a licence, but its signature fails against the vendor key in the code.
         Assert.False(LicenseFile.Load(path).VerifySignature(DLLCustomPart.PublicVendorKey));
@@ -90,6 +92,8 @@ public class LicenseRejectionTests : IDisposable
         LicenseFile lic = NewLicense();
         var signature = new FileSignature(@"bin\part.dll") { Signature = RandomSignature() };
         lic.FileSignatures.Add(signature);
+        // The maker's key is there, so the refusal below comes from the signature check.
+        Assert.False(string.IsNullOrEmpty(DLLCustomPart.PublicVendorKey));
 
         Assert.False(lic.VerifyFileSignatures(_dir + @"\", DLLCustomPart.PublicVendorKey));
 
@@ -126,6 +130,8 @@ public class LicenseRejectionTests : IDisposable
     public void MasterKeyWithoutMakerSignedCertificateIsNotRegistered()
     {
         Guid guid = Guid.NewGuid();
+        // The maker's key is there, so the refusal below comes from the signature check.
+        Assert.False(string.IsNullOrEmpty(DLLCustomPart.PublicVendorKey));
         // A certificate for the key whose maker's signature is forged: it is not registered.
         VendorKeyRegistry.Register(new[] { VendorKey.Load(VendorKeyFile(guid, "<Signature>" + RandomSignature() + "</Signature>", "forged.vCert")) });
         Assert.Empty(VendorKeyRegistry.LegacyKeys);
