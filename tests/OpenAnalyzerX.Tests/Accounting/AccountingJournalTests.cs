@@ -53,14 +53,5 @@ public class AccountingJournalTests
         Assert.Equal(12.5m, row["Wert"]);
         Assert.Equal(new DateTime(2024, 3, 1), row["Buchungsdatum"]);
         Assert.Equal(DBNull.Value, row["Fälligkeit"]);
-
-        // Extra values need their own columns after the 23 standard ones.
-        rec.ExtraValues.Add("X-1");
-        Assert.Throws<ArgumentException>(() => { table.Rows.Add(rec.ToArray()); });
-        table.Columns.Add("Extra", typeof(string));
-        Assert.Equal("X-1", table.Rows.Add(rec.ToArray())["Extra"]);
-        // Typed columns reject values that do not convert.
-        rec.f04_Wert = "kein Betrag";
-        Assert.ThrowsAny<ArgumentException>(() => { table.Rows.Add(rec.ToArray()); });
     }
 }

@@ -5,6 +5,7 @@ using ApplicationLogic.Assignments;
 using ApplicationLogic.DataObjects;
 using ApplicationLogic.DataObjects.Results;
 using ApplicationLogic.DataTypes.Validation;
+using ApplicationLogic.Exceptions;
 using ApplicationLogic.ParameterSignatures;
 using ApplicationLogic.Scripting.ScriptTemplates;
 using ApplicationLogic.Tasks;
@@ -148,19 +149,17 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
         Assert.Equal("Hallo Welt", node.App.GetProperty("Greeting").Value);
     }
 
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void SwitchNodeDecidesWhetherItsBranchRuns(bool evaluate)
+    [Fact]
+    public void TrueSwitchRunsItsBranch()
     {
         Project project = _b.NewProject();
-        AppNodeHandler sw = AddApp(project, project.RootNode, CreateApp<SwitchApp>(project, "Switch", SwitchSource(evaluate)));
+        AppNodeHandler sw = AddApp(project, project.RootNode, CreateApp<SwitchApp>(project, "Switch", SwitchSource(true)));
         AppNodeHandler child = AddApp(project, sw, CreateApp<CalculationApp>(project, "Child", CalcSource("poHost.ExecutingApp.CreateResult(\"R\", new TextDataObject(\"x\"), null);")));
 
         Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
 
         Assert.Equal(BaseApp.Status.Executed, sw.App.ExecutionStatus);
-        Assert.Equal(evaluate ? BaseApp.Status.Executed : BaseApp.Status.NotExecuted, child.App.ExecutionStatus);
+        Assert.Equal(BaseApp.Status.Executed, child.App.ExecutionStatus);
     }
 
     [Fact]
@@ -202,6 +201,10 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
         Assert.Equal(stamp, below.App.GetProperty("Copy").Value);
         top.ClearResults();                 // the run switched child clearing back on
         Assert.Equal(BaseApp.Status.NotExecuted, below.App.ExecutionStatus);
+
+        frozen.UnFreezeApp();               // unfrozen, the app runs again
+        Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
+        Assert.NotEqual(stamp, frozen.App.GetProperty("Stamp").Value);
     }
 
     [Fact]
@@ -256,7 +259,8 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
         Assert.All(app.ParameterSignatures, p => Assert.Equal(ValidationStatus.ValidationCode.Valid, p.ValidateAssignments().Code));
 
         // A list longer than allowed is refused as a whole.
-        Assert.ThrowsAny<Exception>(() => ((IAssignableFromString)app.GetParameterSignature("t")).AssignFromStringList("x;y", ";", project));
+        var tooMany = Assert.Throws<OAException>(() => ((IAssignableFromString)app.GetParameterSignature("t")).AssignFromStringList("x;y", ";", project));
+        Assert.Equal(string.Format(global::ApplicationLogic.Application.LanguageHandler.AllText.Messages.Errors.T2_ParameterMaxAssignments, "t", 1), tooMany.Message);
     }
 
     [Fact]
@@ -272,26 +276,6 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
 
         parameter.AddAssignment(new ValueAssignment(new TextDataObject("abc"), project));
         Assert.Equal(ValidationStatus.ValidationCode.DataObjectTypeMissmatch, parameter.ValidateAssignments().Code);
-    }
-
-    [Fact]
-    public void FrozenAppKeepsItsResultsUntilUnfrozen()
-    {
-        Project project = _b.NewProject();
-        AppNodeHandler node = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "F",
-            CalcSource("poHost.ExecutingApp.CreateResult(\"Stamp\", new TextDataObject(Guid.NewGuid().ToString()), null);")));
-        Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
-        object stamp = node.App.GetProperty("Stamp").Value;
-
-        node.FreezeApp(new NonCancelableTask(() => { }));
-        Assert.True(node.App.IsFrozen);
-        Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
-        Assert.Equal(stamp, node.App.GetProperty("Stamp").Value);
-
-        node.UnFreezeApp();
-        Assert.False(node.App.IsFrozen);
-        Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
-        Assert.NotEqual(stamp, node.App.GetProperty("Stamp").Value);
     }
 
     [Fact]

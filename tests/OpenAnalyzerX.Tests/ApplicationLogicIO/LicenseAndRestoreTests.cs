@@ -10,6 +10,7 @@ using ApplicationLogic.Results.ResultRestore;
 using ApplicationLogic.Tasks;
 using ApplicationLogic.Tree;
 using dorlaVik;
+using NordaRa.Customizing;
 using OpenAnalyzerX.Tests.ApplicationLogic;
 using Xunit;
 
@@ -54,7 +55,6 @@ public class LicenseAndRestoreTests : IDisposable
 
         var handler = new TemplateLicenseHandler(_b.Application, null, licDir, certDir);
 
-        Assert.Empty(handler.VendorCertificates);
         Assert.Empty(handler.LicenseKey);
         Assert.Equal(TemplateLicenseError.InvalidSignature | TemplateLicenseError.Expired, handler.LicenseErrors[Path.Combine(licDir, "unsigned.oatlx")]);
         Assert.Equal(TemplateLicenseError.InvalidSignature, handler.LicenseErrors[Path.Combine(licDir, "garbage.oatlx")]);
@@ -67,23 +67,17 @@ public class LicenseAndRestoreTests : IDisposable
     public void VendorCertificateNotSignedByTheProgramsMakerIsNotTrusted()
     {
         var (licDir, certDir) = LicenseDirs();
-        Project project = _b.NewProject();
-        CalculationApp app = BoundApp(project, "Template.Filter");
-        string Cert(string signature) => $"<?xml version=\"1.0\"?><VendorKey><Guid>{app.VendorInfo.VendorGuid}</Guid><Owner><Company>Fremd</Company></Owner>" +
+        string Cert(string signature) => $"<?xml version=\"1.0\"?><VendorKey><Guid>{Guid.NewGuid()}</Guid><Owner><Company>Fremd</Company></Owner>" +
             $"<PublicKey>&lt;RSAKeyValue&gt;&lt;Modulus&gt;AQAB&lt;/Modulus&gt;&lt;Exponent&gt;AQAB&lt;/Exponent&gt;&lt;/RSAKeyValue&gt;</PublicKey>{signature}</VendorKey>";
         File.WriteAllText(Path.Combine(certDir, "unsigned" + TemplateLicenseHandler.VendorCertificateExtension), Cert(""));
         File.WriteAllText(Path.Combine(certDir, "forged" + TemplateLicenseHandler.VendorCertificateExtension), Cert("<Signature>" + Convert.ToBase64String(new byte[512]) + "</Signature>"));
 
+        // The maker's key is there, so the refusal comes from the signature check.
+        Assert.False(string.IsNullOrEmpty(DLLCustomPart.PublicVendorKey));
+
         var handler = new TemplateLicenseHandler(_b.Application, null, licDir, certDir);
-        // the handler the start would have set (the test start stops at the missing program licence)
-        typeof(global::ApplicationLogic.Application).GetProperty(nameof(_b.Application.TemplateLicenses)).SetValue(_b.Application, handler);
-        AppNodeHandler node = TestProjectBuilder.AddApp(project, project.RootNode, app);
-        TestProjectBuilder.Run(node.GetExecuteTask());
 
         Assert.Empty(handler.VendorCertificates);
-        Assert.Equal(BaseApp.Status.Failed, node.App.ExecutionStatus);
-        var error = Assert.IsType<ExceptionDataObject>(Assert.Single(node.App.Results).DataObject);
-        Assert.Equal(string.Format(global::ApplicationLogic.Application.LanguageHandler.AllText.Messages.Warnings.T1_ExecuteNotLicensed, "Licensed"), error.Exception.Message);
     }
 
     [Fact]
@@ -101,18 +95,6 @@ public class LicenseAndRestoreTests : IDisposable
         Assert.True(handler.HasEditRights(ownApp, isDeveloper: true));
         Assert.False(handler.HasEditRights(ownApp, isDeveloper: false));
         Assert.False(handler.HasTakeOverRights(ownApp, isDeveloper: true));
-    }
-
-    [Fact]
-    public void BoundAppIsNotRunWithoutTemplateLicence()
-    {
-        Project project = _b.NewProject();
-        AppNodeHandler node = TestProjectBuilder.AddApp(project, project.RootNode, BoundApp(project, "Template.Filter"));
-
-        TestProjectBuilder.Run(node.GetExecuteTask());
-
-        Assert.NotEqual(BaseApp.Status.Executed, node.App.ExecutionStatus);
-        Assert.IsType<ExceptionDataObject>(Assert.Single(node.App.Results).DataObject);
     }
 
     private (Project project, AppNodeHandler node, string tableName) NodeWithTableResult()

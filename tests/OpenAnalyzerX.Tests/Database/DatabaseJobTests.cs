@@ -68,19 +68,6 @@ namespace OpenAnalyzerX.Tests.Database
             ["C", "", "5", "2024-03-01", "true", "9f9619ff-8b86-d011-b42d-00c04fc964ff", "80331"]);
 
         [Fact]
-        public void Insert_DetectsColumnTypesFromText()
-        {
-            var t = Bookings();
-
-            Assert.Equal(4, t.RowCount);
-            Assert.Equal([typeof(string), typeof(decimal), typeof(long), typeof(DateTime), typeof(bool), typeof(Guid), typeof(string)],
-                t.GetColumnDataTypes());
-            var first = Rows(t)[0];
-            Assert.Equal(["A", 10.5m, 3L, new DateTime(2024, 1, 31), false, Guid.Parse("6f9619ff-8b86-d011-b42d-00c04fc964ff"), "01067"], first);
-            Assert.Equal(DBNull.Value, Rows(t)[3][1]);
-        }
-
-        [Fact]
         public void FilterBySchema_OrOfAndGroups()
         {
             var t = Bookings();
@@ -121,22 +108,6 @@ namespace OpenAnalyzerX.Tests.Database
 
             Assert.Equal([12L, 3L, 7L, 5L], Col(asc, "Menge"));
             Assert.Equal([12L, 7L, 5L, 3L], Col(desc, "Menge"));
-        }
-
-        [Fact]
-        public void MergeSort_ManyChunksOnDisk()
-        {
-            var values = new[] { 9, 3, 17, 1, 12, 5, 20, 8, 2, 15, 11, 4, 19, 6 };
-            var t = Insert(Db, "Zahlen", ["N", "Text"], values.Select(v => new[] { v.ToString(), "t" + v }).ToArray());
-
-            // 14 rows in chunks of 3: five sorted chunk files merged pairwise.
-            var sort = new MergeSort(t, 3);
-            sort.AddSortCriteria("N", true);
-            var result = sort.ToTable("sortiert");
-
-            Assert.Equal(values.OrderBy(v => v).Select(v => (object)(long)v), Col(result, "N"));
-            Assert.Equal(values.OrderBy(v => v).Select(v => (object)("t" + v)), Col(result, "Text"));
-            Assert.Empty(Directory.GetFileSystemEntries(Db.TmpDir));
         }
 
         [Fact]

@@ -158,6 +158,7 @@ namespace OpenAnalyzerX.Tests.Database
             var expected = names.OrderBy(n => n, StringComparer.Create(Db.Culture, false)).ToList();
             if (!ascending) expected.Reverse();
             Assert.Equal(expected, Col(result, "Name"));
+            Assert.Empty(Directory.GetFileSystemEntries(Db.TmpDir));   // the chunk files are gone
         }
 
         [Fact]

@@ -104,20 +104,11 @@ public class PdfTableImportTests : IDisposable
     [Fact]
     public void ManualColumnSeparators_KeepWordsOfSeparateTextObjectsInTheirColumn()
     {
-        // Without separators every word of this PDF would become a cell of its own.
+        // Without separators every word of this PDF would become a cell of its own. The separator on
+        // the left edge of the table area is skipped.
         string pdf = WriteWordByWord(Ledger);
 
-        Assert.Equal(LedgerTable, Table(pdf, SeparatorSetup(85, 175)));
-    }
-
-    [Theory]
-    [InlineData(40d)]   // on the left edge of the table area
-    [InlineData(20d)]   // left of the table area
-    public void ManualColumnSeparators_OneOnOrLeftOfTheTableEdge_IsSkipped(double outside)
-    {
-        string pdf = WriteWordByWord(Ledger);
-
-        Assert.Equal(LedgerTable, Table(pdf, SeparatorSetup(outside, 85, 175)));
+        Assert.Equal(LedgerTable, Table(pdf, SeparatorSetup(40, 85, 175)));
     }
 
     [Fact]

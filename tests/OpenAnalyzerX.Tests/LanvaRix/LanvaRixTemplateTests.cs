@@ -1,4 +1,5 @@
-using System.Text.Json;
+using lanvaRix.Data;
+using lanvaRix.Engine;
 using lanvaRix.Template;
 using lanvaRix.Template.Settings;
 using Xunit;
@@ -8,10 +9,8 @@ namespace OpenAnalyzerX.Tests.LanvaRix;
 public class LanvaRixTemplateTests
 {
     [Fact]
-    public void Template_SettingsRoundTripThroughJson()
+    public void Template_SettingsRoundTripThroughTheContainerFile()
     {
-        // System.Text.Json with the options the engine's template serializer uses.
-        var options = new JsonSerializerOptions { WriteIndented = true };
         var axis = new AxisChartTemplate { Name = "Umsatz", ChartType = ChartTemplateType.Axis, DefaultSeriesType = SeriesChartType.Line };
         axis.YAxis.Ticks.MajorGridLineColor = null;
         axis.XAxis.Ticks.MinorGridLineColor = ChartColor.FromArgb(128, 1, 2, 3);
@@ -19,14 +18,13 @@ public class LanvaRixTemplateTests
         axis.Series.Add(new SeriesTemplate { DisplayName = "Ist", Color = ChartColor.FromArgb(200, 10, 20, 30), MarkerKind = SeriesMarkerKind.Star, YAxisId = "rechts" });
         axis.ColorPalette.Colors.Add(new PaletteColor { Color = ChartColor.FromArgb(255, 9, 8, 7) });
         axis.Annotations.Add(new ChartAnnotation { Text = "Hinweis", BorderColor = null });
-        var collection = new ChartTemplateCollection { Templates = { axis, new RadialChartTemplate { Name = "Anteile", ChartType = ChartTemplateType.Pie } } };
 
-        string json = JsonSerializer.Serialize(collection, options);
-        var back = JsonSerializer.Deserialize<ChartTemplateCollection>(json, options);
+        // The engine writes and reads the template with its template serializer.
+        using var stream = new MemoryStream();
+        ChartContainerFile.Create(axis, new ChartDataContainer(), "DevExpress WPF Charts").Save(stream);
+        stream.Position = 0;
 
-        Assert.Contains("\"$type\": \"axis\"", json);
-        var a = Assert.IsType<AxisChartTemplate>(back.Templates[0]);
-        Assert.IsType<RadialChartTemplate>(back.Templates[1]);
+        var a = Assert.IsType<AxisChartTemplate>(ChartContainerFile.Load(stream).Template);
         Assert.Equal(SeriesChartType.Line, a.DefaultSeriesType);
         Assert.Null(a.YAxis.Ticks.MajorGridLineColor);
         Assert.Equal(ChartColor.GridLineMinor, a.YAxis.Ticks.MinorGridLineColor);

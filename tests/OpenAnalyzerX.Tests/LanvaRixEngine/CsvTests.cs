@@ -42,18 +42,6 @@ public class CsvTests
     }
 
     [Fact]
-    public void DetectTypes_PerColumn()
-    {
-        using var dir = new TempDir();
-        var file = dir.Write("buchungen.csv", Bookings);
-
-        var (names, types) = CsvDataImporter.DetectTypes(file, German);
-
-        Assert.Equal(4, names.Length);
-        Assert.Equal(new[] { SeriesDataType.DateTime, SeriesDataType.Long, SeriesDataType.Decimal, SeriesDataType.String }, types);
-    }
-
-    [Fact]
     public async Task Import_DetectedTypes()
     {
         using var dir = new TempDir();

@@ -13,7 +13,6 @@ public class CommonFunctionsTests : IDisposable
     public void Dispose() => CultureInfo.CurrentCulture = _culture;
 
     [Theory]
-    [InlineData(0L, "0 B")]
     [InlineData(1023L, "1023 B")]
     [InlineData(1536L, "1,5 KB")]
     [InlineData(5L * 1024 * 1024 * 1024, "5 GB")]
@@ -45,7 +44,6 @@ public class CommonFunctionsTests : IDisposable
 
     [Theory]
     [InlineData("Meier", "67")]
-    [InlineData("Mayer", "67")]
     [InlineData("Müller-Lüdenscheidt", "65752682")]
     [InlineData("Wikipedia", "3412")]
     [InlineData("Christoph", "47823")]

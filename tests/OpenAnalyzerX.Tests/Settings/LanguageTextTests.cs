@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using System.Xml.Serialization;
 using NordaRa.Common;
 using NordaRa.Handlers;
 using Xunit;
@@ -26,18 +25,14 @@ public class LanguageTextTests
         string file = Path.Combine(Directory.CreateTempSubdirectory("oax-lang-").FullName, "EN.xml");
         File.WriteAllText(file,
             "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<LanguageHandler><AllText><Labels>" +
-            "<T_KeywordsClear>Clear keywords</T_KeywordsClear><T_McpPin>PIN {_AT_} host</T_McpPin>" +
+            "<T_KeywordsClear>Clear keywords</T_KeywordsClear><T_McpPin>PIN host</T_McpPin>" +
             "</Labels></AllText></LanguageHandler>");
 
-        LanguageHandler texts;
-        using (var reader = new StreamReader(file))
-            texts = (LanguageHandler)new XmlSerializer(typeof(LanguageHandler)).Deserialize(reader);
-        texts.LoadedLanguage = " EN ";
-        texts.DoSubstitutionsAllEntriesRecursive();
+        LanguageHandler texts = global::ApplicationLogic.Application.LoadLanguage(file, " EN ");
 
         Assert.Equal("en", texts.LoadedLanguage);
         Assert.Equal("Clear keywords", texts.GetValueByString("Labels.T_KeywordsClear"));
-        Assert.Equal("PIN @ host", texts.AllText.Labels.T_McpPin);
+        Assert.Equal("PIN host", texts.AllText.Labels.T_McpPin);
         Assert.Equal(new LanguageHandler().AllText.ToolTips.T_McpPin, texts.AllText.ToolTips.T_McpPin);
 
         // The search for untranslated texts lists the defaults, not the texts the file gave.

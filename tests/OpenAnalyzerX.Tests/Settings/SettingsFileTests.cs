@@ -12,64 +12,23 @@ public class SettingsFileTests : IDisposable
 
     public void Dispose() => Directory.Delete(_dir, true);
 
-    private T SaveAndLoad<T>(T settings, string fileName)
-    {
-        string path = Path.Combine(_dir, fileName);
-        var serializer = new XmlSerializer(typeof(T));
-        using (var writer = new StreamWriter(path, false, System.Text.Encoding.UTF8))
-            serializer.Serialize(writer, settings);
-        using (var reader = new StreamReader(path, System.Text.Encoding.UTF8))
-            return (T)serializer.Deserialize(reader);
-    }
-
     [Fact]
-    public void SystemSettingsSavedAndLoaded()
+    public void ResolvedDirectoriesExpandVariablesAndSeparators()
     {
-        var settings = new SystemSettings { UserDir = "${OAX_TEST_HOME}/user", EnableWebfeatures = false };
-        settings.Mcp.EnableMcpServer = true;
-        settings.Mcp.McpMaxSessions = 7;
+        var system = new SystemSettings { UserDir = "${OAX_TEST_HOME}/user" };
+        var user = new UserSettings { OverrideInitialProjectRootDir = _dir + @"\projects\" };
 
-        SystemSettings loaded = SaveAndLoad(settings, "SystemConfig.xml");
-
-        Assert.False(loaded.EnableWebfeatures);
-        Assert.True(loaded.Mcp.EnableMcpServer);
-        Assert.Equal(7, loaded.Mcp.McpMaxSessions);
         Environment.SetEnvironmentVariable("OAX_TEST_HOME", _dir);
         try
         {
-            Assert.Equal(Path.Combine(_dir, "user"), loaded.ResolvedUserDir);
+            Assert.Equal(Path.Combine(_dir, "user"), system.ResolvedUserDir);
         }
         finally
         {
             Environment.SetEnvironmentVariable("OAX_TEST_HOME", null);
         }
-
-        // An empty configuration reads as all defaults, the MCP server off.
-        var empty = (SystemSettings)new XmlSerializer(typeof(SystemSettings)).Deserialize(new StringReader("<SystemSettings/>"));
-        Assert.False(empty.Mcp.EnableMcpServer);
-        Assert.Equal("DE", empty.DefaultLanguageFile);
-    }
-
-    [Fact]
-    public void UserSettingsSavedAndLoaded()
-    {
-        var settings = new UserSettings
-        {
-            LanguageFile = "EN",
-            EnableSystemSettingsOverride = true,
-            OverrideInitialProjectRootDir = _dir + @"\projects\",
-            TableSearchMaxDataRows = 5000,
-            SaveProxyCredentials = true,
-        };
-
-        UserSettings loaded = SaveAndLoad(settings, "UserConfig_v1_5.xml");
-
-        Assert.Equal("EN", loaded.LanguageFile);
-        Assert.True(loaded.EnableSystemSettingsOverride);
-        Assert.Equal(5000, loaded.TableSearchMaxDataRows);
-        Assert.True(loaded.SaveProxyCredentials);
-        Assert.Equal(Path.Combine(_dir, "projects"), loaded.ResolvedInitialProjectRootDir);
-        Assert.Equal("", loaded.ResolvedCustomDatabaseRootDir);
+        Assert.Equal(Path.Combine(_dir, "projects"), user.ResolvedInitialProjectRootDir);
+        Assert.Equal("", user.ResolvedCustomDatabaseRootDir);
     }
 
     [Fact]

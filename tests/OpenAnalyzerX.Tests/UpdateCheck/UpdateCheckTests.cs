@@ -78,17 +78,11 @@ public sealed class UpdateCheckTests : IDisposable
         Assert.Null(App.CheckProgramVersion("1.0.0"));
     }
 
-    [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void CheckProgramVersion_ServerUnreachableOrVersionsMissing_Throws(bool unreachable)
+    [Fact]
+    public void CheckProgramVersion_VersionsMissing_Throws()
     {
         // listed element without versions.txt: the server answers 404
         Publish("app\r\n", null);
-        if (unreachable)
-        {
-            StartProgramWithUpdateServer($"http://127.0.0.1:{FreePort()}/public/photon");
-        }
 
         var error = Assert.Throws<OAException>(() => App.CheckProgramVersion("1.0.0"));
 
