@@ -20,9 +20,11 @@ namespace DevExpress.Xpf.Bars
 
     public partial class BarStaticItem : BarItem { }
 
-    public partial class PopupControlContainer : ContentControl { }
+    public interface IPopupControl { }
 
-    public partial class PopupMenu : Popup { }
+    public partial class PopupControlContainer : ContentControl, IPopupControl { }
+
+    public partial class PopupMenu : Popup, IPopupControl { }
 }
 
 namespace DevExpress.Xpf.Ribbon

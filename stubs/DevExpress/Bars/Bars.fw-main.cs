@@ -70,7 +70,7 @@ namespace DevExpress.Xpf.Bars
         /// <summary>
         /// The popup opened by the arrow part (e.g. a PopupMenu).
         /// </summary>
-        public object PopupControl { get; set; }
+        public IPopupControl PopupControl { get; set; }
 
         /// <summary>
         /// The face and the arrow act as one: a click on the face opens the PopupControl, too.
