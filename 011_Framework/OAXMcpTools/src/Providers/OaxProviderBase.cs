@@ -88,16 +88,16 @@ namespace OAXMcpTools.Providers
         }
 
         /// <summary>
-        /// The app nodes of the subtree, the node included, that hold results: clearing the node's
-        /// results (a run, a parameter change) clears theirs too.
+        /// The app nodes of the subtree, the node included, that hold results (or those whose app
+        /// the given test picks): clearing the node's results (a run, a parameter change) clears theirs too.
         /// </summary>
-        protected static int AppNodesHoldingResults(BaseNodeHandler node)
+        protected static int AppNodesHoldingResults(BaseNodeHandler node, Func<ApplicationLogic.Apps.BaseApp, bool> picks = null)
         {
-            var count = node is AppNodeHandler app && app.App?.Results?.Count > 0 ? 1 : 0;
+            var count = node is AppNodeHandler app && app.App is not null && (picks?.Invoke(app.App) ?? app.App.Results?.Count > 0) ? 1 : 0;
 
             foreach (var child in node.Children)
             {
-                count += AppNodesHoldingResults(child);
+                count += AppNodesHoldingResults(child, picks);
             }
 
             return count;

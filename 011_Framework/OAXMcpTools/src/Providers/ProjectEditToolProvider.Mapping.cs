@@ -84,15 +84,7 @@ namespace OAXMcpTools.Providers
 
         private static MappingChange PlanMapping(OaxToolCall call, OaxProjectAccess access, AppNodeHandler node, string parameter)
         {
-            var signature = node.App.ParameterSignatures.FirstOrDefault(candidate => string.Equals(candidate?.Name, parameter, StringComparison.Ordinal))
-                as ColumnMappingParameterSignature
-                ?? throw new OaxArgumentException($"The app of this node has no column mapping parameter '{parameter}'.");
-
-            if (signature.IsHidden || signature.MustBeReferenced)
-            {
-                throw new OaxArgumentException($"The parameter '{parameter}' cannot be set through this tool; ask the user to set it.");
-            }
-
+            var signature = (ColumnMappingParameterSignature)Settable(node, parameter, mapping: true);
             var current = signature.Assignments?.OfType<ValueAssignment>().Select(assignment => assignment.DataObject).OfType<ColumnMappingDataObject>().FirstOrDefault();
             var entries = call.Objects("columns");
 
@@ -132,7 +124,8 @@ namespace OAXMcpTools.Providers
                 }
                 else if (signature.CanSort)
                 {
-                    settings.SortSettings = new SortSettings { Mode = EnumValue<SortSettings.SortMode>(entry.String("sortMode"), "sortMode") };
+                    settings.SortSettings = new SortSettings();
+                    SetEnum(settings.SortSettings, "Mode", entry.String("sortMode"), "sortMode");
                 }
                 else if (signature.CanAggregate)
                 {
@@ -231,33 +224,20 @@ namespace OAXMcpTools.Providers
         private static MappingSettings ImportSetting(OaxToolCall entry, int index)
         {
             var name = entry.RequiredString("columnName");
-            var type = EnumValue<Database.DatabaseDataModel.DataType>(entry.String("destType"), "destType");
-
-            return new MappingSettings(name)
+            var import = new ImportMappingSettings(entry.String("destColumnName") ?? name, default)
             {
-                ImportMappingSettings = new ImportMappingSettings(entry.String("destColumnName") ?? name, type)
-                {
-                    SourceColumnPosition = entry.Int("sourceColumnPosition", index),
-                    DestColumnPosition = index,
-                    DataFormat = entry.String("destFormat")
-                }
+                SourceColumnPosition = entry.Int("sourceColumnPosition", index),
+                DestColumnPosition = index,
+                DataFormat = entry.String("destFormat")
             };
-        }
 
-        private static T EnumValue<T>(string value, string argument) where T : struct, Enum
-        {
-            if (value is null)
-            {
-                return default;
-            }
-
-            return Enum.TryParse<T>(value, true, out var parsed) && Enum.IsDefined(parsed)
-                ? parsed
-                : throw new OaxArgumentException($"'{value}' is no valid {argument}; use one of {string.Join(", ", Enum.GetNames<T>())}.");
+            SetEnum(import, "DestinationType", entry.String("destType"), "destType");
+            return new MappingSettings(name) { ImportMappingSettings = import };
         }
 
         /// <summary>
-        /// Sets the enum property (Criteria, Aggregate) each settings class declares with its own enum.
+        /// Sets an enum property of the settings (Criteria, Aggregate, Mode, DestinationType; each
+        /// settings class declares its own enum).
         /// </summary>
         private static void SetEnum(object settings, string property, string value, string argument)
         {
@@ -270,7 +250,7 @@ namespace OAXMcpTools.Providers
 
             if (!Enum.TryParse(info.PropertyType, value, true, out var parsed) || !Enum.IsDefined(info.PropertyType, parsed))
             {
-                throw new OaxArgumentException($"'{value}' is no valid {argument} for this column; use one of {string.Join(", ", Enum.GetNames(info.PropertyType))}.");
+                throw new OaxArgumentException($"'{value}' is no valid {argument}; use one of {string.Join(", ", Enum.GetNames(info.PropertyType))}.");
             }
 
             info.SetValue(settings, parsed);

@@ -288,13 +288,14 @@ namespace OAXMcpTools.Providers
                 }, ct).ConfigureAwait(false);
         }
 
-        private static ApplicationLogic.ParameterSignatures.BaseParameterSignature Settable(AppNodeHandler node, string name)
+        private static ApplicationLogic.ParameterSignatures.BaseParameterSignature Settable(AppNodeHandler node, string name, bool mapping = false)
         {
             var signature = node.App.ParameterSignatures.FirstOrDefault(candidate => string.Equals(candidate?.Name, name, System.StringComparison.Ordinal))
                 ?? throw new OaxArgumentException($"The app of this node has no parameter '{name}'.");
 
             if (signature is ApplicationLogic.ParameterSignatures.PasswordParameterSignature || signature.IsSensible || signature.IsHidden
-                || signature is not ApplicationLogic.ParameterSignatures.IAssignableFromString)
+                || (mapping ? signature is not ApplicationLogic.ParameterSignatures.ColumnMappingParameterSignature { MustBeReferenced: false }
+                    : signature is not ApplicationLogic.ParameterSignatures.IAssignableFromString))
             {
                 throw new OaxArgumentException($"The parameter '{name}' cannot be set through this tool; ask the user to set it.");
             }

@@ -56,7 +56,8 @@ namespace OAXMcpTools.Providers
                             return (1, node is AppNodeHandler app && !app.App.IsFrozen ? holding : 0, 0);
                         }
 
-                        var executed = keepResults ? CountExecutedApps(node) : 0;
+                        var executed = keepResults ? AppNodesHoldingResults(node, app => !app.IsFrozen
+                            && app.ExecutionStatus == ApplicationLogic.Apps.BaseApp.Status.Executed && app.HasTableResults) : 0;
                         return (node.CountNodes(), holding - executed, executed);
                     }, ct).ConfigureAwait(false);
 
@@ -89,22 +90,5 @@ namespace OAXMcpTools.Providers
                 }
             }
         };
-
-        /// <summary>
-        /// The apps of the branch a run that keeps results skips: executed, not frozen, with table
-        /// results (the ones TreeView.RunBranch asks about before it sets SkipExecutedApps).
-        /// </summary>
-        private static int CountExecutedApps(BaseNodeHandler node)
-        {
-            var count = node is AppNodeHandler app && !app.App.IsFrozen
-                && app.App.ExecutionStatus == ApplicationLogic.Apps.BaseApp.Status.Executed && app.App.HasTableResults ? 1 : 0;
-
-            foreach (var child in node.Children)
-            {
-                count += CountExecutedApps(child);
-            }
-
-            return count;
-        }
     }
 }
