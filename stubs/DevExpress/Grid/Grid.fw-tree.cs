@@ -19,10 +19,6 @@ namespace DevExpress.Xpf.Grid
         {
             Value = value;
         }
-
-        public static implicit operator int(RowHandle handle) => handle?.Value ?? DataControlBase_InvalidRowHandle;
-
-        internal const int DataControlBase_InvalidRowHandle = int.MinValue + 1;
     }
 
     /// <summary>
@@ -71,7 +67,7 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(CurrentItemProperty, value);
         }
 
-        public const int InvalidRowHandle = RowHandle.DataControlBase_InvalidRowHandle;
+        public const int InvalidRowHandle = int.MinValue + 1;
 
         public int FindRow(object value)
         {

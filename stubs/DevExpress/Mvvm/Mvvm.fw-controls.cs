@@ -1,29 +1,22 @@
-// Stand-in for DevExpress.Mvvm.DelegateCommand (DevExpress MVVM framework): a command that runs an action.
+// Stand-in for DevExpress.Mvvm.DelegateCommand (DevExpress MVVM framework): compile-only, it runs nothing.
 using System.Windows.Input;
 
 namespace DevExpress.Mvvm
 {
     public partial class DelegateCommand : ICommand
     {
-        private readonly Action _execute;
-        private readonly Func<bool> _canExecute;
+        public DelegateCommand(Action execute) { }
 
-        public DelegateCommand(Action execute) : this(execute, null) { }
-
-        public DelegateCommand(Action execute, Func<bool> canExecute)
-        {
-            _execute = execute;
-            _canExecute = canExecute;
-        }
+        public DelegateCommand(Action execute, Func<bool> canExecute) { }
 
         public event EventHandler CanExecuteChanged
         {
-            add => CommandManager.RequerySuggested += value;
-            remove => CommandManager.RequerySuggested -= value;
+            add { }
+            remove { }
         }
 
-        public bool CanExecute(object parameter) => _canExecute == null || _canExecute();
+        public bool CanExecute(object parameter) => false;
 
-        public void Execute(object parameter) => _execute?.Invoke();
+        public void Execute(object parameter) { }
     }
 }

@@ -13,30 +13,26 @@ namespace Veldevik.Common.Wpf
 {
     public class RelayCommand : ICommand
     {
-        private readonly Action execute;
-
         public RelayCommand(Action execute)
         {
-            this.execute = execute;
         }
 
         public event EventHandler CanExecuteChanged
         {
-            add { CommandManager.RequerySuggested += value; }
-            remove { CommandManager.RequerySuggested -= value; }
+            add { }
+            remove { }
         }
 
-        public bool CanExecute(object parameter) => true;
+        public bool CanExecute(object parameter) => throw StandIn.NotAvailable();
 
-        public void Execute(object parameter) => execute();
+        public void Execute(object parameter) => throw StandIn.NotAvailable();
     }
 
     public static class MessageBoxWpfHandler
     {
-        public static MessageBoxResult Show(string message, string caption = "") => MessageBox.Show(message, caption);
+        public static MessageBoxResult Show(string message, string caption = "") => throw StandIn.NotAvailable();
 
-        public static MessageBoxResult Show(Window owner, string message, string caption, MessageBoxButton button, MessageBoxImage icon) =>
-            owner != null ? MessageBox.Show(owner, message, caption, button, icon) : MessageBox.Show(message, caption, button, icon);
+        public static MessageBoxResult Show(Window owner, string message, string caption, MessageBoxButton button, MessageBoxImage icon) => throw StandIn.NotAvailable();
     }
 
     public static class WindowHelper

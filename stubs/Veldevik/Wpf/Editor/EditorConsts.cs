@@ -74,7 +74,7 @@ namespace Veldevik.Editor.Wpf
         public const SearchOptions DefaultSearchOptions = SearchOptions.None;
         public const MinimapOptions DefaultMinimapOptions = MinimapOptions.None;
 
-        public static bool IsEmptyColor(System.Windows.Media.Color color) => color.A == 0 && color.R == 0 && color.G == 0 && color.B == 0;
+        public static bool IsEmptyColor(System.Windows.Media.Color color) => throw StandIn.NotAvailable();
     }
 }
 
@@ -82,7 +82,7 @@ namespace Veldevik.Common
 {
     public static class ColorExtensions
     {
-        public static System.Windows.Media.Color ToWpfColor(this System.Drawing.Color color) => System.Windows.Media.Color.FromArgb(color.A, color.R, color.G, color.B);
+        public static System.Windows.Media.Color ToWpfColor(this System.Drawing.Color color) => throw StandIn.NotAvailable();
     }
 
     public static class HashCodeHelper
