@@ -56,7 +56,7 @@ namespace OAXMcpTools.Providers
                     ?? throw new OaxArgumentException("Only app nodes have parameters.");
 
                 var change = PlanMapping(call, access, node, parameter);
-                return DescribeMapping(change, access.Project, AppNodesHoldingResults(node));
+                return DescribeMapping(change, access.Project, AppNodesHoldingResults(node), access.TryGetInstalledAppName(node.App.GlobalID));
             }, ct).ConfigureAwait(false);
 
             return await ApprovedChangeAsync(call, subject, nodeId, mutation =>
@@ -258,9 +258,9 @@ namespace OAXMcpTools.Providers
 
         /// <summary>
         /// The approval question of the change: its kind by the parameter's mapping mode and the
-        /// counts its message names.
+        /// counts (and for a column mapping the app) its message names.
         /// </summary>
-        private static OaxApprovalSubject DescribeMapping(MappingChange change, Project project, int affected)
+        private static OaxApprovalSubject DescribeMapping(MappingChange change, Project project, int affected, string appName)
         {
             var signature = change.Signature;
             var before = change.Current?.ColumnLanes?.SelectMany(lane => lane).ToList() ?? new List<MappingSettings>();
@@ -300,6 +300,7 @@ namespace OAXMcpTools.Providers
 
             return new OaxApprovalSubject(OaxApprovalKind.SetColumnMapping,
                 AffectedNodeCount: affected,
+                AppName: appName,
                 MappingSourceReplaced: change.SourceReplaced,
                 MappingMode: signature.CanSort ? "sort" : signature.CanAggregate ? "aggregation" : "selection",
                 MappingParameterName: signature.Name,
