@@ -259,8 +259,9 @@ namespace Framework.GUI.Controls
                 if (mapping == null)
                 {
                     ReferenceTreeDialog tables = new ReferenceTreeDialog(ParentDialog?.ParentWindow, NodeHandler, typeof(TableReferenceDataObject), null);
-                    if (tables.ShowDialog() != true) return;
-                    mapping = new ColumnMappingDataObject(Project, tables.Reference as PropertyReference);
+                    // Only a table result can carry a mapping (a table parameter is no PropertyReference).
+                    if (tables.ShowDialog() != true || !(tables.Reference is PropertyReference table)) return;
+                    mapping = new ColumnMappingDataObject(Project, table);
                 }
                 ColumnMappingEditorDialog dlg = new ColumnMappingEditorDialog(ParentDialog?.ParentWindow, NodeHandler, (ColumnMappingParameterSignature)ParameterSignature, mapping);
                 if (dlg.ShowDialog() == true)
