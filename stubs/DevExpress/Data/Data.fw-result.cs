@@ -44,6 +44,7 @@ namespace DevExpress.Xpf.Data
         public PropertyDescriptorCollection CustomProperties { get; set; }
         public int Count { get; }
         public bool AreRowsFetching { get; }
+        public Exception FetchRowsException { get; }
         public event EventHandler<FetchRowsAsyncEventArgs> FetchRows;
 
         public void FetchMoreRows() { }

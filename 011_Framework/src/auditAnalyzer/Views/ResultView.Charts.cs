@@ -143,7 +143,8 @@ namespace auditAnalyzer.Views
             var input = new List<ChartDataPoint>(points.Count);
             foreach (ResultChartPoint p in points)
             {
-                var dp = new ChartDataPoint() { Arg = p.Argument, Val = p.Value ?? double.NaN };
+                // Placed by the first value the series binds (a bubble's value, not its size).
+                var dp = new ChartDataPoint() { Arg = p.Argument, Val = p.Value1 ?? p.Value ?? double.NaN };
                 map[dp] = p;
                 input.Add(dp);
             }

@@ -393,7 +393,7 @@ namespace auditAnalyzer.Views
 			// fetched first (in one fetch, see fetchRowsHandler), checked again on the next tick.
 			if (_gotoRowTpl.Item1?.Grid?.ItemsSource is InfiniteAsyncSource source && source.Count < _gotoRowTpl.Item3)
 			{
-				if (_searchActive)
+				if (_searchActive && source.FetchRowsException == null)
 				{
 					_fetchRowsUpTo = _gotoRowTpl.Item3;
 					if (!source.AreRowsFetching)
@@ -403,7 +403,9 @@ namespace auditAnalyzer.Views
 					_timerGotoRow.Start();
 					return;
 				}
-				// Stopped (Esc) before the row arrived: nothing is selected.
+				// Stopped (Esc) or the fetch failed before the row arrived: nothing is selected.
+				_searchActive = false;
+				ParentWindow.ResetCursor();
 				_fetchRowsUpTo = 0;
 				_gotoRowTpl = new Tuple<TableView?, GridColumn?, int>(null, null, -1);
 				return;
