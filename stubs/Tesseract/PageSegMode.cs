@@ -1,8 +1,9 @@
-// Stand-in for Tesseract.PageSegMode of the Tesseract OCR wrapper (not served here). The code only
-// uses it as the type of a setting (OCRSetupContainer.TessPsMode), so no member is called.
+// Stand-in for Tesseract.PageSegMode of the Tesseract OCR wrapper (not served here): the page layout analysis
+// the PDF import asks the engine for (OCRSetupContainer.TessPsMode); only the member the code sets.
 namespace Tesseract
 {
     public enum PageSegMode
     {
+        Auto = 3,
     }
 }

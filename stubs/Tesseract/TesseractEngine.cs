@@ -12,6 +12,11 @@ namespace Tesseract
             throw new TesseractException("Failed to initialise tesseract engine.");
         }
 
+        public Page Process(Pix image, PageSegMode? pageSegMode = null)
+        {
+            return new Page();
+        }
+
         public void Dispose()
         {
         }
