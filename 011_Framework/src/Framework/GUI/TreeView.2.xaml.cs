@@ -563,8 +563,8 @@ public partial class TreeView : UserControl
     }
 
     /// <summary>
-    /// A dropped node moves before, after or into the target node (a drag that copies adds a copy
-    /// of its branch there). Handled, so the tree list does not move the record on its own.
+    /// A dropped node moves before, after or into the target node. Handled, so the tree list does
+    /// not move the record on its own.
     /// </summary>
     private void treeListView_DropRecord(object sender, DevExpress.Xpf.Core.DropRecordEventArgs e)
     {
@@ -585,15 +585,8 @@ public partial class TreeView : UserControl
                 _ => NodeMovePosition.Into
             };
 
-            if (e.Effects == DragDropEffects.Copy)
-            {
-                SelectItem(CopyNodeTo(node, target, position, true));
-            }
-            else
-            {
-                MoveNodeTo(node, target, position);
-                SelectItem(node);
-            }
+            MoveNodeTo(node, target, position);
+            SelectItem(node);
         }
         catch (Exception ex)
         {

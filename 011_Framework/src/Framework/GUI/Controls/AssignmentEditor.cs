@@ -248,20 +248,22 @@ namespace Framework.GUI.Controls
         }
 
         /// <summary>
-        /// Opens the column selection on the assignment's mapping, or on a new mapping of a table picked among
-        /// the results; the confirmed mapping becomes the assignment.
+        /// Opens the column selection on the assignment's mapping, or on a new mapping; a mapping without table
+        /// (none yet, or the parameter's default) gets a table picked among the results. The confirmed mapping
+        /// becomes the assignment.
         /// </summary>
         private void btnColumnMapping_Click(object sender, RoutedEventArgs e)
         {
             try
             {
                 ColumnMappingDataObject mapping = (Assignment as ValueAssignment)?.DataObject as ColumnMappingDataObject;
-                if (mapping == null)
+                if (mapping?.Reference == null)
                 {
                     ReferenceTreeDialog tables = new ReferenceTreeDialog(ParentDialog?.ParentWindow, NodeHandler, typeof(TableReferenceDataObject), null);
                     // Only a table result can carry a mapping (a table parameter is no PropertyReference).
                     if (tables.ShowDialog() != true || !(tables.Reference is PropertyReference table)) return;
-                    mapping = new ColumnMappingDataObject(Project, table);
+                    mapping ??= new ColumnMappingDataObject(Project);
+                    mapping.Reference = table;
                 }
                 ColumnMappingEditorDialog dlg = new ColumnMappingEditorDialog(ParentDialog?.ParentWindow, NodeHandler, (ColumnMappingParameterSignature)ParameterSignature, mapping);
                 if (dlg.ShowDialog() == true)
