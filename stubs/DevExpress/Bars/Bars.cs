@@ -22,8 +22,6 @@ namespace DevExpress.Xpf.Bars
 
     public interface IPopupControl { }
 
-    public partial class PopupControlContainer : ContentControl, IPopupControl { }
-
     public partial class PopupMenu : Popup, IPopupControl { }
 }
 

@@ -92,8 +92,13 @@ namespace DevExpress.Xpf.Bars
     [ContentProperty(nameof(Items))]
     public partial class PopupMenu
     {
-        public Collection<object> Items { get; } = new Collection<object>();
+        public CommonBarItemCollection Items { get; } = new CommonBarItemCollection();
     }
+
+    /// <summary>
+    /// The bar items of a menu.
+    /// </summary>
+    public partial class CommonBarItemCollection : ObservableCollection<BarItem> { }
 }
 
 namespace DevExpress.Xpf.Ribbon

@@ -32,15 +32,7 @@ namespace DevExpress.Xpf.Core
 
         public object TargetRecord { get; }
 
-        public DropPosition DropPosition { get; set; }
-
-        public DragDropEffects Effects { get; set; }
-
-        public DropRecordEventArgs(IDataObject data, object targetRecord)
-        {
-            Data = data;
-            TargetRecord = targetRecord;
-        }
+        public DropPosition DropPosition { get; }
     }
 
     /// <summary>
@@ -48,10 +40,8 @@ namespace DevExpress.Xpf.Core
     /// </summary>
     public enum DropPosition
     {
-        Append,
         Before,
-        After,
-        Inside
+        After
     }
 
     /// <summary>

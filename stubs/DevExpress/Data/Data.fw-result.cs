@@ -6,9 +6,7 @@ namespace DevExpress.Xpf.Data
 {
     public enum FetchMode
     {
-        Default,
-        ParallelRequestsOnly,
-        SerialRequestsOnly
+        ParallelRequestsOnly
     }
 
     public partial class FetchRowsResult
@@ -25,13 +23,6 @@ namespace DevExpress.Xpf.Data
 
     public partial class FetchRowsAsyncEventArgs : EventArgs
     {
-        public FetchRowsAsyncEventArgs(int skip, int? take, CancellationToken token)
-        {
-            Skip = skip;
-            Take = take;
-            CancellationToken = token;
-        }
-
         public int Skip { get; }
         public int? Take { get; }
         public CancellationToken CancellationToken { get; }

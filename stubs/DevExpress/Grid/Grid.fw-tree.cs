@@ -42,15 +42,7 @@ namespace DevExpress.Xpf.Grid
 
     public partial class CurrentItemChangedEventArgs : RoutedEventArgs
     {
-        public object OldItem { get; }
-
         public object NewItem { get; }
-
-        public CurrentItemChangedEventArgs(DataControlBase source, object oldItem, object newItem)
-        {
-            OldItem = oldItem;
-            NewItem = newItem;
-        }
     }
 
     public partial class DataControlBase
@@ -67,11 +59,9 @@ namespace DevExpress.Xpf.Grid
             set => SetValue(CurrentItemProperty, value);
         }
 
-        public const int InvalidRowHandle = int.MinValue + 1;
-
         public int FindRow(object value)
         {
-            return InvalidRowHandle;
+            return int.MinValue + 1;
         }
 
         public void RefreshRow(int rowHandle)

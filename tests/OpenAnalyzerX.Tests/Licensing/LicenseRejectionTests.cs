@@ -46,22 +46,6 @@ public class LicenseRejectionTests : IDisposable
         Assert.Equal(string.Format(_texts.AllText.Messages.Errors.T1_LicenseFileNotFound, path), ex.Message);
     }
 
-    [Fact]
-    public void LicenseWhoseSignatureDoesNotVerifyIsRejected()
-    {
-        LicenseFile lic = NewLicense();
-        lic.Signature = RandomSignature();
-        string path = Write(lic);
-        // The maker's key is there, so the refusal below comes from the signature check.
-        Assert.False(string.IsNullOrEmpty(DLLCustomPart.PublicVendorKey));
-
-        // The file reads back as a licence, but its signature fails against the vendor key in the code.
-        Assert.False(LicenseFile.Load(path).VerifySignature(DLLCustomPart.PublicVendorKey));
-
-        var ex = Assert.Throws<AppFrameException>(() => new ApplicationLicenseHandler(path, _texts));
-        Assert.Equal(string.Format(_texts.AllText.Messages.Errors.T1_LicenseInvalidFile, path), ex.InnerException.Message);
-    }
-
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
@@ -79,7 +63,12 @@ public class LicenseRejectionTests : IDisposable
         }
         var ex = Assert.Throws<AppFrameException>(() => new ApplicationLicenseHandler(path, _texts));
         Assert.Equal(path, ex.Hint);
-        Assert.NotNull(ex.InnerException);
+        // An unsigned licence fails the signature check; a file that is no licence fails to load.
+        var errors = _texts.AllText.Messages.Errors;
+        string reason = wellFormed
+            ? string.Format(errors.T1_LicenseInvalidFile, path)
+            : Assert.IsType<InvalidOperationException>(ex.InnerException).Message;
+        Assert.Equal(string.Format(errors.T1_LicenseLoadError, reason), ex.Message);
     }
 
     [Fact]

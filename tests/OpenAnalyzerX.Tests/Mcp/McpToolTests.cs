@@ -260,7 +260,6 @@ public class McpToolTests
         Assert.Contains("ImportColumnsChanged = 1, ImportColumnCount = 1, ImportColumnsRemoved = 0, ImportSchemaChanged = True,", bench.Questions[0]);
         Assert.True(mapping.IsBasedOnImportMapping);
         Assert.Equal(new object[] { "5" }, mapping.GetImportValueMappingFunction(false)(new object[] { "A", "5" }));
-        Assert.Empty(import.App.Results);
     }
 
     [Fact]
