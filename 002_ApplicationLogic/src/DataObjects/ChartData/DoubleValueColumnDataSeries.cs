@@ -63,7 +63,7 @@ namespace ApplicationLogic.DataObjects.ChartData
                 {
                     ColumnConnector con = new ColumnConnector();
                     // With no label columns, the index column becomes the only label.
-                    if (LabelColumnNames[0] == "")
+                    if (LabelColumnNames.Count == 0 || LabelColumnNames[0] == "")
                     {
                         IndexColumn idCol = new IndexColumn();
                         con.AddColumns(idCol);
