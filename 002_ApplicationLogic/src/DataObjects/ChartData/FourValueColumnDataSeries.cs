@@ -64,10 +64,9 @@ namespace ApplicationLogic.DataObjects.ChartData
 				if (sourceTable.ColumnExists(ValueColumnName1))
 				{
 					var columnConn = new ColumnConnector();
-					// This reads the first entry, so the list must hold at least one name. The
-					// constructor with no label names gives an empty list and this line would
-					// throw.
-					if (LabelColumnNames[0] == "")
+					// An empty list or an empty first name means no label column, so the row
+					// index stands in for the label.
+					if (LabelColumnNames.Count == 0 || LabelColumnNames[0] == "")
 					{
 						columnConn.AddColumns(new IndexColumn());
 					}
