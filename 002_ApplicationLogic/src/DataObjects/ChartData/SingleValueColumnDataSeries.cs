@@ -60,8 +60,8 @@ public class SingleValueColumnDataSeries : SingleValueDataSeries
 		{
 			ColumnConnector columnConnector;
 			// Only the first label name is checked for empty: an empty first entry replaces all
-			// labels with the row index. This indexing throws if LabelColumnNames is empty.
-			if (this.LabelColumnNames[0] == "")
+			// labels with the row index. An empty LabelColumnNames list also uses the row index.
+			if (this.LabelColumnNames.Count == 0 || this.LabelColumnNames[0] == "")
 			{
 				IndexColumn indexColumn = new IndexColumn();
 				columnConnector = new ColumnConnector();
