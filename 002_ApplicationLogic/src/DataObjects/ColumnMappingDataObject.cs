@@ -63,8 +63,8 @@ namespace ApplicationLogic.DataObjects
         {
             get
             {
-                // Reading this property rebuilds LaneMapping as a side effect, so FilterFunctions
-                // is only consistent after ColumnNames has been read for the current lanes.
+                // Reading this property rebuilds LaneMapping as a side effect; FilterFunctions
+                // reads it to get the mapping for the current lanes.
                 LaneMapping = new List<List<int>>();
                 HashSet<string> registeredNames = new HashSet<string>();
 
@@ -177,7 +177,7 @@ namespace ApplicationLogic.DataObjects
                 List<Func<object[], bool>> functions = FilterFunctions;
                 return (row) =>
                 {
-                    for (int i = 0; i < functions.Count; i++)
+                    for (int i = 0; i < (functions?.Count ?? 0); i++)
                     {
                         // A row passes when any lane passes; with no lanes, every row is rejected.
                         if (functions[i](row)) //if any successful
@@ -204,6 +204,7 @@ namespace ApplicationLogic.DataObjects
                 // If any setting lacks filter settings the whole property is null, not a partial
                 // list.
                 List<Func<object[], bool>> output = new List<Func<object[], bool>>();
+                _ = ColumnNames;
                 int curLane = 0;
                 foreach (List<ColumnMappingSettings.ColumnMappingSettings> lane in ColumnLanes)
                 {
