@@ -686,6 +686,7 @@ public class TextFilterSettings : BaseFilterSettings
         if ((value is string val) && (!(string.IsNullOrWhiteSpace(val))))
         {
             val = val.Trim();
+            var hasHexPrefix = val.ToLower().StartsWith("0x") && val.Length > 2;
             foreach (var oneCult in _cultList)
             {
                 decimal decVal = 0;
@@ -698,9 +699,9 @@ public class TextFilterSettings : BaseFilterSettings
                     val = val.Substring(2);
                 }
 
-                // HexNumber accepts bare hex digits, so text such as "abc" or "FF" counts as
-                // numeric.
-                if (int.TryParse(val, _styleHex, oneCult, out intVal))
+                // HexNumber is only tried for text that carried an "0x" prefix, so words made of
+                // hex letters alone are not taken as numbers.
+                if (hasHexPrefix && int.TryParse(val, _styleHex, oneCult, out intVal))
                 {
                     valReturn = true;
                     break;
