@@ -21,7 +21,7 @@ namespace ApplicationLogic.DataObjects.Results
 		public TableLayoutDataObject Layout { get; set; }
 		/// <summary>
 		/// Private, so XmlSerializer skips it; after loading it is empty and the first check
-		/// reports a change.
+		/// takes the current layout as its baseline.
 		/// </summary>
 		private string _lastLayoutMD5Fingerprint { get; set; }
 		
@@ -66,7 +66,7 @@ namespace ApplicationLogic.DataObjects.Results
 				if(string.IsNullOrWhiteSpace(_lastLayoutMD5Fingerprint))
 				{
 					_lastLayoutMD5Fingerprint = fingerprint;
-					return true;
+					return false;
 				}
 				
 				// A blank new fingerprint counts as unchanged and keeps the old one.
