@@ -108,10 +108,9 @@ namespace ApplicationLogic.DataTypes.DataObjects
                 input = string.Empty;
             }
 
-            // The regex is built once, on first use, and cached. A later change to Pattern or
-            // IgnoreCase does not rebuild it, so the first pattern and case setting stay in
-            // effect.
-            if (_useRegex == null)
+            // The regex is built on first use and cached. It is rebuilt when Pattern or
+            // IgnoreCase no longer match the cached one.
+            if (_useRegex == null || _useRegex.ToString() != this.Pattern || ((_useRegex.Options & System.Text.RegularExpressions.RegexOptions.IgnoreCase) != 0) != this.IgnoreCase)
             {
                 if (this.IgnoreCase)
                 {
@@ -224,6 +223,7 @@ namespace ApplicationLogic.DataTypes.DataObjects
                 // gives "#", ">=" and "100".
                 var regExOpVal = new System.Text.RegularExpressions.Regex(@"^(#)?\s*([><=!]+)?\s*(.+)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
 
+                this.Conditions.Clear();
                 foreach (string cPattern in conditionPatterns)
                 {
                     if (regExOpVal.IsMatch(cPattern))
@@ -412,8 +412,7 @@ namespace ApplicationLogic.DataTypes.DataObjects
         public List<FreeTextFilterCondition> Conditions { get; set; } = new List<FreeTextFilterCondition>();
 
         /// <summary>
-        /// "&lt;&gt;" is accepted here, but the condition match has no case for it. Such a
-        /// condition leaves the comparison true and filters nothing out.
+        /// "&lt;&gt;" is accepted here and is handled as not-equal by the condition match.
         /// </summary>
         private HashSet<string> _condAllowedOps = new HashSet<string>()
         {
@@ -920,6 +919,7 @@ namespace ApplicationLogic.DataTypes.DataObjects
 
                                     case "!=":
                                     case "<!=>":
+                                    case "<>":
                                     case "!":
                                         cmpRes = inDate != m.ValueDate;
                                         break;
@@ -983,6 +983,7 @@ namespace ApplicationLogic.DataTypes.DataObjects
 
                             case "!=":
                             case "<!=>":
+                            case "<>":
                             case "!":
                                 cmpRes = inDec != m.ValueDecimal;
                                 break;
