@@ -133,6 +133,7 @@ public static class TableHelper
 				// container. Each ColumnInfoList entry is tried in turn.
 				foreach (var tabRefCol in copyContainer.ColumnInfoList)
 				{
+					colCount = 0;
 					foreach (var colName in colNames)
 					{
 						if (!tableA.ColumnExists(colName))
@@ -166,13 +167,14 @@ public static class TableHelper
 						}
 					}
 					
-					// colCount is not reset per entry, so matches from earlier entries still count
-					// toward this total.
+					// colCount is reset per entry, so only this entry's matches count toward this
+					// total.
 					if (colCount == colNames.Count)
 					{
 						tableFound = true;
 						break;
 					}
+					copyContainer.ColumnRenameDict.Clear();
 				}
 				
 				if (!tableFound)
