@@ -132,6 +132,11 @@ namespace ApplicationLogic.DatabaseWrapper.TableOperations.Filters
 
             }
 
+            if (colNames == null)
+            {
+                colNames = table._Table.GetColumnNames().ToArray();
+            }
+
             // FilterFunction builds a new lambda on each access; all of them share this instance's
             // counters and match sets.
             _Filter = new Database.TableOperations.Filters.FilterByFunction(table._Table, colNames, FilterFunction);
@@ -154,6 +159,10 @@ namespace ApplicationLogic.DatabaseWrapper.TableOperations.Filters
         {
 
             _searchSetup = setup;
+            if (colNames == null)
+            {
+                colNames = table._Table.GetColumnNames().ToArray();
+            }
             _Filter = new Database.TableOperations.Filters.FilterByFunction(table._Table, colNames, FilterFunction);
             FillColumnIndexHashset(table, colNames, tabLay);
 
@@ -172,7 +181,7 @@ namespace ApplicationLogic.DatabaseWrapper.TableOperations.Filters
             }
             
 
-                // colNames must not be null here, even though the constructor accepts null for it.
+                // The constructors replace a null colNames by every column name.
                 for (int i = 0; i < colNames.Length; i++)
                 {
                     if (!onlyUseColumnLimitedSearch || _searchSetup.ColumnNamesTableSearch.Contains(colNames[i]))
