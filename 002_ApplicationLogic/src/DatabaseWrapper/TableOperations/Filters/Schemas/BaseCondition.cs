@@ -182,12 +182,18 @@ namespace ApplicationLogic.DatabaseWrapper.TableOperations.Filters.Schemas
         public FilterSchema AddEqualsCondition(string columnName, object compareValue)
         {
             BaseCondition condition;
-            // The switch matches the exact runtime type, so an int or a double falls through to
-            // IsNull rather than to a numeric comparison.
+            // The switch matches the exact runtime type, so an int or a double is widened to the
+            // long or decimal comparison.
             switch (compareValue)
             {
                 case long vLong:
                     condition = new IsLongEqual(columnName, vLong);
+                    break;
+                case int vInt:
+                    condition = new IsLongEqual(columnName, vInt);
+                    break;
+                case double vDouble:
+                    condition = new IsDecimalEqual(columnName, (decimal)vDouble);
                     break;
                 case decimal vDecimal:
                     condition = new IsDecimalEqual(columnName, vDecimal);
@@ -222,6 +228,12 @@ namespace ApplicationLogic.DatabaseWrapper.TableOperations.Filters.Schemas
             {
                 case long vLong:
                     condition = new IsLongNotEqual(columnName, vLong);
+                    break;
+                case int vInt:
+                    condition = new IsLongNotEqual(columnName, vInt);
+                    break;
+                case double vDouble:
+                    condition = new IsDecimalNotEqual(columnName, (decimal)vDouble);
                     break;
                 case decimal vDecimal:
                     condition = new IsDecimalNotEqual(columnName, vDecimal);
