@@ -220,10 +220,10 @@ namespace ApplicationLogic.Helper
             bool compress = fileSetup.CompressAfterExport && !fileSetup.FilePath.Trim().EndsWith(@".zip", StringComparison.OrdinalIgnoreCase);
 
             // If targetfile is a zip file: Delete file and set file path as if no compression should be done
-            if (targetFile.EndsWith(@".zip", StringComparison.OrdinalIgnoreCase))
+            if (compress && targetFile.EndsWith(@".zip", StringComparison.OrdinalIgnoreCase))
             {
-                // Any existing ".zip" target is deleted before the ending is stripped, even when
-                // no compression follows; a ".zip" is added back only when compressing.
+                // When compressing, any existing ".zip" target is deleted before the ending is
+                // stripped; the ".zip" is added back by the compression step.
                 if (System.IO.File.Exists(targetFile)) System.IO.File.Delete(targetFile);
                 // Cuts at the last ".zip", so "out.zip" becomes "out" and "a.zip.zip" becomes
                 // "a.zip".
@@ -252,7 +252,7 @@ namespace ApplicationLogic.Helper
                 // return null if creation of target file used directly has not been successful
                 return null;
             }
-            // An uncompressed copy returns the target path, with ".zip" stripped if it had one.
+            // An uncompressed copy returns the target path as resolved.
             return targetFile;
         }
     }
