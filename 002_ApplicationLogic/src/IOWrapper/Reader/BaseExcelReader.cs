@@ -51,8 +51,8 @@ namespace ApplicationLogic.IOWrapper.Reader
             try
             {
                 var cellRef = dimensions.Split(':');
-                // A lone "A1" without a colon is rejected here, then reported through the catch
-                // below.
+                // A lone "A1" without a colon is taken as both start and end cell.
+                if (cellRef.Length == 1) { cellRef = new[] { cellRef[0], cellRef[0] }; }
                 if (cellRef.Length != 2) { throw new Exception("Couldn't find exactly *two* CellAddresses in the dimension"); }
 
                 startX = ColumnPositionFromCellReference(cellRef[0]);
