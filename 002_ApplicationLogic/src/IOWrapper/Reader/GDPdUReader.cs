@@ -129,11 +129,11 @@ namespace ApplicationLogic.IOWrapper.Reader {
 				}
 
 				/* bestimme den Separator für Tausenderstellen */
-				ThousandSymbol = XMLFunctions.GetXmlValue(xpathHelper, $"//DataSet//Table[URL = '{psTableName}']/DigitGroupingSymbol|//DataSet//Table[URL = '{psTableName}']/ThousandsSeperator", ".");
-				// A missing thousands symbol falls back to "." only when the decimal symbol is not
+				ThousandSymbol = XMLFunctions.GetXmlValue(xpathHelper, $"//DataSet//Table[URL = '{psTableName}']/DigitGroupingSymbol|//DataSet//Table[URL = '{psTableName}']/ThousandsSeperator", "");
+				// A missing thousands symbol falls back to ".", or to "," when the decimal symbol is
 				// already ".", so both separators never default to the same character.
-				if (ThousandSymbol == "" & DecimalSymbol != ".") {
-					ThousandSymbol = ".";
+				if (ThousandSymbol == "") {
+					ThousandSymbol = DecimalSymbol != "." ? "." : ",";
 				}
 
 				/* Variable Length Flag */
