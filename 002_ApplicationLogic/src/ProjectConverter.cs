@@ -199,9 +199,9 @@ internal class ProjectConverter
                             //but a comparison length that is used for string.Substring to create the new
                             //comparison for filtering data
 
-                            var compLengthhMatch = System.Text.RegularExpressions.Regex.Match(m.Value, "<CompareLength>\\d<\\/CompareLength>").Value.AsSpan().Trim();
-                            // Strips 15 chars of opening tag and 16 of closing tag. The \d in the
-                            // pattern allows only a single digit.
+                            var compLengthhMatch = System.Text.RegularExpressions.Regex.Match(m.Value, "<CompareLength>\\d+<\\/CompareLength>").Value.AsSpan().Trim();
+                            // Strips 15 chars of opening tag and 16 of closing tag. The \d+ in the
+                            // pattern allows one or more digits.
                             compLengthhMatch = compLengthhMatch.Slice(15, compLengthhMatch.Length - 31);
                             repl[i] = string.Format(filterSettingsPattern, fType, "NumberDataObject", @"decimal", compLengthhMatch.ToString(), criteriaType.Value, csVal.Value);
                         }
@@ -209,7 +209,7 @@ internal class ProjectConverter
                     case "DateFilterSettings":
                         if (compareVal == string.Empty)
                         {
-                            var cmpValMatch = System.Text.RegularExpressions.Regex.Match(m.Value, "<CompareNumber>\\d<\\/CompareNumber>").Value.AsSpan().Trim();
+                            var cmpValMatch = System.Text.RegularExpressions.Regex.Match(m.Value, "<CompareNumber>\\d+<\\/CompareNumber>").Value.AsSpan().Trim();
                             cmpValMatch = cmpValMatch.Slice(15, cmpValMatch.Length - 31);
                             repl[i] = string.Format(filterSettingsPattern, fType, "NumberDataObject", @"decimal", cmpValMatch.ToString(), criteriaType.Value, "");
                         }
