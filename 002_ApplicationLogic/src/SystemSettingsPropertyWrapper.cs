@@ -81,9 +81,8 @@ namespace ApplicationLogic
                     userSetIndication = "(**) ";
                 }
 
-                // This reads AutoUpdateAppsOnStartup, so it always shows the same value as the
-                // property above.
-                return userSetIndication + _sysSettings.AutoUpdateAppsOnStartup.ToString().ToUpper();
+                // This reads AutoInstallAppsOnStartup, independently of the property above.
+                return userSetIndication + _sysSettings.AutoInstallAppsOnStartup.ToString().ToUpper();
             }
         }
 
