@@ -83,7 +83,7 @@ namespace ApplicationLogic.Tasks
         Tuple<string, int> iconRoot, Tuple<string, int> iconGroup, Regex rxSearch)
     {
       _prj = useProject;
-      // With a null or empty list nothing is set and DoAction returns without raising Finished.
+      // With a null or empty list nothing is set and DoAction raises Finished right away.
       if (allApps != null && (allApps.Count > 0)) {
         foreach (var app in allApps) {
           if (app != null && !string.IsNullOrWhiteSpace(app.GlobalID)) {
@@ -128,6 +128,7 @@ namespace ApplicationLogic.Tasks
     protected override void DoAction(CancellationToken token)
     {
       if (_searchApps.Count == 0) {
+        RaiseFinishedEvent(new TaskEventArgs.TaskFinishedEventArgs(this));
         return;
       }
       int counterApps = 0;
