@@ -150,8 +150,7 @@ namespace ApplicationLogic.Tree
         internal override void Execute(ExecuteAppTask task) { }
 
         /// <summary>
-        /// Only direct app children are summed. File sizes of apps inside nested groups are not
-        /// counted here.
+        /// Direct app children are summed, and nested groups add the totals of their own subtrees.
         /// </summary>
         internal override long CalcTotalFileSize()
         {
@@ -161,6 +160,12 @@ namespace ApplicationLogic.Tree
                 var appNode = node as AppNodeHandler;
                 if (appNode != null)
                     fileSize += appNode.CalcTotalFileSize();
+                else
+                {
+                    var groupNode = node as GroupNodeHandler;
+                    if (groupNode != null)
+                        fileSize += groupNode.CalcTotalFileSize();
+                }
             }
             return fileSize;
         }
