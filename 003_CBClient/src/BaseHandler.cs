@@ -120,7 +120,6 @@ namespace CBClient
             {
                 versions.Add(line.Trim().Split('|')[0]);
             }
-            versions.RemoveRange(0, 2);
             return versions;
         }
         protected static HashSet<string> GetAllVersionsHashSet(string psLicenseGroup, string psElementName)
