@@ -212,6 +212,7 @@ namespace Database.Columns
 			DateTime minValue = DateTime.MaxValue;
 			DateTime maxValue = DateTime.MinValue;
 			int countNull = 0;
+			int countRead = 0;
 
 			var groups = new Dictionary<object, int>();
 
@@ -221,6 +222,7 @@ namespace Database.Columns
 			for(int i = 0; i < Count(); i++)
 			{
 				object value = GetNextValue();
+				countRead++;
 				if(groups.ContainsKey(value))
 				{
 					groups[value] += 1;
@@ -244,9 +246,9 @@ namespace Database.Columns
 				if(ParentTable.Database.CancelCallback(i, 0, Count(), time)) break; // takes too long
 			}
 			FinishReading();
-			// A cancelled loop leaves countNull below Count(), so min and max are shown even if
-			// not every row was read.
-			if(countNull == Count())
+			// Only the rows read before a cancellation count, so min and max are shown when one
+			// of them held a value.
+			if(countNull == countRead)
 			{
 				values.MinValue = "<NULL>";
 				values.MaxValue = "<NULL>";

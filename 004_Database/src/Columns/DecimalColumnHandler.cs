@@ -185,6 +185,7 @@ namespace Database.Columns
 			decimal maxValue = decimal.MinValue;
 			decimal sum = 0;
 			int countNull = 0;
+			int countRead = 0;
 
 			var groups = new Dictionary<object, int>();
 
@@ -194,6 +195,7 @@ namespace Database.Columns
 			for(int i = 0; i < Count(); i++)
 			{
 				object value = GetNextValue();
+				countRead++;
 				if(groups.ContainsKey(value))
 				{
 					groups[value] += 1;
@@ -219,7 +221,7 @@ namespace Database.Columns
 				if(ParentTable.Database.CancelCallback(i, 0, Count(), time)) break; // takes too long
 			}
 			FinishReading();
-			if(countNull == Count())
+			if(countNull == countRead)
 			{
 				values.MinValue = "<NULL>";
 				values.MaxValue = "<NULL>";
@@ -233,7 +235,7 @@ namespace Database.Columns
 				values.SumValue = sum.ToString("#,##0.##");
 				// The average covers only non-null rows; at least one exists because all-null is
 				// handled above.
-				values.AvgValue = (sum / (Count() - countNull)).ToString("#,##0.##");
+				values.AvgValue = (sum / (countRead - countNull)).ToString("#,##0.##");
 			}
 			values.CountNull = countNull.ToString("#,##0");
 			values.Count = Count();
@@ -255,6 +257,11 @@ namespace Database.Columns
 
 				var part1Long = long.Parse(splitString[0]);
 				var part2Long = long.Parse(splitString[1]);
+				if(decValue < 0 && part2Long != 0)
+				{
+					part1Long -= 1;
+					part2Long = 100000000000000000 - part2Long;
+				}
 
 				var part1bytes = BitConverter.GetBytes(part1Long);
 				var part2bytes = BitConverter.GetBytes(part2Long);
@@ -274,8 +281,8 @@ namespace Database.Columns
 					Array.Reverse(part2bytes);
 				}
 				// Flipping the top bit turns two's-complement order into unsigned byte order, so
-				// negative whole parts sort first. The fractional part keeps the sign of the
-				// value, since a negative value's fraction digits are positive.
+				// negative whole parts sort first. A negative value is split into its floor and a
+				// non-negative fraction, so the fractional part needs no flip.
 				part1bytes[0] ^= 0x80;
 
 				Array.Copy(part1bytes, 0, bytes, 0, 8);
@@ -304,6 +311,11 @@ namespace Database.Columns
 
 				var part1Long = long.Parse(splitString[0]);
 				var part2Long = long.Parse(splitString[1]);
+				if(decValue < 0 && part2Long != 0)
+				{
+					part1Long -= 1;
+					part2Long = 100000000000000000 - part2Long;
+				}
 
 				Span<byte> part1 = stackalloc byte[8];
 				Span<byte> part2 = stackalloc byte[8];
@@ -349,14 +361,10 @@ namespace Database.Columns
 				}
 				return;
 			}
-			// In ascending order a null key is left as whatever span already holds at those 16
-			// bytes, which is not always zeros.
-			if(!ascending)
+			// Null is all zeros ascending and all 0xFF descending.
+			for(var i = 0; i < 16; i++)
 			{
-				for(var i = 0; i < 16; i++)
-				{
-					span[i + start] = byte.MaxValue;
-				}
+				span[i + start] = ascending ? (byte)0 : byte.MaxValue;
 			}
 		}
 

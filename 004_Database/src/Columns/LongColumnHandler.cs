@@ -234,6 +234,7 @@ namespace Database.Columns
             decimal maxValue = decimal.MinValue;
             decimal sumValue = 0;
             Int32 nullCount = 0;
+            int readCount = 0;
 
             Dictionary<object, int> reduceDict = new Dictionary<object, int>();
 
@@ -243,6 +244,7 @@ namespace Database.Columns
             for (int i = 0; i < Count(); i++)
             {
                 var value = GetNextValue();
+                readCount++;
 
                 if (reduceDict.ContainsKey(value))
                 {
@@ -270,7 +272,7 @@ namespace Database.Columns
                 }
             }
             this.FinishReading();
-            if (nullCount == Count())
+            if (nullCount == readCount)
             {
                 columnStats.MinValue = "<NULL>";
                 columnStats.MaxValue = "<NULL>";
@@ -284,7 +286,7 @@ namespace Database.Columns
                 columnStats.MaxValue = maxValue.ToString("#,##0");
                 columnStats.SumValue = sumValue.ToString("#,##0");
                 // Average over non-null rows: for example 10, 20 and one null give 30 / 2 = 15.
-                columnStats.AvgValue = (sumValue / (Count() - nullCount)).ToString("#,##0.##");
+                columnStats.AvgValue = (sumValue / (readCount - nullCount)).ToString("#,##0.##");
             }
             columnStats.CountNull = nullCount.ToString("#,##0");
             columnStats.Count = Count();

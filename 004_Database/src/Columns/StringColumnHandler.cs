@@ -190,6 +190,7 @@ namespace Database.Columns
             var minValue = int.MaxValue;
             var maxValue = int.MinValue;
             Int32 nullCount = 0;
+            int readCount = 0;
             Dictionary<object, int> reduceDict = new Dictionary<object, int>();
 
             var startTime = DateTime.Now;
@@ -199,6 +200,7 @@ namespace Database.Columns
                 for (int i = 0; i < Count(); i++)
                 {
                     var value = GetNextValue();
+                    readCount++;
 
                     if (reduceDict.ContainsKey(value))
                     {
@@ -244,7 +246,7 @@ namespace Database.Columns
                 FinishReading();
             }
 
-            if (nullCount == Count())
+            if (nullCount == readCount)
             {
                 columnStats.MaxValue = "<NULL>";
                 columnStats.MinValue = "<NULL>";

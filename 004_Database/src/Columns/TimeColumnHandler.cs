@@ -97,6 +97,7 @@ namespace Database.Columns
             DateTime minValue = DateTime.MaxValue;
             DateTime maxValue = DateTime.MinValue;
             int nullCount = 0;
+            int readCount = 0;
             Dictionary<object, int> reduceDict = new Dictionary<object, int>();
 
             var startTime = DateTime.Now;
@@ -105,6 +106,7 @@ namespace Database.Columns
             for (int i = 0; i < Count(); i++)
             {
                 var value = GetNextValue();
+                readCount++;
 
                 if (reduceDict.ContainsKey(value))
                 {
@@ -132,7 +134,7 @@ namespace Database.Columns
             }
             FinishReading();
 
-            if (nullCount == Count())
+            if (nullCount == readCount)
             {
                 columnStats.MinValue = "<NULL>";
                 columnStats.MaxValue = "<NULL>";
