@@ -301,7 +301,7 @@ namespace Database.Columns
         protected override void GetSortBytes(object value, bool ascending, int start, Span<byte> span, HashSet<int> longTextDict)
         {
             var text = value.ToString();
-            Span<byte> bytes = stackalloc byte[SortKeyLength];
+            Span<byte> bytes = SortKeyLength <= 1024 ? stackalloc byte[SortKeyLength] : new byte[SortKeyLength];
             int bytesFilled;
             if (SliceLength > 0 && text.Length > SliceLength)
             {

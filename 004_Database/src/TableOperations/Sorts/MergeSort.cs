@@ -213,7 +213,7 @@ namespace Database.TableOperations.Sorts
 
             bool[] sortOrder = GetSortOrder();
 
-            Span<byte> sortKey = stackalloc byte[SortKeyLength];
+            Span<byte> sortKey = SortKeyLength <= 1024 ? stackalloc byte[SortKeyLength] : new byte[SortKeyLength];
 
             DateTime _statTime = DateTime.Now;
 
