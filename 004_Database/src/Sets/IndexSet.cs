@@ -37,6 +37,7 @@ namespace Database.Sets
         protected bool _IsLoaded;
         protected int valueCount;
         public int InMemoryLimit;
+        private bool isPersisted;
         /// <summary>
         /// The in-memory list is capped at the limit. Past that, AddIndex moves the contents to
         /// disk.
@@ -76,6 +77,7 @@ namespace Database.Sets
             }
 
             this._IsLoaded = false;
+            isPersisted = true;
 
             if (restoredFromBackup)
             {
@@ -222,6 +224,7 @@ namespace Database.Sets
             // After this, only the file holds the values, and IsLoaded is false.
             Indices = null;
             _IsLoaded = false;
+            isPersisted = false;
 
             return _DataSet.GetDataLocation(Database);
         }
@@ -296,6 +299,7 @@ namespace Database.Sets
 
 
             xml.Save(fileName);
+            isPersisted = true;
 
             return ID.ToString();
         }
@@ -315,12 +319,12 @@ namespace Database.Sets
             return _DataSet.GetDataLocation(Database);
         }
         /// <summary>
-        /// The finalizer removes the file of an unloaded set, so temporary index files do not pile
-        /// up on disk.
+        /// The finalizer removes the file of an unloaded set that was not persisted, so temporary
+        /// index files do not pile up on disk.
         /// </summary>
         ~IndexSet()
         {
-            if (!IsLoaded)
+            if (!IsLoaded && !isPersisted)
             {
                 Finish();
                 if (File.Exists(_DataSet.GetDataLocation(Database)))
