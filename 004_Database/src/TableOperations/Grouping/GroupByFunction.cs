@@ -99,11 +99,14 @@ namespace Database.TableOperations.Grouping
                         var      messageTimer = DateTime.Now;
                         for (int j = 0; j < rawData.Length; j++)
                         {
-                            // calcData is filled in column order, not in the order of
-                            // auswerteFelder, so calc sees values sorted by column position.
-                            if (Array.Exists(CalcColumnIndex, idx => idx == j))
+                            // calcData is filled in the order of auswerteFelder, so each slot
+                            // matches its field in that list.
+                            for (int k = 0; k < CalcColumnIndex.Length; k++)
                             {
-                                calcData[calcIdx++] = rawData[j];
+                                if (CalcColumnIndex[k] == j)
+                                {
+                                    calcData[k] = rawData[j];
+                                }
                             }
 
                             if (Array.Exists(GroupColumnIndex, idx => idx == j))
