@@ -132,7 +132,7 @@ namespace Database.TableUtility
                 {
                     for (int i = _CurrentTypeIndex; i < SupportedTypes.Count; i++)
                     {
-                        if (IsStringOfType(stringValue, SupportedTypes[i]))
+                        if (CanHoldEarlierValues(SupportedTypes[i]) && IsStringOfType(stringValue, SupportedTypes[i]))
                         {
                             foundType = SupportedTypes[i];
                             break;
@@ -158,6 +158,15 @@ namespace Database.TableUtility
                 else
                     return typeof(DBNull);
             }
+        }
+
+        private bool CanHoldEarlierValues(Type t)
+        {
+            // Values already accepted as the current type must still parse as the new one.
+            if (_DataType is null || _DataType == typeof(DBNull) || t == typeof(string) || t == _DataType)
+                return true;
+
+            return _DataType == typeof(long) && t == typeof(decimal);
         }
 
         private bool IsStringOfType(string? value, Type t)
