@@ -196,7 +196,11 @@ namespace Veldevik.Scripter.Integration.Wpf
         private void Editor_ModifiedChanged(object sender, EventArgs e)
         {
             var editor = (IDebugEdit)sender;
-            TabItem tabPage = pagesByEditors[editor];
+            if (!pagesByEditors.TryGetValue(editor, out TabItem tabPage))
+            {
+                return;
+            }
+
             // Recomputed through GetPageTitle, so the asterisk follows Modified.
             tabPage.Header = GetPageTitle(editor);
         }
