@@ -457,6 +457,10 @@ namespace Veldevik.Common
                         break;
                 }
             }
+            else
+            {
+                DoPaintBackground(pe, r);
+            }
 
             // Raised in every mode, including None, but RaisePaintBackgroundEvent fires only while
             // the control is transparent.
