@@ -120,7 +120,7 @@ namespace Veldevik.Common
             var imageList = TryLoadImageListFromStrip(assembly, resourceName);
             if (imageList is null)
             {
-                throw new Exception(
+                throw new InvalidOperationException(
                     $"Couldn't load embedded resource {resourceName} from assembly {assembly}");
             }
 
