@@ -206,8 +206,8 @@ public partial class CallStack : UserControl, INotifyPropertyChanged
         {
             // Strips the parameter list only when '(' comes before ')', so the list can be rebuilt
             // below from the scope resolution service; otherwise the name is kept whole. Example:
-            // "Main (x)" has '(' at 5, so Substring(0, 4) gives "Main".
-            name = frame.Name.Substring(0, u - 1).Trim();
+            // "Main (x)" has '(' at 5, so Substring(0, 5) trimmed gives "Main".
+            name = frame.Name.Substring(0, u).Trim();
         }
 
         string lineStr = frame.Line is not null ? frame.Line.ToString()! : string.Empty;
