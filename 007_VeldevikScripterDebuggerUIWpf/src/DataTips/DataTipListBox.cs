@@ -135,7 +135,7 @@ internal class DataTipListBox : ListBox
         if (scrollViewer is null)
             return false;
 
-        if (scrollViewer.ScrollableHeight <= scrollViewer.ViewportHeight)
+        if (scrollViewer.ScrollableHeight <= 0)
             return false;
 
         if (up)
