@@ -52,7 +52,7 @@ internal class DataTipPopup
         // The popup does not close itself on outside clicks. Closing is handled by the input
         // listener registered in ShowPopup.
         StaysOpen = true;
-        Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+        Placement = System.Windows.Controls.Primitives.PlacementMode.Relative;
         PlacementTarget = parameters.OwnerEditControl;
         Evaluate();
     }
@@ -306,7 +306,7 @@ internal class DataTipPopup
 
         InputSpy.RegisterListener(hookListener = new MouseHookListener(this));
 
-        // These offsets are relative to the owner edit control, with Bottom placement.
+        // These offsets are relative to the owner edit control, with Relative placement.
         HorizontalOffset = Parameters.PopupClientPosition.X;
         VerticalOffset = Parameters.PopupClientPosition.Y;
         IsOpen = true;
