@@ -397,8 +397,11 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
         private void StartDebugMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            // Debugger is assumed non-null here. The item is disabled without one, but the F5
-            // binding can still reach this handler.
+            // The item is disabled without a debugger, but the F5 binding can still reach this
+            // handler, so it does nothing then.
+            if (this.Debugger == null)
+                return;
+
             if (this.Debugger!.IsStarted)
             {
                 if (this.CommandsListener != null && this.CommandsListener.Continue())
@@ -456,6 +459,9 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
         {
             // A step issued before the run starts begins a session, so pre-startup hooks run
             // first.
+            if (this.Debugger == null)
+                return;
+
             if (!this.Debugger!.IsStarted)
             {
                 this.InvokePreStartup();
@@ -469,6 +475,9 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
         private void StepOverMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            if (this.Debugger == null)
+                return;
+
             if (!this.Debugger!.IsStarted)
             {
                 this.InvokePreStartup();
