@@ -37,7 +37,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 			set
 			{
 				exceptionEvaluationExpression = value;
-				ExceptionMessageLabel.Visibility = !string.IsNullOrEmpty(value) ?
+				EvaluateExceptionLabel.Visibility = !string.IsNullOrEmpty(value) ?
 					Visibility.Visible : Visibility.Hidden;
 			}
 		}
