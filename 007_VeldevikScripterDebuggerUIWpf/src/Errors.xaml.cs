@@ -181,6 +181,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
                 }
             }
 
+            UpdateButtonText();
             PopulateListbox();
         }
 
@@ -332,11 +333,17 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
         private void ScriptRun_ScriptError(object sender, ScriptErrorEventArgs e)
         {
-            // While updates are suspended, errors are appended as they come, without Reset, the
-            // dispatcher or stopping the debugger. They are shown at the final EndUpdate.
+            // While updates are suspended, errors are appended on the UI thread as they come,
+            // without Reset or stopping the debugger. They are shown at the final EndUpdate.
             if (updateCount > 0)
             {
-                AddCompilerErrors(e.Errors);
+                Dispatcher.Invoke(() =>
+                {
+                    if (e.Errors != null)
+                    {
+                        AddCompilerErrors(e.Errors);
+                    }
+                });
                 return;
             }
 
