@@ -131,12 +131,12 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
 		public string Expression
 		{
-			get => expression;
+			get => expressionTextBox.Text!;
 			set
 			{
 				// Setting the text also selects it all, so typing over a preset expression
 				// replaces it.
-				if (expression != value)
+				if (expressionTextBox.Text != value)
 				{
 					expression = value;
 					expressionTextBox.Text = expression;
@@ -213,7 +213,13 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 			// Pending evaluation is cancelled before the base closing logic runs, so a closing
 			// handler sees no evaluation in progress.
 			if (treeController is not null && treeController.IsEvaluationInProgress)
+			{
+				e.Cancel = true;
 				await treeController.CancelEvaluationAsync();
+				// The await may end at once, and Close inside OnClosing throws, so the close is posted.
+				_ = Dispatcher.BeginInvoke(new Action(Close));
+				return;
+			}
 
 			base.OnClosing(e);
 		}
@@ -276,7 +282,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 				(!evaluationInProgress && !string.IsNullOrWhiteSpace(expressionTextBox.Text))
 				? Visibility.Visible : Visibility.Hidden;
 
-			expressionTextBox.IsEnabled = !evaluationInProgress;
+			expressionTextBox.IsEnabled = !evaluationInProgress && !EvaluateCurrentException;
 
 			closeButton.IsEnabled = !evaluationInProgress;
 			// Cancel stays disabled after one request so it can't be sent twice.
