@@ -52,6 +52,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
             node.Collapsed += (o, e) =>
             {
+                e.Handled = true;
                 onNodeCollapsed?.Invoke((System.Windows.Controls.TreeViewItem)o!);
             };
 
@@ -76,6 +77,8 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
             if (evaluateOnExpand)
                 MakeNodeToBeEvaluatedOnExpand(node);
+            else
+                node.Items.Clear();
         }
 
         /// <summary>
