@@ -180,7 +180,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
             // Hidden together with its separator when the debugger cannot set values; disabled
             // when the node holds no value result.
             this.setValueMenuItem.Visibility = setValueSeparator.Visibility =
-                (this.Debugger.Capabilities & DebuggerCapabilities.CanSetValues) == 0 ?
+                this.Debugger == null || (this.Debugger.Capabilities & DebuggerCapabilities.CanSetValues) == 0 ?
                 Visibility.Collapsed : Visibility.Visible;
             this.contextMenu.Tag = itm;
         }
