@@ -91,8 +91,10 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
+			// Empty arguments and arguments holding whitespace are quoted, so SplitArguments reads
+			// them back unchanged.
 			tbCommandLineArgs.Text = commandLineArgs == null ? string.Empty :
-				string.Join(" ", commandLineArgs);
+				string.Join(" ", Array.ConvertAll(commandLineArgs, QuoteArgument));
 			tbStartProgram.Text = startProgram;
 
 			rbStartExternalProgram.IsChecked = startExternalProgram;
@@ -109,16 +111,56 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
 		private void OKButton_Click(object sender, RoutedEventArgs e)
 		{
-			// Empty text gives null rather than an empty array; splitting on single spaces keeps
-			// empty entries, so "a  b" becomes "a", "", "b", and quoted arguments are split too.
+			// Empty text gives null rather than an empty array; arguments are separated by
+			// whitespace, and double quotes keep spaces inside one argument.
 			commandLineArgs = tbCommandLineArgs.Text != string.Empty
-				? tbCommandLineArgs.Text.Split(' ') : null;
+				? SplitArguments(tbCommandLineArgs.Text) : null;
 			startProgram = tbStartProgram.Text;
 			// One of the two radio buttons is always checked after loading, so IsChecked is not
 			// null here.
 			startExternalProgram = (bool)rbStartExternalProgram.IsChecked!;
 
 			DialogResult = true;
+		}
+
+		private static string QuoteArgument(string arg)
+		{
+			if (string.IsNullOrEmpty(arg) || System.Linq.Enumerable.Any(arg, char.IsWhiteSpace))
+				return "\"" + arg + "\"";
+
+			return arg;
+		}
+
+		private static string[] SplitArguments(string text)
+		{
+			var args = new System.Collections.Generic.List<string>();
+			var current = new System.Text.StringBuilder();
+			bool inQuotes = false, hasToken = false;
+			foreach (char c in text)
+			{
+				if (c == '"')
+				{
+					inQuotes = !inQuotes;
+					hasToken = true;
+				}
+				else if (char.IsWhiteSpace(c) && !inQuotes)
+				{
+					if (hasToken)
+					{
+						args.Add(current.ToString());
+						current.Clear();
+						hasToken = false;
+					}
+				}
+				else
+				{
+					current.Append(c);
+					hasToken = true;
+				}
+			}
+			if (hasToken)
+				args.Add(current.ToString());
+			return args.ToArray();
 		}
 
 		private void CancelButton_Click(object sender, RoutedEventArgs e)
