@@ -5,7 +5,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 {
     /// <summary>
     /// Base for variable panes. Its host callbacks are no-ops, and it replaces the tree controller
-    /// whenever the debugger changes.
+    /// whenever a debugger is assigned.
     /// </summary>
     public abstract class VariablesEvaluationControlBase : UserControl, EvaluationResultsTreeController.IHost
     {
@@ -50,8 +50,11 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
         protected virtual void OnDebuggerChanged(IScriptDebuggerBase? oldValue, IScriptDebuggerBase? newValue)
         {
-            TreeController = new EvaluationResultsTreeController(
-                newValue!.ExpressionEvaluator, ResultsTreeView, this);
+            if (newValue != null)
+            {
+                TreeController = new EvaluationResultsTreeController(
+                    newValue.ExpressionEvaluator, ResultsTreeView, this);
+            }
         }
 
         /// <summary>
