@@ -367,7 +367,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
             // The item stays hidden entirely when the debugger cannot set values, and is only
             // disabled when it can but the node is not a value.
             this.setValueMenuItem.Visibility = this.setValueSeparator.Visibility =
-                (this.Debugger.Capabilities & ScriptDebuggerCapabilities.CanSetValue) != 0 ? Visibility.Visible : Visibility.Collapsed;
+                this.Debugger is not null && (this.Debugger.Capabilities & ScriptDebuggerCapabilities.CanSetValue) != 0 ? Visibility.Visible : Visibility.Collapsed;
 
             this.contextMenu.Tag = item;
         }
