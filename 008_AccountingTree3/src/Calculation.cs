@@ -55,7 +55,7 @@ namespace AccountingTree3
         {
             this.Value = 0;
             // Default format used until SetCalculationFormat or the setter assigns another one.
-            this.CalculationFormat = "#.##0,00";
+            this.CalculationFormat = "#,##0.00";
             this.Identifier = psIdentifier;
             this.VBExpression = psVBExpression;
         }
@@ -63,7 +63,7 @@ namespace AccountingTree3
         public Calculation()
         {
             this.Value = 0;
-            this.CalculationFormat = "#.##0,00";
+            this.CalculationFormat = "#,##0.00";
         }
 
 
