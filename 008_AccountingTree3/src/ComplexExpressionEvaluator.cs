@@ -141,7 +141,7 @@ namespace AccountingTree3
             string newExpression;
             if (psExpression != null && (object)psExpression != DBNull.Value)
             {
-                var expSplit = psExpression.Split("=");
+                var expSplit = psExpression.Split("=", 2);
                 lsTmp = expSplit[0];
                 try
                 {
