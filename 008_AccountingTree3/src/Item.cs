@@ -717,9 +717,9 @@ namespace AccountingTree3
                 // Add throws if the identifier is already present, so calling Calculate twice on
                 // the same item fails.
                 loComplexExpressionEvaluator.Add(lsCalculationId, lo_ComplexExpressionEvaluator);
-                this.recAddExpressions(lo_ComplexExpressionEvaluator, lsCalculationId, poRootNode.NamespacePart);
+                this.recAddExpressions(lo_ComplexExpressionEvaluator, lsCalculationId, this.NamespacePart);
                 lo_ComplexExpressionEvaluator.CompileClass();
-                this.recCallFunctions(lo_ComplexExpressionEvaluator, lsCalculationId, poRootNode.NamespacePart);
+                this.recCallFunctions(lo_ComplexExpressionEvaluator, lsCalculationId, this.NamespacePart);
             }
         }
 
