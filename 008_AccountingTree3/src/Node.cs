@@ -427,9 +427,10 @@ namespace AccountingTree3
                 Node oNode = null;
                 foreach (Node node in Nodes)
                 {
-                    // Prefix test on the dotted form: ".*.1" is also a prefix of ".*.12", so the
+                    // Prefix test on whole dotted segments, so ".*.1" does not match ".*.12"; the
                     // first such child in list order wins.
-                    if (psNamespace.StartsWith(node.GetNamespace())) 
+                    string lsChildNamespace = node.GetNamespace();
+                    if (psNamespace.Equals(lsChildNamespace) || psNamespace.StartsWith(lsChildNamespace + "."))
                     {
                         oNode = node;
                         break;
@@ -487,7 +488,7 @@ namespace AccountingTree3
         {
             foreach (Node node in this.Nodes)
             {
-                if (psNamespace.StartsWith(node.GetNamespace()))
+                if (psNamespace.Equals(node.GetNamespace()) || psNamespace.StartsWith(node.GetNamespace() + "."))
                 {
                     return node;
                 }
@@ -511,7 +512,7 @@ namespace AccountingTree3
             
             foreach (Node node in this.Nodes)
             {
-                if (psNamespace.StartsWith(node.GetNamespace()))
+                if (psNamespace.Equals(node.GetNamespace()) || psNamespace.StartsWith(node.GetNamespace() + "."))
                 {
 
                     return false;
