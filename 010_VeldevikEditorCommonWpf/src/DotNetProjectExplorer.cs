@@ -48,19 +48,22 @@ public class DotNetProjectExplorer : ProjectExplorer
     /// <inheritdoc/>
     protected override void BuildSyntaxTree(TreeViewItem root)
     {
-        // The Dependencies node is always created, even when it gets no References or Frameworks
-        // children.
+        // processing only .NET project, not simple text project.
+        if (Project is null)
+        {
+            base.BuildSyntaxTree(root);
+            return;
+        }
+
+        // The Dependencies node is always created for a .NET project, even when it gets no
+        // References or Frameworks children.
         var dependenciesNode = BuildNode(root.Items, string.Empty, Dependencies, DependenciesImageName);
 
-        // Dereferenced before the null check below, so this method expects a DotNetProject.
-        var references = Project!.References
+        // Read after the null check above, so this point is reached only for a DotNetProject.
+        var references = Project.References
                          .Concat(Project.AutoReferences).ToArray();
 
         base.BuildSyntaxTree(root);
-
-        // processing only .NET project, not simple text project.
-        if (Project is null)
-            return;
 
         if (references.Any())
         {
