@@ -110,12 +110,15 @@ namespace Veldevik.Editor.Common.Wpf
         }
 
         /// <summary>
-        /// Only the binding is dropped: references and source stay filled, so the next
-        /// UpdateContent or AddFindResult brings every earlier result back.
+        /// The binding is dropped and references and source are emptied, so the next
+        /// UpdateContent or AddFindResult starts from an empty list.
         /// </summary>
         public void Clear()
         {
+            this.references.Clear();
+            this.source.Clear();
             this.lvFindResults.ItemsSource = null;
+            this.UpdateButtonText(0);
         }
 
         /// <summary>
