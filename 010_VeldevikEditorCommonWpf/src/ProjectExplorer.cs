@@ -634,6 +634,14 @@ public class ProjectExplorer
             nodeName = nodeName.Substring(0, nodeName.IndexOf(','));
         }
 
+        // Any other character that is not a letter, digit or underscore is removed too, and a
+        // leading digit gets an underscore in front.
+        nodeName = new string(nodeName.Where(c => char.IsLetterOrDigit(c) || c == '_').ToArray());
+        if (nodeName.Length > 0 && char.IsDigit(nodeName[0]))
+        {
+            nodeName = "_" + nodeName;
+        }
+
         newNode.Name = nodeName;
 
         // The node icon travels in DataContext. An empty image name leaves the icon to TryGetIcon.
