@@ -579,6 +579,10 @@ namespace Veldevik.Editor.Common.Wpf
                 .Replace("*", string.Empty);
             if (nodeName.Contains(","))
                 nodeName = nodeName[..nodeName.IndexOf(',')];
+            nodeName = new string(nodeName
+                .Select(c => char.IsLetterOrDigit(c) ? c : '_').ToArray());
+            if (nodeName.Length > 0 && char.IsDigit(nodeName[0]))
+                nodeName = "_" + nodeName;
             item.Name = nodeName;
             item.FontWeight = FontWeights.Normal;
             if (imageName != string.Empty)
