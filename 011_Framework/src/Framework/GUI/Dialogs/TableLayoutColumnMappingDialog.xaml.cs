@@ -129,8 +129,11 @@ namespace Framework.GUI.Dialogs
                     {
                         string? outKey = key.Trim();
                         // Two keys that differ only in surrounding blanks, such as " A" and "A",
-                        // make Add throw, because both trim to the same key.
-                        outDict.Add(outKey, new SortedSet<string>());
+                        // trim to the same key, so their candidates are merged into one set.
+                        if (!outDict.ContainsKey(outKey))
+                        {
+                            outDict.Add(outKey, new SortedSet<string>());
+                        }
                         if (inputDict[key] != null && inputDict[key].Count > 0)
                         {
                             foreach (string candVal in inputDict[key])
