@@ -83,7 +83,7 @@ public partial class TreeView : UserControl
 
         result ??= [];
 
-        if (nodeHandler is AppNodeHandler bodyNode && bodyNode.App.GlobalID.Equals(globalID))
+        if (nodeHandler is AppNodeHandler bodyNode && string.Equals(bodyNode.App.GlobalID, globalID))
         {
             result.Add(bodyNode);
         }
