@@ -143,7 +143,7 @@ namespace Framework.GUI
                     }
                 }
                 //Korrekturen
-                else if (newNodeHandler.App.GlobalID.Equals("sortieren_a572bea0-6975-4982-b48c-9b8d372bbca7"))
+                else if (string.Equals(newNodeHandler.App.GlobalID, "sortieren_a572bea0-6975-4982-b48c-9b8d372bbca7"))
                 {
                     // This is only reached for signatures that already carry assignments, and only
                     // for this one GlobalID. Every column setting in every lane gets sort mode
