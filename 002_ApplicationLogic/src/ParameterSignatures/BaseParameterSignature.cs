@@ -455,7 +455,7 @@ namespace ApplicationLogic.ParameterSignatures
 			SortSettings.SortMode order = SortSettings.SortMode.Ascending;
 			// Only that app's GlobalID, at version 2.1 or below, is examined. VersionString must
 			// parse as a Version, otherwise this throws.
-			if (transferFrom.GlobalID.Equals("sortieren_a572bea0-6975-4982-b48c-9b8d372bbca7") && new Version(transferFrom.VersionString).CompareTo(new Version("2.1")) <= 0)
+			if (string.Equals(transferFrom.GlobalID, "sortieren_a572bea0-6975-4982-b48c-9b8d372bbca7") && new Version(transferFrom.VersionString).CompareTo(new Version("2.1")) <= 0)
 			{
 				BaseParameterSignature parameterOrder = transferFrom.GetParameterSignature("order");
 				if (parameterOrder != null) 

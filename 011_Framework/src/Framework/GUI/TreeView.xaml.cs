@@ -434,7 +434,7 @@ namespace Framework.GUI {
                         parameter.AssignDefaultValue(ParentWindow.ProjectController.Project);
                     }
                 }
-                else if (newNodeHandler.App.GlobalID.Equals("sortieren_a572bea0-6975-4982-b48c-9b8d372bbca7"))
+                else if (string.Equals(newNodeHandler.App.GlobalID, "sortieren_a572bea0-6975-4982-b48c-9b8d372bbca7"))
                 {
                     // remove sorting settings
                     if (parameter is ColumnMappingParameterSignature)
