@@ -464,6 +464,20 @@ namespace auditAnalyzer.Views
                 layoutPanel.Content = null;
                 layoutPanel.Unloaded -= unloadHandler;
             };
+            // Puts the app-supplied view and the drag handlers back when the panel loads again.
+            layoutPanel.Loaded += delegate
+            {
+                if (layoutPanel.Content == null)
+                {
+                    layoutPanel.Content = displayContent;
+                }
+                layoutPanel.Drop -= layoutPanel_Drop;
+                layoutPanel.Drop += layoutPanel_Drop;
+                layoutPanel.DragOver -= layoutPanel_DragOver;
+                layoutPanel.DragOver += layoutPanel_DragOver;
+                layoutPanel.Unloaded -= unloadHandler;
+                layoutPanel.Unloaded += unloadHandler;
+            };
             GetResultCaptionTemplate(displayResult, nodeHandler, ref layoutPanel);
             Logging.TraceLeaveMethods();
             return layoutPanel;

@@ -298,6 +298,11 @@ namespace auditAnalyzer.Views
             // throws. It is declared as null first so the lambda can refer to itself.
             unloadHandler = (s, e) =>
             {
+                // A panel still in the group was only switched away from and loads again.
+                if (resultGroup.Items.Contains(layoutPanel))
+                {
+                    return;
+                }
                 try
                 {
                     // The cast assumes the sender is the panel, which is a ContentControl.
