@@ -424,7 +424,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                         return false;
                     }
 
-                    return node is ForBlockSyntax fora && !fora.NextStatement.IsMissing;
+                    return node is ForBlockSyntax fora && fora.NextStatement is { IsMissing: false };
 
                 case SyntaxKind.ForEachBlock:
                     if (!ParserConsts.StatementsGuideLines)
@@ -432,7 +432,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
                         return false;
                     }
 
-                    return node is ForEachBlockSyntax forea && !forea.NextStatement.IsMissing;
+                    return node is ForEachBlockSyntax forea && forea.NextStatement is { IsMissing: false };
 
                 case SyntaxKind.SelectBlock:
                     if (!ParserConsts.StatementsGuideLines)
