@@ -45,6 +45,11 @@ namespace HTMLReport_Core
         private Regex rxInsert3;
 
         /// <summary>
+        ///     True once Value has been turned into child elements
+        /// </summary>
+        private bool bStringBuilt;
+
+        /// <summary>
         ///     Create Base-Element
         /// </summary>
         /// <param name="psValue">
@@ -94,8 +99,12 @@ namespace HTMLReport_Core
         internal override System.Xml.Linq.XNode BuildHTML(string psPath)
         {
             // Turns Value into child elements before serialising, so Children holds the text
-            // fragments and inserts.
-            BuildString();
+            // fragments and inserts; this happens only on the first build.
+            if (!bStringBuilt)
+            {
+                BuildString();
+                bStringBuilt = true;
+            }
             System.Xml.Linq.XElement oXML;
             oXML = new(Name);
             foreach (var oAttrib in Attributes) oXML.Add(oAttrib.BuildAttribute(psPath));
