@@ -45,8 +45,8 @@ namespace HTMLReport_Core
         /// <param name="psColor">RGB or hex value to color background, these can be found using the color-Tag</param>
         public Tile(string psTitle, int piWidth, int piHeight, string psColor, int piPadding = 0)
         {
-            // Width and height are written as bare numbers with no px, despite the summary.
-            AddAttribute(new StyleAttribute($"width: {piWidth}; height: {piHeight}; background-color: {psColor}; padding: {piPadding}"));
+            // Width and height are written in px, as the summary states.
+            AddAttribute(new StyleAttribute($"width: {piWidth}px; height: {piHeight}px; background-color: {psColor}; padding: {piPadding}"));
             AddAttribute(new ClassAttribute("tile"));
             AddElement(new Div(psTitle), false)
                 .AddAttribute(new ClassAttribute("tile-title"));
