@@ -151,9 +151,10 @@ namespace Veldevik.Editor.Wpf
 
         protected virtual void UpdateCategoryFilterUI(ICategorizedCodeCompletionProvider? provider)
         {
-            // Visibility follows the stored provider, not the parameter, so in SetProvider it
-            // reflects the previous provider's category count.
-            var isVisible = IsUiVisible();
+            // Visibility follows the parameter, not the stored provider, so in SetProvider it
+            // reflects the incoming provider's category count.
+            var available = provider?.GetAvailableCategories()?.ToArray();
+            var isVisible = CategoryFilterUiVisible && available != null && available.Length > 1;
 
             if (CategoryFilterUI != null)
             {
