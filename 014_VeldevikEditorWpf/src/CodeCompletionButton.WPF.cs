@@ -454,6 +454,11 @@ namespace Veldevik.Editor.Wpf
         /// </summary>
         protected void DoItemClick(object sender, EventArgs e)
         {
+            // A click on a nested entry bubbles up to its parent entries; only the clicked entry is handled.
+            if (e is RoutedEventArgs routedArgs && routedArgs.OriginalSource != sender)
+            {
+                return;
+            }
             // If the sender is not a MenuItem or its Tag is not a provider item, this becomes null
             // and the owner is still closed.
             currentItem = (sender as wpf.MenuItem)?.Tag as Syntax.CodeCompletion.ICodeCompletionProviderItem;
