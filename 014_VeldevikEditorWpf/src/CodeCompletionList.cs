@@ -736,10 +736,10 @@ namespace Veldevik.Editor.Wpf
             }
 
             // At least two pieces are required. A single piece is a plain prefix at one word
-            // start, which the substring test handles. Pieces need not cover the whole filter:
-            // "BegX" on "BeginEdit" gives only one piece and is rejected, while "BeEX" gives (0,2)
-            // and (5,1) and is accepted.
-            if (list.Count > 1)
+            // start, which the substring test handles. Pieces must cover the whole filter:
+            // "BegX" on "BeginEdit" gives only one piece and is rejected, and "BeEX" gives (0,2)
+            // and (5,1) but leaves "X" unmatched, so it is rejected too.
+            if (list.Count > 1 && filterIndex == filter.Length)
             {
                 filterTextMatch = new ItemFilterTextMatch(list);
                 return true;
