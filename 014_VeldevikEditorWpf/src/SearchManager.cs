@@ -785,7 +785,7 @@ namespace Veldevik.Editor.Wpf
 
             ISearch? newSearch = search;
 
-            while (NextSearch(searchOptions, ref fileName, ref newSearch))
+            while (!abort && NextSearch(searchOptions, ref fileName, ref newSearch))
             {
                 if (newSearch != null)
                 {
@@ -1313,9 +1313,8 @@ namespace Veldevik.Editor.Wpf
 
             IList<IFileRange> ranges = new List<IFileRange>();
 
-            // The given engine is scanned only when InitSearch filled the list. With an empty list
-            // no ranges are collected.
-            if (search != null && searchList.Count > 0)
+            // The given engine is scanned first, whether or not InitSearch filled the list.
+            if (search != null)
             {
                 DoFindAll(ranges, search, text,
                     (options | SearchOptions.EntireScope) &
@@ -1359,7 +1358,7 @@ namespace Veldevik.Editor.Wpf
                 {
                     // Files with no open engine are loaded from disk and scanned there.
                     DoFindAll(ranges, fileName, text,
-                        this.SearchOptions & ~SearchOptions.CycledSearch &
+                        options & ~SearchOptions.CycledSearch &
                             ~SearchOptions.BackwardSearch | SearchOptions.EntireScope,
                         expression);
                 }
