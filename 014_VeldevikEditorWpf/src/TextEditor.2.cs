@@ -129,10 +129,9 @@ namespace Veldevik.Editor.Wpf
             bool SetPosition = e.ChangedButton != MouseButton.Right ||
                 ((NavigateOptions & NavigateOptions.MoveOnRightButton) != 0 && !selection.IsPosInSelection(pos));
 
-            // Selection-changing behaviour on a left press is switched off as a whole when either
-            // NoSelectOnDblClick or NoDeselectOnClick is set.
+            // Selection-changing behaviour on a left press is switched off as a whole when
+            // NoDeselectOnClick is set.
             bool deselect = e.ChangedButton == MouseButton.Left &&
-                (SelectionOptions.NoSelectOnDblClick & selection.Options) == 0 &&
                 (SelectionOptions.NoDeselectOnClick & selection.Options) == 0;
 
             bool isDblClick = e.ChangedButton == MouseButton.Left && e.ClickCount == 2;
@@ -283,7 +282,8 @@ namespace Veldevik.Editor.Wpf
             if(deselect)
             {
                 if(isDblClick
-                    && (selection.Options & SelectionOptions.DeselectOnDblClick) == 0)
+                    && (selection.Options & SelectionOptions.DeselectOnDblClick) == 0
+                    && (SelectionOptions.NoSelectOnDblClick & selection.Options) == 0)
                 {
                     // Double-click selects the whole line or the word under the caret depending on
                     // SelectLineOnDblClick; either way the state becomes SelectWord so the release
