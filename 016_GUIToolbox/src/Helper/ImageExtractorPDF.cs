@@ -55,9 +55,10 @@ namespace GUIToolbox.Helper
                     enc.Save(outStream);
                 }
 
-                // The Bitmap is built while the stream is still open; it is returned as the using
-                // block disposes the stream.
-                return new Bitmap(outStream);
+                // The Bitmap is decoded while the stream is still open and a copy is returned, so it
+                // does not depend on the stream the using block disposes.
+                using (var decoded = new Bitmap(outStream))
+                    return new Bitmap(decoded);
             }
         }
         /// <summary>
@@ -87,7 +88,8 @@ namespace GUIToolbox.Helper
                     enc.Save(outStream);
                 }
 
-                return new Bitmap(outStream);
+                using (var decoded = new Bitmap(outStream))
+                    return new Bitmap(decoded);
             }
         }
         /// <summary>
