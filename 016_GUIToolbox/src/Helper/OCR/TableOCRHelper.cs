@@ -37,7 +37,7 @@ public static class TableOCRHelper
             // The row key is the flipped line y less the top of the crop, so rows sort from top to
             // bottom.
             int yLine = (int)Math.Round(
-                ConvertPdfYTo72Dpi(line, pageHeight * dpiFactor) - topBoundary,
+                ConvertPdfYTo72Dpi(line * dpiFactor, pageHeight * dpiFactor) - topBoundary,
                 0,
                 MidpointRounding.AwayFromZero 
             );
@@ -49,10 +49,10 @@ public static class TableOCRHelper
             {
                 // Word width and height are rounded but not scaled by dpiFactor, unlike the
                 // positions.
-                int xPosition = (int)Math.Round((w.BoundingBox.Left - leftBoundary), 0, MidpointRounding.AwayFromZero);
+                int xPosition = (int)Math.Round((w.BoundingBox.Left * dpiFactor - leftBoundary), 0, MidpointRounding.AwayFromZero);
                 int yPosition = (int)Math.Round(
                     ConvertPdfYTo72Dpi(
-                        w.BoundingBox.Top,
+                        w.BoundingBox.Top * dpiFactor,
                         pageHeight * dpiFactor) - topBoundary,
                     0,
                     MidpointRounding.AwayFromZero
