@@ -444,7 +444,8 @@ namespace lanvaRix.Engine
             if (reader.TokenType == JsonTokenType.Null) return null;
             return typeName switch
             {
-                "String" or "Guid" => reader.GetString(),
+                "String" or "Guid" => reader.TokenType == JsonTokenType.String
+                              ? reader.GetString() : null,
                 "DateTime" => reader.TokenType == JsonTokenType.String
                               && DateTime.TryParse(reader.GetString(), null,
                                   System.Globalization.DateTimeStyles.RoundtripKind, out var dt)
