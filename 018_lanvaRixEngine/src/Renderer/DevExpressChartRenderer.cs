@@ -1374,9 +1374,8 @@ public class DevExpressChartRenderer : IChartRenderer
                     ds.Add(p.Arg is long l ? l : (p.Arg is int n ? n : 0L));
                 return ds;
             }
-            // A double argument does not match this case and falls through to the string series.
-            // Only float and decimal become a decimal series.
-            case float or decimal:
+            // Float, double and decimal arguments become a decimal series.
+            case float or double or decimal:
             {
                 var ds = new DataSeries<decimal>(ExtractedArgSeriesName);
                 foreach (var p in points)
