@@ -117,8 +117,8 @@ internal static class PixelDeduplicator
             if (!foundLo && cumLo >= threshLo) { bulkLo = globalMinY + i / 1999.0 * yRange; foundLo = true; }
             if (cumLo >= threshHi) { bulkHi = globalMinY + i / 1999.0 * yRange; break; }
         }
-        // The one-unit floor keeps the bulk mapping from dividing by a tiny or zero span.
-        double bulkRange = Math.Max(1.0, bulkHi - bulkLo);
+        // A zero bulk span falls back to the full Y range so the bulk mapping never divides by zero.
+        double bulkRange = bulkHi - bulkLo > 0 ? bulkHi - bulkLo : yRange;
 
         // Outlier rows are reserved below and above the bulk range.
         // Only allocate them when there are genuine outliers (bulk bounds differ from global).
@@ -181,6 +181,7 @@ internal static class PixelDeduplicator
 
             // First point in input order wins each cell, so input order decides which duplicate
             // survives.
+            row = Math.Clamp(row, 0, h - 1);
             int gridIdx = row * w + col;
             if (bitmap[gridIdx]) continue;
             bitmap[gridIdx] = true;
