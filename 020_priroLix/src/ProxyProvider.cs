@@ -133,6 +133,7 @@ namespace priroLix
             if (!IsInitialized)
             {
                 InitDefaultWebProxy(testUri, targetName);
+                previousProxy = System.Net.Http.HttpClient.DefaultProxy;
                 IsInitialized = true;
             }
 
@@ -209,6 +210,10 @@ namespace priroLix
                 try
                 {
                     using HttpResponseMessage resultingResponse = defaultCredentialsClient.Send(testReq);
+                    if (resultingResponse.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+                    {
+                        throw new HttpRequestException(resultingResponse.ReasonPhrase, null, resultingResponse.StatusCode);
+                    }
                     // no proxy and no proxy authentication necessary!
                     System.Net.Http.HttpClient.DefaultProxy = previousProxy;
                     _Logger.Debug("ProxyExists.ProxyNeedsAuthentification" + targetName + ": False or Authentification was cached");
@@ -272,6 +277,10 @@ namespace priroLix
                 try
                 {
                     using HttpResponseMessage result = testClient.Send(test2Req);
+                    if (result.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+                    {
+                        throw new HttpRequestException(result.ReasonPhrase, null, result.StatusCode);
+                    }
                     // proxy that needs authentication is now authenticated by the default credentials
                     _Logger.Debug("ProxyExists.Authentification" + targetName + ": Successful with DefaultNetworkCredentials");
                     // Success here shows the proxy accepts sign-in without a user name and
@@ -333,6 +342,11 @@ namespace priroLix
                     // the default-credential failure.
                     resultMessage = $"[{{{ex.StatusCode}}} {ex.Message}]";
                 }
+            }
+            catch (TaskCanceledException tcEx)
+            {
+                System.Net.Http.HttpClient.DefaultProxy = previousProxy;
+                resultMessage = $"[{{Timeout}} {tcEx.Message}]";
             }
             catch (System.Net.Sockets.SocketException sockEx)
             {
@@ -399,6 +413,10 @@ namespace priroLix
                 // just placed on it.
                 HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, testUri);
                 using HttpResponseMessage resultingResponse = client.Send(req);
+                if (resultingResponse.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+                {
+                    throw new HttpRequestException(resultingResponse.ReasonPhrase, null, resultingResponse.StatusCode);
+                }
                 // Any completed response counts as authenticated, including error statuses other
                 // than a proxy refusal.
                 if (resultingResponse != null)
