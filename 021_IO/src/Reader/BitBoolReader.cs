@@ -40,8 +40,8 @@ namespace IO.Reader
                 //BufferPosition = 8 % 8 = 0 -> this is done in order to update the chunk position in the buffer. ( needed for check for new read )
                 BufferPosition = 0;
             }
-            // Offset of the byte inside the aligned chunk.
-            BufferPosition = (int)(byteOfIndex % BufferSizeInByte);
+            // Offset of the byte inside the loaded chunk.
+            BufferPosition = (int)(byteOfIndex - (StreamPosition - BufferSizeInByte));
 
             //                                 |If int is 2 -> 0010
             //                                 |    and shift << 2 => Result 1000 = 8
@@ -71,11 +71,12 @@ namespace IO.Reader
             // The initial int.MaxValue BufferPosition triggers the first load here.
             if (this.BufferPosition >= BufferSizeInByte)
             {
+                long chunkStart = Stream.Position;
                 if (Stream.Read(Buffer, 0, BufferSizeInByte) == 0)
                 {
                     throw new Exception("End of Stream was reached at Pos: " + this.StreamPosition.ToString());
                 }
-                this.StreamPosition += BufferSizeInByte;
+                this.StreamPosition = chunkStart + BufferSizeInByte;
                 BufferPosition = 0;
             }
             // Values past the stored count read as the zero bits of the last byte, so callers
