@@ -326,7 +326,13 @@ namespace Database.Sets
         {
             if (!IsLoaded && !isPersisted)
             {
-                Finish();
+                try
+                {
+                    Finish();
+                }
+                catch (Exception)
+                {
+                }
                 if (File.Exists(_DataSet.GetDataLocation(Database)))
                 {
                     File.Delete(_DataSet.GetDataLocation(Database));

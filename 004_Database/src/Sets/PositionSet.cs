@@ -30,8 +30,14 @@ namespace Database.Sets
             if (!IsLoaded)
             {
                 //Finish
-                Reader?.Close();
-                Writer?.Close();
+                try
+                {
+                    Reader?.Close();
+                    Writer?.Close();
+                }
+                catch (Exception)
+                {
+                }
                 if (File.Exists(_DataSet.GetDataLocation(Database)))
                     File.Delete(_DataSet.GetDataLocation(Database));
             }

@@ -212,7 +212,13 @@ namespace Database.TableUtility
         /// </summary>
         ~DynamicTableInserter()
         {
-            Connector?.FinishWriting(true);
+            try
+            {
+                Connector?.FinishWriting(true);
+            }
+            catch (Exception)
+            {
+            }
         }
     }
 }

@@ -44,7 +44,13 @@ namespace IO.Writer
         /// </summary>
         ~BaseWriter()
         {
-            this.Close();
+            try
+            {
+                this.Close();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         public abstract void Write(T value);
