@@ -23,10 +23,11 @@ namespace IO.Writer
         {
             ValueCount++;
             byte[] bytes = new byte[this.ByteSize];
-            // Longer strings than MaxChar, or non-ASCII ones, are not trimmed here; Convert.ToByte
-            // throws above 255.
-            bytes[0] = Convert.ToByte(value.Length);
-            Array.Copy(System.Text.Encoding.ASCII.GetBytes(value), 0, bytes, 1, value.Length);
+            // Longer strings than MaxChar are only cut to the space in the record and to 255
+            // characters; non-ASCII ones are not trimmed here.
+            int length = Min(value.Length, Min(ByteSize - 1, 255));
+            bytes[0] = Convert.ToByte(length);
+            Array.Copy(System.Text.Encoding.ASCII.GetBytes(value), 0, bytes, 1, length);
             if (BufferPosition + ByteSize >= BufferSizeInByte)
                 Flush();
             for (int i = 0; i < bytes.Length; i++)
