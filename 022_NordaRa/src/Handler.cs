@@ -39,6 +39,7 @@ namespace NordaRa
 
 		[ThreadStatic]
 		private static AssemblyInfo _AssemblyInfo = new AssemblyInfo();
+		private static AssemblyInfo AssemblyInfoInstance => _AssemblyInfo ?? (_AssemblyInfo = new AssemblyInfo());
 		[ThreadStatic]
 		public static SystemInfo SystemInfo = new SystemInfo();
 
@@ -100,7 +101,7 @@ namespace NordaRa
         [GeneralTypes.MLCategory("Allgemein"), 
         DefaultValue(""),
         DisplayName("Erstellungsdatum")]
-        public static string BuildDate => _AssemblyInfo.BuildDate;
+        public static string BuildDate => AssemblyInfoInstance.BuildDate;
 
         [GeneralTypes.MLCategory("Pfade"), 
         ReadOnly(false), 
@@ -126,8 +127,8 @@ namespace NordaRa
         DisplayName("branding-Datei")]
         public static string BrandingConfigPath => _BrandingConfigPath;
 
-        public static string Copyright => _AssemblyInfo.Copyright;
-        public static string Company => _AssemblyInfo.Company;
+        public static string Copyright => AssemblyInfoInstance.Copyright;
+        public static string Company => AssemblyInfoInstance.Company;
 
         [GeneralTypes.MLCategory("Allgemein"), 
         DefaultValue("1.0"), 
@@ -139,7 +140,7 @@ namespace NordaRa
 			{
 				//the complete assembly version with major, minor, revision and build is not shown, 
 				//but only the first three, since the build number is irrelevant for the user
-				string s = _AssemblyInfo.Version;
+				string s = AssemblyInfoInstance.Version;
 				s = s.Substring(0, Strings.InStrRev(s, ".", -1, Microsoft.VisualBasic.CompareMethod.Binary) - 1);
 			    switch (Customizing.DLLCustomPart.DevelopmentStage)
 			    {
