@@ -80,6 +80,11 @@ public class AccountingTreeTests : IDisposable
         Assert.True(created.CreatedOnImport);
         Assert.Equal("?", created.Name);
         Assert.Equal(5d, created.GetAggregation("2024").Sum);
+
+        // ".*.8.1" is no branch of ".*.8.12"
+        root.ImportValue(".*.8.12", "2024", 7m, null, null);
+        Assert.Equal(7d, Assert.Single(root.FindNodes(".*.8.12")).GetAggregation("2024").Sum);
+        Assert.Equal(5d, created.GetAggregation("2024").Sum);
     }
 
     // Calculation plan: position;short;long;definition. Accounts in [], positions in {}.
@@ -141,6 +146,20 @@ public class AccountingTreeTests : IDisposable
     }
 
     [Fact]
+    public void CalculationPlan_UnderANamedRoot()
+    {
+        var root = LoadChartOfAccounts();
+        Book(root);
+        var plan = new Item("GuV", "GuV", "", "", null);
+
+        Accounting.LoadCalculationPlan(plan, root, Write("plan.csv",
+            "Umsatz;Umsatz;Umsatzerlöse;[40#0]\n" +
+            "Ergebnis;Erg;Ergebnis;{Umsatz} * 2\n"), ["1"]);
+
+        Assert.Equal(240m, plan.FindItem(".GuV.Ergebnis").GetCalculation("2024").Value);
+    }
+
+    [Fact]
     public void CalculationPlan_MissingAccountIsReported()
     {
         var root = LoadChartOfAccounts();
@@ -158,11 +177,13 @@ public class AccountingTreeTests : IDisposable
         evaluator.AddExpression("{A}", "{@} = 12.5");
         evaluator.AddExpression("{B}", "{@} = {A} * 4 /({A} - 12.5)");
         evaluator.AddExpression("{C}", "{@} = If({A} > 10, {A} + 1, 0)");
+        evaluator.AddExpression("{E}", "{@} = If({A} >= 10, 1, 2)");
         evaluator.CompileClass();
 
         Assert.Equal(12.5, Convert.ToDouble(evaluator.Invoke("{A}")));
         Assert.Equal(0d, Convert.ToDouble(evaluator.Invoke("{B}")));
         Assert.Equal(13.5, Convert.ToDouble(evaluator.Invoke("{C}")));
+        Assert.Equal(1d, Convert.ToDouble(evaluator.Invoke("{E}")));
         Assert.Throws<Exception>(() => evaluator.AddExpression("{D}", "{@} = 1 : return 2"));
     }
 

@@ -3,7 +3,10 @@ using ApplicationLogic;
 using ApplicationLogic.Apps;
 using ApplicationLogic.Assignments;
 using ApplicationLogic.DataObjects;
+using ApplicationLogic.DataObjects.ChartData;
+using ApplicationLogic.DataObjects.ColumnMappingSettings.Filters;
 using ApplicationLogic.DataObjects.Results;
+using ApplicationLogic.DataTypes.DataObjects;
 using ApplicationLogic.DataTypes.Validation;
 using ApplicationLogic.Exceptions;
 using ApplicationLogic.ParameterSignatures;
@@ -76,11 +79,11 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
 
     private static TextParameterSignature TextParam(string name) => new TextParameterSignature(name, 1) { MaxAssignments = 1 };
 
-    private (Project project, AppNodeHandler import, AppNodeHandler filter, AppNodeHandler export, string target) BuildCsvBranch(string csvPath)
+    private (Project project, AppNodeHandler import, AppNodeHandler filter, AppNodeHandler export, string target) BuildCsvBranch(string csvPath, string filterSource = FilterSource)
     {
         Project project = _b.NewProject();
         AppNodeHandler import = AddApp(project, project.RootNode, CreateApp<ImportApp>(project, "Import", ImportSource, SourceCodeLanguage.CSharp, TextParam("file")));
-        AppNodeHandler filter = AddApp(project, import, CreateApp<CalculationApp>(project, "Filter", FilterSource, SourceCodeLanguage.CSharp, new TableReferenceParameterSignature("table", 1)));
+        AppNodeHandler filter = AddApp(project, import, CreateApp<CalculationApp>(project, "Filter", filterSource, SourceCodeLanguage.CSharp, new TableReferenceParameterSignature("table", 1)));
         AppNodeHandler export = AddApp(project, filter, CreateApp<ExportApp>(project, "Export", ExportSource, SourceCodeLanguage.CSharp, new TableReferenceParameterSignature("table", 1), TextParam("target")));
 
         string target = Path.Combine(_b.Root, "out.csv");
@@ -103,6 +106,52 @@ using ApplicationLogic.DatabaseWrapper.TableOperations.Filters; using Applicatio
         Assert.All(new[] { import, filter, export }, n => Assert.Equal(BaseApp.Status.Executed, n.App.ExecutionStatus));
         Assert.IsType<TableReferenceResult>(Assert.Single(filter.App.Results));
         Assert.Equal(new[] { "Name;Amount", "B;20", "C;11" }, File.ReadAllLines(target));
+    }
+
+    [Theory]
+    [InlineData("new FilterBySchema(table, new ApplicationLogic.DatabaseWrapper.TableOperations.Filters.Schemas.FilterSchema().AddEqualsCondition(\"Amount\", 20))")]
+    [InlineData("new FilterByFunctionFreeText(table, null, \"B\", ApplicationLogic.DataObjects.ColumnMappingSettings.Filters.TextFilterSettings.FilterCriteria.Contains, true, false)")]
+    public void ScriptFiltersByAnIntValueAndOverAllColumns(string filter)
+    {
+        string csv = _b.WriteFile("in.csv", "Name;Amount\nA;5\nB;20\nC;11\n");
+        string source = FilterSource.Replace("new FilterByFunction(table, new[] { \"Amount\" }, row => Convert.ToDecimal(row[0]) > 10m)", filter);
+        var (project, _, _, _, target) = BuildCsvBranch(csv, source);
+
+        Assert.Null(Run(project.RootNode.GetBranchExecuteTask()));
+        Assert.Equal(new[] { "Name;Amount", "B;20" }, File.ReadAllLines(target));
+    }
+
+    [Fact]
+    public void FilterRulesForNumbersAndConditions()
+    {
+        var isNumeric = new TextFilterSettings(TextFilterSettings.FilterCriteria.IsNumeric, "").GetFilterFunction();
+        Assert.False(isNumeric("Cafe"));        // a word of hex letters is no number
+        Assert.True(isNumeric("0x1F"));
+
+        var notEqual = new FreeTextFilterSettings { Mode = FreeTextFilterSettings.SearchMode.Condition, Criterion = TextFilterSettings.FilterCriteria.Condition, Pattern = "<>100" };
+        notEqual.CheckCondition();
+        Assert.False(notEqual.IsMatch(100L));
+        Assert.True(notEqual.IsMatch(5L));
+
+        // a mapping read before its column names, with one column without filter: no filter, no match
+        var mapping = new ColumnMappingDataObject(null);
+        mapping.ColumnLanes.Add(new() { new global::ApplicationLogic.DataObjects.ColumnMappingSettings.ColumnMappingSettings("Name") });
+        Assert.False(mapping.CombinedFilterFunction(new object[] { "B" }));
+    }
+
+    [Fact]
+    public void ChartSeriesWithoutLabelColumnIsLabelledByRow()
+    {
+        Project project = _b.NewProject();
+        AppNodeHandler node = AddApp(project, project.RootNode, CreateApp<CalculationApp>(project, "Table", CalcSource(
+            "Table table = poHost.Database.CreateTable(\"cht\"); var inserter = table.GetDynamicInserter(true, CultureInfo.InvariantCulture);\n" +
+            "inserter.SetHeaders(new List<string> { \"Amount\" }); inserter.InsertRecord(new List<string> { \"5\" }); inserter.InsertRecord(new List<string> { \"20\" }); inserter.FinishInserting();\n" +
+            "poHost.ExecutingApp.CreateResult(\"Table\", new TableReferenceDataObject(table.GetName()), null);")));
+        Assert.Null(Run(node.GetExecuteTask()));
+
+        var points = new SingleValueColumnDataSeries("Amount", "Amount").GetSeriesPoints(project, new PropertyReference(node.LocalID, "Table"), 10);
+
+        Assert.Equal(2, points.Count());
     }
 
     [Fact]

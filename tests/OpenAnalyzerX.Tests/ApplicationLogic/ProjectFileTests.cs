@@ -67,7 +67,9 @@ public class ProjectFileTests : IDisposable
         string path = Path.Combine(_b.Root, "old.oapx");
         project.Save(path);
         project.Database.Close();
-        string oldXml = File.ReadAllText(path).Replace("<Version>1.2</Version>", "<Version>1.0</Version>");
+        // with a text filter of the old form whose compare length has two digits
+        string oldXml = File.ReadAllText(path).Replace("<Version>1.2</Version>", "<Version>1.0</Version>\n  <FilterSettings xsi:type=\"TextFilterSettings\">\n" +
+            "    <CompareValue></CompareValue>\n    <CompareLength>12</CompareLength>\n    <Criteria>Equal</Criteria>\n    <CaseSensitive>false</CaseSensitive>\n  </FilterSettings>");
         File.WriteAllText(path, oldXml);
 
         Project loaded = Project.Load(path, _b.Application);

@@ -115,20 +115,22 @@ public class IOJobTests : IDisposable
         wb.Workbook.AppendChild(new Sheets(new Sheet { Id = wb.GetIdOfPart(ws), SheetId = 1, Name = "Daten" }));
     }
 
-    [Fact]
-    public void GdpduImportReadsOemEncodedTableWithDeclaredFormats()
+    [Theory]
+    [InlineData("<DecimalSymbol>,</DecimalSymbol><DigitGroupingSymbol>.</DigitGroupingSymbol>", "1.234,50", ".,")]
+    [InlineData("<DecimalSymbol>.</DecimalSymbol>", "1234.50", ",.")]     // no grouping symbol: another one than the decimal
+    public void GdpduImportReadsOemEncodedTableWithDeclaredFormats(string symbols, string amount, string format)
     {
         string dir = Directory.CreateDirectory(Path.Combine(_b.Root, "gdpdu")).FullName;
         File.WriteAllText(Path.Combine(dir, "index.xml"), @"<?xml version=""1.0"" encoding=""UTF-8""?>
 <DataSet><Version>1.0</Version><Media><Name>CD1</Name>
-<Table><URL>buchungen.txt</URL><Name>Buchungen</Name><OEM/><DecimalSymbol>,</DecimalSymbol><DigitGroupingSymbol>.</DigitGroupingSymbol>
+<Table><URL>buchungen.txt</URL><Name>Buchungen</Name><OEM/>" + symbols + @"
 <Range><From>2</From></Range>
 <VariableLength><ColumnDelimiter>;</ColumnDelimiter><TextEncapsulator>""</TextEncapsulator>
 <VariablePrimaryKey><Name>Konto</Name><AlphaNumeric/></VariablePrimaryKey>
 <VariableColumn><Name>Betrag</Name><Numeric><Accuracy>2</Accuracy></Numeric></VariableColumn>
 <VariableColumn><Name>Datum</Name><Date><Format>DD.MM.YYYY</Format></Date></VariableColumn>
 </VariableLength></Table></Media></DataSet>");
-        File.WriteAllBytes(Path.Combine(dir, "buchungen.txt"), Encoding.GetEncoding("ibm850").GetBytes("Konto;Betrag;Datum\r\n\"Bäckerei\";1.234,50;31.12.2023\r\n"));
+        File.WriteAllBytes(Path.Combine(dir, "buchungen.txt"), Encoding.GetEncoding("ibm850").GetBytes("Konto;Betrag;Datum\r\n\"Bäckerei\";" + amount + ";31.12.2023\r\n"));
 
         var gdpdu = new GDPdUReader(dir);
         Assert.Equal(new[] { "Buchungen" }, gdpdu.GetTables());
@@ -137,7 +139,8 @@ public class IOJobTests : IDisposable
         List<string> record = reader.ReadNextRecordString();
 
         Assert.Equal(new[] { typeof(string), typeof(decimal), typeof(DateTime) }, schema.Columns.Cast<System.Data.DataColumn>().Select(c => c.DataType));
-        Assert.Equal(new[] { "Bäckerei", "1.234,50", "31.12.2023" }, record);
+        Assert.Equal(format, schema.Columns["Betrag"].Caption);
+        Assert.Equal(new[] { "Bäckerei", amount, "31.12.2023" }, record);
         Assert.Null(reader.ReadNextRecordString());
     }
 

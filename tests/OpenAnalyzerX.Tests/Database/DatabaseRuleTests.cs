@@ -35,6 +35,7 @@ namespace OpenAnalyzerX.Tests.Database
         [InlineData("en-US", typeof(DateTime), "2024-01-31", "12/24/2023")]
         [InlineData("en-US", typeof(string), "2024-01-31", "2024")]  // a number after a date widens to text
         [InlineData("en-US", typeof(bool), "true", "False")]
+        [InlineData("en-US", typeof(string), "true", "5")]           // a number after a truth value widens to text
         [InlineData("en-US", typeof(string), null, null)]            // only nulls: text
         public void TypeDetection_WidensToTheFirstTypeThatTakesAllValues(string culture, Type expected, params string[] values)
         {
@@ -122,6 +123,28 @@ namespace OpenAnalyzerX.Tests.Database
 
             Assert.Equal([["4400", "1_A", 1L], ["4400_1", "A", 1L]], Rows(bySchema));     // sorted by the group values
             Assert.Equal([["4400_1", "A", 1L], ["4400", "1_A", 2L]], Rows(byFunction));
+        }
+
+        [Fact]
+        public void GroupByFunction_HandsTheCalcFieldsInTheirListedOrder()
+        {
+            var t = Insert(Db, "GF", ["K", "N"], ["a", "2"], ["a", "3"]);
+            var sum = BaseColumnHandler.CreateColumnHandler(Db, "Summe", typeof(LongColumnHandler), true);
+
+            var result = new GroupByFunction(t, ["K"], ["N", "K"], (res, val) => res[0] = (long)(res[0] ?? 0L) + (long)val[0], null, sum).ToTable("gfo");
+
+            Assert.Equal([["a", 5L]], Rows(result));
+        }
+
+        [Fact]
+        public void MergeSort_NegativeDecimalsByValueAndNullsFirst()
+        {
+            var t = Insert(Db, "D", ["Betrag"], ["-0.5"], ["0.25"], [null], ["-1.5"], ["2"]);
+
+            var sort = new MergeSort(t, 2);
+            sort.AddSortCriteria("Betrag", true);
+
+            Assert.Equal([DBNull.Value, -1.5m, -0.5m, 0.25m, 2m], Col(sort.ToTable("sd"), "Betrag"));
         }
 
         [Fact]

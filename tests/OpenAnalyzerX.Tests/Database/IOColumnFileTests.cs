@@ -66,6 +66,12 @@ namespace OpenAnalyzerX.Tests.Database
                 "Konto", "", "Müller & Söhne", longText, "x", longText + "!", "Ende");
             RoundTrip(f => new FixedStringWriter(f, 10, 3), (f, ra) => new FixedStringReader(f, 10, 3, ra),
                 "abc", "", "0123456789", "Z", "hello");
+
+            // A text longer than the record is cut to it.
+            string file = Path.Combine(_dir, "fixlong");
+            using (var w = new FixedStringWriter(file, 10, 3)) w.Write(new string('x', 25));
+            using var r = new FixedStringReader(file, 10, 3, true);
+            Assert.Equal(new string('x', 20), r.ReadAt(0));
         }
 
         [Fact]

@@ -19,6 +19,14 @@ public class HtmlReportTests : IDisposable
         Assert.Empty(doc.Descendants("script"));
         Assert.Contains(doc.Descendants("div"), d => d.Value == "a < b & <script>");
 
+        // a report written twice holds its text once
+        var twice = new Html();
+        twice.Body.AddElement(new Paragraph("a<0>b").Insert(new BreakLine()));
+        twice.CreateHTMLFile(_dir, "first");
+        var p = Assert.Single(XDocument.Load(twice.CreateHTMLFile(_dir, "second")).Descendants("p"));
+        Assert.Equal("ab", p.Value);
+        Assert.Single(p.Descendants("br"));
+
         var bad = new Html();
         bad.Body.AddElement(new Paragraph("<0><1>").Insert(new BreakLine()));
         Assert.Throws<ArgumentOutOfRangeException>(() => bad.CreateHTMLFile(_dir, "bad"));

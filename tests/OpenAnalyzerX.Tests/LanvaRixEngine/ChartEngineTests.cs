@@ -195,7 +195,8 @@ public class ChartEngineTests
               ],
               "rows": [
                 [ "4000", 12, 1500.25, "2024-12-31T00:00:00" ],
-                [ "1200", 3, -20.5, null ]
+                [ "1200", 3, -20.5, null ],
+                [ 1300, 1, 0, null ]
               ]
             }
             """);
@@ -203,9 +204,9 @@ public class ChartEngineTests
         var data = await _engine.ImportDataAsync(file);
 
         Assert.Equal(new[] { "Konto", "Buchungen", "Saldo", "Stichtag" }, data.SeriesNames);
-        Assert.Equal(new[] { "4000", "1200" }, data.GetSeries<string>("Konto").Values);
-        Assert.Equal(new[] { 12L, 3L }, data.GetSeries<long>("Buchungen").Values);
-        Assert.Equal(new[] { 1500.25m, -20.5m }, data.GetSeries<decimal>("Saldo").Values);
+        Assert.Equal(new[] { "4000", "1200", null }, data.GetSeries<string>("Konto").Values);   // a number in a text column: null
+        Assert.Equal(new[] { 12L, 3L, 1L }, data.GetSeries<long>("Buchungen").Values);
+        Assert.Equal(new[] { 1500.25m, -20.5m, 0m }, data.GetSeries<decimal>("Saldo").Values);
         Assert.Equal(new DateTime(2024, 12, 31), data.GetSeries<DateTime>("Stichtag").Values[0]);
     }
 

@@ -21,6 +21,15 @@ public class PixelDeduplicatorTests
     }
 
     [Fact]
+    public void OutlierOnACanvasLowerThanItsOutlierBands()
+    {
+        var points = Enumerable.Range(0, 20_000).Select(i => new ChartDataPoint { Arg = i, Val = i % 100 }).ToList();
+        points[500] = new ChartDataPoint { Arg = 500, Val = 10_000 };
+
+        Assert.Contains(PixelDeduplicator.Deduplicate(points, 1280, 3), p => p.Val == 10_000);
+    }
+
+    [Fact]
     public void SmallSeries_Unchanged()
     {
         var points = Enumerable.Range(0, 500).Select(i => new ChartDataPoint { Arg = i, Val = i % 3 }).ToList();

@@ -63,8 +63,10 @@ public class ProxyTests : IDisposable
         Assert.Same(OaxProxyInfo.Empty, OaxProxy.Current);
     }
 
-    [Fact]
-    public void ProxyDemandingLogin_IsDetectedAndCleared()
+    [Theory]
+    [InlineData("https://update.test/proxytest.txt")]
+    [InlineData("http://update.test/proxytest.txt")]     // the 407 comes as a response, not as a failed tunnel
+    public void ProxyDemandingLogin_IsDetectedAndCleared(string target)
     {
         // A proxy on this machine that answers every request with 407.
         using var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -84,8 +86,8 @@ public class ProxyTests : IDisposable
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         var provider = new ProxyProvider { ManualProxyAddress = "http://localhost:" + port };
 
-        Assert.True(provider.ProxyExists(Target, out string message));
-        Assert.Contains("407", message);
+        Assert.True(provider.ProxyExists(new Uri(target), out string message));
+        Assert.Contains("{ProxyAuthenticationRequired}", message);
         Assert.True(ProxyProvider.NeedsAuthentication);
         Assert.False(ProxyProvider.IsAuthenticated);
 

@@ -130,5 +130,20 @@ namespace OpenAnalyzerX.Tests.Veldevik
             Assert.Equal("BC30201", error.ErrorCode);
             Assert.Equal(2, error.Position.Y);
         }
+
+        [Fact]
+        public void NestedVisualBasicLoopsClosedByOneNextGetGuideLines()
+        {
+            var parser = new VbParser(new VbSolution());
+            parser.Options |= SyntaxOptions.StructureGuideLines;
+            parser.Prepare("Module1.vb", new StringList("Module M\n    Sub Main()\n        For i As Integer = 1 To 2\n            For j As Integer = 1 To 2\n            Next j, i\n    End Sub\nEnd Module"), null, false);
+            parser.ForceReparseText();
+
+            var lines = new List<IRange>();
+            parser.GetStructureGuideLines(lines);
+            Assert.Contains(lines, r => r.StartPoint.Y == 1);          // Sub Main
+            Assert.Contains(lines, r => r.StartPoint.Y == 3);          // the inner For, which holds the Next
+            Assert.DoesNotContain(lines, r => r.StartPoint.Y == 2);    // the outer For has no Next of its own
+        }
     }
 }
