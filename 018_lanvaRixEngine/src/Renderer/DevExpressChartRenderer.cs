@@ -309,14 +309,14 @@ public class DevExpressChartRenderer : IChartRenderer
 
         ApplyTickSettings(axis, s.Ticks);
 
-        // Logarithmic — Y axis is always quantitative (PO issue 65).
+        // Logarithmic — Y axis is always quantitative.
         if (s.LogScale)
         {
             axis.Logarithmic = true;
             axis.LogarithmicBase = s.LogarithmicBase;
         }
 
-        // Step size for the Y axis (PO issue 65).
+        // Step size for the Y axis.
         if (s.Ticks.MajorInterval is { } step && axis is AxisY2D numericY)
         {
             numericY.NumericScaleOptions = new ContinuousNumericScaleOptions
@@ -667,7 +667,7 @@ public class DevExpressChartRenderer : IChartRenderer
     }
 
     /// <summary>
-    /// Scale function for a logarithmic axis (PO, issue 52): tolerances are
+    /// Scale function for a logarithmic axis: tolerances are
     /// meant in the displayed coordinate space. Values are mapped to
     /// sign(v) · log(|v| + 1) in the axis base, so zero stays zero and the
     /// function is strictly monotonic around zero. Returns null when the
@@ -1130,7 +1130,7 @@ public class DevExpressChartRenderer : IChartRenderer
             if (firstXySeries != null)
                 axisTemplate.DefaultSeriesType = ReverseSeriesType(firstXySeries);
 
-            // Additional Y axes (PO issue 65) get the Ids "Y2", "Y3", …;
+            // Additional Y axes get the Ids "Y2", "Y3", …;
             // the series on them get the matching YAxisId.
             int axisNumber = 2;
             foreach (SecondaryAxisY2D secondaryAxis in xyDiagram.SecondaryAxesY)
@@ -1182,7 +1182,7 @@ public class DevExpressChartRenderer : IChartRenderer
                 Color = dxSeries is XYSeries2D xy2d && xy2d.Brush is SolidColorBrush br
                     ? FromWpfColor(br.Color)
                     : ChartColor.Default,
-                // Reverse mapping of the additional Y axis (PO issue 65):
+                // Reverse mapping of the additional Y axis:
                 // the DX axis object is mapped back to the template axis Id.
                 YAxisId = dxSeries is XYSeries2D xy2d2 &&
                           xy2d2.AxisY is SecondaryAxisY2D secAxis &&
