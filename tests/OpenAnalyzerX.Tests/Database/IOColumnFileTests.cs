@@ -5,7 +5,7 @@ using Xunit;
 namespace OpenAnalyzerX.Tests.Database
 {
     /// <summary>
-    /// The binary column files of 021_IO: each value type written, then read in order and at random.
+    /// The binary column files of IO: each value type written, then read in order and at random.
     /// </summary>
     public class IOColumnFileTests : IDisposable
     {

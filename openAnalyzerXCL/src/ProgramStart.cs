@@ -6,7 +6,7 @@ using NordaRa.Settings;
 namespace HeadlessFramework
 {
     /// <summary>
-    /// The start the headless runner and the main program share (011_Framework links this file): settings, language,
+    /// The start the headless runner and the main program share (OpenAnalyzerX links this file): settings, language,
     /// logging and InitApplication (which stops without a program licence).
     /// </summary>
     internal static class ProgramStart
