@@ -1,41 +1,24 @@
-namespace lanvaRix.Template.Settings;
-
-/// <summary>Form der Datenpunkt-Marker bei Scatter-Line- und Point-Serien.</summary>
-public enum SeriesMarkerKind
+namespace lanvaRix.Template.Settings
 {
-    /// <summary>Gefüllter Kreis.</summary>
-    Round,
-
-    /// <summary>Gefüllter Stern.</summary>
-    Star,
-
-    /// <summary>Gefüllter Diamant.</summary>
-    Diamond,
-
-    /// <summary>Gefülltes Dreieck (Spitze oben).</summary>
-    TriangleUp,
-
-    /// <summary>Gefülltes Dreieck (Spitze unten).</summary>
-    TriangleDown,
-
-    /// <summary>Gefülltes Pentagon.</summary>
-    Pentagon,
-
-    /// <summary>Nur Umriss – Kreis.</summary>
-    DottedRound,
-
-    /// <summary>Nur Umriss – Stern.</summary>
-    DottedStar,
-
-    /// <summary>Nur Umriss – Diamant.</summary>
-    DottedDiamond,
-
-    /// <summary>Nur Umriss – Dreieck (Spitze oben).</summary>
-    DottedTriangleUp,
-
-    /// <summary>Nur Umriss – Dreieck (Spitze unten).</summary>
-    DottedTriangleDown,
-
-    /// <summary>Nur Umriss – Pentagon.</summary>
-    DottedPentagon
+    /// <summary>
+    /// Explicit numbers keep saved marker choices stable; append new shapes only.
+    /// </summary>
+    public enum SeriesMarkerKind
+    {
+        /// <summary>
+        /// Zero means no explicit shape.
+        /// </summary>
+        Default = 0,
+        Circle = 1,
+        Square = 2,
+        Diamond = 3,
+        Triangle = 4,
+        InvertedTriangle = 5,
+        Star = 6,
+        Cross = 7,
+        Plus = 8,
+        Ring = 9,
+        Pentagon = 10,
+        Polygon = 11
+    }
 }
