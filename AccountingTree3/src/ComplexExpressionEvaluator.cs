@@ -236,9 +236,9 @@ namespace AccountingTree3
             string result;
             if (lsListOfDivisors.Count > 0)
             {
-                string curperator = lsListOfDivisors[0];
+                string divisor = lsListOfDivisors[0];
                 lsListOfDivisors.RemoveAt(0);
-                result = "If(" + curperator + "=0,0.0," + buildIfExpressionRecursive(psExpression, lsListOfDivisors) + ")";
+                result = "If(" + divisor + "=0,0.0," + buildIfExpressionRecursive(psExpression, lsListOfDivisors) + ")";
             }
             else
             {

@@ -118,13 +118,13 @@ public class ParameterReference : ItemReference
         AppNodeHandler refNode = project.GetAppNode(this.NodeID);
         if (refNode == null) return new ValidationStatus(ValidationStatus.ValidationCode.ReferenceInvalid, String.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ParamCheck_TargetElementMissing, NodeID));
 
-        BaseParameterSignature paa = refNode.App.GetParameterSignature(this.ItemID);
-        if (paa != null)
+        BaseParameterSignature signature = refNode.App.GetParameterSignature(this.ItemID);
+        if (signature != null)
         {
             // The signature's own validation code is kept. Its message gets a first line naming
             // the parameter's DisplayName.
-            ValidationStatus paaValStat = paa.ValidateAssignments();
-            return new ValidationStatus(paaValStat.Code, $"{String.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ParameterReferenceInvalid, paa.DisplayName)}\n{paaValStat.Message}");
+            ValidationStatus signatureStatus = signature.ValidateAssignments();
+            return new ValidationStatus(signatureStatus.Code, $"{String.Format(Application.LanguageHandler.AllText.Messages.Errors.T1_ParameterReferenceInvalid, signature.DisplayName)}\n{signatureStatus.Message}");
         }
 
         // Reached only when the node exists but has no signature for ItemID.

@@ -387,16 +387,16 @@ public partial class CallStack : UserControl, INotifyPropertyChanged
 
                 if (lvid is not null)
                 {
-                    var sierr = lvid.Tag as StackFrame;
+                    var frame = lvid.Tag as StackFrame;
 
-                    if (sierr is not null)
+                    if (frame is not null)
                     {
                         if (text.Length > 0)
                         {
                             text.AppendLine();
                         }
 
-                        text.Append(sierr.Name);
+                        text.Append(frame.Name);
                     }
                 }
             }

@@ -109,7 +109,7 @@ namespace Database.TableOperations.Sorts
                     data.Sort(Compare);
 
 
-                    MergeSortPositionBuffer mff = new MergeSortPositionBuffer(Table);
+                    MergeSortPositionBuffer positionBuffer = new MergeSortPositionBuffer(Table);
 
                     int cnt = 0;
                     bool act = false;
@@ -123,20 +123,20 @@ namespace Database.TableOperations.Sorts
                         // The buffer holds back rows whose text did not fit in the key, re-sorts
                         // them against full row values, and flushes the rest to PositionSet in
                         // order.
-                        mff.Insert(GetIndexFromSortKey((ReadOnlySpan<byte>)arr), cons, sortOrder, PositionSet, LongTextDict);
+                        positionBuffer.Insert(GetIndexFromSortKey((ReadOnlySpan<byte>)arr), cons, sortOrder, PositionSet, LongTextDict);
                         cnt++;
                     }
                     // Positions still held in the buffer are added only when no cancel happened,
                     // so a cancelled sort never adds a partial tail.
                     if (!act)
                     {
-                        foreach (var posIdx in mff.Positions)
+                        foreach (var posIdx in positionBuffer.Positions)
                         {
                             PositionSet.AddIndex(posIdx);
                         }
                     }
 
-                    mff.Cleanup();
+                    positionBuffer.Cleanup();
                     if (act)
                     {
                         Table.Database.ResetModulo();
@@ -488,7 +488,7 @@ namespace Database.TableOperations.Sorts
             string l_file = _Chunks[0];
             string r_file = _Chunks[1];
 
-            MergeSortPositionBuffer mff = new MergeSortPositionBuffer(Table);
+            MergeSortPositionBuffer positionBuffer = new MergeSortPositionBuffer(Table);
             bool[] sortOrder = GetSortOrder();
             ColumnConnector cons = Table.GetColumnConnector(GetColumnNames());
             // Rows that are not long text flush the buffer into PositionSet as they arrive. The
@@ -512,12 +512,12 @@ namespace Database.TableOperations.Sorts
                         {
                             if (lb.SequenceCompareTo(rb) <= 0)
                             {
-                                act = mff.Insert(GetIndexFromSortKey(lb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                act = positionBuffer.Insert(GetIndexFromSortKey(lb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
                                 lb = l_file_stream.GetNext();
                             }
                             else
                             {
-                                act = mff.Insert(GetIndexFromSortKey(rb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                act = positionBuffer.Insert(GetIndexFromSortKey(rb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
                                 rb = r_file_stream.GetNext();
                             }
                             cnt++;
@@ -529,38 +529,38 @@ namespace Database.TableOperations.Sorts
                             // the other held key.
                             while (!act && r_file_stream.HasNext() && lb.SequenceCompareTo(rb) > 0)
                             {
-                                act = mff.Insert(GetIndexFromSortKey(rb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                act = positionBuffer.Insert(GetIndexFromSortKey(rb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
                                 rb = r_file_stream.GetNext();
                                 cnt++;
                             }
                             while (!act && l_file_stream.HasNext() && lb.SequenceCompareTo(rb) <= 0)
                             {
-                                act = mff.Insert(GetIndexFromSortKey(lb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                act = positionBuffer.Insert(GetIndexFromSortKey(lb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
                                 lb = l_file_stream.GetNext();
                                 cnt++;
                             }
 
                             if (lb.SequenceCompareTo(rb) <= 0)
                             {
-                                mff.Insert(GetIndexFromSortKey(lb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
-                                act = mff.Insert(GetIndexFromSortKey(rb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                positionBuffer.Insert(GetIndexFromSortKey(lb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                act = positionBuffer.Insert(GetIndexFromSortKey(rb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
                             }
                             else
                             {
-                                mff.Insert(GetIndexFromSortKey(rb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
-                                act = mff.Insert(GetIndexFromSortKey(lb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                positionBuffer.Insert(GetIndexFromSortKey(rb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                act = positionBuffer.Insert(GetIndexFromSortKey(lb), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
                             }
                             cnt += 2;
 
                             while (!act && r_file_stream.HasNext())
                             {
-                                act = mff.Insert(GetIndexFromSortKey(r_file_stream.GetNext()), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                act = positionBuffer.Insert(GetIndexFromSortKey(r_file_stream.GetNext()), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
                                 cnt++;
                             }
 
                             while (!act && l_file_stream.HasNext())
                             {
-                                act = mff.Insert(GetIndexFromSortKey(l_file_stream.GetNext()), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
+                                act = positionBuffer.Insert(GetIndexFromSortKey(l_file_stream.GetNext()), cons, sortOrder, PositionSet, LongTextDict, cnt, _statTime);
                                 cnt++;
                             }
                         }
@@ -572,11 +572,11 @@ namespace Database.TableOperations.Sorts
                 cons.FinishReading();
             }
 
-            foreach (var posIdx in mff.Positions)
+            foreach (var posIdx in positionBuffer.Positions)
             {
                 PositionSet.AddIndex(posIdx);
             }
-            mff.Cleanup();
+            positionBuffer.Cleanup();
 
             PositionSet.Finish();
         }

@@ -183,13 +183,13 @@ namespace Framework.GUI {
                     // This is filled by the ref call below and only shown in the follow-up
                     // question. The default Version is just a starting value until the call sets
                     // it.
-                    var latertver = new Version();
+                    var templateVersion = new Version();
 
                     // The && makes the second question appear only when the node's version is
                     // higher than the template's. In that case the message shows the node version,
                     // the template version filled in by the call, and the global ID. Answering No
                     // returns before both the reset and the tree rebuild.
-                    if (IsAppNodeVersionHigherThanAppTemplate(handle, ref latertver) && !ParentWindow.DisplayYesNoMessageWithTitle(string.Format(LanguageHandler.AllText.Messages.Questions.T4_ReplaceWithTemplateHigherAppVersion, handle.DisplayName, handle.App.AppVersion, latertver, handle.App.GlobalID), LanguageHandler.AllText.Labels.T_ReplaceWithTemplate))
+                    if (IsAppNodeVersionHigherThanAppTemplate(handle, ref templateVersion) && !ParentWindow.DisplayYesNoMessageWithTitle(string.Format(LanguageHandler.AllText.Messages.Questions.T4_ReplaceWithTemplateHigherAppVersion, handle.DisplayName, handle.App.AppVersion, templateVersion, handle.App.GlobalID), LanguageHandler.AllText.Labels.T_ReplaceWithTemplate))
                         return;
 
                     // The reset runs only after the user has confirmed, and, for a newer node
