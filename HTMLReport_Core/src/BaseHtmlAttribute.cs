@@ -24,7 +24,7 @@ namespace HTMLReport_Core
         {
             // Name and Value go out verbatim, and an XName that is not a valid XML name throws
             // here rather than at construction.
-            return new XAttribute((XName)Name, (object)Value);
+            return new XAttribute((XName)Name, Value);
         }
     }
 }

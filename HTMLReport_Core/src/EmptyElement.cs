@@ -16,8 +16,8 @@ namespace HTMLReport_Core
         {
             XElement xelement = new XElement((XName)Name);
             foreach (BaseHtmlAttribute baseHtmlAttribute in Attributes)
-                xelement.Add((object)baseHtmlAttribute.BuildAttribute(psPath));
-            return (XNode)xelement;
+                xelement.Add(baseHtmlAttribute.BuildAttribute(psPath));
+            return xelement;
         }
     }
 }

@@ -39,11 +39,11 @@ namespace HTMLReport_Core
         {
             XElement xelement = new XElement((XName)Name);
             foreach (BaseHtmlAttribute baseHtmlAttribute in Attributes) 
-                xelement.Add((object)baseHtmlAttribute.BuildAttribute(psPath));
+                xelement.Add(baseHtmlAttribute.BuildAttribute(psPath));
 
             foreach (BaseHtmlElement baseHtmlElement in Children) 
-                xelement.Add((object)baseHtmlElement.BuildHTML(psPath));
-            return (XNode)xelement;
+                xelement.Add(baseHtmlElement.BuildHTML(psPath));
+            return xelement;
         }
     }
 }

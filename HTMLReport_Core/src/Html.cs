@@ -30,7 +30,7 @@ namespace HTMLReport_Core
         public string CreateHTMLFile(string psPath, string psFileName)
         {
             XDocument xdocument = new XDocument();
-            xdocument.Add((object)BuildHTML(psPath));
+            xdocument.Add(BuildHTML(psPath));
             // psPath is both the output folder and the folder resources are copied into, and
             // ".html" is always appended.
             xdocument.Save(Path.Combine(psPath, psFileName + ".html"));

@@ -42,10 +42,10 @@ namespace HTMLReport_Core
             // text node.
             XElement xelement = new XElement((XName)Name, DisplayText);
             foreach (BaseHtmlAttribute baseHtmlAttribute in Attributes)
-                xelement.Add((object)baseHtmlAttribute.BuildAttribute(psPath));
+                xelement.Add(baseHtmlAttribute.BuildAttribute(psPath));
             foreach (BaseHtmlElement baseHtmlElement in Children)
-                xelement.Add((object)baseHtmlElement.BuildHTML(psPath));
-            return (XNode)xelement;
+                xelement.Add(baseHtmlElement.BuildHTML(psPath));
+            return xelement;
         }
     }
 }

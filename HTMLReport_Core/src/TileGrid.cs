@@ -93,15 +93,15 @@ namespace HTMLReport_Core
         {
             XElement xelement = new XElement((XName)Name);
             foreach (BaseHtmlAttribute baseHtmlAttribute in Attributes) 
-                xelement.Add((object)baseHtmlAttribute.BuildAttribute(psPath));
+                xelement.Add(baseHtmlAttribute.BuildAttribute(psPath));
 
             // Rows come after attributes and before any plain children added via AddElement.
             foreach (TileGridRow tileGridRow in Rows.Values) 
-                xelement.Add((object)tileGridRow.BuildHTML(psPath));
+                xelement.Add(tileGridRow.BuildHTML(psPath));
 
             foreach (BaseHtmlElement baseHtmlElement in Children) 
-                xelement.Add((object)baseHtmlElement.BuildHTML(psPath));
-            return (XNode)xelement;
+                xelement.Add(baseHtmlElement.BuildHTML(psPath));
+            return xelement;
         }
     }
 }

@@ -54,7 +54,7 @@ namespace HTMLReport_Core
             catch (KeyNotFoundException ex)
             {
                 // The original exception is kept as the inner exception.
-                throw new KeyNotFoundException($"Column {piColumn} does not exist", (Exception)ex);
+                throw new KeyNotFoundException($"Column {piColumn} does not exist", ex);
             }
         }
 
@@ -62,13 +62,13 @@ namespace HTMLReport_Core
         {
             XElement xelement = new XElement((XName)Name);
             foreach (BaseHtmlAttribute baseHtmlAttribute in Attributes)
-                xelement.Add((object)baseHtmlAttribute.BuildAttribute(psPath));
+                xelement.Add(baseHtmlAttribute.BuildAttribute(psPath));
             // Columns render in insertion order, before any other children.
             foreach (TileGridColumn tileGridColumn in Columns.Values)
-                xelement.Add((object)tileGridColumn.BuildHTML(psPath));
+                xelement.Add(tileGridColumn.BuildHTML(psPath));
             foreach (BaseHtmlElement baseHtmlElement in Children)
-                xelement.Add((object)baseHtmlElement.BuildHTML(psPath));
-            return (XNode)xelement;
+                xelement.Add(baseHtmlElement.BuildHTML(psPath));
+            return xelement;
         }
     }
 }

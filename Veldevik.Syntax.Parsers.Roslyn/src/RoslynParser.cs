@@ -417,7 +417,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn
 
                         // After a delimiter such as '.', the list opens after the standard delay.
                         // While letters are typed it refreshes at once.
-                        e.Interval = IsDelimiterCodeCompletionChar((char)e.KeyChar) ?
+                        e.Interval = IsDelimiterCodeCompletionChar(e.KeyChar) ?
                             SyntaxConsts.DefaultCompletionDelay : 0;
                         break;
 

@@ -46,9 +46,9 @@ namespace lanvaRix.Data
         /// InvalidCastException.
         /// </summary>
         public DataSeries<T> GetSeries<T>(string name) =>
-            (DataSeries<T>)(GetSeries(name) as DataSeries<T>
+            GetSeries(name) as DataSeries<T>
                 ?? throw new InvalidCastException(
-                    $"Serie '{name}' ist nicht vom Typ DataSeries<{typeof(T).Name}>."));
+                    $"Serie '{name}' ist nicht vom Typ DataSeries<{typeof(T).Name}>.");
 
         public bool TryGetSeries(string name, out IDataSeries? series)
         {

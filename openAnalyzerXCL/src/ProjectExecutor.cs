@@ -16,12 +16,12 @@ namespace HeadlessFramework
         private bool _taskError;
 
         /// <summary>
-        /// Casts the root node to ExecutableNodeHandler and subscribes to the branch task's events
-        /// before anything starts it.
+        /// Takes the root node's branch task and subscribes to its events before anything starts
+        /// it.
         /// </summary>
         public ProjectExecutor(Project project)
         {
-            Task = ((ExecutableNodeHandler)project.RootNode).GetBranchExecuteTask();
+            Task = project.RootNode.GetBranchExecuteTask();
             Task.TaskUpdateEvent += new EventHandler<TaskUpdateEventArgs>(Task_TaskUpdateEvent);
             Task.TaskFinishedEvent += new EventHandler<TaskFinishedEventArgs>(Task_TaskFinishedEvent);
             Task.TaskFailedEvent += new EventHandler<TaskFailedEventArgs>(Task_TaskFailedEvent);

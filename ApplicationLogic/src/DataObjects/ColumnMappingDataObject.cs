@@ -701,7 +701,7 @@ namespace ApplicationLogic.DataObjects
             // collected.
             if (Reference.Validate(Project).Code == ValidationStatus.ValidationCode.ReferencedObjectMissing)
             {
-                invalidRefs.Add((AppNodeReference)Reference);
+                invalidRefs.Add(Reference);
             }
             //foreach all assignments with reference!
             foreach (List<ColumnMappingSettings.ColumnMappingSettings> lane in ColumnLanes)

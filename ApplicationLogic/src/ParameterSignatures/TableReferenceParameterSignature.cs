@@ -125,9 +125,8 @@ namespace ApplicationLogic.ParameterSignatures
 
         public override BaseDataObject AssignValue(object value, string tableName, string columnName, Type colType, PropertyReference reference, Project project = null)
         {
-            // The value and column arguments are ignored; only the reference is stored. The cast
-            // throws InvalidCastException if it is not an AppNodeReference.
-            AddAssignment(new ReferenceAssignment((AppNodeReference)reference, project));
+            // The value and column arguments are ignored; only the reference is stored.
+            AddAssignment(new ReferenceAssignment(reference, project));
             // Returns null because a reference assignment creates no data object of its own.
             return null;
         }

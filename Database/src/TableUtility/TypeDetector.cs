@@ -84,7 +84,7 @@ namespace Database.TableUtility
             else
             {
                 // A null suggestion gives index -1, which never beats the current index.
-                var suggIndex = SupportedTypes.IndexOf((Type)suggestion!);
+                var suggIndex = SupportedTypes.IndexOf(suggestion);
                 if (suggIndex > _CurrentTypeIndex)
                 {
                     _CurrentTypeIndex = suggIndex;

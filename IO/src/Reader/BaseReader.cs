@@ -27,7 +27,7 @@ namespace IO.Reader
             int byteIndex = index * ByteSize;
             if ((byteIndex >= this.StreamPosition) || (byteIndex < (this.StreamPosition - BufferSizeInByte)))
             {
-                long jump = ((int)(byteIndex / this.BufferSizeInByte)) * this.BufferSizeInByte;
+                long jump = byteIndex / this.BufferSizeInByte * this.BufferSizeInByte;
                 Stream.Seek(jump, SeekOrigin.Begin);
                 if (Stream.Read(Buffer, 0, BufferSizeInByte) == 0)
                 {

@@ -22,14 +22,14 @@ namespace IO.Reader
         {
             int byteBit = index % 4; //The position (0 - 3) of the 2-bit value inside its byte.
             // Example: index 9 is in byte 9/4 + 4 = 6, at bit offset (9 % 4) * 2 = 2.
-            int byteOfIndex = (int)(index / 4) * ByteSize + 4; //Gets the byte which contains 4 different values inside it. 4 bool values are encoded in the same byte.
+            int byteOfIndex = index / 4 * ByteSize + 4; //Gets the byte which contains 4 different values inside it. 4 bool values are encoded in the same byte.
             int value;
 
             //Determines whether the lookup index(byteOfIndex) is at the current stream position or in one of the stream chunks in the buffer.
             if ((byteOfIndex >= StreamPosition) || (byteOfIndex < (StreamPosition - BufferSizeInByte)))
             {
                 //StreamPosition =   ( 8 / 8 ) * 8
-                long jump = ((int)(byteOfIndex / this.BufferSizeInByte)) * this.BufferSizeInByte;
+                long jump = byteOfIndex / this.BufferSizeInByte * this.BufferSizeInByte;
                 Stream.Seek(jump, SeekOrigin.Begin);
                 if (Stream.Read(Buffer, 0, BufferSizeInByte) == 0)
                 {

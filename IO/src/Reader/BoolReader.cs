@@ -20,7 +20,7 @@ namespace IO.Reader
             if ( (byteIndex >= StreamPosition) || (byteIndex < (this.StreamPosition - BufferSizeInByte)))
             {
                 // Example: index 2500 with a 1000-byte buffer seeks to 2000 and reads offset 500.
-                long jump = ((int)(byteIndex / BufferSizeInByte)) * BufferSizeInByte;
+                long jump = byteIndex / BufferSizeInByte * BufferSizeInByte;
                 Stream.Seek(jump, SeekOrigin.Begin);
                 if (Stream.Read(Buffer, 0, BufferSizeInByte) == 0)
                 {

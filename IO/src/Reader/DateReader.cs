@@ -20,7 +20,7 @@ namespace IO.Reader
             {
                 // Example: index 1500 with bufferSize 1000 (8000 bytes) seeks to 8000 and reads
                 // offset 4000.
-                long jump = ((int)(byteIndex / this.BufferSizeInByte)) * this.BufferSizeInByte;
+                long jump = byteIndex / this.BufferSizeInByte * this.BufferSizeInByte;
                 Stream.Seek(jump, SeekOrigin.Begin);
                 if (Stream.Read(Buffer, 0, BufferSizeInByte) == 0)
                 {

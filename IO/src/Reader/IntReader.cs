@@ -22,7 +22,7 @@ namespace IO.Reader
             {
                 // Example: index 300 with bufferSize 100 (400 bytes) gives byte 1200, seeks to
                 // 1200, offset 0.
-                long jump = ((int) (byteIndex / BufferSizeInByte)) * BufferSizeInByte;
+                long jump = byteIndex / BufferSizeInByte * BufferSizeInByte;
                 Stream.Seek(jump, SeekOrigin.Begin);
                 if (Stream.Read(Buffer, 0, BufferSizeInByte) == 0)
                 {

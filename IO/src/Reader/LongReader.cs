@@ -21,7 +21,7 @@ namespace IO.Reader
             if ((byteIndex >= this.StreamPosition) || (byteIndex < (this.StreamPosition - BufferSizeInByte)))
             {
                 // byteIndex is an int, so index * 8 overflows past about 268 million values.
-                long jump = ((int)(byteIndex / this.BufferSizeInByte)) * this.BufferSizeInByte;
+                long jump = byteIndex / this.BufferSizeInByte * this.BufferSizeInByte;
                 Stream.Seek(jump, SeekOrigin.Begin);
                 if (Stream.Read(Buffer, 0, BufferSizeInByte) == 0)
                 {

@@ -22,7 +22,7 @@ namespace IO.Reader
             {
                 // Chunks are aligned to multiples of the buffer size, so a value never straddles
                 // two chunks.
-                long jump = ((int)(byteIndex / BufferSizeInByte)) * BufferSizeInByte;
+                long jump = byteIndex / BufferSizeInByte * BufferSizeInByte;
                 Stream.Seek(jump, SeekOrigin.Begin);
                 if (Stream.Read(Buffer, 0, BufferSizeInByte) == 0)
                 {

@@ -81,7 +81,7 @@ namespace NordaRa.Handlers
                 sKeyNameSpacePart = Microsoft.VisualBasic.Strings.Mid(sKeyNameSpaceTotal, 1, Microsoft.VisualBasic.Strings.InStr(sKeyNameSpaceTotal, ".", CompareMethod.Binary) - 1);
                 if (poObject.GetType().GetField(sKeyNameSpacePart) is not null)
                 {
-                    object oSubObject = (object)poObject.GetType().InvokeMember(sKeyNameSpacePart, System.Reflection.BindingFlags.GetField, null, poObject, null);
+                    object oSubObject = poObject.GetType().InvokeMember(sKeyNameSpacePart, System.Reflection.BindingFlags.GetField, null, poObject, null);
                     // Strings.Mid is 1-based. Starting at the dot position + 1 gives everything
                     // after the first dot, for example "Questions.T_SaveChanges" from
                     // "Messages.Questions.T_SaveChanges".

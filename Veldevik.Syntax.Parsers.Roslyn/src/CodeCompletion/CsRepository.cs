@@ -1199,7 +1199,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
             // Named kinds return their first direct identifier token. Namespace names are resolved
             // recursively. Kinds without such a token fall back to the base class, and any other
             // kind returns its trimmed source text.
-            var kind = ((SyntaxNode)node).Kind();
+            var kind = node.Kind();
             switch (kind)
             {
             case SyntaxKind.NamespaceDeclaration:

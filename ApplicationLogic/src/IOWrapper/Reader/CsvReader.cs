@@ -463,7 +463,7 @@ namespace ApplicationLogic.IOWrapper.Reader
                         // field has room; existing values are copied across.
                         retArray = new string[currIndex + 1 + 1];
                         if (V != null)
-                            System.Array.Copy(V, retArray, (int)System.Math.Min(currIndex + 1 + 1, V.Length));
+                            System.Array.Copy(V, retArray, System.Math.Min(currIndex + 1 + 1, V.Length));
 
                         currIndex++;
                     }

@@ -267,7 +267,7 @@ namespace Framework.GUI {
                 if (nodeRow == null) {
                     return node;
                 }
-                var carrier = (BaseNodeHandler)node;
+                var carrier = node;
                 // Every ancestor up to the root is visited, and each collapsed one overwrites the
                 // carrier. The collapsed ancestor nearest the root therefore wins. Example: root >
                 // A (collapsed) > B (collapsed) > node yields A.

@@ -101,7 +101,7 @@ namespace Framework.Handlers
         // or the table can't be resolved. No-fail, like DisplayNameOf.
         private static Dictionary<string, string> ColumnTypesOf(ColumnMappingDataObject mapping)
         {
-            if (((PropertyReferenceDataObject)mapping)?.Project == null)
+            if (mapping?.Project == null)
             {
                 return null;
             }
@@ -111,7 +111,7 @@ namespace Framework.Handlers
                 var tableName = mapping.TableName;
                 // Existence is checked before GetTable, so a missing table gives null rather than
                 // an exception.
-                if (string.IsNullOrEmpty(tableName) || !((PropertyReferenceDataObject)mapping).Project.Database.TableExists(tableName))
+                if (string.IsNullOrEmpty(tableName) || !mapping.Project.Database.TableExists(tableName))
                 {
                     return null;
                 }
@@ -119,7 +119,7 @@ namespace Framework.Handlers
                 // Ordinal keys make the lookup case-sensitive. When a table reports the same name
                 // twice, the last column wins.
                 var answer = new Dictionary<string, string>(StringComparer.Ordinal);
-                foreach (BaseColumn column in ((PropertyReferenceDataObject)mapping).Project.Database.GetTable(tableName).GetAllColumns())
+                foreach (BaseColumn column in mapping.Project.Database.GetTable(tableName).GetAllColumns())
                 {
                     var name = column?.GetName();
                     if (!string.IsNullOrEmpty(name))

@@ -554,7 +554,7 @@ namespace Framework.GUI.Controls
                 // modified.
                 FormatConvertedBitmap grayFormat = new();
                 grayFormat.BeginInit();
-                grayFormat.Source = bmp as BitmapSource;
+                grayFormat.Source = bmp;
                 grayFormat.DestinationFormat = PixelFormats.Gray32Float;
                 grayFormat.EndInit();
                 PDFImage.ImageSource = grayFormat;
