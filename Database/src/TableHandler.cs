@@ -117,8 +117,7 @@ namespace Database
 
             var table = new TableHandler(tableDoc.Root.Element("Name").Value, database);
             if (!string.IsNullOrWhiteSpace(newName)) { table.Name = newName; }
-            Guid tableId = Guid.Parse(tableDoc.Root.Element("ID").Value);
-            table.ID = tableId;
+            table.ID = Guid.Parse(tableDoc.Root.Element("ID").Value);
             if (newID != default)
             {
                 table.ID = newID;

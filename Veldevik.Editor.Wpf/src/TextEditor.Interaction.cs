@@ -661,36 +661,31 @@ namespace Veldevik.Editor.Wpf
             miCut = new MenuItem();
             miCut.Name = StringConsts.MenuCutName;
             miCut.Header = StringConsts.MenuCutCaption;
-            RelayCommand command = new RelayCommand(CutCommandClick);
-            miCut.Command = command;
+            miCut.Command = new RelayCommand(CutCommandClick);
             miCut.InputGestureText = "Ctrl+X";
 
             miDelete = new MenuItem();
             miDelete.Name = StringConsts.MenuDeleteName;
             miDelete.Header = StringConsts.MenuDeleteCaption;
-            RelayCommand command2 = new RelayCommand(DeleteCommandClick);
-            miDelete.Command = command2;
+            miDelete.Command = new RelayCommand(DeleteCommandClick);
             miDelete.InputGestureText = "Del";
 
             miCopy = new MenuItem();
             miCopy.Name = StringConsts.MenuCopyCaption;
             miCopy.Header = StringConsts.MenuCopyCaption;
-            RelayCommand command3 = new RelayCommand(CopyCommandClick);
-            miCopy.Command = command3;
+            miCopy.Command = new RelayCommand(CopyCommandClick);
             miCopy.InputGestureText = "Ctrl+C";
 
             miPaste = new MenuItem();
             miPaste.Name = StringConsts.MenuPasteName;
             miPaste.Header = StringConsts.MenuPasteCaption;
-            RelayCommand command4 = new RelayCommand(PasteCommandClick);
-            miPaste.Command = command4;
+            miPaste.Command = new RelayCommand(PasteCommandClick);
             miPaste.InputGestureText = "Ctrl+V";
 
             miSearch = new MenuItem();
             miSearch.Name = StringConsts.MenuSearchName;
             miSearch.Header = StringConsts.SearchCaption;
-            RelayCommand commandSearch = new RelayCommand(SearchCommandClick);
-            miSearch.Command = commandSearch;
+            miSearch.Command = new RelayCommand(SearchCommandClick);
             miSearch.InputGestureText = "Ctrl+F";
 
             miReplace = new MenuItem();
@@ -698,8 +693,7 @@ namespace Veldevik.Editor.Wpf
             // Ampersands are stripped because the caption carries an access-key marker that would
             // show literally in this menu.
             miReplace.Header = StringConsts.ReplaceCaption.Replace("&", string.Empty);
-            RelayCommand commandReplace = new RelayCommand(ReplaceCommandClick);
-            miReplace.Command = commandReplace;
+            miReplace.Command = new RelayCommand(ReplaceCommandClick);
             miReplace.InputGestureText = "Ctrl+H";
 
             defaultMenu.Items.Add(miCut);

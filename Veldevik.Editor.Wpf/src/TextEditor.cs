@@ -221,8 +221,7 @@ namespace Veldevik.Editor.Wpf
             var p = DisplayLines.DisplayPointToPoint(0, lineDisplayIndex);
             QueryCustomGutterItemEventArgs e = new(p.Y);
             OnQueryCustomGutterItem(e);
-            bool result = e.ItemRequired;
-            return result;
+            return e.ItemRequired;
         }
 
         internal void InvokeRenderCustomGutterItem(

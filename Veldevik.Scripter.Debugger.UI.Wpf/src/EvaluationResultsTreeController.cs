@@ -59,12 +59,10 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
             string leftSideExpression,
             string rightSideExpression)
         {
-            var result = await evaluator.SetExpressionValueAsync(
+            return await evaluator.SetExpressionValueAsync(
                 leftSideExpression,
                 rightSideExpression,
                 default(CancellationToken));
-
-            return result;
         }
 
         public async Task EvaluateExpressionsAsync(

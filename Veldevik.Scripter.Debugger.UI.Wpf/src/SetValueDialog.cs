@@ -22,8 +22,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             this.leftSideExpressionTextBox.Text = this.LeftSideExpression;
-            var s = DebuggerEvaluationUtilities.EvalResultToUserString(this.RightSideExpression, null);
-            this.rightSideExpressionTextBox.Text = s;
+            this.rightSideExpressionTextBox.Text = DebuggerEvaluationUtilities.EvalResultToUserString(this.RightSideExpression, null);
             this.rightSideExpressionTextBox.Focus();
             this.rightSideExpressionTextBox.SelectAll();
             this.UpdateControlsState();
@@ -48,8 +47,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
         {
             // The edited text is converted back to evaluation form before it is stored. Callers
             // read RightSideExpression only after DialogResult is true.
-            var exp = DebuggerEvaluationUtilities.UserStringToEvalResult(this.rightSideExpressionTextBox.Text, null);
-            this.RightSideExpression = exp;
+            this.RightSideExpression = DebuggerEvaluationUtilities.UserStringToEvalResult(this.rightSideExpressionTextBox.Text, null);
             this.DialogResult = true;
             return;
         }

@@ -594,9 +594,7 @@ namespace Veldevik.Scripter.Integration.Wpf
                 encoder.Frames.Add(BitmapFrame.Create(image as BitmapSource));
                 encoder.Save(stream);
                 stream.Flush();
-                var result = System.Drawing.Image.FromStream(stream);
-
-                return result;
+                return System.Drawing.Image.FromStream(stream);
             }
 
             private string GetDescriptionText(SymbolDocumentation documentation, bool useHtmlFormatting)

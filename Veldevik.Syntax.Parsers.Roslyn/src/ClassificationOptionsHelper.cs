@@ -83,10 +83,8 @@ public static class ClassificationOptionsHelper
         };
 
         // Invoke wraps any exception thrown inside the classifier in a TargetInvocationException.
-        var result = (IEnumerable<ClassifiedSpan>)methodGetClassifiedSpansWithOptions
+        return (IEnumerable<ClassifiedSpan>)methodGetClassifiedSpansWithOptions
             .Invoke(null, parameters);
-
-        return result;
     }
 
     /// <summary>
@@ -102,14 +100,13 @@ public static class ClassificationOptionsHelper
         var options = CreateClassificationOptions(false);
         SemanticModel semanticModel =
             await document.GetRequiredSemanticModelAsync(cancellationToken).ConfigureAwait(false);
-        var result = CallGetClassifiedSpansWithOptions(
+        return CallGetClassifiedSpansWithOptions(
             document.Project.Solution.Services,
             document.Project,
             semanticModel,
             span,
             options,
             cancellationToken);
-        return result;
     }
 
     /// <summary>

@@ -104,8 +104,7 @@ namespace Database.TableUtility
                 col++;
             }
 
-            ColumnConnector connector = ColumnConnector.RequestColumns(database, oldnames, columntypes, comments);
-            return connector;
+            return ColumnConnector.RequestColumns(database, oldnames, columntypes, comments);
         }
 
         #endregion Names
@@ -126,8 +125,7 @@ namespace Database.TableUtility
             tableNameHash = Encoding.UTF8.GetBytes(colName + tableName);
             colNameHash = MD5.HashData(tableNameHash);
 
-            Guid namespaceGuid = new Guid(colNameHash);
-            return namespaceGuid;
+            return new Guid(colNameHash);
         }
 
         #endregion HistoryMapping

@@ -75,8 +75,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
         /// <inheritdoc/>
         public override ProjectId CreateDefaultProject()
         {
-            var result = AddProject("CsProject", null);
-            return result;
+            return AddProject("CsProject", null);
         }
 
         /// <inheritdoc/>
@@ -386,8 +385,7 @@ namespace Veldevik.Syntax.Parsers.Roslyn.CodeCompletion
 
                 // Comparison is case-insensitive, and fileName must be a resolved path like the
                 // ones collected, not the raw directive text.
-                bool result = files.Contains(fileName, CaseInsensitiveComparison.Comparer);
-                return result;
+                return files.Contains(fileName, CaseInsensitiveComparison.Comparer);
             }
 
             /// <inheritdoc/>

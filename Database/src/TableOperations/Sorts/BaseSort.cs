@@ -42,9 +42,7 @@ namespace Database.TableOperations.Sorts
                 // Tables of up to ten million positions are copied in parallel, larger ones
                 // sequentially.
                 bool copyInParallel = (PositionSet.ValueCount <= 10000000);
-                var newtable = Table.ApplyPositionSet(newTableName, PositionSet, copyInParallel, SelectedColumns);
-
-                return newtable;
+                return Table.ApplyPositionSet(newTableName, PositionSet, copyInParallel, SelectedColumns);
             }
             finally
             {

@@ -85,9 +85,7 @@ public static class TableOCRHelper
     {
         // PDF y=0 is at the bottom.
         // PNG y=0 is at the top.
-        double yRelative = (pageHeightPdf - yValuePdf) / sourceDpi * 72;
-
-        return yRelative;
+        return (pageHeightPdf - yValuePdf) / sourceDpi * 72;
     }
 
 }
