@@ -24,7 +24,7 @@ public sealed class DatabaseHandler
 
 	public string Name;
 
-	public int Modulo = 10000;
+	public int Modulo = _moduloDefault;
 
 	public int BulkRebaseThreshold = 50000000;
 
@@ -124,7 +124,7 @@ public sealed class DatabaseHandler
 
 	public void ResetModulo()
 	{
-		Modulo = 10000;
+		Modulo = _moduloDefault;
 	}
 
 	public int MergeSortMaxMemoryInGB

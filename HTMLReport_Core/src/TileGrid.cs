@@ -85,7 +85,7 @@ namespace HTMLReport_Core
             // 12 is the full row width, giving one column spanning the row.
             return CreateRow(new int[1]
             {
-                12
+                TileGridRow.MaxWidth
             });
         }
 

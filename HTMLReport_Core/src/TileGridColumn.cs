@@ -20,7 +20,7 @@ namespace HTMLReport_Core
             Width = piWidth;
             // Widths 0 or below give c-col-1 and widths above 12 give c-col-12, e.g. 15 becomes
             // c-col-12.
-            AddAttribute(new ClassAttribute($"c-flex-col c-col-{Math.Max(Math.Min(12, Width), 1)}"));
+            AddAttribute(new ClassAttribute($"c-flex-col c-col-{Math.Max(Math.Min(TileGridRow.MaxWidth, Width), 1)}"));
         }
 
         internal TileGridColumn AddTile(Tile poTile)

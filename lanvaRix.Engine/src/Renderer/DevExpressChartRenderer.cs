@@ -242,7 +242,7 @@ public class DevExpressChartRenderer : IChartRenderer
             axis.Title = new AxisTitle { Content = s.Title };
 
         // Label overlap resolution: DX rotates, staggers or hides labels
-        // automatically (AllowHide — PO description).
+        // automatically (AllowHide).
         var label = new AxisLabel();
         if (!string.IsNullOrWhiteSpace(s.Format))
         {
@@ -263,7 +263,7 @@ public class DevExpressChartRenderer : IChartRenderer
         // Ticks: major + minor linked
         ApplyTickSettings(axis, s.Ticks);
 
-        // Scale: logarithm OR step size (PO description) — LogScale wins.
+        // Scale: logarithm OR step size — LogScale wins.
         if (s.LogScale)
         {
             axis.Logarithmic = true;
@@ -278,7 +278,7 @@ public class DevExpressChartRenderer : IChartRenderer
             };
         }
 
-        // Min/Max → WholeRange (PO description).
+        // Min/Max → WholeRange.
         if (s.Min.HasValue || s.Max.HasValue)
         {
             var range = new DevExpress.Xpf.Charts.Range
@@ -326,7 +326,7 @@ public class DevExpressChartRenderer : IChartRenderer
             };
         }
 
-        // Min/Max → WholeRange (PO description) — Y is always quantitative.
+        // Min/Max → WholeRange — Y is always quantitative.
         if (s.Min.HasValue || s.Max.HasValue)
         {
             var range = new DevExpress.Xpf.Charts.Range
@@ -506,7 +506,7 @@ public class DevExpressChartRenderer : IChartRenderer
             _ => ScaleType.Qualitative
         };
 
-        // DateTime axis: type-suitable options + rotated labels (PO description).
+        // DateTime axis: type-suitable options + rotated labels.
         if (argScaleType == ScaleType.DateTime
             && diagram is XYDiagram2D dtDiagram
             && dtDiagram.AxisX is { } dtAxis)
@@ -527,7 +527,7 @@ public class DevExpressChartRenderer : IChartRenderer
             }
         }
 
-        // Additional Y axes (PO description): each template axis gets exactly one
+        // Additional Y axes: each template axis gets exactly one
         // matching DX axis object; SecondaryAxesY only on demand.
         var secondaryAxesById = new Dictionary<string, SecondaryAxisY2D>(StringComparer.OrdinalIgnoreCase);
         if (template is AxisChartTemplate axisTemplate
@@ -625,7 +625,7 @@ public class DevExpressChartRenderer : IChartRenderer
             {
                 var points = BuildPoints(argValues, valSeries.ValuesAsObjects, count);
 
-                // PO: deduplicate data values to the screen resolution.
+                // Deduplicate data values to the screen resolution.
                 //
                 // Screen density takes the canvas size; a series on an
                 // additional Y axis uses that axis' scale instead of the
@@ -1462,7 +1462,7 @@ public class DevExpressChartRenderer : IChartRenderer
         if (axis.GridLinesMinorBrush is SolidColorBrush minorBrush)
             s.Ticks.MinorGridLineColor = FromWpfColor(minorBrush.Color);
 
-        // Min/Max from WholeRange (PO description).
+        // Min/Max from WholeRange.
         if (axis.WholeRange?.MinValue is double min && !double.IsInfinity(min))
             s.Min = min;
         if (axis.WholeRange?.MaxValue is double max && !double.IsInfinity(max))
@@ -1520,7 +1520,7 @@ public class DevExpressChartRenderer : IChartRenderer
         if (axis.GridLinesMinorBrush is SolidColorBrush minorBrush)
             s.Ticks.MinorGridLineColor = FromWpfColor(minorBrush.Color);
 
-        // Min/Max from WholeRange (PO description).
+        // Min/Max from WholeRange.
         if (axis.WholeRange?.MinValue is double min && !double.IsInfinity(min))
             s.Min = min;
         if (axis.WholeRange?.MaxValue is double max && !double.IsInfinity(max))
