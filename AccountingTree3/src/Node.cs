@@ -424,18 +424,9 @@ namespace AccountingTree3
             }
             else
             {
-                Node oNode = null;
-                foreach (Node node in Nodes)
-                {
-                    // Prefix test on whole dotted segments, so ".*.1" does not match ".*.12"; the
-                    // first such child in list order wins.
-                    string lsChildNamespace = node.GetNamespace();
-                    if (psNamespace.Equals(lsChildNamespace) || psNamespace.StartsWith(lsChildNamespace + "."))
-                    {
-                        oNode = node;
-                        break;
-                    }
-                }
+                // Prefix test on whole dotted segments, so ".*.1" does not match ".*.12"; the
+                // first such child in list order wins.
+                Node oNode = getFittingChild(psNamespace);
                 if (oNode == null)
                 {
                     // no fitting chield node found -> create it
@@ -512,7 +503,7 @@ namespace AccountingTree3
             
             foreach (Node node in this.Nodes)
             {
-                if (psNamespace.Equals(node.GetNamespace()) || psNamespace.StartsWith(node.GetNamespace() + "."))
+                if (psNamespace.StartsWith(node.GetNamespace()))
                 {
 
                     return false;

@@ -153,8 +153,7 @@ namespace Veldevik.Editor.Wpf
         {
             // Visibility follows the parameter, not the stored provider, so in SetProvider it
             // reflects the incoming provider's category count.
-            var available = provider?.GetAvailableCategories()?.ToArray();
-            var isVisible = CategoryFilterUiVisible && available != null && available.Length > 1;
+            var isVisible = IsUiVisible(provider);
 
             if (CategoryFilterUI != null)
             {
@@ -213,9 +212,8 @@ namespace Veldevik.Editor.Wpf
         /// The row is shown only when enabled and the provider offers at least two categories; with
         /// one category there is nothing to choose between.
         /// </summary>
-        private bool IsUiVisible()
+        private bool IsUiVisible(ICategorizedCodeCompletionProvider? provider)
         {
-            var provider = CategorizedProvider;
             var categories = provider?.GetAvailableCategories()?.ToArray();
 
             bool isVisibleByProvider = CategoryFilterUiVisible;

@@ -210,10 +210,7 @@ namespace priroLix
                 try
                 {
                     using HttpResponseMessage resultingResponse = defaultCredentialsClient.Send(testReq);
-                    if (resultingResponse.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
-                    {
-                        throw new HttpRequestException(resultingResponse.ReasonPhrase, null, resultingResponse.StatusCode);
-                    }
+                    ThrowOnProxyAuthenticationRequired(resultingResponse);
                     // no proxy and no proxy authentication necessary!
                     System.Net.Http.HttpClient.DefaultProxy = previousProxy;
                     _Logger.Debug("ProxyExists.ProxyNeedsAuthentification" + targetName + ": False or Authentification was cached");
@@ -277,10 +274,7 @@ namespace priroLix
                 try
                 {
                     using HttpResponseMessage result = testClient.Send(test2Req);
-                    if (result.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
-                    {
-                        throw new HttpRequestException(result.ReasonPhrase, null, result.StatusCode);
-                    }
+                    ThrowOnProxyAuthenticationRequired(result);
                     // proxy that needs authentication is now authenticated by the default credentials
                     _Logger.Debug("ProxyExists.Authentification" + targetName + ": Successful with DefaultNetworkCredentials");
                     // Success here shows the proxy accepts sign-in without a user name and
@@ -413,10 +407,7 @@ namespace priroLix
                 // just placed on it.
                 HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, testUri);
                 using HttpResponseMessage resultingResponse = client.Send(req);
-                if (resultingResponse.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
-                {
-                    throw new HttpRequestException(resultingResponse.ReasonPhrase, null, resultingResponse.StatusCode);
-                }
+                ThrowOnProxyAuthenticationRequired(resultingResponse);
                 // Any completed response counts as authenticated, including error statuses other
                 // than a proxy refusal.
                 if (resultingResponse != null)
@@ -534,6 +525,17 @@ namespace priroLix
         public void PublishNoProxySnapshot()
         {
             OaxProxy.Publish(OaxProxyInfo.Empty);
+        }
+
+        /// <summary>
+        /// A 407 that comes as a response (a plain http target) is raised like the refusal of a tunnel.
+        /// </summary>
+        private static void ThrowOnProxyAuthenticationRequired(HttpResponseMessage response)
+        {
+            if (response.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
+            {
+                throw new HttpRequestException(response.ReasonPhrase, null, response.StatusCode);
+            }
         }
 
         /// <summary>Extracts status, proxy-auth schemes and message from a WebException into the result message.</summary>

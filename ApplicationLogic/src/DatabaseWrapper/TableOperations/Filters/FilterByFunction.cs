@@ -132,10 +132,7 @@ namespace ApplicationLogic.DatabaseWrapper.TableOperations.Filters
 
             }
 
-            if (colNames == null)
-            {
-                colNames = table._Table.GetColumnNames().ToArray();
-            }
+            colNames ??= table._Table.GetColumnNames().ToArray();
 
             // FilterFunction builds a new lambda on each access; all of them share this instance's
             // counters and match sets.
@@ -159,10 +156,7 @@ namespace ApplicationLogic.DatabaseWrapper.TableOperations.Filters
         {
 
             _searchSetup = setup;
-            if (colNames == null)
-            {
-                colNames = table._Table.GetColumnNames().ToArray();
-            }
+            colNames ??= table._Table.GetColumnNames().ToArray();
             _Filter = new Database.TableOperations.Filters.FilterByFunction(table._Table, colNames, FilterFunction);
             FillColumnIndexHashset(table, colNames, tabLay);
 
