@@ -297,7 +297,7 @@ namespace Veldevik.Syntax
         public virtual CodeCompletionType GetCompletionType(CodeCompletionArgs e)
         {
             if (e.CompletionType == CodeCompletionType.None && e.KeyChar != 0)
-                return GetCompletionType((char)e.KeyChar);
+                return GetCompletionType(e.KeyChar);
             return e.CompletionType;
         }
 
