@@ -68,8 +68,6 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 
 		private IScriptDebuggerBase debugger;
 
-		private string expression = string.Empty;
-
 		private ExpressionBoxState expressionBoxState;
 
 		private EvaluationResultsTreeController treeController;
@@ -138,8 +136,7 @@ namespace Veldevik.Scripter.Debugger.UI.Wpf
 				// replaces it.
 				if (expressionTextBox.Text != value)
 				{
-					expression = value;
-					expressionTextBox.Text = expression;
+					expressionTextBox.Text = value;
 					expressionTextBox.SelectAll();
 				}
 			}
