@@ -42,6 +42,7 @@ public class ParameterReference : ItemReference
         BaseApp app = this.GetReferencedApp(project);
         if (app == null) return null;
         BaseParameterSignature param = app.GetParameterSignature(this.ItemID);
+        if (param == null) return null;
         // With several assignments the values are flattened. Assigned lists are spread out and
         // single values are appended. For example, a, [b, c] becomes [a, b, c]. A single value
         // that is not a BaseDataObject is added as null by the "as" cast.

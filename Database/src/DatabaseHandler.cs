@@ -719,10 +719,14 @@ public sealed class DatabaseHandler
 	public void RenameTable(string oldName, string newName)
 	{
 		TableHandler table = GetTable(oldName);
+		// A name another table already has is refused before anything changes. Only the registry
+		// key and the Name property change, and the folder stays named by ID.
+		if (newName != table.Name && TableExists(newName))
+		{
+			throw new ArgumentException($"Table {newName} already exists");
+		}
 		Tables.Remove(table.Name);
 		table.Name = newName;
-		// Add throws if newName is already registered. Only the registry key and the Name property
-		// change, and the folder stays named by ID.
 		Tables.Add(table.Name, table);
 	}
 

@@ -27,12 +27,12 @@ namespace HTMLReport_Core
             // created before copying.
             if (!Directory.Exists(psPath))
                 Directory.CreateDirectory(psPath);
-            // A missing source file is skipped silently, and an existing target with the same name
-            // is never overwritten, so two resources sharing a file name both point at whichever
-            // copy landed first.
+            // A missing source file is skipped silently. An existing copy is overwritten, so a
+            // rebuilt report shows the current file; a resource already in the folder stays as it
+            // is. Two resources sharing a file name still share one copy, the last one built.
             if (System.IO.File.Exists(File))
-                if (!System.IO.File.Exists(Path.Combine(psPath, Path.GetFileName(File))))
-                    System.IO.File.Copy(File, Path.Combine(psPath, Path.GetFileName(File)));
+                if (Path.GetFullPath(File) != Path.GetFullPath(Path.Combine(psPath, Path.GetFileName(File))))
+                    System.IO.File.Copy(File, Path.Combine(psPath, Path.GetFileName(File)), true);
             return base.BuildAttribute(psPath);
         }
     }

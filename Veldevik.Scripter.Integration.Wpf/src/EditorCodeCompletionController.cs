@@ -244,13 +244,13 @@ namespace Veldevik.Scripter.Integration.Wpf
                 // We've reached the end of the tree
                 while (parentObject is not null)
                 {
-                    parentObject = getParent(parentObject);
-
                     // Check if the parent matches the type we're looking for
                     if (parentObject is T parent)
                     {
                         return parent;
                     }
+
+                    parentObject = getParent(parentObject);
                 }
 
                 return null;

@@ -139,8 +139,7 @@ namespace ApplicationLogic.Helper
                 // exists.
                 try { File.Delete(renderedWrittenFile); } catch { }
 
-                // A null from CreateZipFile replaces the path, so the caller sees null when
-                // zipping failed.
+                // The archive's path replaces the temp file's; a failed zip has thrown already.
                 renderedWrittenFile = finalFileName;
             }
 

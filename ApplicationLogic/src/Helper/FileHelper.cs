@@ -94,9 +94,9 @@ namespace ApplicationLogic.Helper
             }
             catch
             {
-                // Any failure, including a partly written archive, is reported only as null; the
-                // partial file is not removed.
-                return null;
+                // Any failure, including a partly written archive, is passed on to the caller,
+                // which reports its message; the partial file is not removed.
+                throw;
             }
         }
 

@@ -180,8 +180,8 @@ namespace Database.Columns
 
         /// <summary>
         /// The input is stripped of whitespace and the thousands separator, then parsed invariantly
-        /// as a plain integer. Currency symbols are first replaced by the generic sign '\xa4',
-        /// which NumberStyles.Integer does not accept, so "$5" fails to parse. Blank input is
+        /// as an integer. Currency symbols are first replaced by the generic sign '\xa4', which the
+        /// invariant parse accepts as currency symbol, so "$5" gives 5. Blank input is
         /// written as null.
         /// </summary>
         public override void WriteValue(string value)
@@ -199,7 +199,7 @@ namespace Database.Columns
                     value = value.Replace("$", "\xa4");
                     value = value.Replace(CurrencySymbol, "\xa4");
                     value = value.Replace(ThousandsSeparator, "");
-                    this.WriteValue(long.Parse(value, NumberStyles.Integer, CultureInfo.InvariantCulture));
+                    this.WriteValue(long.Parse(value, NumberStyles.Integer | NumberStyles.AllowCurrencySymbol, CultureInfo.InvariantCulture));
                 }
             }
             catch (Exception e)

@@ -29,7 +29,10 @@ namespace IO.Reader
             // bytes from 5 to 12.
             from = index > 0 ? IndexReader.ReadAt(index - 1) : 0;
             //The index file holds the end offset of each string, so the previous entry is its start.
-            long to = IndexReader.ReadAt(index);
+            // ReadAt places the index reader on index and ReadNext steps past it, so a later
+            // ReadNext goes on with the next string.
+            IndexReader.ReadAt(index);
+            long to = IndexReader.ReadNext();
 
             // Convert.ToInt32 throws if a single string exceeds int range.
             int length = Convert.ToInt32(to - from);
@@ -42,7 +45,7 @@ namespace IO.Reader
             if (length > BufferSizeInByte)
             {
                 // The large read does not touch Buffer, yet StreamPosition moves, so the buffer
-                // contents no longer match StreamPosition afterwards.
+                // contents no longer match StreamPosition afterwards; it is marked empty for ReadNext.
                 Span<byte> bufferSpan = new byte[length];
 
                 Stream.Seek(from, SeekOrigin.Begin);
@@ -51,6 +54,7 @@ namespace IO.Reader
                     throw new Exception("End of Stream was reached");
                 }
                 this.StreamPosition = from + length;
+                this.BufferPosition = BufferSizeInByte;
                 var toRet = Encoding.UTF8.GetString(bufferSpan);
                 from = to;
                 return toRet;

@@ -28,10 +28,10 @@ namespace NordaRa.Common
             {
                 if (!XMLCache.ContainsKey(key))
                     XMLCache.Add(key, new XmlSerializer(type, extraTypes));
-            }
 
-            // Read outside the lock; entries are never removed, so the key is present once added.
-            return (XMLCache[key]);
+                // Read under the lock too, since another caller may be adding a key meanwhile.
+                return (XMLCache[key]);
+            }
         }
 
         public static string ObjectToString(object poObjectToSerialize, Type[] extraTypes)

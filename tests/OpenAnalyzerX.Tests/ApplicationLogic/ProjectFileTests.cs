@@ -53,6 +53,7 @@ public class ProjectFileTests : IDisposable
         Assert.Equal(NoteCategory.Warning, loadedFirst.Note.Category);
         Assert.Equal("Welt", loadedFirst.App.GetParameterSignature("who").GetAssignedDataObject().Value);
         Assert.True(loaded.Is_ProjectParameter(loadedFirst.App.GetParameterSignature("who")));
+        Assert.Null(new ParameterReference(first.LocalID, "gone").Resolve(loaded));   // a parameter the app no longer has
         // The reference resolves in the loaded project.
         var reference = (global::ApplicationLogic.Assignments.ReferenceAssignment)Assert.Single(loadedSecond.App.GetParameterSignature("table").Assignments);
         Assert.Same(loaded, reference.Project);

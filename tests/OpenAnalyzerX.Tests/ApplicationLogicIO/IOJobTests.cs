@@ -63,13 +63,14 @@ public class IOJobTests : IDisposable
     public void CsvImportReadsQuotedFields()
     {
         Project project = _b.NewProject();
-        string csv = _b.WriteFile("in.csv", "Name;Amount;Booked\n\"Müller; GmbH\";12.50;2024-03-01\nMeier;7;2024-03-02\n");
+        string csv = _b.WriteFile("in.csv", "Name;Amount;Booked\n\"Müller; GmbH\";12.50;2024-03-01\nMeier;7;2024-03-02;x;y\n");
         using var reader = new CSVReader(csv, ';', Encoding.UTF8, true, CultureInfo.InvariantCulture);
 
         Table table = Import(project, reader.GetColumnHeaders(), reader.ReadNextRecord, textRecords: true);
 
         var rows = Rows(table);
         Assert.Equal(new object[] { "Müller; GmbH", 12.50m, new DateTime(2024, 3, 1) }, rows[0]);
+        Assert.Equal(new object[] { "Meier", 7m, new DateTime(2024, 3, 2) }, rows[1]);   // surplus fields are left out
         Assert.Equal(2, rows.Count);
     }
 
@@ -79,10 +80,12 @@ public class IOJobTests : IDisposable
         string file = Path.Combine(_b.Root, "in.xlsx");
         WriteXlsx(file);
         Project project = _b.NewProject();
-        using var reader = new OpenXMLReader(file, true);
+        var reader = new OpenXMLReader(file, true);
         reader.SelectSheet("Daten");
 
         Table table = Import(project, reader.GetColumnHeaders(), reader.ReadNextRecord);
+        reader.Dispose();
+        using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }   // the reader let go of the file
 
         var rows = Rows(table);
         Assert.Equal(new[] { "Name", "Amount", "Booked" }, table.GetColumnNames());
@@ -99,8 +102,7 @@ public class IOJobTests : IDisposable
         var styles = wb.AddNewPart<WorkbookStylesPart>();
         styles.Stylesheet = new Stylesheet(
             new Fonts(new Font()), new Fills(new Fill()), new Borders(new Border()),
-            new CellFormats(new CellFormat(), new CellFormat { FormatId = 0, NumberFormatId = 14, ApplyNumberFormat = true }),
-            new CellStyles(new CellStyle { Name = "Normal", FormatId = 0, BuiltinId = 0 }));
+            new CellFormats(new CellFormat(), new CellFormat { FormatId = 0, NumberFormatId = 14, ApplyNumberFormat = true }));   // no optional CellStyles
         var sst = wb.AddNewPart<SharedStringTablePart>();
         sst.SharedStringTable = new SharedStringTable(
             new SharedStringItem(new Text("Name")), new SharedStringItem(new Text("Amount")), new SharedStringItem(new Text("Booked")),
@@ -226,6 +228,8 @@ public class IOJobTests : IDisposable
     public void CompressedJsonExportRoundTripsThroughJsonReader()
     {
         var (project, node) = ProjectWithTableResult();
+        // An archive that cannot be written is reported with its reason.
+        Assert.StartsWith(ExportResultWriter_BatchMode.ExceptionPrefix, Assert.Single(Export(project, TableSetup(node, ProjectResultExportSetupTableType.JSON, compress: true))));
         Directory.CreateDirectory(Path.Combine(_b.Root, "out"));
 
         string written = Assert.Single(Export(project, TableSetup(node, ProjectResultExportSetupTableType.JSON, compress: true)));

@@ -53,10 +53,11 @@ namespace OpenAnalyzerX.Tests.Database
             var inserter = new DynamicTableInserter(table, true, CultureInfo.InvariantCulture, 1);
             inserter.SetHeaders(["Nr"]);
             inserter.InsertRecord(["5"]);                     // detection depth 1: Nr is a long column now
+            inserter.InsertRecord(["$6"]);                    // a currency sign is taken
 
             var ex = Assert.Throws<WriteException>(() => inserter.InsertRecord(["abc"]));
             Assert.Equal("Nr", ex.ColumnName);
-            Assert.Equal(1, ex.Position);
+            Assert.Equal(2, ex.Position);
             Assert.IsType<FormatException>(ex.InnerException);
             Assert.Throws<RecordException>(() => inserter.InsertRecord(["1", "2"]));
         }
@@ -67,6 +68,10 @@ namespace OpenAnalyzerX.Tests.Database
             var t = _ctx.Bookings();
 
             Assert.Throws<ArgumentException>(() => Db.CreateTable("Buchungen"));
+            Db.CreateTable("Zweite");
+            Assert.Throws<ArgumentException>(() => Db.RenameTable("Zweite", "Buchungen"));
+            Assert.Same(t, Db.GetTable("Buchungen"));
+            Assert.True(Db.TableExists("Zweite"));                     // neither table is lost
             Assert.Throws<ArgumentException>(() => Db.GetTable("fehlt"));
             var notFound = Assert.Throws<ColumnNotFoundException>(() => t.GetColumnConnector("Konto", "Fehlt"));
             Assert.Equal(("Fehlt", "Buchungen", 100), (notFound.ColumnName, notFound.TableName, notFound.Priority));
@@ -145,6 +150,20 @@ namespace OpenAnalyzerX.Tests.Database
             sort.AddSortCriteria("Betrag", true);
 
             Assert.Equal([DBNull.Value, -1.5m, -0.5m, 0.25m, 2m], Col(sort.ToTable("sd"), "Betrag"));
+        }
+
+        [Fact]
+        public void FixedDirectionSorts_KeepTheDirectionOfAnAddedCriteria()
+        {
+            var t = Insert(Db, "AD", ["K", "V"], ["a", "1"], ["a", "2"], ["b", "3"]);
+
+            var ascending = new AscendingSort(t, ["K"]);
+            ascending.AddSortCriteria("V", false);
+            var descending = new DescendingSort(t, ["K"]);
+            descending.AddSortCriteria("V", true);
+
+            Assert.Equal([2L, 1L, 3L], Col(ascending.ToTable("ad1"), "V"));
+            Assert.Equal([3L, 1L, 2L], Col(descending.ToTable("ad2"), "V"));
         }
 
         [Fact]

@@ -64,6 +64,12 @@ namespace OpenAnalyzerX.Tests.Database
             string longText = string.Concat(Enumerable.Repeat("Größenänderung€ ", 2000)); // > 20000 bytes: past the data buffer
             RoundTrip(f => new VariableStringWriter(f, 3), (f, ra) => new VariableStringReader(f, 3, ra),
                 "Konto", "", "Müller & Söhne", longText, "x", longText + "!", "Ende");
+            // ReadNext goes on after the string ReadAt read, also after a long one.
+            string varFile = Path.Combine(_dir, "var");
+            using (var w = new VariableStringWriter(varFile, 3))
+                foreach (var v in new[] { "a", longText, "ccc" }) w.Write(v);
+            using (var vr = new VariableStringReader(varFile, 3, true))
+                Assert.Equal(["a", longText, "ccc"], new[] { vr.ReadAt(0), vr.ReadAt(1), vr.ReadNext() });
             RoundTrip(f => new FixedStringWriter(f, 10, 3), (f, ra) => new FixedStringReader(f, 10, 3, ra),
                 "abc", "", "0123456789", "Z", "hello");
 
@@ -86,6 +92,8 @@ namespace OpenAnalyzerX.Tests.Database
                 foreach (var v in values) w.Write(v);
             Assert.Equal(3 * 8, new FileInfo(file).Length);
             Assert.Equal(values.Length * 4, new FileInfo(file + ".ref").Length);
+            using (var cr = new CachedVariableStringReader(file, 3, true))
+                Assert.Equal(["B", "A"], new[] { cr.ReadAt(1), cr.ReadNext() });   // ReadNext goes on after ReadAt
 
             // Without repeats the ".ref" file is emptied and positions map one to one.
             using (var w = new CachedVariableStringWriter(file, 3))

@@ -99,6 +99,8 @@ public class PdfTableImportTests : IDisposable
         var extractor = new PDFTextExtractor(pdf, 1);
         Assert.Equal((595d, 842d, 1), (extractor.PageWidth, extractor.PageHeight, extractor.DocumentPageCount));
         Assert.Equal(LedgerTable, Table(pdf, new PDFTextToTableSetup()));
+        // a page of one row keeps each cell in its own column
+        Assert.Equal(new[] { LedgerTable[0] }, Table(WriteLines(Ledger[0]), new PDFTextToTableSetup()));
     }
 
     [Fact]

@@ -27,6 +27,17 @@ public class HtmlReportTests : IDisposable
         Assert.Equal("ab", p.Value);
         Assert.Single(p.Descendants("br"));
 
+        // a report rebuilt after its picture changed shows the new picture
+        string picture = Path.Combine(Directory.CreateDirectory(Path.Combine(_dir, "src")).FullName, "logo.png");
+        foreach (string content in new[] { "alt", "neu" })
+        {
+            File.WriteAllText(picture, content);
+            var report = new Html();
+            report.Body.AddElement(new Image("Logo", picture));
+            report.CreateHTMLFile(_dir, "bild");
+        }
+        Assert.Equal("neu", File.ReadAllText(Path.Combine(_dir, "logo.png")));
+
         var bad = new Html();
         bad.Body.AddElement(new Paragraph("<0><1>").Insert(new BreakLine()));
         Assert.Throws<ArgumentOutOfRangeException>(() => bad.CreateHTMLFile(_dir, "bad"));

@@ -348,7 +348,7 @@ namespace ApplicationLogic.IOWrapper.Reader
                     else
                     {
                         // We found a complete slice - we process it
-                        if (segmentLength > 0)
+                        if (segmentLength > 0 && currIndex < roValues.Length)
                         {
                             // we must remember includeing textQualifier characters and replace two text qualifier characters with one.
                             roValues[currIndex] = psExpression.Slice(segmentStart, segmentLength).ToString();

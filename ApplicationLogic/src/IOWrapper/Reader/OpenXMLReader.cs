@@ -11,6 +11,7 @@ using NordaRa;
 namespace ApplicationLogic.IOWrapper.Reader {
   public class OpenXMLReader : BaseExcelReader {
     private SpreadsheetDocument _Spreadsheet;
+    private FileStream _FileStream;
     private WorkbookPart _WorkbookPart;
     private WorksheetPart _WorksheetPart;
     private DocumentFormat.OpenXml.OpenXmlReader _Reader;
@@ -44,9 +45,14 @@ namespace ApplicationLogic.IOWrapper.Reader {
     public OpenXMLReader(string fileName, bool hasHeaderRecord, string password = null) : base(fileName, hasHeaderRecord, password) {
       FileName = fileName;
       // FileShare.ReadWrite lets the file be read while another program has it open. The stream is
-      // opened read-only.
-      FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-      _Spreadsheet = SpreadsheetDocument.Open(fs, false);
+      // opened read-only; the document does not close it, so Dispose does.
+      _FileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+      try {
+        _Spreadsheet = SpreadsheetDocument.Open(_FileStream, false);
+      } catch {
+        _FileStream.Dispose();
+        throw;
+      }
       _WorkbookPart = _Spreadsheet.WorkbookPart;
       FindDateStyleIndices();
     }
@@ -82,10 +88,6 @@ namespace ApplicationLogic.IOWrapper.Reader {
 
     private void FindDateStyleIndices() {
       _DateStyleIds = new HashSet<uint>();
-
-      if (_WorkbookPart.WorkbookStylesPart?.Stylesheet?.CellStyles == null) {
-        return;
-      }
 
       if (_WorkbookPart.WorkbookStylesPart?.Stylesheet?.CellFormats == null) {
         return;
@@ -186,6 +188,7 @@ namespace ApplicationLogic.IOWrapper.Reader {
       NordaRa.Logging.TraceEnterMethods();
       _Reader?.Dispose();
       _Spreadsheet?.Dispose();
+      _FileStream?.Dispose();
       NordaRa.Logging.TraceLeaveMethods();
     }
 

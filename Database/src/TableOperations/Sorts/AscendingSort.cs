@@ -18,6 +18,8 @@ namespace Database.TableOperations.Sorts
         /// </summary>
         protected override int Compare((object[] row, int index) a, (object[] row, int index) b)
         {
+            // An added criteria keeps its own direction.
+            bool[] order = GetSortOrder();
             for (int i = 0; i < a.row.Length; i++)
             {
                 var x = a.row[i];
@@ -27,14 +29,14 @@ namespace Database.TableOperations.Sorts
                 if (x != DBNull.Value || y != DBNull.Value)
                 {
                     if (x != DBNull.Value && y == DBNull.Value)
-                        return 1;
+                        return order[i] ? 1 : -1;
                     else if (x == DBNull.Value && y != DBNull.Value)
-                        return -1;
+                        return order[i] ? -1 : 1;
 
                     // Non-null values must be IComparable of the same type, or CompareTo throws.
                     var result = ((IComparable)x!).CompareTo(y);
                     if (result != 0)
-                        return result;
+                        return order[i] ? result : -result;
                 }
             }
 

@@ -1186,6 +1186,7 @@ namespace GUIToolbox.Helper.PDF
                         if (row.Count > 0)
                         {
                             int fillCounter = 0;
+                            int prevCol = -1;
                             List<double> keysList = new List<double>();
                             keysList.AddRange(row.Keys);
 
@@ -1194,10 +1195,11 @@ namespace GUIToolbox.Helper.PDF
                                 try
                                 {                                    
                                     // A column index outside the array throws and is caught here,
-                                    // so that cell is silently lost. A later cell that maps to the
-                                    // same index overwrites the earlier one.
-                                    int xStart_currentCol = this.GetColumnIndexForCell(row[colStartXCanvas], cellBuf, r);
+                                    // so that cell is silently lost. Each cell of the row lies right
+                                    // of the one before, so it gets at least the next column.
+                                    int xStart_currentCol = Math.Max(this.GetColumnIndexForCell(row[colStartXCanvas], cellBuf, r), prevCol + 1);
                                     values[xStart_currentCol] = row[colStartXCanvas].get_TextValue(rxWhiteSpace);
+                                    prevCol = xStart_currentCol;
                                 }
                                 catch (Exception) { }
 

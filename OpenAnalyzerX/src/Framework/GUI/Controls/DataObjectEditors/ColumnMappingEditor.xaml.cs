@@ -256,20 +256,21 @@ namespace Framework.GUI.Controls.DataObjectEditors
         }
 
         /// <summary>
-        /// Only long, decimal, DateTime, bool and Guid map to their own kind. Every other type,
-        /// such as int or double, becomes Text (the import data types are those of Database.DatabaseDataModel).
+        /// The token's type is its column class, as for the other settings. Only the long, decimal,
+        /// date, bool and Guid columns map to their own kind. Every other column, such as a time
+        /// column, becomes Text (the import data types are those of Database.DatabaseDataModel).
         /// </summary>
         private Database.DatabaseDataModel.DataType FromType(Type t)
         {
-            if (t == typeof(long))
+            if (t == typeof(ApplicationLogic.DatabaseWrapper.Columns.LongColumn))
                 return Database.DatabaseDataModel.DataType.WholeNumber;
-            else if (t == typeof(decimal))
+            else if (t == typeof(ApplicationLogic.DatabaseWrapper.Columns.DecimalColumn))
                 return Database.DatabaseDataModel.DataType.RealNumber;
-            else if (t == typeof(DateTime))
+            else if (t == typeof(ApplicationLogic.DatabaseWrapper.Columns.DateColumn))
                 return Database.DatabaseDataModel.DataType.Date;
-            else if (t == typeof(bool))
+            else if (t == typeof(ApplicationLogic.DatabaseWrapper.Columns.BoolColumn))
                 return Database.DatabaseDataModel.DataType.Bool;
-            else if (t == typeof(Guid))
+            else if (t == typeof(ApplicationLogic.DatabaseWrapper.Columns.GuidColumn))
                 return Database.DatabaseDataModel.DataType.Guid;
             return Database.DatabaseDataModel.DataType.Text;
         }
