@@ -72,6 +72,11 @@ public class IOJobTests : IDisposable
         Assert.Equal(new object[] { "Müller; GmbH", 12.50m, new DateTime(2024, 3, 1) }, rows[0]);
         Assert.Equal(new object[] { "Meier", 7m, new DateTime(2024, 3, 2) }, rows[1]);   // surplus fields are left out
         Assert.Equal(2, rows.Count);
+
+        // another qualifier, doubled inside the field, is taken once
+        using var single = new CSVReader(_b.WriteFile("single.csv", "Name;Nr\n'it''s';1\n"), ';', Encoding.UTF8, true, CultureInfo.InvariantCulture, '\'');
+        Assert.Equal(new[] { "Name", "Nr" }, single.GetColumnHeaders());
+        Assert.Equal(new[] { "it's", "1" }, single.ReadNextRecordString());
     }
 
     [Fact]

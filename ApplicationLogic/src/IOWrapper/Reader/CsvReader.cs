@@ -354,9 +354,7 @@ namespace ApplicationLogic.IOWrapper.Reader
                             roValues[currIndex] = psExpression.Slice(segmentStart, segmentLength).ToString();
                             if (flagQuotesInside == true)
                             {
-                               // The replace uses the double quote regardless of the configured
-                               // qualifier, so a different qualifier stays doubled.
-                               roValues[currIndex] = roValues[currIndex].Replace("\"\"", "\"");
+                               roValues[currIndex] = roValues[currIndex].Replace(new string(psTextQualifier, 2), psTextQualifier.ToString());
                             }
                                 
                         }
@@ -381,7 +379,7 @@ namespace ApplicationLogic.IOWrapper.Reader
                 roValues[currIndex] = psExpression.Slice(segmentStart, segmentLength).ToString();
                 if (flagQuotesInside == true)
                 {
-                    roValues[currIndex] = roValues[currIndex].Replace("\"\"", "\"");
+                    roValues[currIndex] = roValues[currIndex].Replace(new string(psTextQualifier, 2), psTextQualifier.ToString());
                 }
             }
 
