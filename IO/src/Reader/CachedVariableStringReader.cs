@@ -18,10 +18,8 @@ namespace IO.Reader
 
         public override string ReadAt(int index)
         {
-            // -1 in the reference file marks a null value. ReadAt places the reference reader on
-            // index and ReadNext steps past it, so a later ReadNext goes on with the next position.
-            if (!FULL_INDEX) IndexSetReader.ReadAt(index);
-            int i = FULL_INDEX ? index : IndexSetReader.ReadNext();
+            // -1 in the reference file marks a null value.
+            int i = FULL_INDEX ? index : IndexSetReader.ReadAt(index);
             if (i == -1)
                 return null;
             else

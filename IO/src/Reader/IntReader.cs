@@ -33,7 +33,11 @@ namespace IO.Reader
             }
 
             BufferPosition = byteIndex % BufferSizeInByte;
-            return BitConverter.ToInt32(Buffer, BufferPosition);
+            // Steps past the value, as DecimalReader and GuidReader do, so a later ReadNext goes on
+            // with the next one.
+            int value = BitConverter.ToInt32(Buffer, BufferPosition);
+            BufferPosition += ByteSize;
+            return value;
         }
 
         public override int ReadNext()

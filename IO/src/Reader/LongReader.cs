@@ -32,8 +32,11 @@ namespace IO.Reader
                 BufferPosition = 0;
             }
             BufferPosition = byteIndex % BufferSizeInByte;
-
-            return BitConverter.ToInt64(Buffer, BufferPosition);
+            // Steps past the value, as DecimalReader and GuidReader do, so a later ReadNext goes on
+            // with the next one.
+            long value = BitConverter.ToInt64(Buffer, BufferPosition);
+            BufferPosition += ByteSize;
+            return value;
         }
         public override long ReadNext()
         {

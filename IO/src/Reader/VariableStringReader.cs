@@ -29,10 +29,7 @@ namespace IO.Reader
             // bytes from 5 to 12.
             from = index > 0 ? IndexReader.ReadAt(index - 1) : 0;
             //The index file holds the end offset of each string, so the previous entry is its start.
-            // ReadAt places the index reader on index and ReadNext steps past it, so a later
-            // ReadNext goes on with the next string.
-            IndexReader.ReadAt(index);
-            long to = IndexReader.ReadNext();
+            long to = IndexReader.ReadAt(index);
 
             // Convert.ToInt32 throws if a single string exceeds int range.
             int length = Convert.ToInt32(to - from);

@@ -17,8 +17,6 @@ namespace Database.TableOperations.Sorts
         /// </summary>
         protected override int Compare((object[] row, int index) a, (object[] row, int index) b)
         {
-            // An added criteria keeps its own direction.
-            bool[] order = GetSortOrder();
             for (int i = 0; i < a.row.Length; i++)
             {
                 var x = a.row[i];
@@ -27,13 +25,13 @@ namespace Database.TableOperations.Sorts
                 if (x != DBNull.Value || y != DBNull.Value)
                 {
                     if (x != DBNull.Value && y == DBNull.Value)
-                        return order[i] ? 1 : -1;
+                        return Settings[i].Ascending ? 1 : -1; // an added criteria keeps its own direction
                     else if (x == DBNull.Value && y != DBNull.Value)
-                        return order[i] ? -1 : 1;
+                        return Settings[i].Ascending ? -1 : 1;
 
                     var result = ((IComparable)y!).CompareTo(x);
                     if (result != 0)
-                        return order[i] ? -result : result;
+                        return Settings[i].Ascending ? -result : result;
                 }
             }
 
