@@ -38,65 +38,58 @@ namespace ApplicationLogic.Helper
                 return null;
             }
 
-            try
+            // A failure, including a partly written archive, is passed on to the caller, which
+            // reports its message; the partial file is not removed.
+            using (FileStream fs = File.Create(targetZipFilePath))
             {
-                using (FileStream fs = File.Create(targetZipFilePath))
+                using (ZipOutputStream zipStream = new ZipOutputStream(fs))
                 {
-                    using (ZipOutputStream zipStream = new ZipOutputStream(fs))
+                    // Medium deflate level, range 0 to 9.
+                    zipStream.SetLevel(6);
+
+                    var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+                    foreach (var entry in toDoFiles)
                     {
-                        // Medium deflate level, range 0 to 9.
-                        zipStream.SetLevel(6);
+                        string filePath = entry.path;
+                        string originalName = entry.name;
 
-                        var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-
-                        foreach (var entry in toDoFiles)
+                        if (string.IsNullOrWhiteSpace(filePath) || !File.Exists(filePath))
                         {
-                            string filePath = entry.path;
-                            string originalName = entry.name;
-
-                            if (string.IsNullOrWhiteSpace(filePath) || !File.Exists(filePath))
-                            {
-                                // Missing paths are skipped silently, so an archive may hold fewer
-                                // entries than asked for, or none.
-                                continue;
-                            }
-
-                            var fi = new FileInfo(filePath);
-
-                            string entryName = !string.IsNullOrWhiteSpace(originalName)
-                                ? originalName.Trim()
-                                : fi.Name;
-
-                            // Case-insensitive uniqueness stops duplicate entry names, e.g. a
-                            // second "data.csv" becomes "data (2).csv".
-                            entryName = GetUniqueEntryName(entryName, usedNames);
-                            usedNames.Add(entryName);
-
-                            var entry2 = new ZipEntry(entryName)
-                            {
-                                DateTime = fi.LastWriteTime,
-                                Size = fi.Length
-                            };
-
-                            zipStream.PutNextEntry(entry2);
-
-                            using (FileStream inStream = File.OpenRead(filePath))
-                            {
-                                inStream.CopyTo(zipStream);
-                                zipStream.CloseEntry();
-                            }
+                            // Missing paths are skipped silently, so an archive may hold fewer
+                            // entries than asked for, or none.
+                            continue;
                         }
-                        // Returning inside the using blocks still disposes the streams, which
-                        // finishes the zip file.
-                        return targetZipFilePath;
+
+                        var fi = new FileInfo(filePath);
+
+                        string entryName = !string.IsNullOrWhiteSpace(originalName)
+                            ? originalName.Trim()
+                            : fi.Name;
+
+                        // Case-insensitive uniqueness stops duplicate entry names, e.g. a
+                        // second "data.csv" becomes "data (2).csv".
+                        entryName = GetUniqueEntryName(entryName, usedNames);
+                        usedNames.Add(entryName);
+
+                        var entry2 = new ZipEntry(entryName)
+                        {
+                            DateTime = fi.LastWriteTime,
+                            Size = fi.Length
+                        };
+
+                        zipStream.PutNextEntry(entry2);
+
+                        using (FileStream inStream = File.OpenRead(filePath))
+                        {
+                            inStream.CopyTo(zipStream);
+                            zipStream.CloseEntry();
+                        }
                     }
+                    // Returning inside the using blocks still disposes the streams, which
+                    // finishes the zip file.
+                    return targetZipFilePath;
                 }
-            }
-            catch
-            {
-                // Any failure, including a partly written archive, is passed on to the caller,
-                // which reports its message; the partial file is not removed.
-                throw;
             }
         }
 
