@@ -30,9 +30,10 @@ namespace HTMLReport_Core
             // A missing source file is skipped silently. An existing copy is overwritten, so a
             // rebuilt report shows the current file; a resource already in the folder stays as it
             // is. Two resources sharing a file name still share one copy, the last one built.
+            string target = Path.Combine(psPath, Path.GetFileName(File));
             if (System.IO.File.Exists(File))
-                if (Path.GetFullPath(File) != Path.GetFullPath(Path.Combine(psPath, Path.GetFileName(File))))
-                    System.IO.File.Copy(File, Path.Combine(psPath, Path.GetFileName(File)), true);
+                if (Path.GetFullPath(File) != Path.GetFullPath(target))
+                    System.IO.File.Copy(File, target, true);
             return base.BuildAttribute(psPath);
         }
     }
