@@ -464,13 +464,13 @@ namespace priroLix
                     throw new ArgumentException("Proxy address must match pattern 'http[s]://[ip/domain]:Port'");
                 }
 
-                // The leading "//" is cut from the host part; a port that does not parse becomes
-                // 0.
+                // The leading "//" is cut from the host part and a trailing "/" from the port; a port
+                // that does not parse becomes 0.
                 UriBuilder proxyUriBuilder = new UriBuilder
                 {
                     Scheme = addressElements[0],
                     Host = addressElements[1].Substring(2), // skip slashes from http[s]://
-                    Port = int.TryParse(addressElements[2], out int proxyPort) ? proxyPort : 0 // Invalid Conversion => no Port
+                    Port = int.TryParse(addressElements[2].TrimEnd('/'), out int proxyPort) ? proxyPort : 0 // Invalid Conversion => no Port
                 };
 
                 // The manual proxy replaces the process-wide default, and every HttpClient without

@@ -95,6 +95,7 @@ public class IOJobTests : IDisposable
         var rows = Rows(table);
         Assert.Equal(new[] { "Name", "Amount", "Booked" }, table.GetColumnNames());
         Assert.Equal("Alpha", rows[0][0]);
+        Assert.Equal("Beta", rows[1][0]);
         Assert.Equal(3.25m, Convert.ToDecimal(rows[0][1]));
         Assert.Equal(new DateTime(2024, 1, 31), Convert.ToDateTime(rows[1][2]));
     }
@@ -111,7 +112,7 @@ public class IOJobTests : IDisposable
         var sst = wb.AddNewPart<SharedStringTablePart>();
         sst.SharedStringTable = new SharedStringTable(
             new SharedStringItem(new Text("Name")), new SharedStringItem(new Text("Amount")), new SharedStringItem(new Text("Booked")),
-            new SharedStringItem(new Text("Alpha")), new SharedStringItem(new Text("Beta")));
+            new SharedStringItem(new Text("Alpha")), new SharedStringItem(new Run(new Text("Be")), new Run(new Text("ta"))));   // rich text in runs
         WorksheetPart ws = wb.AddNewPart<WorksheetPart>();
         Cell S(string r, int i) => new Cell { CellReference = r, DataType = CellValues.SharedString, CellValue = new CellValue(i.ToString()) };
         Cell N(string r, string v, uint style = 0) => new Cell { CellReference = r, CellValue = new CellValue(v), StyleIndex = style };

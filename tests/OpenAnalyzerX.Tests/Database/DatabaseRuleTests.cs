@@ -190,16 +190,20 @@ namespace OpenAnalyzerX.Tests.Database
         {
             // Texts cut to 3 characters in the key; their order is settled on the full text.
             Db.StringSortSliceLength = 3;
-            string[] names = ["abcZ", "b", "abcB", "abcd", "a", "abcA", "zz", "abcC", "abd", "abcY", "m"];
-            var t = Insert(Db, "S", ["Name"], names.Select(n => new[] { n }).ToArray());
+            string[][] nameSets = [["abcZ", "b", "abcB", "abcd", "a", "abcA", "zz", "abcC", "abd", "abcY", "m"], ["abcZ", "abcB", "abd"]];   // the second starts with a long text
+            for (int i = 0; i < nameSets.Length; i++)
+            {
+                string[] names = nameSets[i];
+                var t = Insert(Db, "S" + i, ["Name"], names.Select(n => new[] { n }).ToArray());
 
-            var sort = new MergeSort(t, 2);
-            sort.AddSortCriteria("Name", ascending);
-            var result = sort.ToTable("sorted");
+                var sort = new MergeSort(t, 2);
+                sort.AddSortCriteria("Name", ascending);
+                var result = sort.ToTable("sorted" + i);
 
-            var expected = names.OrderBy(n => n, StringComparer.Create(Db.Culture, false)).ToList();
-            if (!ascending) expected.Reverse();
-            Assert.Equal(expected, Col(result, "Name"));
+                var expected = names.OrderBy(n => n, StringComparer.Create(Db.Culture, false)).ToList();
+                if (!ascending) expected.Reverse();
+                Assert.Equal(expected, Col(result, "Name"));
+            }
             Assert.Empty(Directory.GetFileSystemEntries(Db.TmpDir));   // the chunk files are gone
         }
 

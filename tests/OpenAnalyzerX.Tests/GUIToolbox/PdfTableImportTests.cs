@@ -22,7 +22,9 @@ public class PdfTableImportTests : IDisposable
     public void Dispose() => Directory.Delete(_dir, true);
 
     // Each line is one text object with one show-text operation, as report generators write them.
-    private string WriteLines(params (double y, string text)[] lines)
+    private string WriteLines(params (double y, string text)[] lines) => WriteSized(lines.Select(l => (l.y, 10d, l.text)).ToArray());
+
+    private string WriteSized(params (double y, double size, string text)[] lines)
     {
         var builder = new PdfDocumentBuilder();
         var page = builder.AddPage(PageSize.A4);
@@ -31,10 +33,10 @@ public class PdfTableImportTests : IDisposable
         page.AddText("x", 10, new PdfPoint(0, 0), font);
         var fontName = ops.OfType<SetFontAndSize>().First().Font;
         ops.Clear();
-        foreach (var (y, text) in lines)
+        foreach (var (y, size, text) in lines)
         {
             ops.Add(BeginText.Value);
-            ops.Add(new SetFontAndSize(fontName, 10));
+            ops.Add(new SetFontAndSize(fontName, size));
             ops.Add(new MoveToNextLineWithOffset(50, y));
             ops.Add(new ShowText(text));
             ops.Add(EndText.Value);
@@ -125,6 +127,20 @@ public class PdfTableImportTests : IDisposable
         Assert.Equal(
             new[] { new[] { "Konto", "Bezeichnung", "Betrag" }, new[] { "4711", "Kasse und Bank", "1234,50" }, new[] { "4712", "Bank", "99,00" } },
             Table(pdf, new PDFTextToTableSetup { multiLineCells = true }));
+        // a continuation that starts 3 pt right of the cell above joins it, and so do the lines below
+        Assert.Equal(
+            new[] { new[] { "AAAA BBBB" }, new[] { "CCCC DDDD" } },
+            Table(WriteSized((760, 10, "AAAA"), (750, 9, "     BBBB"), (730, 10, "CCCC"), (720, 10, "DDDD")), new PDFTextToTableSetup { multiLineCells = true }));
+    }
+
+    [Fact]
+    public void MultiLineCells_RowsOfEqualTopOrInsideATallerRow_BecomeOneRow()
+    {
+        var setup = new PDFTextToTableSetup { multiLineCells = true };
+        // a 20 pt and a 10 pt word whose tops meet
+        Assert.Equal(new[] { new[] { "X", "X" } }, Table(WriteSized((740, 20, "X"), (745.62, 10, "          X")), setup));
+        // a 5 pt word inside a 10 pt word inside a 30 pt word
+        Assert.Equal(new[] { new[] { "X", "X", "x" } }, Table(WriteSized((700, 30, "X"), (705, 10, "     X"), (708, 5, "                    x")), setup));
     }
 
     [Fact]

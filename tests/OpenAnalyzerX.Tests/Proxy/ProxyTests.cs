@@ -39,6 +39,10 @@ public class ProxyTests : IDisposable
         provider.PublishNoProxySnapshot();
         Assert.False(OaxProxy.Current.IsConfigured);
         Assert.Null(OaxProxy.Current.Address);
+
+        // an address entered with a trailing slash keeps its port
+        new ProxyProvider { ManualProxyAddress = "http://proxy.test:3128/" }.InitDefaultWebProxy(Target, "");
+        Assert.Equal(new Uri("http://proxy.test:3128/"), HttpClient.DefaultProxy.GetProxy(Target));
     }
 
     [Theory]

@@ -208,8 +208,8 @@ namespace ApplicationLogic.IOWrapper.Reader {
           if (reader.ElementType == typeof(SharedStringItem)) {
             SharedStringItem item = reader.LoadCurrentElement() as SharedStringItem;
             // Shared strings are numbered by their order in the table. A rich-text item with runs
-            // and no plain text is stored as an empty string.
-            _SharedStrings.Add(i++, item.Text != null ? item.Text.Text : string.Empty);
+            // and no plain text is stored as the text of its runs.
+            _SharedStrings.Add(i++, item.Text != null ? item.Text.Text : string.Concat(item.Elements<Run>().Select(r => r.Text?.Text)));
           }
         }
       }

@@ -839,7 +839,7 @@ namespace Database.TableOperations.Sorts
 				{
 					// A short run is searched linearly from the end, stopping at the first
 					// non-long-text row or at the first row that sorts below the new one.
-					for (; idx > 0; idx--)
+					for (; idx >= 0; idx--)
 					{
 						if (!longTextDict.Contains(_positions[idx]))
 						{

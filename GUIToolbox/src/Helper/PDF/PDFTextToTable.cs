@@ -654,12 +654,12 @@ namespace GUIToolbox.Helper.PDF
                 {
                     if (cA.Words != null && cA.Words.Count > 0)
                     {                        
-                        // Here x values are rounded to whole units and not binned, unlike in
-                        // AreRowsJoinCompatible.
+                        // x values are binned as in AreRowsJoinCompatible, so a pair of rows found
+                        // there always moves words here.
                         int[] xRangeA = new int[2]
                         {
-                            (int)Math.Round((Decimal)cA.XStart, 0, MidpointRounding.AwayFromZero),
-                            (int)Math.Round((Decimal)cA.XEnd, 0, MidpointRounding.AwayFromZero)
+                            this.BinValue(cA.XStart, stepWidth),
+                            this.BinValue(cA.XEnd, stepWidth)
                         };
 
                         foreach (PDFTextCell cB in rowTarget.Values)
@@ -668,8 +668,8 @@ namespace GUIToolbox.Helper.PDF
                             {
                                 int[] xRangeB = new int[2]
                                 {
-                                    (int)Math.Round((Decimal)cB.XStart, 0, MidpointRounding.AwayFromZero),
-                                    (int)Math.Round((Decimal)cB.XEnd, 0, MidpointRounding.AwayFromZero)
+                                    this.BinValue(cB.XStart, stepWidth),
+                                    this.BinValue(cB.XEnd, stepWidth)
                                 };
 
                                 if (IsCoordMatch(xRangeA, xRangeB, stepWidth))
@@ -764,14 +764,15 @@ namespace GUIToolbox.Helper.PDF
 
         /// <summary>
         /// First merges rows that share the same top y. Then each row lying inside a neighbouring
-        /// taller row is folded into it. The list is rebuilt from top to bottom only if such a fold
-        /// happened.
+        /// taller row is folded into it. The list is rebuilt from top to bottom only if rows were
+        /// merged or folded.
         /// </summary>
         private void JoinRows(int stepWidthX, int stepWidthY, ref List<SortedDictionary<double, PDFTextCell>> cellDictList)
         {
             if (cellDictList != null && cellDictList.Count > 1)
             {
                 SortedDictionary<double, SortedDictionary<double, PDFTextCell>> cellsPerRow = new SortedDictionary<double, SortedDictionary<double, PDFTextCell>>();
+                Boolean rowsMerged = false;
 
                 // Zeilen-Verbund erzeugen, falls alle Zellen einer Zeile y-top denselben Wert haben (u.a., da dann auch y-bottom === y-top gilt!)
                 foreach (SortedDictionary<double, PDFTextCell> cellDict in cellDictList)
@@ -787,6 +788,7 @@ namespace GUIToolbox.Helper.PDF
                         }
                         else
                         {
+                            rowsMerged = true;
                             foreach (double xKey in cellDict.Keys)
                             {
                                 if (!cellsPerRow[cellsYTop].ContainsKey(xKey))
@@ -837,12 +839,17 @@ namespace GUIToolbox.Helper.PDF
                     }
 
                     // Gefundene Zellen überführen
-                    if (joinedRowsDict.Count > 0)
+                    if (joinedRowsDict.Count > 0 || rowsMerged)
                     {
                         foreach (double keySrcRow in joinedRowsDict.Keys)
                         {
                             // schreibe alle Spalten der SrcZeile in die Spalten der Ziel-Zeile
+                            // (ist die Ziel-Zeile selbst schon überführt, dann in deren Ziel)
                             double keyTgtRow = joinedRowsDict[keySrcRow];
+                            while (joinedRowsDict.ContainsKey(keyTgtRow))
+                            {
+                                keyTgtRow = joinedRowsDict[keyTgtRow];
+                            }
                             foreach(double keySrcNthColumn in cellsPerRow[keySrcRow].Keys)
                             {                                
                                 if(!cellsPerRow[keyTgtRow].ContainsKey(keySrcNthColumn))
@@ -900,8 +907,8 @@ namespace GUIToolbox.Helper.PDF
                         break;
                     }
 
-                    // The loop counter goes up even when no words moved, so a pair that keeps
-                    // being found but never joins still ends at the 1000 limit.
+                    // Each round joins at least one cell, and the rounds end at the 1000 limit
+                    // at the latest.
                     if (this.Do_CellJoin(idx_r, idx_r_trg, stepWidthX, ref cellDictList))
                     {
                         HashSet<double> removeKeys = new HashSet<double>();
